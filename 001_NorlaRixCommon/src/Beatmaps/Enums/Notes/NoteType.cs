@@ -1,0 +1,10 @@
+namespace NorlaRix.Common.Beatmaps.Enums.Notes;
+
+/// <summary>
+/// Values are implicit from 0, so reordering changes stored numbers.
+/// </summary>
+public enum NoteType
+{
+    Short,
+    Long
+}

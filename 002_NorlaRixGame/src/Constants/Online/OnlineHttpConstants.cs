@@ -1,0 +1,22 @@
+namespace NorlaRix.Game.Constants.Online;
+
+public static class OnlineHttpConstants
+{
+    private static string SubProtocol { get; } = string.Empty;
+    public static string Realm { get; } = "master";
+
+    /// <summary>
+    /// Static initializers run top to bottom, so Protocol, SubProtocol and BaseServer must stay
+    /// above the URLs built from them.
+    /// </summary>
+    public static string Protocol { get; } = "https://";
+
+    public static string BaseServer { get; } = "rhythm-online.example";
+
+    public static string GatewayServer { get; } = $"{Protocol}online{SubProtocol}.{BaseServer}";
+    public static string StorageServer { get; } = $"{Protocol}storage{SubProtocol}.{BaseServer}";
+    public static string AuthServer { get; } = $"{Protocol}auth{SubProtocol}.{BaseServer}";
+
+    public static ushort LocalPort { get; } = 34588;
+    public static string LocalServerHost { get; } = $"http://localhost:{LocalPort}";
+}

@@ -1,0 +1,10 @@
+namespace NorlaRix.Game.Enums.Editor;
+
+public enum ComposeSelectorMode
+{
+    /// <summary>
+    /// Selecting is 0, the default for an unset mode.
+    /// </summary>
+    Selecting,
+    Composing
+}

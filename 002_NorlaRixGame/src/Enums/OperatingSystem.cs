@@ -1,0 +1,14 @@
+namespace NorlaRix.Game.Enums;
+
+public enum OperatingSystem
+{
+    /// <summary>
+    /// Unknown is 0, so a default value reads as Unknown.
+    /// </summary>
+    Unknown,
+    Windows,
+    Linux,
+    Mac,
+    Android,
+    IOS
+}

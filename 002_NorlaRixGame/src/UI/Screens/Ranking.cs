@@ -1,0 +1,453 @@
+using System;
+using System.Collections.Frozen;
+using System.Collections.Immutable;
+using System.Linq;
+using NorlaRix.Common.Beatmaps.Scores;
+using NorlaRix.Common.Enums;
+using NorlaRix.Common.Models.Online.Scores;
+using NorlaRix.Common.Scores;
+using NorlaRix.Game.Constants;
+using NorlaRix.Game.Enums;
+using NorlaRix.Game.Enums.Settings;
+using NorlaRix.Game.Localisation.Strings.Screens;
+using NorlaRix.Game.Localisation.Strings.System;
+using NorlaRix.Game.Managers;
+using NorlaRix.Game.Managers.Rulesets;
+using NorlaRix.Game.Managers.Scores;
+using NorlaRix.Game.Models;
+using NorlaRix.Game.Models.Rulesets;
+using NorlaRix.Game.Online;
+using NorlaRix.Game.UI.Elements;
+using NorlaRix.Game.UI.Elements.Ranking;
+using NorlaRix.Game.UI.Elements.TaskBar;
+using NorlaRix.Game.Utils;
+using osu.Framework.Allocation;
+using osu.Framework.Graphics;
+using osu.Framework.Graphics.Colour;
+using osu.Framework.Graphics.Containers;
+using osu.Framework.Graphics.Effects;
+using osu.Framework.Graphics.Lines;
+using osu.Framework.Graphics.Shapes;
+using osu.Framework.Graphics.Sprites;
+using osu.Framework.Graphics.Textures;
+using osu.Framework.Graphics.Transforms;
+using osu.Framework.Input.Events;
+using osu.Framework.Localisation;
+using osu.Framework.Screens;
+using osuTK;
+using osuTK.Input;
+using Container = osu.Framework.Graphics.Containers.Container;
+
+namespace NorlaRix.Game.UI.Screens;
+
+public partial class Ranking : Screen
+{
+    public float Accuracy { get; set; }
+
+    public int MaxCombo { get; set; }
+
+    public int Score { get; set; }
+
+    public bool FC { get; set; }
+
+    public HitMap HitMap { get; set; }
+
+    public bool Self { get; set; }
+
+    public IRuleset Ruleset { get; set; }
+
+    public string UserID { get; set; }
+
+    public string Username { get; set; }
+
+    public bool CanReplay { get; set; }
+
+    public DateTime PlayTime { get; set; }
+
+    public IScreen LastScreen { get; set; }
+
+    public Score ScoreAttach { get; set; }
+
+    public bool CanSubmit { get; set; }
+
+    public Container LowerBar { get; private set; }
+
+    public Box RightBox { get; private set; }
+
+    internal BasicScoreHitMap BasicScoreHitmap { get; private set; }
+
+    public ScoreCountsGraph ScoreCountGraph { get; private set; }
+
+    public SpriteText ScoreText { get; private set; }
+
+    public SpriteText ScoreLabel { get; private set; }
+    public Drawable RankLetter { get; private set; }
+
+    public SmoothPath LeftLine { get; private set; }
+
+    public SmoothPath RightLine { get; private set; }
+
+    public Box LeftBox { get; private set; }
+
+    public ModsDisplay ModsDisplay { get; private set; }
+
+    public SpriteText AccuracyLabel { get; private set; }
+
+    public SpriteText ComboLabel { get; private set; }
+
+    public SpriteText AccuracySprite { get; private set; }
+
+    public SpriteText ComboSprite { get; private set; }
+
+    public SpriteText ArtistSprite { get; private set; }
+
+    public SpriteText TitleSprite { get; private set; }
+
+    private Beatmap _level;
+
+    [Resolved]
+    private GameBase GameBase { get; set; }
+
+    [Resolved]
+    private ScoreManager ScoreManager { get; set; }
+
+    [Resolved]
+    private OnlineClient OnlineClient { get; set; }
+
+    [Resolved]
+    private MapManager MapManager { get; set; }
+
+    [Resolved]
+    private BackgroundManager Background { get; set; }
+
+    [Resolved]
+    private ModulesOverlay Modules { get; set; }
+
+    [Resolved]
+    private GameConfigManager GameConfigManager { get; set; }
+
+    /// <summary>
+    /// Builds a hover tooltip for one judgement, listing its Perfect, Good and Meh sub-counts.
+    /// </summary>
+    private Container GetTooltip(Judgement judgment, SubJudgement subJudgements)
+    {
+        var cont = new Container
+        {
+            AutoSizeAxes = Axes.Both,
+            Masking = true,
+            CornerRadius = 10,
+            Children = new Drawable[]
+            {
+                new Box
+                {
+                    // Depth 1 draws the background behind the label text.
+                    RelativeSizeAxes = Axes.Both,
+                    Colour = GameColors.Background,
+                    Depth = 1
+                },
+                new SpriteText
+                {
+                    Text = judgment.GetLabel(),
+                    Colour = judgment.GetAssociatedColour(),
+                    Y = 5,
+                    X = 5,
+                    Font = new FontUsage("Varela", 40, "Bold"),
+                    Margin = new MarginPadding(5)
+                }
+            }
+        };
+
+        // Miss and None have no sub-judgement breakdown, so the tooltip shows only the judgement
+        // label.
+        if (judgment == Judgement.Miss || judgment == Judgement.None)
+            return cont;
+
+        // Y 50 puts the sub-stats below the 40-point label.
+        TextFlowContainer subText = new TextFlowContainer
+        {
+            AutoSizeAxes = Axes.Both,
+            Y = 50,
+            X = 5,
+            Margin = new MarginPadding(5)
+        };
+
+        subText.AddText(new SpriteText
+        {
+            Text = LocalisableString.Interpolate($"{RankingStrings.SubStatPerfect}: "),
+            Colour = GameColors.Secondary,
+            Font = new FontUsage("Varela", 30, "Bold")
+        });
+
+        subText.AddText(new SpriteText
+        {
+            Text = subJudgements.Perfect.ToString(),
+            Font = new FontUsage("Varela", 30)
+        });
+
+        subText.NewLine();
+
+        subText.AddText(new SpriteText
+        {
+            Text = LocalisableString.Interpolate($"{RankingStrings.SubStatGood}: "),
+            Colour = GameColors.Secondary,
+            Font = new FontUsage("Varela", 30, "Bold")
+        });
+
+        subText.AddText(new SpriteText
+        {
+            Text = subJudgements.Good.ToString(),
+            Font = new FontUsage("Varela", 30)
+        });
+        subText.NewLine();
+
+        subText.AddText(new SpriteText
+        {
+            Text = LocalisableString.Interpolate($"{RankingStrings.SubStatMeh}: "),
+            Colour = GameColors.Secondary,
+            Font = new FontUsage("Varela", 30, "Bold")
+        });
+
+        subText.AddText(new SpriteText
+        {
+            Text = subJudgements.Meh.ToString(),
+            Font = new FontUsage("Varela", 30)
+        });
+
+        cont.Add(subText);
+
+        return cont;
+    }
+
+    private void AdvancedLoading()
+    {
+        AddInternal(ScoreCountGraph = new ScoreCountsGraph(ScoreAttach)
+            {
+                Y = 190,
+                Anchor = Anchor.Centre,
+                Origin = Anchor.TopCentre,
+                Size = new Vector2(400, 50),
+                Masking = true,
+                CornerRadius = 25,
+                Alpha = 0
+            }
+        );
+
+        // When CanSubmit is true the graph stays hidden here; no other line in this file shows it.
+        if (!CanSubmit)
+            ScoreCountGraph.FadeIn(300);
+
+        // Without a hit map there is nothing to plot, so the grid, the slide-up panel and its
+        // graphs are skipped entirely.
+        if (ScoreAttach.HitMap == null)
+            return;
+
+        AddInternal(BasicScoreHitmap = new BasicScoreHitMap(ScoreAttach)
+            {
+                Name = "ScoreGrid",
+                Anchor = Anchor.BottomCentre,
+                Origin = Anchor.BottomCentre,
+                Y = -100,
+                Height = 70,
+                Width = 900
+            }
+        );
+
+        BasicScoreHitmap.FadeInFromZero(300);
+
+        // The panel is anchored to the bottom edge with its top at Y -100, so only the open button
+        // peeks out. Sliding to -1010 raises its 910-unit height fully into view (-100 - 910 =
+        // -1010).
+        var advancedDrawer = new Container
+        {
+            RelativeSizeAxes = Axes.X,
+            Anchor = Anchor.BottomCentre,
+            Origin = Anchor.TopCentre,
+            Height = 910,
+            Y = -100,
+            Children = new Drawable[]
+            {
+                new BlockingBox
+                {
+                    // Depth 1 keeps the blocking backdrop behind the buttons and graphs added
+                    // later.
+                    Depth = 1,
+                    RelativeSizeAxes = Axes.Both,
+                    Colour = GameColors.Background
+                }
+            }
+        };
+        AddInternal(advancedDrawer);
+
+        // Declared before assignment so the open button's own click handler can fade it out.
+        UIButton openButton = null;
+        advancedDrawer.Add(openButton = new UIButton(RankingStrings.AdvancedTab, Vector2.Zero, new Vector2(300, 50), GameColors.Secondary, () =>
+            {
+                advancedDrawer.MoveToY(-1010, 500, Easing.Out);
+                openButton.FadeOut(500, Easing.Out);
+            }, Anchor.TopRight, Anchor.BottomRight)
+        );
+        openButton.FadeInFromZero(300, Easing.Out);
+
+        // Closing returns the panel to its resting position at -100 and brings the open button
+        // back.
+        advancedDrawer.Add(new UIButton(GlobalStrings.Close, new Vector2(-20, 10), new Vector2(300, 50), GameColors.Secondary, () =>
+        {
+            advancedDrawer.MoveToY(-100, 500, Easing.Out);
+            openButton.FadeIn(500, Easing.Out);
+        }, Anchor.TopRight, Anchor.TopRight));
+        advancedDrawer.Add(new AdvancedHitMap(Ruleset)
+            {
+                Width = 1000,
+                Height = 400,
+                Y = 70,
+                X = 50
+            }
+        );
+        // Rotated -90 degrees, so Width and Height swap on screen. The graph spans 500 wide by 400
+        // tall and is placed by its top-right corner at X 1055.
+        advancedDrawer.Add(new AdvancedHitGraph(ScoreAttach, Ruleset)
+            {
+                Height = 500,
+                Width = 400,
+                Origin = Anchor.TopRight,
+                X = 1055,
+                Y = 70,
+                Rotation = -90
+            }
+        );
+
+        var levelText = new TextFlowContainer(s =>
+            {
+                s.Font = new FontUsage("Varela", 40);
+            }
+        )
+        {
+            AutoSizeAxes = Axes.X,
+            Height = 70,
+            X = 50,
+            TextAnchor = Anchor.Centre
+        };
+
+        levelText.AddText(_level.Title);
+        levelText.AddText(" ");
+        levelText.AddText(new SpriteText
+        {
+            Text = GlobalStrings.By,
+            Colour = GameColors.PrimarySubtle
+        });
+        levelText.AddText($" {_level.Artist} [{_level.Creator}] ");
+        levelText.AddText(new SpriteText
+        {
+            Text = RankingStrings.PlayedBy,
+            Colour = GameColors.PrimarySubtle
+        });
+        levelText.AddText(" ");
+        levelText.AddText(Username);
+
+        advancedDrawer.Add(levelText);
+    }
+
+    private void Restart()
+    {
+        // Restart only works when this screen was pushed by a Player, because the flag is set on
+        // that player's SongSelection. Any other previous screen throws.
+        SongSelection ss = LastScreen is Player p ? p.SongSelection : throw new Exception("Cannot Restart on this ScreenStack");
+        // Setting the flag before exiting lets the song selection start the level again once it is
+        // back on top.
+        ss.LevelRestarting = true;
+        this.Exit();
+    }
+
+    public override void OnResuming(ScreenTransitionEvent e)
+    {
+        // Clears any fades still running from earlier transitions so the resume fade and blur
+        // start from a known state.
+        Background.ClearTransforms();
+
+        // The fade is scheduled so it runs after the cleared transforms, on the next update.
+        Schedule(() => Background.FadeTo(0.7f, 300));
+
+        // Blur is applied only when shaders are enabled in the settings.
+        if (GameConfigManager.Get<bool>(MainSettings.Shaders))
+            Schedule(() => Background.BlurTo(Vector2.One * 20, 500));
+        base.OnResuming(e);
+    }
+
+    private void ReplayScore()
+    {
+        // The replay runs with the mods the score was played with.
+        GameBase.Mods = ScoreAttach.Mods;
+        this.Push(new Player(ScoreAttach));
+    }
+
+    /// <summary>
+    /// Saves the score locally and, when the map checks out, submits it online. Runs only for the
+    /// signed-in player's own non-Autopilot score; Self must also be true.
+    /// </summary>
+    private void ComputeScore()
+    {
+        // Skip if score is using Autopilot or does not belong to the signed-in user
+        if ((ScoreAttach.Mods & ModFlags.Autopilot) > 0 ||
+            !string.Equals(ScoreAttach.UserID, OnlineClient.Self?.ID, StringComparison.InvariantCultureIgnoreCase) || !Self)
+            return;
+
+        ScoreManager.SaveScoreLocally(ScoreAttach, ScoreManager.ScorePath);
+        ScoreManager.StoreInDb(ScoreAttach);
+
+        // Guards against adding the same score twice when it is already listed under the same
+        // filename.
+        if (ScoreManager.Scores.All(s => s.Filename != ScoreAttach.Filename))
+            ScoreManager.Scores.Add(ScoreAttach);
+
+        // Statuses other than ToCheck and UpToDate never submit; the score stays saved locally
+        // only.
+        switch (MapManager.CurrentDiff.Status)
+        {
+            case MapStatus.ToCheck:
+                // The integrity check is asynchronous: the continuation writes the resolved status
+                // back onto the current difficulty and submits only if the set turned out up to
+                // date. status.Result rethrows if the check task faulted.
+                MapManager.VerifySetIntegrity(MapManager.CurrentSet).ContinueWith(status =>
+                    {
+                        MapManager.CurrentDiff.Status = status.Result;
+                        if (status.Result == MapStatus.UpToDate && CanSubmit)
+                            ScoreManager.Submit(ScoreAttach);
+                    }
+                );
+                break;
+            case MapStatus.UpToDate:
+                if (CanSubmit)
+                    ScoreManager.Submit(ScoreAttach);
+                break;
+        }
+    }
+
+    protected override bool OnKeyDown(KeyDownEvent e)
+    {
+        // Always returns true, so every key press is consumed by this screen even when it is not
+        // Escape.
+        base.OnKeyDown(e);
+        if (e.Key == Key.Escape)
+            this.Exit();
+        return true;
+    }
+
+    public override void OnEntering(ScreenTransitionEvent last)
+    {
+        // Kept so Restart can reach the Player that pushed this screen.
+        LastScreen = last.Last;
+        Modules.Show();
+
+        // Clears the game title while the results are shown.
+        GameBase.Title = string.Empty;
+        Background.FadeTo(0.5f, 300);
+        base.OnEntering(last);
+    }
+
+    public override bool OnExiting(ScreenExitEvent next)
+    {
+        // Brings the background back to full opacity for the screen that follows.
+        Background.FadeIn(300);
+        return base.OnExiting(next);
+    }
+}
