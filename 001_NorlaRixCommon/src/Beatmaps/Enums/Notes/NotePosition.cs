@@ -6,5 +6,7 @@ namespace NorlaRix.Common.Beatmaps.Enums.Notes;
 public enum NotePosition
 {
     Top,
-    Bottom
+    Bottom,
+    Left = Top,
+    Right = Bottom
 }

@@ -6,5 +6,6 @@ namespace NorlaRix.Common.Beatmaps.Enums.Notes;
 public enum NoteType
 {
     Short,
-    Long
+    Long,
+    LongNote = Long
 }

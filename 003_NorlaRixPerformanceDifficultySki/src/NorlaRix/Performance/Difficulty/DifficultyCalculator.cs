@@ -73,7 +73,7 @@ public class DifficultyCalculator
         var bpm = (hitObjects.Count / songLength) + (notesInLongNotes / songLength);
 
 
-        var dtd = StandardDeviation(hitObjects.Select(n => n.Speed));
+        var dtd = StandardDeviation(hitObjects.Select(n => (double)n.Speed));
         var dpp = StandardDeviation(hitObjects.Select(n => (double)n.Position));
 
         var dBase = dtd * 2 + dpp;
@@ -108,7 +108,7 @@ public class DifficultyCalculator
             strainArray.Add(segBpm + (isLns / (SEG_LEN / 1000)));
 
 
-            var std = StandardDeviation(hitObjectsInSegment.Select(n => n.Speed));
+            var std = StandardDeviation(hitObjectsInSegment.Select(n => (double)n.Speed));
             var stp = StandardDeviation(hitObjectsInSegment.Select(n => (double)n.Position));
 
             readingArray.Add((std * 2) + stp);

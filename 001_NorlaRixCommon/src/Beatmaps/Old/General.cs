@@ -1,6 +1,6 @@
-using NorlaRix.Common.Parsers;
+using NorlaRix.Common.Beatmaps.Old.Parsers;
 
-namespace NorlaRix.Common
+namespace NorlaRix.Common.Beatmaps.Old
 {
     /// <summary>
     /// Header section for the song and chart names; setters are private so changes go through

@@ -1,6 +1,7 @@
-using NorlaRix.Common.Parsers;
+using NorlaRix.Common.Beatmaps.Old.Parsers;
+using NorlaRix.Common.Beatmaps.Old.Events;
 
-namespace NorlaRix.Common
+namespace NorlaRix.Common.Beatmaps.Old
 {
     /// <summary>
     /// Chart model whose header-tagged properties map to named sections of a beatmap file; the

@@ -1,6 +1,6 @@
-using NorlaRix.Common.Parsers;
+using NorlaRix.Common.Beatmaps.Old.Parsers;
 
-namespace NorlaRix.Common
+namespace NorlaRix.Common.Beatmaps.Old
 {
     /// <summary>
     /// Header section for play tuning values; fresh objects start with every value at zero.

@@ -1,0 +1,15 @@
+using System;
+
+namespace NorlaRix.SDK.Attributes
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class PluginNameAttribute : Attribute
+    {
+        public string Name { get; }
+
+        public PluginNameAttribute(string name)
+        {
+            Name = name;
+        }
+    }
+}
