@@ -53,14 +53,12 @@ using Color4 = osu.Framework.Graphics.Colour4;
 using NorlaRix.Game.Localisation.Strings.System;
 using NorlaRix.Game.Models.System;
 using System.Collections.Generic;
-using NorlaRix.Game.UI.Screens.ModSelect;
 using NorlaRix.Common.Enums;
 using Language = NorlaRix.Game.Enums.Language;
 using NorlaRix.Game.Localisation;
 using NorlaRix.Common.Beatmaps.Migrations._1;
 using System.Threading.Tasks;
 using NorlaRix.Game.Localisation.Strings.Modules;
-using NorlaRix.Game.UI.Screens.Mainmenu;
 
 namespace NorlaRix.Game
 {
@@ -645,14 +643,15 @@ namespace NorlaRix.Game
                 case ".ddr":
                     // Handle emulation
                     score = ScoreManager.ParseScore(path, true);
+                    if (score == null) break;
                     scoreMultiplier = 1.0f;
-                    // HardRock is checked first, so if both flags are set it takes priority over
-                    // Easy. HardRock gives 1.5, Easy gives 0.75, otherwise 1.0.
-                    if (score.Mods.HasFlag(Mods.HardRock))
+                    // Speedrun is checked first, so if both flags are set it takes priority over
+                    // SlowMo. Speedrun gives 1.5, SlowMo gives 0.75, otherwise 1.0.
+                    if (score.Mods.HasFlag(Mods.Speedrun))
                     {
                         scoreMultiplier = 1.5f;
                     }
-                    else if (score.Mods.HasFlag(Mods.Easy))
+                    else if (score.Mods.HasFlag(Mods.SlowMo))
                     {
                         scoreMultiplier = .75f;
                     }

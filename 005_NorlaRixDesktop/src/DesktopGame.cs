@@ -62,7 +62,7 @@ public class DesktopGame : GameBase
     {
         // Only the sign of the vertical delta counts, so each scroll event moves the volume one
         // step. A zero delta counts as a step down.
-        Volume.Adjust(GlobalInput.None, e.ScrollDelta.Y > 0 ? 1 : -1);
+        Volume.Adjust(GlobalInput.VolumeUp, e.ScrollDelta.Y > 0 ? 1 : -1);
         return true;
     }
 }

@@ -10,6 +10,7 @@ public enum Mods
     /// No mod active.
     /// </summary>
     NoMod = 0,
+    None = NoMod,
     /// <summary>
     /// Specifies that Character's won't die
     /// </summary>

@@ -37,8 +37,9 @@ namespace NorlaRix.Common.Scores
         public static Dictionary<int, bool> EmptyInputs()
         {
             var inputs = new Dictionary<int, bool>();
-            // Key indices 0 to 13; the saved format writes one bool per key in this order.
-            for (int i = 0; i < 14; ++i)
+            // Key indices 1 to 14, the numbers of the game's input settings (0 is no input); the
+            // saved format writes one bool per key in this order.
+            for (int i = 1; i <= 14; ++i)
                 inputs.Add(i, false);
 
             return inputs;

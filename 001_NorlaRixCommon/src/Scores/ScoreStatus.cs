@@ -8,5 +8,6 @@ public enum ScoreStatus
     Quitted = -2,
     Failed = -1,
     None = 0,
-    Completed = 1
+    Completed = 1,
+    Ok = Completed
 }

@@ -8,5 +8,10 @@ public enum MapStatus
     UpToDate = 2,
     NeedsUpdate = 1,
     NotPublished = 0,
-    ToCheck = -1
+    ToCheck = -1,
+
+    // The song selection's names: a map only in the local database has not been published, and a
+    // map whose check could not reach the server is known only from the local copy.
+    DatabaseMap = NotPublished,
+    Cached = ToCheck
 }

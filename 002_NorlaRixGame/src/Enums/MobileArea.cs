@@ -6,5 +6,10 @@ public enum MobileArea
     /// Horizontal is 0, the value an unset field holds.
     /// </summary>
     Horizontal,
-    Vertial
+    Vertial,
+
+    /// <summary>
+    /// The player's name for Horizontal: a left and a right touch zone side by side.
+    /// </summary>
+    Left = Horizontal
 }

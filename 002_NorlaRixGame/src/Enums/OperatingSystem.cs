@@ -9,6 +9,7 @@ public enum OperatingSystem
     Windows,
     Linux,
     Mac,
+    MacOS = Mac,
     Android,
     IOS
 }

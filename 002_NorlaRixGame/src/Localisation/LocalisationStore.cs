@@ -69,9 +69,8 @@ namespace NorlaRix.Game.Localisation
 
         public string? Get(string name)
         {
-            // An uninitialised store or Language.Invalid yields null so the caller can use its
-            // fallback text.
-            if (!Initilized || Language == Language.Invalid)
+            // An uninitialised store yields null so the caller can use its fallback text.
+            if (!Initilized)
             {
                 return null;
             }

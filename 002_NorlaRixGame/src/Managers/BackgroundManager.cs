@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using NorlaRix.Game.Enums;
 using NorlaRix.Game.Enums.Settings;
-using NorlaRix.Game.Graphics.Background;
 using NorlaRix.Game.Localisation.Strings.System;
 using NorlaRix.Game.Platform.Providers;
 using NorlaRix.Game.UI.Elements.Background;

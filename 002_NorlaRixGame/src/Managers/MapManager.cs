@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using NorlaRix.Common.Beatmaps.Temporal.ManiaAndTaiko;
 using NorlaRix.Common.Enums;
 using NorlaRix.Game.Constants;
 using NorlaRix.Game.Enums;

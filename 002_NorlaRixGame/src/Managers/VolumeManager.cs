@@ -43,7 +43,7 @@ public partial class VolumeManager : Container
     }
 
     [BackgroundDependencyLoader]
-    private void Load(AudioManager audio, FrameworkConfigManager configManager, IPlatformProvider platformProvider)
+    private void Load(osu.Framework.Audio.AudioManager audio, FrameworkConfigManager configManager, IPlatformProvider platformProvider)
     {
         // Only on desktop does the adjustment drive the framework's universal volume; elsewhere it
         // moves the bar and text alone.

@@ -6,7 +6,7 @@ using NorlaRix.Game.Models;
 using NorlaRix.Game.Models.Online;
 using NorlaRix.Game.UI.Elements;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork;
-using NorlaRix.Game.UI.Elements.TaskBar.Modules.Chat;
+using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat;
 using NorlaRix.Game.Utils;
 using Newtonsoft.Json;
 using osu.Framework.Configuration.Tracking;

@@ -25,6 +25,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using User = NorlaRix.Game.Models.Online.User;
 
 namespace NorlaRix.Game.Utils;
 

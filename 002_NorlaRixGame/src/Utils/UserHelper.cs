@@ -16,7 +16,7 @@ using osu.Framework.Graphics;
 using osu.Framework.Graphics.Sprites;
 using osuTK;
 using osuTK.Graphics;
-using NorlaRix.Game.UI.Elements.TaskBar.Modules.Chat;
+using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Views;
 namespace NorlaRix.Game.Utils;
 

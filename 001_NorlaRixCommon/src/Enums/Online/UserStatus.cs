@@ -8,5 +8,14 @@ public enum UserStatus
     Offline,
     Away,
     Occupied,
-    Online
+    Online,
+
+    // Other names callers use. Invisible (or Hidden) is shown to others as offline.
+    Invisible = Offline,
+    Hidden = Offline,
+    Afk = Away,
+    AFK = Away,
+    Dnd = Occupied,
+    DND = Occupied,
+    DoNotDisturb = Occupied
 }

@@ -13,9 +13,9 @@ public static class OnlineHttpConstants
 
     public static string BaseServer { get; } = "rhythm-online.example";
 
-    public static string GatewayServer { get; } = $"{Protocol}online{SubProtocol}.{BaseServer}";
-    public static string StorageServer { get; } = $"{Protocol}storage{SubProtocol}.{BaseServer}";
-    public static string AuthServer { get; } = $"{Protocol}auth{SubProtocol}.{BaseServer}";
+    public static string GatewayServer { get; } = Environment.GetEnvironmentVariable("NORLARIX_GATEWAY") ?? $"{Protocol}online{SubProtocol}.{BaseServer}";
+    public static string StorageServer { get; } = Environment.GetEnvironmentVariable("NORLARIX_GATEWAY") ?? $"{Protocol}storage{SubProtocol}.{BaseServer}";
+    public static string AuthServer { get; } = Environment.GetEnvironmentVariable("NORLARIX_GATEWAY") ?? $"{Protocol}auth{SubProtocol}.{BaseServer}";
 
     public static ushort LocalPort { get; } = 34588;
     public static string LocalServerHost { get; } = $"http://localhost:{LocalPort}";

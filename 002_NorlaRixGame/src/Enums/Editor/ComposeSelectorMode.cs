@@ -6,5 +6,10 @@ public enum ComposeSelectorMode
     /// Selecting is 0, the default for an unset mode.
     /// </summary>
     Selecting,
-    Composing
+    Composing,
+
+    /// <summary>
+    /// The tracks take no clicks or drags.
+    /// </summary>
+    Waiting
 }

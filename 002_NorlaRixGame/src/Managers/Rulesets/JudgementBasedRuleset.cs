@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using NorlaRix.Common.Beatmaps.Migrations._1;
 using NorlaRix.Common.Beatmaps.Scores;
-using NorlaRix.Common.Beatmaps.Timing.MsTiming;
-using NorlaRix.Common.Extensions;
 using NorlaRix.Common.Scores;
 using osu.Framework.Logging;
 

@@ -24,13 +24,13 @@ namespace NorlaRix.Game.Managers.Scores
         public float LiveAcc { get; set; } = 0;
 
         /// <summary>
-        /// Health gain per non-Overkill hit, on a 0..1000000 scale: two full bars spread across all
+        /// Health gain per non-Miss hit, on a 0..1000000 scale: two full bars spread across all
         /// scoring opportunities. With 400 opportunities, 2/400*1000000 = 5000 per hit. A zero
         /// TotalOpportunities divides by zero before the int cast.
         /// </summary>
         protected int HealthPop => (int)(2f / (float)Ruleset.TotalOpportunities * 1000000f);
         /// <summary>
-        /// An Overkill or a miss costs twice what a good hit restores, so with 400 opportunities a
+        /// A miss costs twice what a good hit restores, so with 400 opportunities a
         /// drop is 10000.
         /// </summary>
         protected int HealthDrop => HealthPop * 2;
@@ -40,12 +40,12 @@ namespace NorlaRix.Game.Managers.Scores
             Score = score;
             Ruleset = ruleset;
             Ruleset.Score = score;
-            // Rate mods scale the timing windows: DoubleTime uses 1.5 and HalfTime 0.75.
-            // DoubleTime is tested first, so it wins if both flags are set.
+            // Rate mods scale the timing windows: Speedrun uses 1.5 and SlowMo 0.75.
+            // Speedrun is tested first, so it wins if both flags are set.
             float timeMultiplier = 1f;
-            if (Score.Mods.HasFlag(Mods.DoubleTime))
+            if (Score.Mods.HasFlag(Mods.Speedrun))
                 timeMultiplier = 1.5f;
-            else if (Score.Mods.HasFlag(Mods.HalfTime))
+            else if (Score.Mods.HasFlag(Mods.SlowMo))
                 timeMultiplier = .75f;
             // Windows are computed only while still unset, so a ruleset reused across emulators
             // keeps the timing it was first given.
@@ -55,12 +55,12 @@ namespace NorlaRix.Game.Managers.Scores
             // without checking that the key exists.
             Judgements = new Dictionary<Judgement, SubJudgement>()
             {
+                [Judgement.Flawless] = new(),
                 [Judgement.Perfect] = new(),
                 [Judgement.Great] = new(),
-                [Judgement.Good] = new(),
-                [Judgement.Bad] = new(),
-                [Judgement.Miss] = new(),
-                [Judgement.Overkill] = new()
+                [Judgement.Fair] = new(),
+                [Judgement.Poor] = new(),
+                [Judgement.Miss] = new()
             };
         }
 
@@ -193,7 +193,7 @@ namespace NorlaRix.Game.Managers.Scores
                         // The offset is stored as a fraction of the total window, clamped to
                         // -1..1. Positive means early.
                         HitMap.Add((audioTime, Math.Clamp(hitOffset / Ruleset.TotalHitWindow, -1, 1)));
-                        LiveHealth = judgement == Judgement.Overkill ? Math.Max(0, LiveHealth - HealthDrop) : Math.Min(1000000, LiveHealth + HealthPop);
+                        LiveHealth = judgement == Judgement.Miss ? Math.Max(0, LiveHealth - HealthDrop) : Math.Min(1000000, LiveHealth + HealthPop);
                         if (Ruleset.IncrementCombo(judgement))
                         {
                             LiveCombo += 1;
@@ -242,7 +242,7 @@ namespace NorlaRix.Game.Managers.Scores
                             if (!Ruleset.ComputeJudgement(normalizeOffset, out var judgement))
                                 return;
                             HitMap.Add((audioTime, Math.Clamp(hitOffset / Ruleset.TotalHitWindow, -1, 1)));
-                            LiveHealth = judgement == Judgement.Overkill ? Math.Max(0, LiveHealth - HealthDrop) : Math.Min(1000000, LiveHealth + HealthPop);
+                            LiveHealth = judgement == Judgement.Miss ? Math.Max(0, LiveHealth - HealthDrop) : Math.Min(1000000, LiveHealth + HealthPop);
                             if (Ruleset.IncrementCombo(judgement))
                             {
                                 LiveCombo += 1;
@@ -293,18 +293,18 @@ namespace NorlaRix.Game.Managers.Scores
                         expired.Add(s);
                         s.SilentSkip();
                         // Expired notes are logged at their deadline with +1 and counted as
-                        // Overkill. A long note is logged and penalised a second time for its
+                        // a Miss. A long note is logged and penalised a second time for its
                         // tail.
                         HitMap.Add((s.Offset + s.Length + Ruleset.TotalHitWindow, 1));
                         LiveCombo = 0;
                         LiveHealth = Math.Max(0, LiveHealth - HealthDrop);
                         Ruleset.Opportunities.Add(Ruleset.GetScoreValue(Ruleset.TotalHitWindow, out _));
-                        Judgements[Judgement.Overkill] += new SubJudgement(1);
+                        Judgements[Judgement.Miss] += new SubJudgement(1);
 
                         if (s is LongNote ln)
                         {
                             HitMap.Add((s.Offset + s.Length + Ruleset.TotalHitWindow, 1));
-                            Judgements[Judgement.Overkill] += new SubJudgement(1);
+                            Judgements[Judgement.Miss] += new SubJudgement(1);
                             LiveHealth = Math.Max(0, LiveHealth - HealthDrop);
                             for (int i = 0; i < ln.TotalTicks; i++)
                             {
@@ -483,13 +483,13 @@ namespace NorlaRix.Game.Managers.Scores
                 {
                     gameplayTop.RemoveAll(y => y.Item1 == s);
                     HitMap.Add((s.StartTime + s.Length + Ruleset.TotalHitWindow, 1));
-                    Judgements[Judgement.Overkill] += new SubJudgement(1);
+                    Judgements[Judgement.Miss] += new SubJudgement(1);
                 });
                 removable.ForEach(s =>
                 {
                     gameplayBottom.RemoveAll(y => y.Item1 == s);
                     HitMap.Add((s.StartTime + s.Length + Ruleset.TotalHitWindow, 1));
-                    Judgements[Judgement.Overkill] += new SubJudgement(1);
+                    Judgements[Judgement.Miss] += new SubJudgement(1);
                 });
             }
 

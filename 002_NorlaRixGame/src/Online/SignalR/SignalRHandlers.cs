@@ -17,7 +17,7 @@ using osu.Framework.Threading;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using static NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.enums;
+using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.enums;
 
 namespace NorlaRix.Game.Online.SignalR
 {

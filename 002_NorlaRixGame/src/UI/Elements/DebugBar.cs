@@ -1,6 +1,3 @@
-using NorlaRix.Game.Enums.Keybind;
-using NorlaRix.Game.Managers.Input;
-using NorlaRix.Game.UI.Sprites;
 using osu.Framework.Allocation;
 using osu.Framework.Graphics;
 using osu.Framework.Graphics.Containers;

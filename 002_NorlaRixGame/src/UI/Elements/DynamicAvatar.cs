@@ -1,6 +1,5 @@
 #nullable enable
 using NorlaRix.Game.Models;
-using NorlaRix.Game.OsuEx.Interface;
 using NorlaRix.Game.Utils;
 using osu.Framework.Allocation;
 using osu.Framework.Graphics.Sprites;

@@ -1,6 +1,5 @@
 using System;
 using NorlaRix.Game.Interfaces;
-using NorlaRix.Game.UI.Components.GenericUI;
 using osu.Framework.Graphics;
 using osu.Framework.Graphics.Containers;
 using osu.Framework.Input.Bindings;

@@ -1,4 +1,3 @@
-using NorlaRix.Game.Graphics.Sprites;
 using osu.Framework.Allocation;
 using osu.Framework.Graphics.Sprites;
 using osuTK;
@@ -6,7 +5,6 @@ using osuTK.Graphics;
 
 namespace NorlaRix.Game.UI.Elements;
 
-using NorlaRix.Game.Graphics.Cursor;
 using osu.Framework;
 using osu.Framework.Graphics;
 using osu.Framework.Graphics.Colour;

@@ -2,7 +2,6 @@ using NorlaRix.Game.Constants;
 
 namespace NorlaRix.Game.UI.Elements;
 
-using Drawables.Sprites;
 using Utils;
 using osu.Framework.Allocation;
 using osu.Framework.Bindables;
@@ -46,7 +45,7 @@ public partial class LoadingIcon : Container
                 Origin = Anchor.Centre,
                 Scale = new Vector2(0),
                 Rotation = angle - 50,
-                Colour = i % 3 switch
+                Colour = (i % 3) switch
                 {
                     0 => GameColors.Primary,
                     1 => GameColors.Secondary,

@@ -1,4 +1,3 @@
-using NorlaRix.Game.Graphics.Sprites;
 using NorlaRix.Game.Interfaces;
 using osu.Framework.Allocation;
 using osu.Framework.Audio;
@@ -10,7 +9,6 @@ using osuTK.Graphics;
 
 namespace NorlaRix.Game.UI.Elements;
 
-using NorlaRix.Game.Graphics.Cursor;
 using osu.Framework;
 using osu.Framework.Graphics;
 using osu.Framework.Graphics.Colour;

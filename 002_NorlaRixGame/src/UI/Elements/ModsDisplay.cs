@@ -4,7 +4,6 @@ using NorlaRix.Game.Constants;
 using NorlaRix.Game.Interfaces;
 using NorlaRix.Game.Localisation.Strings.System;
 using NorlaRix.Game.Managers;
-using NorlaRix.Game.UI.Components.Text;
 using osu.Framework.Allocation;
 using osu.Framework.Audio.Sample;
 using osu.Framework.Extensions.Color4Extensions;

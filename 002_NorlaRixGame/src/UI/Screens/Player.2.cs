@@ -1,35 +1,22 @@
 using System;
 using System.IO;
 using System.Linq;
-using NorlaRix.CMDP.Commands;
-using NorlaRix.Common.Beatmaps.Extensions;
 using NorlaRix.Common.Beatmaps.Migrations._1;
 using NorlaRix.Common.Beatmaps.Scores;
-using NorlaRix.Common.Beatmaps.Scores.HitObjects;
 using NorlaRix.Common.Enums;
-using NorlaRix.Common.Info;
-using NorlaRix.Common.IO;
-using NorlaRix.Common.Network.Packet.Packets;
-using NorlaRix.Game.Audio.SampleHandlers.SentenceShootSounds;
 using NorlaRix.Game.Constants;
 using NorlaRix.Game.Enums.Design;
-using NorlaRix.Game.Enums.Play;
 using NorlaRix.Game.Enums.Settings;
 using NorlaRix.Game.Localisation.Strings.Screens;
 using NorlaRix.Game.Localisation.Strings.System;
 using NorlaRix.Game.Managers;
-using NorlaRix.Game.Managers.Authenticator;
-using NorlaRix.Game.Managers.InputHandling;
 using NorlaRix.Game.Managers.Scores;
 using NorlaRix.Game.Models.Design;
 using NorlaRix.Game.Online;
 using NorlaRix.Game.UI.Elements;
 using NorlaRix.Game.UI.Elements.DesignBoard;
 using NorlaRix.Game.UI.Elements.Player;
-using NorlaRix.Game.UI.Screens.Summary;
 using NorlaRix.Game.Utils;
-using NorlaRix.PluginSDK.API;
-using NorlaRix.PluginSDK.API.HitObjects;
 using Newtonsoft.Json;
 using osu.Framework.Allocation;
 using osu.Framework.Audio;
@@ -60,7 +47,7 @@ namespace NorlaRix.Game.UI.Screens
     {
        
         [BackgroundDependencyLoader]
-        private void Load(AudioManager audio,Managers.BackgroundManager background,Online.OnlineClient client)
+        private void Load(osu.Framework.Audio.AudioManager audio,Managers.BackgroundManager background,Online.OnlineClient client)
         {
             if(!IsReplay){
                 
@@ -1423,8 +1410,8 @@ namespace NorlaRix.Game.UI.Screens
             if(!Testing)
             {
                 // Playback controls are never built in testing. Otherwise they appear for replays,
-                // for auto, and whenever the HalfTime mod is selected.
-                if (IsReplay||GameBase.Mods.HasFlag(Mods.HalfTime)||Auto)
+                // for auto, and whenever the Cinematic mod is selected.
+                if (IsReplay||GameBase.Mods.HasFlag(Mods.Cinematic)||Auto)
                 {
                     // The user-chosen playback rate is limited to between 0.25 and 2, starting at
                     // normal speed.

@@ -2,23 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using NorlaRix.API;
 using NorlaRix.Common.Beatmaps.Enums.Notes;
 using NorlaRix.Common.Beatmaps.Migrations._1;
-using NorlaRix.Common.Beatmaps.Structs;
 using NorlaRix.Common.Constants;
 using NorlaRix.Common.Enums;
 using NorlaRix.Game.Enums;
-using NorlaRix.Game.Handlers.IO;
 using NorlaRix.Game.Managers;
-using NorlaRix.Game.Managers.Analysis;
 using NorlaRix.Game.Models;
-using NorlaRix.Game.Models.API.Rankings;
-using NorlaRix.Game.Scripting.Objects;
-using NorlaRix.Game.UI.Components;
+using NorlaRix.Game.UI.Elements.Editor.Compose.Components;
 using NorlaRix.Game.UI.Elements.Gameplay;
-using NorlaRix.Game.UI.Overlays;
-using NorlaRix.Game.UI.Overlays.Dialog;
 using NorlaRix.Game.Utils;
 using osu.Framework.Allocation;
 using osu.Framework.Audio.Sample;
@@ -243,13 +235,13 @@ namespace NorlaRix.Game.UI.Screens
 
 			_animLength = baseSubDiv / SubdivisionDen;
 
-			NoMiss = (ActiveMods & Mods.NoFail) != 0;
+			NoMiss = (ActiveMods & Mods.NoMiss) != 0;
 
-			IsCinematic = (ActiveMods & Mods.Cinema) != 0;
+			IsCinematic = (ActiveMods & Mods.Cinematic) != 0;
 
 			if (!Testing)
 			{
-				if ((ActiveMods & Mods.HalfNote) != 0)
+				if ((ActiveMods & Mods.Mirror) != 0)
 				{
 					foreach (var e in elements)
 					{

@@ -4,30 +4,19 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
-using NorlaRix.Common.Beatmaps.Attributes;
 using NorlaRix.Common.Beatmaps.Enums.Notes;
 using NorlaRix.Common.Beatmaps.Migrations._1;
-using NorlaRix.Common.Performance;
-using NorlaRix.Common.RhythiaAPI.Enums;
 using NorlaRix.Common.Scores;
-using NorlaRix.Game.Configuration;
 using NorlaRix.Game.Constants;
 using NorlaRix.Game.Enums;
-using NorlaRix.Game.Enums.Maps;
-using NorlaRix.Game.Enums.Screens;
 using NorlaRix.Game.Enums.Settings;
 using NorlaRix.Game.Localisation.Strings.System;
 using NorlaRix.Game.Managers;
 using NorlaRix.Game.Managers.Registry;
-using NorlaRix.Game.Managers.Skins;
 using NorlaRix.Game.Models;
-using NorlaRix.Game.Renderer.Android.BackgroundBoard;
-using NorlaRix.Game.Renderer.TaskBar;
-using NorlaRix.Game.Renderer.UI;
 using NorlaRix.Game.UI.Elements;
 using NorlaRix.Game.UI.Elements.DesignBoard;
 using NorlaRix.Game.UI.Elements.Gameplay;
-using NorlaRix.Game.UI.Elements.Visualizer;
 using NorlaRix.Game.Utils;
 using NorlaRix.Resources;
 using osu.Framework.Allocation;
@@ -47,7 +36,6 @@ using osu.Framework.Utils;
 using SixLabors.ImageSharp;
 using Container = osu.Framework.Graphics.Containers.Container;
 using NorlaRix.Game.Managers.Scores;
-using HuePicker;
 using osuTK.Graphics;
 using osu.Framework.Input.Events;
 
@@ -502,7 +490,8 @@ namespace NorlaRix.Game.UI.Screens
 
             Ruleset.Opportunities.Add(Ruleset.GetScoreValue(absDifference, out var value));
 
-            Score.Judgements[judgement] += value;
+            // A miss has no place in a band, so the ruleset gives it no count; it is counted here.
+            Score.Judgements[judgement] += judgement == Judgement.Miss ? new SubJudgement(1) : value;
             ShowOpportunities(difference, false, forceMiss);
             // Stores the offset as a fraction of the window, clamped to -1..1. A forced miss is
             // always -1, whatever its real offset.

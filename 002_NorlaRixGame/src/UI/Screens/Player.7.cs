@@ -2,7 +2,6 @@ using NorlaRix.Common.Enums;
 using NorlaRix.Game.Constants;
 using NorlaRix.Game.Enums;
 using NorlaRix.Game.Localisation.Strings.System;
-using NorlaRix.Sdk;
 using osu.Framework.Allocation;
 using osu.Framework.Audio;
 using osu.Framework.Audio.Sample;

@@ -4,7 +4,6 @@ using System.Collections.Immutable;
 using System.Linq;
 using NorlaRix.Common.Beatmaps.Scores;
 using NorlaRix.Common.Enums;
-using NorlaRix.Common.Models.Online.Scores;
 using NorlaRix.Common.Scores;
 using NorlaRix.Game.Constants;
 using NorlaRix.Game.Enums;
@@ -15,7 +14,6 @@ using NorlaRix.Game.Managers;
 using NorlaRix.Game.Managers.Rulesets;
 using NorlaRix.Game.Managers.Scores;
 using NorlaRix.Game.Models;
-using NorlaRix.Game.Models.Rulesets;
 using NorlaRix.Game.Online;
 using NorlaRix.Game.UI.Elements;
 using NorlaRix.Game.UI.Elements.Ranking;
@@ -157,9 +155,8 @@ public partial class Ranking : Screen
             }
         };
 
-        // Miss and None have no sub-judgement breakdown, so the tooltip shows only the judgement
-        // label.
-        if (judgment == Judgement.Miss || judgment == Judgement.None)
+        // A miss has no sub-judgement breakdown, so the tooltip shows only the judgement label.
+        if (judgment == Judgement.Miss)
             return cont;
 
         // Y 50 puts the sub-stats below the 40-point label.
@@ -387,7 +384,7 @@ public partial class Ranking : Screen
     private void ComputeScore()
     {
         // Skip if score is using Autopilot or does not belong to the signed-in user
-        if ((ScoreAttach.Mods & ModFlags.Autopilot) > 0 ||
+        if ((ScoreAttach.Mods & Mods.Auto) > 0 ||
             !string.Equals(ScoreAttach.UserID, OnlineClient.Self?.ID, StringComparison.InvariantCultureIgnoreCase) || !Self)
             return;
 

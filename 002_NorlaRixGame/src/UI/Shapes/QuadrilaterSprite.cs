@@ -29,7 +29,7 @@ public partial class QuadrilaterSprite : Sprite, IHasTooltip
     /// <summary>
     /// The box to draw.
     /// </summary>
-    private Quad DrawQuad { get; set; } = new(0, 0, 1, 1);
+    private Quad DrawQuad { get; set; } = new(Vector2.Zero, new(1, 0), new(0, 1), Vector2.One);
 
     private IVertexBatch<TexturedVertex2D>? QuadBatch { get; set; }
 

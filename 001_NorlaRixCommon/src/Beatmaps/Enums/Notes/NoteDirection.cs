@@ -6,5 +6,9 @@ namespace NorlaRix.Common.Beatmaps.Enums.Notes;
 public enum NoteDirection
 {
     Left,
-    Right
+    Right,
+
+    // The editor's names for the two directions.
+    Up = Left,
+    Down = Right
 }

@@ -8,5 +8,11 @@ public enum NotePosition
     Top,
     Bottom,
     Left = Top,
-    Right = Bottom
+    Right = Bottom,
+
+    // Other names callers use for the two lanes; the upper lane is drawn in the tertiary colour.
+    TopTracks = Top,
+    Upper = Top,
+    BottomTracks = Bottom,
+    Down = Bottom
 }

@@ -7,5 +7,10 @@ public enum NoteType
 {
     Short,
     Long,
-    LongNote = Long
+    LongNote = Long,
+
+    // Other names callers use: a short note is hit once, a long note is held until released.
+    Normal = Short,
+    ShortNote = Short,
+    Ongoing = Long
 }

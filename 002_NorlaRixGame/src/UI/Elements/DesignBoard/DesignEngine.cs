@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using NorlaRix.Game.Enums.Design;
-using NorlaRix.Game.Enums.Screens.Edit;
 using NorlaRix.Game.Models.Design;
 using NorlaRix.Game.Models.Design.Elements;
 using NorlaRix.Game.UI.Elements.DesignBoard.Elements;

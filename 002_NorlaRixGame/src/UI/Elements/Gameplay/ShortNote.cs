@@ -1,6 +1,7 @@
 using System.IO;
 using NorlaRix.Common.Beatmaps.Enums.Notes;
 using NorlaRix.Common.Beatmaps.Migrations._1;
+using NorlaRix.Common.Enums;
 using NorlaRix.Game.Constants;
 using NorlaRix.Game.Enums.Settings;
 using NorlaRix.Game.Managers;

@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using NorlaRix.Game.Constants;
-using NorlaRix.Game.Graphics;
 using NorlaRix.Game.Localisation.Strings.System;
 using NorlaRix.Game.Online;
 using NorlaRix.Game.UI.Elements.TaskBar;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using NorlaRix.Game.Constants;
 using NorlaRix.Game.Enums;
-using NorlaRix.Game.Handlers;
 using NorlaRix.Game.Managers;
 using NorlaRix.Game.Models.Online;
 using NorlaRix.Game.Utils;

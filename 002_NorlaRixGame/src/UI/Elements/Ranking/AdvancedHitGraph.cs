@@ -64,7 +64,7 @@ public class AdvancedHitGraph : Container
 
             switch (judgement)
             {
-                case Judgement.Perfect:
+                case Judgement.Flawless:
                     subJudgements[0].Good = items.Count(s => s <= 0.33d);
                     subJudgements[0].Meh = items.Count(s => s > 0.33d);
                     break;
@@ -94,7 +94,7 @@ public class AdvancedHitGraph : Container
 
             switch (judgement)
             {
-                case Judgement.Perfect:
+                case Judgement.Flawless:
                     // Assigning here replaces the counts the early pass stored under key 0, so the
                     // centre bars show only the late pass.
                     subJudgements[0].Good = items.Count(s => s <= 0.33d);

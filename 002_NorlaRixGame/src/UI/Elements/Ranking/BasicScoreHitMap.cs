@@ -96,7 +96,7 @@ namespace NorlaRix.Game.UI.Elements.Ranking
             
             // Hit offsets are halved so a hit at offset ±1 lands on the edge (±0.5 from centre),
             // and hits beyond that range are dropped rather than drawn outside the map.
-            foreach (var relativeX in Score.HitMap.Select(hit => (float)hit.Offset / 2).Where(relativeX => !(Math.Abs(relativeX) > 0.5f)))
+            foreach (var relativeX in Score.HitMap.Select(hit => (float)hit.hit / 2).Where(relativeX => !(Math.Abs(relativeX) > 0.5f)))
             {
                 AddInternal(new Box
                 {
@@ -121,7 +121,7 @@ namespace NorlaRix.Game.UI.Elements.Ranking
             // The average offset is scaled by the ruleset's total hit window to give milliseconds.
             // The sign picks the ahead or behind text, and an average of exactly zero counts as
             // behind.
-            var ith = (float)(Score.HitMap.Average(s => s.Offset) * ruleset.TotalHitWindow);
+            var ith = (float)(Score.HitMap.Average(s => s.hit) * ruleset.TotalHitWindow);
             TooltipDesc = ith > 0
                 ? Strings.Screens.RankingStrings.HitmapAhead($"{Math.Abs(ith):0.00}ms") 
                 : Strings.Screens.RankingStrings.HitmapBehind($"{Math.Abs(ith):0.00}ms");

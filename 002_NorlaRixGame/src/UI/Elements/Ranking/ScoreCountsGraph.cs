@@ -58,10 +58,10 @@ namespace NorlaRix.Game.UI.Elements.Ranking
                 foreach (var (count, label) in items)
                 {
                     int cnt;
-                    // Perfect and Marvellous are drawn as a single segment that uses the
+                    // Perfect and Flawless are drawn as a single segment that uses the
                     // judgement's whole count. Their Good and Meh sub-entries are skipped.
-                    if ((judgement == Judgement.Perfect || judgement == Judgement.Marvellous) && label == Localisation.Strings.Screens.RankingStrings.SubStatPerfect) cnt = subjudgement.Count;
-                    else if ((judgement == Judgement.Perfect || judgement == Judgement.Marvellous) && label != Localisation.Strings.Screens.RankingStrings.SubStatPerfect) continue;
+                    if ((judgement == Judgement.Perfect || judgement == Judgement.Flawless) && label == Localisation.Strings.Screens.RankingStrings.SubStatPerfect) cnt = subjudgement.Count;
+                    else if ((judgement == Judgement.Perfect || judgement == Judgement.Flawless) && label != Localisation.Strings.Screens.RankingStrings.SubStatPerfect) continue;
                     else cnt = count;
                     // Zero-count segments are skipped so they add no width and no hover target.
                     if (cnt == 0)

@@ -3,7 +3,6 @@ using NorlaRix.Common.Enums;
 using NorlaRix.Game.Constants;
 using NorlaRix.Game.Interfaces;
 using NorlaRix.Game.Managers;
-using NorlaRix.Game.UI.SongSelection;
 using osu.Framework.Allocation;
 using osu.Framework.Graphics;
 using osu.Framework.Graphics.Colour;

@@ -63,7 +63,7 @@ public partial class ScoreContainer : Container
 
 
     [BackgroundDependencyLoader]
-    private void Load(AudioManager audio)
+    private void Load(osu.Framework.Audio.AudioManager audio)
     {
         _hoverSample = audio.Samples.Get("button-hover.wav");
         Sprite avatarSprite;
@@ -292,14 +292,14 @@ public partial class ScoreContainer : Container
                                  }
                                  
                                  // Playback speed must match the speed the run was played at.
-                                 // Nightcore is checked first, so a score flagged with both
-                                 // Nightcore and Slow plays at 1.5.
+                                 // Speedrun is checked first, so a score flagged with both
+                                 // Speedrun and SlowMo plays at 1.5.
                                  float clockSpeed = 1;
-                                 if (score.Mods.HasFlag(Mods.Nightcore))
+                                 if (score.Mods.HasFlag(Mods.Speedrun))
                                  {
                                      clockSpeed = 1.5f;
                                  }
-                                 else if (score.Mods.HasFlag(Mods.Slow))
+                                 else if (score.Mods.HasFlag(Mods.SlowMo))
                                  {
                                      clockSpeed = 0.75f;
                                  }

@@ -1,4 +1,3 @@
-using NorlaRix.Game.UI.Graphics;
 using osu.Framework.Allocation;
 using osu.Framework.Graphics;
 using osu.Framework.Graphics.Containers;

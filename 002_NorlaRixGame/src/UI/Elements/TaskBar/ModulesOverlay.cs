@@ -13,7 +13,6 @@ using NorlaRix.Game.UI.Elements.TaskBar.Modules.SDK;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.Settings;
 using NorlaRix.Game.UI.Elements.TaskBar.Statuses;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.Wiki;
-using NorlaRix.Game.UI.Overlays;
 using NorlaRix.Game.UI.Shapes;
 using osu.Framework.Allocation;
 using osu.Framework.Bindables;

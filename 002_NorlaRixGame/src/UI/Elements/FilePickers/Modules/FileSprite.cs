@@ -1,6 +1,7 @@
 using NorlaRix.Game.Constants;
 using NorlaRix.Game.Interfaces.FilePickers;
 using NorlaRix.Game.Models.IO;
+using File = NorlaRix.Game.Models.IO.File;
 using NorlaRix.Game.Utils;
 using osu.Framework.Allocation;
 using osu.Framework.Extensions.Color4Extensions;

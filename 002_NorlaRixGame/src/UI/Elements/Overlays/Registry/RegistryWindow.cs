@@ -1,7 +1,6 @@
 using NorlaRix.Game.Constants;
 using NorlaRix.Game.Managers.Registry;
 using NorlaRix.Game.Models.Registry;
-using NorlaRix.Game.UI.Elements.Buttons;
 using NorlaRix.Game.UI.Elements.Overlays.Registry.Elements;
 using NorlaRix.Game.UI.Elements.TaskBar;
 using osu.Framework.Allocation;

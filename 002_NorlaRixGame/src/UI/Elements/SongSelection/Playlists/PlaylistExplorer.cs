@@ -1,5 +1,3 @@
-using NorlaRix.Common.Relative;
-using NorlaRix.Common.Vector;
 using NorlaRix.Game.Constants;
 using NorlaRix.Game.Extensions;
 using NorlaRix.Game.Localisation.Strings.Screens;

@@ -1,7 +1,6 @@
 using NorlaRix.Game.Constants;
 using NorlaRix.Game.Interfaces;
 using NorlaRix.Game.Localisation.Strings.Modules;
-using NorlaRix.Game.UI.Elements.Tests;
 using NorlaRix.Game.UI.Screens;
 using osu.Framework.Allocation;
 using osu.Framework.Extensions.Color4Extensions;

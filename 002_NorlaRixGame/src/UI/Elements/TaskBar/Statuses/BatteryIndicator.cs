@@ -209,7 +209,7 @@ public partial class BatteryIndicator : Container, IHasTooltip {
 	/// </summary>
 	public LocalisableString? TooltipText => BatteryPresent switch {
 		true => ModulesStrings.BatteryStatus(Math.Round((double)BatteryInfo.ChargeLevel! * 100)),
-		_    => null
+		_    => (LocalisableString?)null
 	};
 
 	public LocalisableString? TooltipDesc { get; }

@@ -1,5 +1,4 @@
 using NorlaRix.Game.Constants;
-using NorlaRix.Game.Constants.Keybinds;
 using osu.Framework.Graphics;
 using osu.Framework.Graphics.Colour;
 using osu.Framework.Graphics.Containers;
@@ -24,8 +23,6 @@ using NorlaRix.Game.Interfaces;
 using osu.Framework.Input;
 using osu.Framework.Localisation;
 using NorlaRix.Game.Managers;
-using NorlaRix.Game.Utils.DesignAnalysis;
-using NorlaRix.Game.UI.Screens.Editor;
 using NorlaRix.Game.Enums.Design;
 using NorlaRix.Game.Models.Design;
 

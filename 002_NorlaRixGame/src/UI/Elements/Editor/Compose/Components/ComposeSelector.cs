@@ -691,9 +691,9 @@ public partial class ComposeSelector : Container
     private void LoadNoteHitsounds()
     {
         var normalSelector = GenerateHitsoundButton(NoteHitSound.Normal.GetIcon(), NoteHitSound.Normal);
-        var whistleSelector = GenerateHitsoundButton(NoteHitSound.Whistle.GetIcon(), NoteHitSound.Whistle);
+        var whistleSelector = GenerateHitsoundButton(NoteHitSound.Snare.GetIcon(), NoteHitSound.Snare);
         var clapSelector = GenerateHitsoundButton(NoteHitSound.Clap.GetIcon(), NoteHitSound.Clap);
-        var finishSelector = GenerateHitsoundButton(NoteHitSound.Finish.GetIcon(), NoteHitSound.Finish);
+        var finishSelector = GenerateHitsoundButton(NoteHitSound.Final.GetIcon(), NoteHitSound.Final);
 
         var selectorContainer = new FillFlowContainer
         {
@@ -1197,7 +1197,7 @@ public partial class ComposeSelector : Container
                 if (e.ShiftPressed)
                     return false;
 
-                CurrentState = CurrentState with { HitSound = NoteHitSound.Whistle };
+                CurrentState = CurrentState with { HitSound = NoteHitSound.Snare };
                 UpdatedEvent?.Invoke(CurrentState);
                 ApplyChangeEvent?.Invoke(CurrentState);
                 return true;
@@ -1217,7 +1217,7 @@ public partial class ComposeSelector : Container
                 if (e.ShiftPressed)
                     return false;
 
-                CurrentState = CurrentState with { HitSound = NoteHitSound.Finish };
+                CurrentState = CurrentState with { HitSound = NoteHitSound.Final };
                 UpdatedEvent?.Invoke(CurrentState);
                 ApplyChangeEvent?.Invoke(CurrentState);
                 return true;

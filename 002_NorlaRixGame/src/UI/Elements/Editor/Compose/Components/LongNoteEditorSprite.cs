@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
-using NorlaRix.Common.Beatmaps.Enums.Editor;
 using NorlaRix.Common.Beatmaps.Enums.Notes;
 using NorlaRix.Common.Beatmaps.Migrations;
 using NorlaRix.Game.Constants;
 using NorlaRix.Game.Managers;
 using NorlaRix.Game.Models;
-using NorlaRix.Game.UI.Elements.Cursors;
 using NorlaRix.Game.UI.Elements.Shims;
 using NorlaRix.Game.Utils;
 using osu.Framework.Allocation;
@@ -84,7 +82,7 @@ public class LongNoteEditorSprite : Container, IEditorNote
     private Container _grabHandler;
 
     [Resolved]
-    private AudioManager AudioManager { get; set; } = null!;
+    private Managers.AudioManager AudioManager { get; set; } = null!;
 
     [Resolved]
     private NativeStorage Storage { get; set; } = null!;

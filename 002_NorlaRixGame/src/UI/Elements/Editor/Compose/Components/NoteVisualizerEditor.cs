@@ -37,7 +37,7 @@ public readonly struct NoteStateApply
     public static NoteStateApply Default => new NoteStateApply
     {
         HitSoundVolume = 1f,
-        HitSound = NoteHitSound.Soft,
+        HitSound = NoteHitSound.Normal,
         HitSoundGroup = 0,
         Velocity = 1f
     };

@@ -6,8 +6,6 @@ using System.Threading.Tasks;
 using NorlaRix.Common.Beatmaps.Migrations._1;
 using NorlaRix.Game;
 using NorlaRix.Game.Constants;
-using NorlaRix.Game.Designs.Components.Effects;
-using NorlaRix.Game.Designs.Components.Layers;
 using NorlaRix.Game.Localisation.Strings.System;
 using NorlaRix.Game.Managers;
 using NorlaRix.Game.Models;

@@ -6,7 +6,6 @@ using NorlaRix.Game.Constants;
 using NorlaRix.Game.Localisation.Strings.Screens;
 using NorlaRix.Game.Managers;
 using NorlaRix.Game.UI.Elements.Editor.Timing;
-using NorlaRix.Game.UI.Screens.Editor;
 using NorlaRix.Game.Utils;
 using osu.Framework.Allocation;
 using osu.Framework.Audio;
@@ -36,7 +35,7 @@ public partial class GlobalTimeline : Container
     public CommonBeatmap WorkingMap { get; }
 
     [Resolved]
-    private AudioManager AudioManager { get; set; }
+    private Managers.AudioManager AudioManager { get; set; }
 
     [Resolved]
     private Clipboard Clipboard { get; set; }

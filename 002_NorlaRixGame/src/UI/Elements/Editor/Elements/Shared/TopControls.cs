@@ -7,7 +7,6 @@ using NorlaRix.Game.Enums.Editor;
 using NorlaRix.Game.Localisation.Strings.Screens;
 using NorlaRix.Game.Localisation.Strings.System;
 using NorlaRix.Game.Managers;
-using NorlaRix.Game.UI.Screens.Editor;
 using NorlaRix.Game.Utils;
 using osu.Framework.Allocation;
 using osu.Framework.Audio.Track;

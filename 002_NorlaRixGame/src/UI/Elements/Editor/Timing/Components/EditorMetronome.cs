@@ -2,8 +2,6 @@ using NorlaRix.Common.Beatmaps;
 using NorlaRix.Common.Beatmaps.Migrations._1;
 using NorlaRix.Game.Constants;
 using NorlaRix.Game.Managers;
-using NorlaRix.Game.UI.Elements.Editor.Timings;
-using NorlaRix.Game.UI.Elements.Info;
 using NorlaRix.Game.UI.Elements.TaskBar;
 using NorlaRix.Game.Utils;
 using osu.Framework.Allocation;

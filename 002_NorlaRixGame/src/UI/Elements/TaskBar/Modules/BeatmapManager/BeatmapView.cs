@@ -17,8 +17,6 @@ using NorlaRix.Game.Models.Online;
 using NorlaRix.Game.Models.Online.Api;
 using NorlaRix.Game.Models.Online.Api.Beatmaps;
 using NorlaRix.Game.Online;
-using NorlaRix.Game.UI.Elements.Containers;
-using NorlaRix.Game.UI.Elements.Custom;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Elements;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.enums;

@@ -13,11 +13,9 @@ using osu.Framework.Graphics.Shapes;
 using osu.Framework.Graphics.Sprites;
 using NorlaRix.Game.Constants;
 using osu.Framework.Extensions.Color4Extensions;
-using NorlaRix.Game.Server.Objects.Online.Chat;
 using NorlaRix.Game.Enums;
 using NorlaRix.Game.Models.Online;
 using NorlaRix.Common.Server.Packets.Chat;
-using NorlaRix.Game.Services.SDK;
 
 namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.NotifcationCenter
 {

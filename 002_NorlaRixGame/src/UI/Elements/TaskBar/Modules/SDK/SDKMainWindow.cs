@@ -9,7 +9,7 @@ using NorlaRix.Game.Localisation.Strings.Modules;
 using NorlaRix.Game.Localisation.Strings.System;
 using NorlaRix.Game.Managers;
 using NorlaRix.Game.Platform.Providers;
-using NorlaRix.Game.UI.Components;
+using NorlaRix.Game.UI.Elements.Editor.Compose.Components;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.SDK.Elements;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.SDK.Menus;
 using NorlaRix.Game.Utils;

@@ -11,7 +11,6 @@ using NorlaRix.Game.Online;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Views;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.Wiki.Elements;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.Wiki.Markdown;
-using NorlaRix.Game.UI.Elements.UI;
 using NorlaRix.Game.Utils;
 using osu.Framework.Allocation;
 using osu.Framework.Graphics;

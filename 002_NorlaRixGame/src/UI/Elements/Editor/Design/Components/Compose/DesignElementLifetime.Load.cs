@@ -1,13 +1,10 @@
 #nullable enable
 
-using NorlaRix.Game.Configuration;
 using NorlaRix.Game.Constants;
 using NorlaRix.Game.Managers;
 using NorlaRix.Game.Models.Design;
-using NorlaRix.Game.UI.Elements.Components;
 using NorlaRix.Game.UI.Elements.DesignBoard;
 using NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose.Scenery;
-using NorlaRix.Game.UI.Elements.Parallax;
 using osu.Framework.Allocation;
 using osu.Framework.Graphics;
 using osu.Framework.Graphics.Colour;

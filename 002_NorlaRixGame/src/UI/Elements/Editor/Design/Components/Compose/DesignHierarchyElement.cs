@@ -1,6 +1,5 @@
 using NorlaRix.Game.Constants;
 using NorlaRix.Game.Enums.Design;
-using NorlaRix.Game.Handlers;
 using NorlaRix.Game.Interfaces.Contextable;
 using NorlaRix.Game.Localisation.Strings.System;
 using NorlaRix.Game.Managers;

@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using osu.Framework.Bindables;
 using osu.Framework.Graphics;
 using NorlaRix.Common.Constants;
-using NorlaRix.Game.Compiling;
 using NorlaRix.Game.Models.Design;
 
 namespace NorlaRix.Game.UI.Elements.Editor.Design.Components.Script;

@@ -13,6 +13,7 @@ using osu.Framework.Allocation;
 using osu.Framework.Bindables;
 using osu.Framework.Graphics;
 using osu.Framework.Graphics.Containers;
+using osu.Framework.Graphics.Effects;
 using osu.Framework.Graphics.Shapes;
 using osu.Framework.Graphics.Sprites;
 using osu.Framework.Input.Events;
@@ -52,7 +53,7 @@ public partial class Channel : Container
 
     protected Container IconContainer { get; private set; } = null!;
 
-    public Channel(string title, int id)
+    public Channel(string title, int id = 0)
     {
         Title = title;
         ChannelId = id;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
-using NorlaRix.Common.Server.Enums.Chat;
 using NorlaRix.Common.Server.Packets.Chat;
 using NorlaRix.Game.Constants;
 using NorlaRix.Game.Enums.Online.Chat;

@@ -1,8 +1,6 @@
-using NorlaRix.Common.Enums.Attributes;
 using NorlaRix.Common.Server.Users;
 using NorlaRix.Game.Models.Online;
 using NorlaRix.Game.Online;
-using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat.Windows;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Elements;
 using osu.Framework.Allocation;
 using osu.Framework.Bindables;

@@ -2,7 +2,6 @@ using System.Linq;
 using osuTK;
 using osu.Framework.Allocation;
 using osu.Framework.Graphics;
-using NorlaRix.Game.UI.Containers;
 using NorlaRix.Game.Constants;
 using osu.Framework.Graphics.Sprites;
 using osu.Framework.Localisation;

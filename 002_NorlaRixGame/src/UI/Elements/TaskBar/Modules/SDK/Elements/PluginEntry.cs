@@ -5,8 +5,6 @@ using osu.Framework.Allocation;
 using osu.Framework.Graphics;
 using osu.Framework.Graphics.Colour;
 using osu.Framework.Graphics.Sprites;
-using NorlaRix.Game.UI.Containers;
-using NorlaRix.Game.Events;
 using NorlaRix.Game.UI.Elements.Contextable;
 using NorlaRix.Game.Interfaces.Contextable;
 using NorlaRix.Game.Managers;

@@ -281,7 +281,7 @@ public partial class GraphicsSettingPage : Container
             
             // A language is accepted only when a compiled resource with its exact enum name
             // exists, except UNSPECIFIED and DEBUG, which are let through without one.
-            if ((assembly != null && assembly.GetManifestResourceNames().Contains(languageResource + ".resources")) || selectedLanguage == Language.UNSPECIFIED || selectedLanguage == Language.DEBUG)
+            if ((assembly != null && assembly.GetManifestResourceNames().Contains(languageResource + ".resources")) || selectedLanguage == Language.EN_GB || selectedLanguage == Language.DEBUG)
             {
                 manager.SetValue(FrameworkSetting.Language, selectedLanguage.ToString());
             }

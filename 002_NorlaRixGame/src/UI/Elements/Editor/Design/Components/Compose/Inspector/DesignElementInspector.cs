@@ -10,7 +10,7 @@ using NorlaRix.Game.Managers;
 using NorlaRix.Game.Models.Design;
 using NorlaRix.Game.Models.Design.Elements;
 using NorlaRix.Game.Platform.Providers;
-using NorlaRix.Game.UI.Components;
+using NorlaRix.Game.UI.Elements.Editor.Compose.Components;
 using NorlaRix.Game.UI.Elements.DesignBoard;
 using NorlaRix.Game.UI.Elements.DesignBoard.Elements;
 using NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose.Scenery;

@@ -15,8 +15,6 @@ using osu.Framework.Graphics.Containers;
 using osu.Framework.Graphics.Shapes;
 using osuTK;
 using System.Linq;
-using NorlaRix.Common.Types;
-using NorlaRix.Game.Models.Design.Keyframes;
 using osu.Framework.Graphics.Sprites;
 using osu.Framework.Input;
 using osu.Framework.Input.Events;

@@ -6,6 +6,7 @@ using osu.Framework.Allocation;
 using osu.Framework.Graphics;
 using osu.Framework.Graphics.Containers;
 using osu.Framework.Graphics.Lines;
+using Path = osu.Framework.Graphics.Lines.Path;
 using osuTK.Graphics;
 using MathF = System.MathF;
 

@@ -1,4 +1,3 @@
-using NorlaRix.Game.Game;
 using NorlaRix.Game.Interfaces;
 using NorlaRix.Game.Localisation.Strings.Modules;
 using NorlaRix.Game.Models.Online.Chat;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using NorlaRix.Game.Constants;
 using NorlaRix.Game.Enums.Online.Chat;
-using NorlaRix.Game.Game;
 using NorlaRix.Game.Models.Online.Chat;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat.Emotes.Sources.Emotes;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat.Emotes.Sources.Stickers;

@@ -10,6 +10,7 @@ using NorlaRix.Game.Constants;
 using NorlaRix.Game.Enums.Online.Chat;
 using NorlaRix.Game.Localisation.Strings.Modules;
 using NorlaRix.Game.Managers;
+using NorlaRix.Game.Models.Online;
 using NorlaRix.Game.Models.Online.Chat;
 using NorlaRix.Game.Online;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat.SmartSelector;

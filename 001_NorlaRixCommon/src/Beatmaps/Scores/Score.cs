@@ -3,18 +3,29 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
+using NorlaRix.Common.Enums;
+using NorlaRix.Common.Scores;
 
-namespace NorlaRix.Common.Scores
+namespace NorlaRix.Common.Beatmaps.Scores
 {
     /// <summary>
-    /// Result of one play, built from per-note accuracy values and writable as a binary file.
+    /// Result of one play, writable as a binary file (the .ddr replay file) and readable back.
     /// </summary>
     public class Score
     {
         public CommonBeatmap Beatmap;
         public string Username;
-        public long UserID;
+        /// <summary>
+        /// The player's account id, "auto" for autoplay, empty when not signed in.
+        /// </summary>
+        public string UserID;
         public float Accuracy { get; set; }
+
+        /// <summary>
+        /// Average of the ruleset's score values over every scoring opportunity (notes and long-note
+        /// ticks).
+        /// </summary>
+        public double OpportunityAccuracy { get; set; }
         /// <summary>
         /// The maximum combo that was achieved in the play.
         /// </summary>
@@ -23,58 +34,54 @@ namespace NorlaRix.Common.Scores
         /// <summary>
         /// Combination of mods used in the play.
         /// </summary>
-        public int Mods { get; set; }
+        public Mods Mods { get; set; }
 
         /// <summary>
         /// The score.
         /// </summary>
         public long Scorepts { get; set; }
-        public int TotalMiss { get; set; }
-        public int TotalMeh { get; set; }
-        public int TotalGood { get; set; }
-        public int TotalPerfect { get; set; }
+        /// <summary>
+        /// Count of the Miss judgement; 0 when there are no judgements.
+        /// </summary>
+        public int TotalMiss => Judgements != null && Judgements.TryGetValue(Judgement.Miss, out var miss) ? miss.Count : 0;
         public bool FullCombo { get; set; }
 
-        public List<float> ListAcc { get; set; }
-        public List<float> HitMap { get; set; }
+        /// <summary>
+        /// Each judgement with its sub-judgement counts.
+        /// </summary>
+        public Dictionary<Judgement, SubJudgement> Judgements { get; set; }
 
-        public const int SCORE_FILE_VERSION = 1;
+        /// <summary>
+        /// Null when the hit map is unknown (an online score); the ranking screen then shows no hit
+        /// graphs.
+        /// </summary>
+        public HitMap HitMap { get; set; }
+
+        /// <summary>
+        /// Version 2 holds the current fields; files of another version are refused by Read.
+        /// </summary>
+        public const int SCORE_FILE_VERSION = 2;
         public DateTime PlayTime;
 
         public Replay Replay;
         public string Filename;
 
-        public Score(CommonBeatmap beatmap, long userID, string username, bool fc, long score, int maxCombo,List<float> listAcc, List<float> hitMap, Replay replay, DateTime time, int mods)
+        /// <summary>
+        /// With newPlay, the score is ready to record a play: every judgement starts at zero, the hit
+        /// map is empty and the play counts as a full combo until a combo breaks. Otherwise every
+        /// field is left for the caller to fill.
+        /// </summary>
+        public Score(bool newPlay)
         {
-            Beatmap = beatmap;
-            UserID = userID;
-            Username = username;
-            Mods = mods;
+            if (!newPlay)
+                return;
 
-            // Average throws when listAcc is empty, so at least one judged note is required.
-            Accuracy = listAcc.Average();
-            MaxCombo = maxCombo;
-            ListAcc = listAcc;
-            // Judgements are counted by exact values 100, 66, 33 and 0; any other value is counted
-            // in none of the four totals.
-            TotalPerfect = ListAcc.Count(s => s == 100);
-            TotalGood = ListAcc.Count(s => s == 66);
-            TotalMeh = ListAcc.Count(s => s == 33);
-            TotalMiss = ListAcc.Count(s => s == 0);
-
-            Scorepts = score;
-
-            HitMap = hitMap;
-
-            FullCombo = fc;
-            PlayTime = time;
-
-            Replay = replay;
-
-            Completed = 2;
+            Judgements = Enum.GetValues<Judgement>().ToDictionary(j => j, _ => new SubJudgement());
+            HitMap = new HitMap();
+            FullCombo = true;
         }
 
-        public int Completed;
+        public ScoreStatus Completed;
 
         public byte[] GetReplayData()
         {
@@ -86,20 +93,39 @@ namespace NorlaRix.Common.Scores
                 // the rest.
                 bw.Write($"ddr{SCORE_FILE_VERSION}");
 
-                // A null MD5 or Username makes BinaryWriter throw here.
+                // A null MD5, UserID or Username makes BinaryWriter throw here.
                 bw.Write(Beatmap.BeatmapMD5);
                 bw.Write(PlayTime.ToFileTimeUtc());
                 bw.Write(UserID);
                 bw.Write(Username);
                 bw.Write(Accuracy);
+                bw.Write(OpportunityAccuracy);
                 bw.Write(MaxCombo);
                 bw.Write(Scorepts);
-                bw.Write(TotalPerfect);
-                bw.Write(TotalGood);
-                bw.Write(TotalMeh);
-                bw.Write(TotalMiss);
+                // Each judgement as its number and its Perfect, Good and Meh counts.
+                bw.Write(Judgements.Count);
+                foreach (var (judgement, sub) in Judgements)
+                {
+                    bw.Write((int)judgement);
+                    bw.Write(sub.Perfect);
+                    bw.Write(sub.Good);
+                    bw.Write(sub.Meh);
+                }
                 bw.Write(FullCombo);
-                bw.Write(Mods);
+                bw.Write((int)Mods);
+                bw.Write((int)Completed);
+
+                // A flag first, so a score without a hit map reads back without one.
+                bw.Write(HitMap != null);
+                if (HitMap != null)
+                {
+                    bw.Write(HitMap.Count);
+                    foreach (var (time, hit) in HitMap)
+                    {
+                        bw.Write(time);
+                        bw.Write(hit);
+                    }
+                }
 
                 if (Replay != null)
                 {
@@ -128,65 +154,111 @@ namespace NorlaRix.Common.Scores
         {
             // e.g. "user - artist - title [Hard] (05-03-2024 14-30).ddr"; two saves of the same
             // play in the same minute overwrite each other.
-            string filename = $"{Username} - {Beatmap.General.Artist} - {Beatmap.General.Title} [{Beatmap.General.DiffName}] ({PlayTime.ToString("dd-MM-yyyy HH-mm")}).ddr";
+            string filename = $"{Username} - {Beatmap.Artist} - {Beatmap.Title} [{Beatmap.DifficultyName}] ({PlayTime.ToString("dd-MM-yyyy HH-mm")}).ddr";
             // Each character that is not allowed in a file name is replaced with "_".
             filename = string.Join("_", filename.Split(Path.GetInvalidFileNameChars()));
             using (BinaryWriter bw = new(File.Open(Path.Combine(folder, filename), FileMode.Create)))
             {
-                // This layout must match GetReplayData field for field so both produce the same
-                // bytes.
-                bw.Write($"ddr{SCORE_FILE_VERSION}");
-
-                bw.Write(Beatmap.BeatmapMD5);
-                bw.Write(PlayTime.ToFileTimeUtc());
-                bw.Write(UserID);
-                bw.Write(Username);
-                bw.Write(Accuracy);
-                bw.Write(MaxCombo);
-                bw.Write(Scorepts);
-                bw.Write(TotalPerfect);
-                bw.Write(TotalGood);
-                bw.Write(TotalMeh);
-                bw.Write(TotalMiss);
-                bw.Write(FullCombo);
-                bw.Write(Mods);
-
-                if (Replay != null)
-                {
-                    bw.Write((long)Replay.Frames.Count);
-                    foreach (var frame in Replay.Frames.ToList())
-                    {
-                        bw.Write(frame.AudioTime);
-                        foreach (var input in frame.Inputs.OrderBy(s => s.Key))
-                        {
-                            bw.Write(input.Value);
-                        }
-                    }
-                }
+                // The same bytes as GetReplayData, so a saved file and an uploaded one are alike.
+                bw.Write(GetReplayData());
 
                 // The path is recorded only after the whole file has been written.
                 Filename = Path.Combine(folder, filename);
             }
         }
 
-        public string Rank 
+        /// <summary>
+        /// Reads a score written by GetReplayData or Save. The beatmap is not looked up here: its
+        /// MD5 is handed back for the caller to find it. HitMap and Replay stay null when the file
+        /// holds none; the replay's frames get the key set of Replay.EmptyInputs.
+        /// </summary>
+        /// <exception cref="InvalidDataException">The data is not a score of this file version.</exception>
+        /// <exception cref="EndOfStreamException">The data is cut short.</exception>
+        public static Score Read(Stream stream, out string beatmapMD5)
+        {
+            using (BinaryReader br = new(stream, System.Text.Encoding.UTF8, true))
+            {
+                string tag = br.ReadString();
+                if (tag != $"ddr{SCORE_FILE_VERSION}")
+                    throw new InvalidDataException($"Not a score file of version {SCORE_FILE_VERSION} (tag \"{tag}\").");
+
+                beatmapMD5 = br.ReadString();
+                Score score = new(false)
+                {
+                    PlayTime = DateTime.FromFileTimeUtc(br.ReadInt64()),
+                    UserID = br.ReadString(),
+                    Username = br.ReadString(),
+                    Accuracy = br.ReadSingle(),
+                    OpportunityAccuracy = br.ReadDouble(),
+                    MaxCombo = br.ReadInt32(),
+                    Scorepts = br.ReadInt64(),
+                    Judgements = new Dictionary<Judgement, SubJudgement>()
+                };
+
+                int judgementCount = br.ReadInt32();
+                for (int i = 0; i < judgementCount; i++)
+                {
+                    score.Judgements[(Judgement)br.ReadInt32()] = new SubJudgement
+                    {
+                        Perfect = br.ReadInt32(),
+                        Good = br.ReadInt32(),
+                        Meh = br.ReadInt32()
+                    };
+                }
+
+                score.FullCombo = br.ReadBoolean();
+                score.Mods = (Mods)br.ReadInt32();
+                score.Completed = (ScoreStatus)br.ReadInt32();
+
+                if (br.ReadBoolean())
+                {
+                    score.HitMap = new HitMap();
+                    int hitCount = br.ReadInt32();
+                    for (int i = 0; i < hitCount; i++)
+                        score.HitMap.Add((br.ReadDouble(), br.ReadDouble()));
+                }
+
+                // As in the writer, a replay is there only when bytes remain.
+                if (stream.Position < stream.Length)
+                {
+                    score.Replay = new Replay();
+                    var keys = Replay.EmptyInputs().Keys.OrderBy(k => k).ToList();
+                    long frameCount = br.ReadInt64();
+                    for (long i = 0; i < frameCount; i++)
+                    {
+                        double time = br.ReadDouble();
+                        var inputs = new Dictionary<int, bool>();
+                        foreach (int key in keys)
+                            inputs.Add(key, br.ReadBoolean());
+                        score.Replay.AddFrame(time, inputs);
+                    }
+                }
+
+                return score;
+            }
+        }
+
+        /// <summary>
+        /// The rank letter from the accuracy and the misses, with the full-combo mark.
+        /// </summary>
+        public ScoreRank Rank 
         {
             get
             {
                 // Accuracy is stored as a percentage and compared here as a fraction, e.g. 95.5
                 // becomes 0.955.
                 float acc = Accuracy / 100;
-                string rank;
+                ScoreRankLetter rank;
                 float miss = 0;
-                if ((Mods & 0) == 1)
+                if (((int)Mods & 0) == 1)
                     miss = 1f;
-                else if ((Mods & 1) == 1)
+                else if (((int)Mods & 1) == 1)
                     miss = 1f;
-                else if ((Mods & 2) == 1)
+                else if (((int)Mods & 2) == 1)
                     miss = 1f;
                 else
                 {
-                    if ((Mods & 3) == 1 || (Mods & 4) == 1 || (Mods & 5) == 1 || (Mods & 6) == 1 || (Mods & 7) == 1)
+                    if (((int)Mods & 3) == 1 || ((int)Mods & 4) == 1 || ((int)Mods & 5) == 1 || ((int)Mods & 6) == 1 || ((int)Mods & 7) == 1)
                     {
                         // Here the threshold rises one step for every two misses.
                         switch (TotalMiss)
@@ -253,23 +325,23 @@ namespace NorlaRix.Common.Scores
                 {
                     if (acc == 1)
                     {
-                        rank = "SS";
+                        rank = ScoreRankLetter.SS;
                     }
                     else if (acc >= 0.90f)
                     {
-                        rank = "S";
+                        rank = ScoreRankLetter.S;
                     }
                     else if (acc >= 0.80f)
                     {
-                        rank = "A";
+                        rank = ScoreRankLetter.A;
                     }
-                    else if (acc >= 0.70)
+                    else if (acc >= 0.70f)
                     {
-                        rank = "B";
+                        rank = ScoreRankLetter.B;
                     }
                     else
                     {
-                        rank = "C";
+                        rank = ScoreRankLetter.C;
                     }
                 }
                 else
@@ -278,29 +350,29 @@ namespace NorlaRix.Common.Scores
                     // the per-miss table need 0.97.
                     if (acc >= miss)
                     {
-                        rank = "S";
+                        rank = ScoreRankLetter.S;
                     }
                     else if (acc >= 0.90f)
                     {
-                        rank = "A";
+                        rank = ScoreRankLetter.A;
                     }
                     else if (acc >= 0.80f)
                     {
-                        rank = "B";
+                        rank = ScoreRankLetter.B;
                     }
-                    else if (acc >= 0.70)
+                    else if (acc >= 0.70f)
                     {
-                        rank = "C";
+                        rank = ScoreRankLetter.C;
                     }
                     else
                     {
                         // D can occur only when there are misses; a play with no misses grades no
                         // lower than C.
-                        rank = "D";
+                        rank = ScoreRankLetter.D;
                     }
                 }
 
-                return rank;
+                return new ScoreRank(rank, FullCombo);
             }
         }
 

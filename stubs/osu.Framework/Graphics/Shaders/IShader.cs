@@ -1,0 +1,12 @@
+// A stand-in for osu!framework: a shader program (inert: nothing is drawn).
+namespace osu.Framework.Graphics.Shaders
+{
+    public interface IShader
+    {
+        bool IsBound { get; }
+
+        void Bind();
+
+        void Unbind();
+    }
+}
