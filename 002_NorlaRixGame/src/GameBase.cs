@@ -770,12 +770,12 @@ namespace NorlaRix.Game
                 case "wiki":
                     return WikiWindow.Instance.OpenUrl(internalURL);
                 case "user":
-                    Task<bool> t = UI.Elements.TaskBar.Modules.PelmerelNetwork.ProfileView.OpenURL(internalURL);
+                    Task<bool> t = Modules.PelmerelNetwork.ProfileView.OpenURL(internalURL);
                     t.Wait();
                     return t.Result;
                 case "beatmapset":
                 case "set":
-                    return UI.Elements.TaskBar.Modules.BeatmapManager.BeatmapView.OpenUrl(internalURL);
+                    return Modules.BeatmapManager.BeatmapView.OpenUrl(internalURL);
                 default:
                     return false;
             }

@@ -221,7 +221,7 @@ public partial class BackgroundManager : BufferedContainer
     {
         base.Update();
 
-        if (GameBase.Parralax && PlatformProvider.Platform == AppPlatform.Desktop)
+        if (GameBase.Parralax && PlatformProvider.Platform == Enums.Platform.Desktop)
         {
             var offset = Vector2.Zero;
             if (_input.CurrentState.Mouse != null)

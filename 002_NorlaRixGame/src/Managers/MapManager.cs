@@ -33,6 +33,7 @@ using osuTK.Graphics;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using Strings = NorlaRix.Game.Localisation.Strings;
 
 public class MapManager : DatabaseManager
 {
@@ -127,7 +128,7 @@ public class MapManager : DatabaseManager
                 }
                 catch (Exception ex)
                 {
-                    Overlays.ShowMessage(Strings.System.MapManagerStrings.MapParsingError(Path.GetFileName(file)), Colour4.Red, type: NotificationSource.System);
+                    Overlays.ShowMessage(Strings.System.MapManagerStrings.MapParsingError(Path.GetFileName(file)), Colour4.Red, source: NotificationSource.System);
                     Directory.CreateDirectory(Path.Combine(PlatformProvider.GamePath!, "Maps", "Failed"));
                     try
                     {
@@ -181,7 +182,7 @@ public class MapManager : DatabaseManager
         else
         {
             if (AudioManager.IsRunning)
-                AudioManager.StartSong(BeatmapSets.First(), preservePosition: false);
+                AudioManager.StartSong(BeatmapSets.First(), force: true);
         }
     }
 
@@ -336,7 +337,7 @@ public class MapManager : DatabaseManager
                 }
 
                 tsk.Complete();
-                Overlays.ShowMessage("Bundle has been Downloaded", Color4.LimeGreen, type: NotificationSource.System);
+                Overlays.ShowMessage("Bundle has been Downloaded", Color4.LimeGreen, source: NotificationSource.System);
             });
             th.Start();
         }, Scheduler);
@@ -362,7 +363,7 @@ public class MapManager : DatabaseManager
 
         if (notifySuccess)
             Overlays.ShowMessage(Strings.System.MapManagerStrings.MapDownloaded(name), Colour4.Lime, 2000,
-                type: NotificationSource.System);
+                source: NotificationSource.System);
         if (GameBase.ScreenManager.CurrentScreen is SongSelection screen) screen.ReloadSongs();
 
         return Task.FromResult(GetSetByID(id)!);
@@ -530,13 +531,13 @@ public class MapManager : DatabaseManager
     {
         if (IsSubmitting)
         {
-            Overlays.ShowMessage(Strings.System.MapManagerStrings.MapUploadInProgressError, Colour4.Orange, type: NotificationSource.System);
+            Overlays.ShowMessage(Strings.System.MapManagerStrings.MapUploadInProgressError, Colour4.Orange, source: NotificationSource.System);
             return false;
         }
 
         if (!OnlineClient.ClientLiveConnected)
         {
-            Overlays.ShowMessage(Strings.System.MapManagerStrings.MapUploadLoginError, Colour4.Orange, type: NotificationSource.System);
+            Overlays.ShowMessage(Strings.System.MapManagerStrings.MapUploadLoginError, Colour4.Orange, source: NotificationSource.System);
             return false;
         }
 
@@ -595,15 +596,15 @@ public class MapManager : DatabaseManager
                 {
                     case "content":
                         Overlays.ShowMessage(Strings.System.MapManagerStrings.UploadErrorContent, Color4.Red,
-                            type: NotificationSource.System);
+                            source: NotificationSource.System);
                         break;
                     case "locked":
                         Overlays.ShowMessage(Strings.System.MapManagerStrings.UploadErrorLocked, Color4.Red,
-                            type: NotificationSource.System);
+                            source: NotificationSource.System);
                         break;
                     default:
                         Overlays.ShowMessage(Strings.System.MapManagerStrings.UploadErrorUnknown, Color4.Red,
-                            type: NotificationSource.System);
+                            source: NotificationSource.System);
                         break;
                 }
 
@@ -622,7 +623,7 @@ public class MapManager : DatabaseManager
 
             tsk.Complete();
             Overlays.ShowMessage(Strings.System.MapManagerStrings.MapUploadSuccess, Colour4.LimeGreen,
-                type: NotificationSource.System);
+                source: NotificationSource.System);
 
             IsSubmitting = false;
 
@@ -633,7 +634,7 @@ public class MapManager : DatabaseManager
 
         catch (Exception ex)
         {
-            Overlays.ShowMessage(Strings.System.MapManagerStrings.UploadErrorUnknown, Colour4.Red, type: NotificationSource.System);
+            Overlays.ShowMessage(Strings.System.MapManagerStrings.UploadErrorUnknown, Colour4.Red, source: NotificationSource.System);
             tsk?.Complete();
             IsSubmitting = false;
             Logger.Error(ex, "during map Submitting");
@@ -684,7 +685,7 @@ public class MapManager : DatabaseManager
             catch (InvalidDataException)
             {
                 Overlays.ShowMessage(Strings.System.MapManagerStrings.CouldNotParseMap(Path.GetFileName(file)), Color4.Red,
-                    type: NotificationSource.System);
+                    source: NotificationSource.System);
                 Directory.CreateDirectory(Path.Combine(PlatformProvider.GamePath!, "Maps", "Failed"));
                 try
                 {

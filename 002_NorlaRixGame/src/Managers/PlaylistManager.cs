@@ -81,7 +81,7 @@ namespace NorlaRix.Game.Managers
                     // creates it, so "A/B" and "A/C" share folder "A".
                     if (current.Content.FirstOrDefault(c => c is PlaylistFolder && c.Name == folderName) is not PlaylistFolder folder)
                     {
-                        folder = new PlaylistFolder { Name = folderName };
+                        folder = new PlaylistFolder { Name = folderName, Path = current.FullPath };
                         current.Content.Add(folder);
                     }
                     current = folder;

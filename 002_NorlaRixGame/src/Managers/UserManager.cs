@@ -102,13 +102,13 @@ namespace NorlaRix.Game.Managers
             List<IContextableItem> items =
             [
                 new ContextableTitle(user.Name) { Colour = Constants.GameColors.Secondary },
-                new ContextableButton(PelmerelNetworkStrings.SeeProfile, () => SeeUserProfile(user), img: FontAwesome.Solid.User),
+                new ContextableButton(PelmerelNetworkStrings.SeeProfile, () => SeeUserProfile(user), icon: FontAwesome.Solid.User),
             ];
 
             // Direct messages and moderation entries are left out for the caller's own user.
             if (user.ID != OnlineClient.Self.ID)
             {
-                ContextableButton dm = new(PelmerelNetworkStrings.SendDM, () => OpenDm(user), img: FontAwesome.Solid.Inbox);
+                ContextableButton dm = new(PelmerelNetworkStrings.SendDM, () => OpenDm(user), icon: FontAwesome.Solid.Inbox);
                 // Inserted at index 1, between the title and the profile button.
                 items.Insert(1, dm);
                 dm.TooltipText = PelmerelNetworkStrings.UserOffline;
@@ -125,7 +125,7 @@ namespace NorlaRix.Game.Managers
                     items.Add(new ContextableButton(PelmerelNetworkStrings.Restrict(user),
                         () => RestrictUser(user),
                         !IsUserRestricted(user) && SelfHasPowerOver(user),
-                        img: FontAwesome.Solid.UserLock));
+                        icon: FontAwesome.Solid.UserLock));
 
                     if (IsUserAdmin(OnlineClient.Self))
                     {
@@ -137,10 +137,10 @@ namespace NorlaRix.Game.Managers
                                 new ContextableButton(GlobalStrings.Proceed,
                                     () => BanUser(user),
                                     !IsUserBanned(user) && SelfHasPowerOver(user),
-                                    img: FontAwesome.Solid.Ban) { Colour = Colour4.Red }
+                                    icon: FontAwesome.Solid.Ban) { Colour = Colour4.Red }
                             ], cursorPos),
                             !IsUserBanned(user) && SelfHasPowerOver(user),
-                            img: FontAwesome.Solid.Ban));
+                            icon: FontAwesome.Solid.Ban));
                     }
 
                     // Restore is enabled when the target lacks View or Connect and the caller
@@ -148,7 +148,7 @@ namespace NorlaRix.Game.Managers
                     items.Add(new ContextableButton(PelmerelNetworkStrings.Restore(user),
                         () => RestoreUser(user),
                         (IsUserRestricted(user) || IsUserBanned(user)) && SelfHasPowerOver(user),
-                        img: FontAwesome.Solid.Undo));
+                        icon: FontAwesome.Solid.Undo));
                 }
             }
 

@@ -47,7 +47,7 @@ public partial class VolumeManager : Container
     {
         // Only on desktop does the adjustment drive the framework's universal volume; elsewhere it
         // moves the bar and text alone.
-        if (platformProvider.Platform == PlatformType.Desktop)
+        if (platformProvider.Platform == Enums.Platform.Desktop)
             configManager.BindWith(FrameworkSetting.VolumeUniversal, _adjustment);
 
         _audioFeedback = audio.Samples.Get("vol-change.wav");

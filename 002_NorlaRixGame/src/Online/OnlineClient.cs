@@ -161,9 +161,6 @@ public class OnlineClient : IDependencyInjectionCandidate
     /// <returns>The user, or null when not found or not reachable.</returns>
     public Task<User?> GetUser(string id) => new DeltaWebRequest(HttpMethod.Get, ApiUris.User(id)).GetJson<User>(false);
 
-    /// <inheritdoc cref="GetUser(string)"/>
-    public Task<User?> GetUser(long id) => new DeltaWebRequest(HttpMethod.Get, ApiUris.User(id)).GetJson<User>(false);
-
     /// <summary>
     /// Works out the activity from the current screen.
     /// </summary>
@@ -217,7 +214,7 @@ public class OnlineClient : IDependencyInjectionCandidate
         if (!ClientLiveConnected || Self == null)
             return;
 
-        string id = Self.ID.ToString();
+        string id = Self.ID;
         SelfPresence.UserId = id;
         var sent = ShowPresence
             ? SelfPresence

@@ -18,6 +18,8 @@ public static class ApiUris
     /// </summary>
     public static string User(string id) => $"{Api}/users/{id}";
 
+    public static string User(long id) => $"{Api}/users/{id}";
+
     /// <summary>
     /// POST JSON {resolver_id, resolver_code, email, username, password}: creates an account; a
     /// refusal answers an ErrorResponse.

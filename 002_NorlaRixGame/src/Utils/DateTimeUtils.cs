@@ -7,12 +7,19 @@ namespace NorlaRix.Game.Utils;
 public static class DateTimeUtils
 {
     /// <summary>
-    /// How long ago the moment was, in words ("3 hours ago", "yesterday"); a moment in the future
-    /// reads "now".
+    /// Seconds since 1970-01-01 UTC.
     /// </summary>
-    public static LocalisableString GetRelativeTimeStringFromUnix(DateTime time)
+    public static long ToUnixTimestamp(this DateTime time) => new DateTimeOffset(time.ToUniversalTime()).ToUnixTimeSeconds();
+
+    public static LocalisableString GetRelativeTimeStringFromUnix(DateTime time) => time.ToUnixTimestamp().GetRelativeTimeStringFromUnix();
+
+    /// <summary>
+    /// How long ago the moment (seconds since 1970-01-01 UTC) was, in words ("3 hours ago",
+    /// "yesterday"); a moment in the future reads "now".
+    /// </summary>
+    public static LocalisableString GetRelativeTimeStringFromUnix(this long unixTime)
     {
-        var elapsed = DateTime.UtcNow - time.ToUniversalTime();
+        var elapsed = TimeSpan.FromSeconds(DateTimeOffset.UtcNow.ToUnixTimeSeconds() - unixTime);
 
         return elapsed.TotalSeconds switch
         {

@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using NorlaRix.Common.Beatmaps.Enums.Notes;
+using NorlaRix.Common.Beatmaps.Migrations._1;
 using NorlaRix.Game.Enums.Design;
 using NorlaRix.Game.Models;
 using NorlaRix.Game.Models.Design;
@@ -12,6 +15,23 @@ namespace NorlaRix.Game.Utils;
 
 public static class EditorUtils
 {
+    /// <summary>
+    /// Whether a note spanning from one time to the other (in either order, ends included) fits on
+    /// the track of that position and direction: no note there overlaps it, leaving out the notes
+    /// given in except (the ones being moved).
+    /// </summary>
+    public static bool CheckNotePosition(this List<HitObject> hitObjects, double from, double to, NotePosition position, NoteDirection direction,
+                                         IEnumerable<HitObject>? except = null)
+    {
+        double start = Math.Min(from, to);
+        double end = Math.Max(from, to);
+        var excluded = except?.ToList() ?? [];
+
+        return !hitObjects.Any(note => note.Position == position && note.Direction == direction
+                                       && !excluded.Any(e => ReferenceEquals(e, note))
+                                       && note.StartTime <= end && note.StartTime + note.Length >= start);
+    }
+
     /// <summary>
     /// Reads the set's legacy design board (the first *.ddb file in the set folder) into a design,
     /// or gives null when the set has none.

@@ -1,10 +1,14 @@
 using System;
+using System.Net.Http;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 
 namespace NorlaRix.Game.Utils;
 
 public static class StringUtils
 {
+    private static readonly HttpClient client = new();
+
     /// <summary>
     /// Puts a space before each capital that starts a new word: "HitObject" gives "Hit Object",
     /// "NoFail" gives "No Fail".
@@ -38,5 +42,22 @@ public static class StringUtils
         }
 
         return previous[target.Length];
+    }
+
+    /// <summary>
+    /// Whether the address serves an image, from the content type the server answers a HEAD
+    /// request with; an address that cannot be reached is not an image.
+    /// </summary>
+    public static async Task<bool> IsImageUrl(this string url)
+    {
+        try
+        {
+            using var response = await client.SendAsync(new HttpRequestMessage(HttpMethod.Head, url));
+            return response.IsSuccessStatusCode && response.Content.Headers.ContentType?.MediaType?.StartsWith("image/") == true;
+        }
+        catch (Exception e) when (e is HttpRequestException or InvalidOperationException or TaskCanceledException)
+        {
+            return false;
+        }
     }
 }

@@ -28,7 +28,7 @@ public static class TaskUtils
     /// Starts the tasks in order, never more than maxConcurrency at once, and completes when all
     /// have.
     /// </summary>
-    public static async Task RunTasksConcurrently(IEnumerable<Func<Task>> tasks, int maxConcurrency)
+    public static async Task RunTasksConcurrently(this IEnumerable<Func<Task>> tasks, int maxConcurrency)
     {
         using var slots = new SemaphoreSlim(maxConcurrency);
 

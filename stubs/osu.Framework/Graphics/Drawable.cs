@@ -687,6 +687,24 @@ namespace osu.Framework.Graphics
             }
         }
 
+        private Vector2? originPosition;
+
+        /// <summary>The origin as a point in this drawable's own space; setting it replaces the Origin anchor.</summary>
+        public Vector2 OriginPosition
+        {
+            get => originPosition ?? RelativePosition(Origin) * DrawSize;
+            set
+            {
+                originPosition = value;
+                Invalidate();
+            }
+        }
+
+        /// <summary>The origin relative to the draw size, from OriginPosition when it was set, else from Origin.</summary>
+        internal Vector2 RelativeOriginPosition => originPosition is Vector2 custom
+            ? new Vector2(DrawSize.X == 0 ? 0 : custom.X / DrawSize.X, DrawSize.Y == 0 ? 0 : custom.Y / DrawSize.Y)
+            : RelativePosition(Origin);
+
         private FillMode fillMode;
 
         /// <summary>With RelativeSizeAxes both, how the drawable keeps FillAspectRatio inside the space its relative size gives.</summary>
@@ -815,7 +833,7 @@ namespace osu.Framework.Graphics
             float marginTotal = axis == 0 ? margin.Left + margin.Right : margin.Top + margin.Bottom;
             float p = (relativePositionAxes & ax) != 0 ? 0 : axis == 0 ? position.X : position.Y;
             float relAnchor = axis == 0 ? RelativePosition(anchor).X : RelativePosition(anchor).Y;
-            float relOrigin = axis == 0 ? RelativePosition(Origin).X : RelativePosition(Origin).Y;
+            float relOrigin = axis == 0 ? RelativeOriginPosition.X : RelativeOriginPosition.Y;
 
             float start = p - relOrigin * (s + marginTotal);
             float end = start + s + marginTotal;
@@ -836,7 +854,7 @@ namespace osu.Framework.Graphics
         internal float PositionForLayoutTarget(int axis, float target)
         {
             float relAnchor = axis == 0 ? RelativePosition(anchor).X : RelativePosition(anchor).Y;
-            float relOrigin = axis == 0 ? RelativePosition(Origin).X : RelativePosition(Origin).Y;
+            float relOrigin = axis == 0 ? RelativeOriginPosition.X : RelativeOriginPosition.Y;
             return target - relAnchor * ParentChildSize(axis) + relOrigin * LayoutExtent(axis);
         }
 
@@ -854,7 +872,7 @@ namespace osu.Framework.Graphics
                 long version = LayoutVersion;
 
                 Vector2 drawSize = DrawSize;
-                Vector2 relOrigin = RelativePosition(Origin);
+                Vector2 relOrigin = RelativeOriginPosition;
                 Vector2 childSize = new Vector2(ParentChildSize(0), ParentChildSize(1));
                 Vector2 anchorPosition = RelativePosition(anchor) * childSize;
                 Vector2 marginOffset = new Vector2(margin.Left - relOrigin.X * (margin.Left + margin.Right), margin.Top - relOrigin.Y * (margin.Top + margin.Bottom));

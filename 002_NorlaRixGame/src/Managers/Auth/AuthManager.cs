@@ -223,7 +223,7 @@ namespace NorlaRix.Game.Managers.Auth
             {
                 return;
             }
-            RefreshToken = storedToken.Value.Content;
+            RefreshToken = storedToken.Value.Token;
             RefreshTokenExpires = storedToken.Value.ExpiresAt;
         }
 

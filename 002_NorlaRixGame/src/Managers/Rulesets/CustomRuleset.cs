@@ -37,7 +37,7 @@ namespace NorlaRix.Game.Managers.Rulesets
             }
             catch (EvaluateException e)
             {
-                _overlays.ShowMessage("Lambda not applicable\n" + e.Message + "\nApplying '1/x'", Colour4.Red, notificationSource: NotificationSource.System);
+                _overlays.ShowMessage("Lambda not applicable\n" + e.Message + "\nApplying '1/x'", Colour4.Red, source: NotificationSource.System);
                 return 1 / x;
             }
         }

@@ -6,9 +6,9 @@ using Newtonsoft.Json;
 namespace NorlaRix.Game.Models.Online;
 
 /// <summary>
-/// A player account as the online service describes it; ID is the account's string ID. Role names and permission names are the
-/// values listed in RoleConstants and PermissionsConstants; Roles or Permissions may be null when
-/// the user was built locally from a chat message.
+/// A player account as the online service describes it; ID is the account's string ID. Role
+/// names and permission names are the values listed in RoleConstants and PermissionsConstants;
+/// Roles or Permissions may be null when the user was built locally from a chat message.
 /// </summary>
 public class User
 {

@@ -1,6 +1,7 @@
 using System;
 using NorlaRix.Common.Beatmaps;
 using NorlaRix.Common.Enums;
+using NorlaRix.Game.Enums;
 using NorlaRix.Game.Managers;
 using NorlaRix.SDK;
 using osu.Framework.Allocation;

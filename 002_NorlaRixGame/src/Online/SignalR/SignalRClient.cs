@@ -81,7 +81,7 @@ public class SignalRClient : IDependencyInjectionCandidate
         await StopAsync();
 
         var connection = new HubConnectionBuilder()
-                         .WithUrl($"{OnlineHttpConstants.GatewayServer}/hub", options => options.AccessTokenProvider = AuthManager.AcquireAccessToken)
+                         .WithUrl($"{OnlineHttpConstants.GatewayServer}/hub", options => options.AccessTokenProvider = async () => await AuthManager.AcquireAccessToken())
                          .WithAutomaticReconnect()
                          .Build();
 

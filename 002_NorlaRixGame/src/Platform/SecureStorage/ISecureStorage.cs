@@ -8,6 +8,6 @@ public interface ISecureStorage
     /// <summary>
     /// Nullable tuple; check HasValue before reading RefreshToken or ExpiresAt.
     /// </summary>
-    Task<(string RefreshToken, System.DateTime ExpiresAt)?> RetrieveToken(string key);
+    Task<(string Token, System.DateTime ExpiresAt)?> RetrieveToken(string key);
     Task DeleteToken(string key);
 }

@@ -77,6 +77,8 @@ public partial class UIButton : Container, IHasTooltip, ITabbableDrawable
     /// </summary>
     private float ComputedCornerRadius => CornerRadiusOverride < 0 ? DrawHeight / 4 : CornerRadiusOverride;
 
+    private Colour4 ComputedDefaultColour => new Colour4(_sColour.R / 10, _sColour.G / 10, _sColour.B / 10, 0.5f);
+
     [BackgroundDependencyLoader]
     private void Load(AudioManager audio)
     {

@@ -1080,8 +1080,8 @@ public class Editor : Screen, IKeyBindingHandler<PlatformAction>
         {
             _askExit = true;
             if(await Overlays.ShowYesNoDialog(
-                   Localisation.Strings.System.GlobalStrings.Dialog_UnsavedChangesTitle,
-                   Localisation.Strings.System.GlobalStrings.Dialog_UnsavedChangesBody))
+                   Localisation.Strings.System.GlobalStrings.Exit,
+                   Localisation.Strings.Screens.EditorStrings.UnsavedChanges))
             {
                 Schedule(this.Exit);
             }

@@ -207,7 +207,7 @@ public partial class EditorSelection : SongSelection
         {
             // Music is paused before the editor screen is pushed.
             AudioManager.Pause(false);
-            this.Push(new Editor.Editor(MapManager.CurrentDiff));
+            this.Push(new Editor(MapManager.CurrentDiff));
         }
 
         /// <summary>

@@ -223,7 +223,7 @@ namespace NorlaRix.Game.UI.Screens
 
             // When no design is flagged, the path is left empty, and the && below stops
             // File.Exists from ever being asked about it.
-            var myFile = Level.DesignPresent ? Path.Combine(Level.Set.SetPath,Level.DesignboardFile) : string.Empty;
+            var myFile = Level.DesignPresent ? System.IO.Path.Combine(Level.Set.SetPath,Level.DesignboardFile) : string.Empty;
 
             if(Level.DesignPresent && File.Exists(myFile))
             {

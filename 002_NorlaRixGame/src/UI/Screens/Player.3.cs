@@ -261,7 +261,7 @@ namespace NorlaRix.Game.UI.Screens
 			// An empty map shows a message and leaves the screen before any notes are built.
 			if (elements.Count == 0)
 			{
-				Overlays.ShowMessage(Localisation.Strings.Screens.PlayerStrings.EmptyMap, Colour4.Red, 5000, source: NotificationSource.System, remindLater: true);
+				Overlays.ShowMessage(Localisation.Strings.Screens.PlayerStrings.EmptyMap, Colour4.Red, 5000, source: NotificationSource.System, storeNotif: true);
 				_loadingContainer.Expire();
 				this.Exit();
 
@@ -392,7 +392,7 @@ namespace NorlaRix.Game.UI.Screens
 				}
 				else
 				{
-					Overlays.ShowMessage(Localisation.Strings.Screens.PlayerStrings.NoElements, Colour4.Red, 5000, source: NotificationSource.System, remindLater: true);
+					Overlays.ShowMessage(Localisation.Strings.Screens.PlayerStrings.NoElements, Colour4.Red, 5000, source: NotificationSource.System, storeNotif: true);
 				}
 
 				_loadingContainer.Expire();
@@ -411,7 +411,24 @@ namespace NorlaRix.Game.UI.Screens
 
 			Health = 0;
 
-			_ = Task.Run(() => Utilities.DeltaSignalRClient.EnterBeatmap(Level));
+			_ = Task.Run(() => OnlineClient.SetPresence());
+		}
+
+		/// <summary>
+		/// Marks the notes starting at startTime as double notes; on a lane side holding sideCount
+		/// of them, two or more also mark a jump.
+		/// </summary>
+		private void DoubleNotePassed(ref int sideCount, int startTime)
+		{
+			var notes = UpperElements.Concat(LowerElements).Where(n => n.Offset == startTime).ToList();
+
+			foreach (var n in notes)
+			{
+				n.SetDouble();
+
+				if (sideCount >= 2 && notes.Count(s => s.NotePosition == n.NotePosition) == sideCount)
+					n.SetJump();
+			}
 		}
 	}
 }

@@ -382,9 +382,9 @@ namespace NorlaRix.Game.UI.Screens
                     case Key.Tab:
                         Auto = !Auto;
                         if (Auto)
-                            Overlays.ShowAlert(PlayerStrings.TestAutoPlaying, 5000, NotificationType.Information);
+                            Overlays.ShowAlert(PlayerStrings.TestAutoPlaying, 5000, NotificationType.Info);
                         else
-                            Overlays.ShowAlert(PlayerStrings.TestUserPlaying, 5000, NotificationType.Information);
+                            Overlays.ShowAlert(PlayerStrings.TestUserPlaying, 5000, NotificationType.Info);
                         break;
                 }
             }

@@ -13,6 +13,12 @@ namespace osu.Framework.Graphics.Containers
         public BlendingParameters EffectBlending { get; set; }
     }
 
+}
+
+namespace osu.Framework.Graphics
+{
+    using osu.Framework.Graphics.Containers;
+
     public static class BufferedContainerExtensions
     {
         /// <summary>Changes BlurSigma to the value over the duration.</summary>

@@ -37,7 +37,7 @@ namespace osu.Framework.Graphics.Containers
 
         #region Children
 
-        /// <summary>Adds a child; when this drawable is loaded, the child is loaded at once and completes its load on its first update.</summary>
+        /// <summary>Adds a child; when this drawable is loading or loaded, the child is loaded at once and completes its load on its first update.</summary>
         protected virtual void AddInternal(Drawable drawable)
         {
             ArgumentNullException.ThrowIfNull(drawable);
@@ -56,7 +56,7 @@ namespace osu.Framework.Graphics.Containers
             insertSorted(drawable);
             Invalidate();
 
-            if (LoadState >= LoadState.Ready)
+            if (LoadState >= LoadState.Loading)
                 drawable.Load(Dependencies);
         }
 

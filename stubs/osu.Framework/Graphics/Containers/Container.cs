@@ -93,6 +93,8 @@ namespace osu.Framework.Graphics.Containers
         /// <summary>Whether the drawable is one of the children.</summary>
         public bool Contains(T drawable) => Children.Contains(drawable);
 
+        public int Count => Children.Count;
+
         public IEnumerator<T> GetEnumerator() => Children.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -1,5 +1,4 @@
-// A stand-in for osu!framework: a masked view onto ScrollContent that scrolls along one direction, by the mouse wheel, by dragging
-// the content or the scrollbar, and from code (ScrollTo, ScrollIntoView, ScrollToStart/End).
+// A stand-in for osu!framework: a masked view that scrolls its content along one direction (wheel, drag, scrollbar, from code).
 using System;
 using osu.Framework.Input.Events;
 using osuTK;

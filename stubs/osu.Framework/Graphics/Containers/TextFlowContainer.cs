@@ -1,5 +1,4 @@
-// A stand-in for osu!framework: text that flows and wraps; each word is its own SpriteText in a Full fill flow, and line breaks
-// are markers that start a new row.
+// A stand-in for osu!framework: text that flows and wraps (a SpriteText per word in a Full fill flow; line breaks start new rows).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
-// A stand-in for osu!framework: a line through a list of points, PathRadius thick (nothing is drawn).
-// Unless sized, it takes the size of its points' bounding box grown by the radius; the smallest point sits at (PathRadius, PathRadius).
+// A stand-in for osu!framework: a line through a list of points, PathRadius thick, sized to its points' bounds (nothing is drawn).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,6 +6,7 @@ using osuTK;
 
 namespace osu.Framework.Graphics.Lines
 {
+    /// <summary>Unless sized, a path takes its points' bounding box grown by the radius; the smallest point sits at (PathRadius, PathRadius).</summary>
     public partial class Path : Drawable
     {
         private readonly List<Vector2> vertices = new List<Vector2>();

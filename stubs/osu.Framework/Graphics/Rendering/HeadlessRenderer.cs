@@ -1,5 +1,4 @@
-// A stand-in for osu!framework: the renderer of a headless host. Nothing reaches a screen: quads are handed to the vertex action
-// (or dropped), and vertex batches only count what they are given.
+// A stand-in for osu!framework: the renderer of a headless host (inert: quads go to the vertex action, batches drop their vertices).
 using System;
 using osu.Framework.Graphics.Colour;
 using osu.Framework.Graphics.Primitives;
@@ -44,18 +43,10 @@ namespace osu.Framework.Graphics.Rendering
         private class VertexBatch<TVertex> : IVertexBatch<TVertex>
             where TVertex : struct
         {
-            private int count;
-
-            public Action<TVertex> AddAction { get; }
-
-            public VertexBatch()
-            {
-                AddAction = _ => count++;
-            }
+            public Action<TVertex> AddAction { get; } = _ => { };
 
             public void Dispose()
             {
-                count = 0;
             }
         }
     }

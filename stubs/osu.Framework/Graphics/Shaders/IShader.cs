@@ -3,8 +3,6 @@ namespace osu.Framework.Graphics.Shaders
 {
     public interface IShader
     {
-        bool IsBound { get; }
-
         void Bind();
 
         void Unbind();

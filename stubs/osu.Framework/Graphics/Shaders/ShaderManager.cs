@@ -1,4 +1,4 @@
-// A stand-in for osu!framework: hands out shaders by vertex and fragment name (inert shaders that only track binding).
+// A stand-in for osu!framework: hands out shaders by vertex and fragment name (inert: binding them does nothing).
 using System.Collections.Generic;
 
 namespace osu.Framework.Graphics.Shaders
@@ -17,11 +17,13 @@ namespace osu.Framework.Graphics.Shaders
 
         private class Shader : IShader
         {
-            public bool IsBound { get; private set; }
+            public void Bind()
+            {
+            }
 
-            public void Bind() => IsBound = true;
-
-            public void Unbind() => IsBound = false;
+            public void Unbind()
+            {
+            }
         }
     }
 }

@@ -1,5 +1,4 @@
-// A stand-in for osu!framework: picks a colour by hue (a horizontal bar) and by saturation and value (a square: saturation
-// left to right, value bottom to top); Current follows them and they follow Current.
+// A stand-in for osu!framework: picks a colour by hue (a bar) and by saturation and value (a square), in step with Current.
 using System;
 using osu.Framework.Bindables;
 using osu.Framework.Graphics.Containers;

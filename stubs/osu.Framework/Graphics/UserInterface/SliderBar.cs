@@ -1,5 +1,4 @@
-// A stand-in for osu!framework: a horizontal slider over a number between Current's MinValue and MaxValue. A click or a drag at x
-// sets it by x / DrawWidth; Left and Right (while hovered) step it by a twentieth of the range. UpdateValue shows the position.
+// A stand-in for osu!framework: a horizontal slider over a bindable number, set by click, drag and the Left/Right keys.
 using System;
 using System.Numerics;
 using osu.Framework.Bindables;
@@ -29,11 +28,6 @@ namespace osu.Framework.Graphics.UserInterface
             }
         }
 
-        protected SliderBar()
-        {
-            current.ValueChanged += _ => UpdateValue(normalizedValue);
-        }
-
         /// <summary>Where the value lies between MinValue (0) and MaxValue (1).</summary>
         private float normalizedValue
         {
@@ -51,10 +45,19 @@ namespace osu.Framework.Graphics.UserInterface
         /// <summary>Shows the value; value is its normalized position (0 to 1).</summary>
         protected abstract void UpdateValue(float value);
 
-        protected override void LoadComplete()
+        private float? shownValue;
+
+        /// <summary>Once loaded, shows the value whenever it (or the range) changed.</summary>
+        protected override void Update()
         {
-            base.LoadComplete();
-            UpdateValue(normalizedValue);
+            base.Update();
+
+            float normalized = normalizedValue;
+            if (shownValue == normalized)
+                return;
+
+            shownValue = normalized;
+            UpdateValue(normalized);
         }
 
         private void setNormalized(double normalized)

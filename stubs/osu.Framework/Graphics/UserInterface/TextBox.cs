@@ -1,5 +1,4 @@
-// A stand-in for osu!framework: an editable line of text. Typing arrives through ITextInputTarget (one character a call), keys
-// through OnKeyDown (caret, selection, deletion, commit), the mouse places the caret. Each character is its own drawable.
+// A stand-in for osu!framework: an editable line of text (typing, caret, selection, deletion, commit); each character is a drawable.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -448,6 +447,11 @@ namespace osu.Framework.Graphics.UserInterface
                 default:
                     return null;
             }
+        }
+
+        /// <summary>A container for one shown character, which a text box may use to hold what it draws for it.</summary>
+        public partial class FallingDownContainer : Container
+        {
         }
     }
 }

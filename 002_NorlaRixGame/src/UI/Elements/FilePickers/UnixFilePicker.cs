@@ -539,7 +539,7 @@ namespace NorlaRix.Game.UI.Elements.FilePickers
 
             // The open map's folder is offered only while the editor screen is active, where a
             // current set exists.
-            if (GameBase.ScreenManager.CurrentScreen is Editor)
+            if (GameBase.ScreenManager.CurrentScreen is Screens.Editor)
             {
                 offset += height + padding;
 

@@ -604,7 +604,7 @@ public class WindowsFilePicker : Container, IFilePicker
 
         // The current map shortcut is only added inside the editor, where MapManager.CurrentSet is
         // expected to be set.
-        if (GameBase.ScreenManager.CurrentScreen is Editor)
+        if (GameBase.ScreenManager.CurrentScreen is Screens.Editor)
         {
             offset += spacing + spacingSpace;
             LeftPanel.Add(new QuickAccessButton(PlatformStrings.CurrentMap, FontAwesome.Solid.Folder,

@@ -18,6 +18,7 @@ using osu.Framework.Graphics.Primitives;
 using osu.Framework.Graphics.Sprites;
 using osu.Framework.Localisation;
 using osuTK;
+using Strings = NorlaRix.Game.Localisation.Strings;
 
 namespace NorlaRix.Game.UI.Elements.Player;
 

@@ -17,6 +17,7 @@ using NorlaRix.Game.Interfaces;
 using NorlaRix.Game.Localisation;
 using NorlaRix.Common.Beatmaps.Migrations._1;
 using osu.Framework.Input.Events;
+using Strings = NorlaRix.Game.Localisation.Strings;
 
 
 namespace NorlaRix.Game.UI.Elements.Ranking

@@ -407,17 +407,17 @@ namespace NorlaRix.Game.UI.Elements.TaskBar
 
             // Depth 1 puts modules with RegisterForm above the dimming Background (depth 2) and
             // below the taskbar strip (depth 0).
-            module.Depth = 1;
+            ((Drawable)module).Depth = 1;
 
             // The button is built only after the module finishes loading, so it exists only once
             // the module is ready.
-            module.OnLoadComplete += _ =>
+            ((Drawable)module).OnLoadComplete += _ =>
             {
                 ModuleLoadComplete(module);
             };
 
 
-            AddInternal(module);
+            AddInternal((Drawable)module);
             Modules.Add(module);
         }
 
@@ -441,11 +441,11 @@ namespace NorlaRix.Game.UI.Elements.TaskBar
             }
 
             Buttons.Add(button);
-            button.Anchor = Anchor.CentreRight;
-            button.Origin = Anchor.CentreRight;
+            ((Drawable)button).Anchor = Anchor.CentreRight;
+            ((Drawable)button).Origin = Anchor.CentreRight;
             // 10 less than the area height leaves a 5 margin above and below the centred button.
-            button.Height = TasksArea.Height - 10;
-            TasksArea.Add(button);
+            ((Drawable)button).Height = TasksArea.Height - 10;
+            TasksArea.Add((Drawable)button);
             // Buttons are laid out right to left from the right edge. The first sits at -5, and a
             // 30 wide first button puts the next at -40.
             var XOffSet = -5f;
@@ -466,8 +466,8 @@ namespace NorlaRix.Game.UI.Elements.TaskBar
 
             Modules.Remove(module);
             Buttons.Remove(button);
-            module.Expire(false);
-            button.Expire(false);
+            ((Drawable)module).Expire(false);
+            ((Drawable)button).Expire(false);
 
             var XOffSet = -5f;
             foreach (var child in TasksArea.Children)
@@ -527,7 +527,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar
 
             // The login button is matched to the status area height rather than the TasksArea
             // height minus 10.
-            LoginScreen.GetTaskbarButton()!.Height = StatusArea.Height;
+            ((Drawable)LoginScreen.GetTaskbarButton()!).Height = StatusArea.Height;
         }
 
         public bool Shown { get; set; } = false;

@@ -106,7 +106,7 @@ public partial class NorlaRixTextBox : BasicTextBox, ITabbableDrawable, IHasTool
         {
             Font = new FontUsage("Varela", 20),
             Colour = new Color4(70, 70, 70, 255),
-            Margin = { Left = 2 },
+            Margin = new MarginPadding { Left = 2 },
         };
 
     protected override void OnFocus(FocusEvent e)

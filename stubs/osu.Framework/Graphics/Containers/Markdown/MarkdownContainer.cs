@@ -1,5 +1,4 @@
-// A stand-in for osu!framework: shows a markdown document. Its Text is parsed with Markdig and each block becomes drawables
-// (headings, paragraphs with their links and images, lists, quotes, code, tables, rules) through the overridable Create… members.
+// A stand-in for osu!framework: a markdown document, parsed with Markdig into drawables through the overridable Create… members.
 using System.Linq;
 using Markdig;
 using Markdig.Extensions.Tables;

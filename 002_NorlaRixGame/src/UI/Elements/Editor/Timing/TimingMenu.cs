@@ -439,7 +439,7 @@ public class TimingMenu : EditorMenu
             Origin = Anchor.CentreLeft
         });
 
-        NorlaRix.Game.UI.Elements.TextAreas.ToggleSwitch feverState = new NorlaRix.Game.UI.Elements.TextAreas.ToggleSwitch(GameColors.Primary)
+        ToggleSwitch feverState = new ToggleSwitch(GameColors.Primary)
         {
             X = 25,
             Y = 190f,

@@ -134,7 +134,7 @@ public partial class TopUrlBar : Container
     {
         // On Windows, forward slashes are turned into backslashes before display and search; an
         // empty string is left as is.
-        if (PlatformProvider.OperatingSystem == OperatingSystem.Windows && url != "")
+        if (PlatformProvider.OperatingSystem == Enums.OperatingSystem.Windows && url != "")
         {
             url = url.Replace("/", "\\");
         }
@@ -148,7 +148,7 @@ public partial class TopUrlBar : Container
             ((IFilePicker?)Parent)?.Search(url);
         }
 
-        bool windows = PlatformProvider.OperatingSystem == OperatingSystem.Windows;
+        bool windows = PlatformProvider.OperatingSystem == Enums.OperatingSystem.Windows;
 
         // Both separators are split on and empty parts removed, so "C:\\Music\\" gives ["C:",
         // "Music"].

@@ -82,7 +82,7 @@ public partial class HelpMenu : WindowContainer, ITaskbarModuleCustom
         // empty-string key is a row with no shortcut name, so only one such row fits per screen.
         Dictionary<string, LocalisableString> dic;
 
-        if (currentScreen is Editor)
+        if (currentScreen is Screens.Editor)
         {
             dic = new Dictionary<string, LocalisableString>()
             {
@@ -107,7 +107,7 @@ public partial class HelpMenu : WindowContainer, ITaskbarModuleCustom
             };
         }
 
-        else if (currentScreen is SongSelection)
+        else if (currentScreen is Screens.SongSelection)
         {
             dic = new Dictionary<string, LocalisableString>()
             {
@@ -120,7 +120,7 @@ public partial class HelpMenu : WindowContainer, ITaskbarModuleCustom
             };
         }
 
-        else if (currentScreen is MainMenu)
+        else if (currentScreen is Screens.MainMenu)
         {
             dic = new Dictionary<string, LocalisableString>()
             {
@@ -135,7 +135,7 @@ public partial class HelpMenu : WindowContainer, ITaskbarModuleCustom
             };
         }
 
-        else if (currentScreen is Player player)
+        else if (currentScreen is Screens.Player player)
         {
             // A replay shows seek controls in place of the gameplay ones, and the Space entry
             // reuses the editor's description.

@@ -331,14 +331,14 @@ public partial class MusicSelector : Container, ITaskbarModuleCustom
 
         // The play button is hidden only on the Player screen; next, previous and the progress bar
         // appear only on MainMenu, so other screens show play/pause alone.
-        PlayButton.Alpha = GameBase.ScreenManager.CurrentScreen is not Player ? 1 : 0;
+        PlayButton.Alpha = GameBase.ScreenManager.CurrentScreen is not Screens.Player ? 1 : 0;
 
-        float alpha = GameBase.ScreenManager.CurrentScreen is MainMenu ? 1 : 0;
+        float alpha = GameBase.ScreenManager.CurrentScreen is Screens.MainMenu ? 1 : 0;
 
         NextButton.Alpha = alpha;
         PreviousButton.Alpha = alpha;
         ProgressBar.Alpha = alpha;
         // Shown exactly when the playback controls are hidden for gameplay.
-        UnavailableText.Alpha = GameBase.ScreenManager.CurrentScreen is Player ? 1 : 0;
+        UnavailableText.Alpha = GameBase.ScreenManager.CurrentScreen is Screens.Player ? 1 : 0;
     }
 }

@@ -89,7 +89,7 @@ public partial class NotificationCenter : Container, ITaskbarModuleCustom
             Anchor = Anchor.TopRight,
             Y = 70,
             X = -10,
-            Scale = new Vector2(platform.Platform == Platform.Desktop ? 1 : 1.25f),
+            Scale = new Vector2(platform.Platform == Enums.Platform.Desktop ? 1 : 1.25f),
             Children =
             [
 

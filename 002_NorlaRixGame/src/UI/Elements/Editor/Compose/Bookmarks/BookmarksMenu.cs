@@ -25,6 +25,7 @@ using osu.Framework.Localisation;
 using NorlaRix.Game.Managers;
 using NorlaRix.Game.Enums.Design;
 using NorlaRix.Game.Models.Design;
+using EditorScreen = NorlaRix.Game.UI.Screens.Editor;
 
 namespace NorlaRix.Game.UI.Elements.Editor.Compose.Bookmarks
 {

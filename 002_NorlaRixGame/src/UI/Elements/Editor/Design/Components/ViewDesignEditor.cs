@@ -272,7 +272,7 @@ namespace NorlaRix.Game.UI.Elements.Editor.Design.Components
                 Origin = Anchor.Centre,
                 Anchor = Anchor.Centre,
                 Depth = -5,
-                Children = {
+                Children = new Drawable[] {
                     new Box
                     {
                         RelativeSizeAxes = Axes.Both,

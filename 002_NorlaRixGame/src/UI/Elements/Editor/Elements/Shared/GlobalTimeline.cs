@@ -19,6 +19,7 @@ using osu.Framework.Graphics.Sprites;
 using osu.Framework.Input.Events;
 using osu.Framework.Platform;
 using osuTK;
+using EditorScreen = NorlaRix.Game.UI.Screens.Editor;
 
 namespace NorlaRix.Game.UI.Elements.Editor.Elements.Shared;
 

@@ -21,6 +21,7 @@ using osu.Framework.Input;
 using osu.Framework.Localisation;
 using osu.Framework.Platform;
 using osuTK;
+using GameScreenUiConstants = NorlaRix.Game.UI.Screens.Editor;
 
 namespace NorlaRix.Game.UI.Elements.Editor.Elements.Shared;
 

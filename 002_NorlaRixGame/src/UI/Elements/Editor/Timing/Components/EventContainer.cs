@@ -34,7 +34,7 @@ public partial class EventContainer : Container
     public Event Event { get; }
     public event Action? SelectEvent;
     public BindableDouble AudioTime { get; }
-    public bool Selected => _selected;
+    public bool Selected { get => _selected; set => _selected = value; }
 
     [Resolved]
     private GameBase GameBase { get; set; } = null!;

@@ -356,14 +356,14 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.BeatmapManager
                     var screen = GameBase.ScreenManager.CurrentScreen;
                     switch(screen)
                     {
-                        case MainMenu mm:
+                        case Screens.MainMenu mm:
                             // Starts the set's audio before song selection is pushed.
                             AudioManager.StartSong(MapManager.GetSetByID(Source.ID), true, true);
-                            mm.Push(new SongSelection());
+                            mm.Push(new Screens.SongSelection());
                             Modules.CloseAll();
                             break;
-                        case SongSelection ss:
-                            ss.SetMapset(MapManager.GetSetByID(Source.ID), smooth: true);
+                        case Screens.SongSelection ss:
+                            ss.SetMapset(MapManager.GetSetByID(Source.ID), moveDown: true);
                             Modules.CloseAll();
                             break;
                         default:

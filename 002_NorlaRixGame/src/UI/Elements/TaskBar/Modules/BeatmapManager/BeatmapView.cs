@@ -176,7 +176,7 @@ public partial class BeatmapView : Container
             // not removed.
             closeButton.OnClickEvent += _ =>
             {
-                FadeOut(100);
+                this.FadeOut(100);
                 Modules.BeatmapManager.SearchResults.FadeIn(100);
             };
             closeButton.OnHoverEvent += _ => icon.FadeColour(GameColors.PrimarySubtle, 100);
@@ -696,7 +696,7 @@ public partial class BeatmapView : Container
     /// </summary>
     public void ViewMapSet(BeatmapSetResponse set)
     {
-        FadeIn(100);
+        this.FadeIn(100);
         // Setting this forces the next GetMapState call to check the new set's integrity rather
         // than return the state cached for the previous set.
         MapStateChanged = true;
@@ -874,20 +874,20 @@ public partial class BeatmapView : Container
                         {
                             // Opening a library set works only from the main menu or song
                             // selection; any other screen gets a message naming its type.
-                            if (GameBase.ScreenManager.CurrentScreen is MainMenu mainMenu)
+                            if (GameBase.ScreenManager.CurrentScreen is Screens.MainMenu mainMenu)
                             {
                                 // launch a new SongSelection screen (like an initialize to play song selected)
                                 AudioManager.StartSong(MapManager.GetSetByID(set.ID), true, true);
-                                mainMenu.Push(new SongSelection());
+                                mainMenu.Push(new Screens.SongSelection());
 
                                 Modules.CloseAll();
-                            } else if (GameBase.ScreenManager.CurrentScreen is SongSelection songSelection)
+                            } else if (GameBase.ScreenManager.CurrentScreen is Screens.SongSelection songSelection)
                             {
                                 // reload current song selection so we don't overhead the game launching a new SongSelection
                                 songSelection.SetMapset(MapManager.GetSetByID(set.ID));
                                 Modules.CloseAll();
                             }else
-                                Overlays.ShowMessage(Strings.System.MapManagerStrings.CantSeeMapFrom(GameBase.ScreenManager.CurrentScreen.GetType().Name));
+                                Overlays.ShowMessage(Strings.System.MapManagerStrings.CantSeeMapFrom(GameBase.ScreenManager.CurrentScreen.GetType().Name), GameColors.Secondary);
                         });
                         break;
                 }

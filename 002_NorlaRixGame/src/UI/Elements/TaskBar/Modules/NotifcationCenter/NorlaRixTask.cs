@@ -39,7 +39,7 @@ public partial class NorlaRixTask : Container, ITimedDrawable
 
     public Action OnComplete { get; set; }
 
-    public NorlaRixTask(LocalisableString text, Colour4 colour, NotificationSource source, int total, Action onComplete = null)
+    public NorlaRixTask(LocalisableString text, Colour4 colour, NotificationSource source, int total = 1, Action onComplete = null)
     {
         Total = total;
         Done = 0f;

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Jint;
 using Jint.Native;
 using Jint.Native.Object;
 using Jint.Runtime;

@@ -90,19 +90,19 @@ public partial class SmallProfile : Container
         // any role not listed below leaves the text empty so no badge is drawn.
         switch (User.Roles?.FirstOrDefault()  ?? RoleConstants.Default)
         {
-            case RoleConstants.Banned:
+            case var role when role == RoleConstants.Banned:
                 color = new Colour4(99, 26, 26, 255);
                 text = Localisation.Strings.Modules.PelmerelNetworkStrings.UserBanned;
                 break;
-            case RoleConstants.Restricted:
+            case var role when role == RoleConstants.Restricted:
                 color = new Colour4(99, 26, 26, 255);
                 text = Localisation.Strings.Modules.PelmerelNetworkStrings.UserRestricted;
                 break;
-            case RoleConstants.Moderator:
+            case var role when role == RoleConstants.Moderator:
                 color =  GameColors.Tertiary;
                 text = Localisation.Strings.Modules.PelmerelNetworkStrings.UserMod;
                 break;
-            case RoleConstants.Administrator:
+            case var role when role == RoleConstants.Administrator:
                 color =  GameColors.Primary;
                 text = Localisation.Strings.Modules.PelmerelNetworkStrings.UserAdmin;
                 break;

@@ -211,8 +211,8 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.SDK.Elements
 
             var entry = PluginList.First(s => s.Plugin == plugin);
 
-            // expireInternal lets the removed row be disposed instead of kept alive.
-            PluginList.Remove(entry, expireInternal: true);
+            // disposeImmediately lets the removed row be disposed instead of kept alive.
+            PluginList.Remove(entry, disposeImmediately: true);
 
             var startY = 0f;
 

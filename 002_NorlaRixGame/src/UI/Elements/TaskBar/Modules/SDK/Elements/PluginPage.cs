@@ -130,7 +130,7 @@ public partial class PluginPage : Container
         switch (Plugin.State)
         {
             case PluginState.Enabled:
-                AddInternal(new UISmallButton(PluginManagerStrings.DisablePlugin, new Vector2(0f, -25f), new Vector2(700, 50f), Constants.GameColors.PrimarySubtle, () => PluginManager.Disable(Plugin))
+                AddInternal(new UISmallButton(PluginManagerStrings.DisablePlugin, new Vector2(0f, -25f), new Vector2(700, 50f), Constants.GameColors.PrimarySubtle, () => PluginManager.Disable(Plugin), Anchor.BottomCentre, Anchor.BottomCentre)
                 {
                     FontFamily = "Varela",
                     SFontSize = 40f,
@@ -139,7 +139,7 @@ public partial class PluginPage : Container
                 break;
 
             case PluginState.Disabled:
-                AddInternal(new UISmallButton(PluginManagerStrings.EnablePlugin, new Vector2(0f, -25f), new Vector2(700f, 50f), Constants.GameColors.PrimarySubtle, () => PluginManager.Enable(Plugin))
+                AddInternal(new UISmallButton(PluginManagerStrings.EnablePlugin, new Vector2(0f, -25f), new Vector2(700f, 50f), Constants.GameColors.PrimarySubtle, () => PluginManager.Enable(Plugin), Anchor.BottomCentre, Anchor.BottomCentre)
                 {
                     FontFamily = "Varela",
                     SFontSize = 40f,
@@ -150,7 +150,7 @@ public partial class PluginPage : Container
             default:
                 // No click action is passed, and HandleInput is off, so this button is only a
                 // label for the rejected state.
-                AddInternal(new UISmallButton(PluginManagerStrings.RejectedPlugin, new Vector2(0f, -25f), new Vector2(700, 50f), Constants.GameColors.PrimarySubtle)
+                AddInternal(new UISmallButton(PluginManagerStrings.RejectedPlugin, new Vector2(0f, -25f), new Vector2(700, 50f), Constants.GameColors.PrimarySubtle, null, Anchor.BottomCentre, Anchor.BottomCentre)
                 {
                     HandleInput = false,
                     Alpha = 0.5f,
@@ -163,7 +163,7 @@ public partial class PluginPage : Container
 
         // The store and delete buttons sit 400 points either side of the 700-wide main button,
         // whose edges are at 350, leaving a 15-point gap beside each 70-wide icon.
-        AddInternal(new UISmallButton(FontAwesome.Solid.Globe.Icon.ToString(), new Vector2(-400f, -25f), new Vector2(70f, 50f), Constants.GameColors.Tertiary, () => OnStoreView?.Invoke(Plugin))
+        AddInternal(new UISmallButton(FontAwesome.Solid.Globe.Icon.ToString(), new Vector2(-400f, -25f), new Vector2(70f, 50f), Constants.GameColors.Tertiary, () => OnStoreView?.Invoke(Plugin), Anchor.BottomCentre, Anchor.BottomCentre)
         {
             FontFamily = FontAwesome.Solid.Globe.Family,
             SFontSize = 30f,
@@ -172,7 +172,7 @@ public partial class PluginPage : Container
 
         // Deleting is only announced through OnDelete; this page removes nothing itself and does
         // nothing when no handler is attached.
-        AddInternal(new UISmallButton(FontAwesome.Solid.TrashAlt.Icon.ToString(), new Vector2(400f, -25f), new Vector2(70f, 50f), Constants.GameColors.DndColor, () => OnDelete?.Invoke(Plugin))
+        AddInternal(new UISmallButton(FontAwesome.Solid.TrashAlt.Icon.ToString(), new Vector2(400f, -25f), new Vector2(70f, 50f), Constants.GameColors.DndColor, () => OnDelete?.Invoke(Plugin), Anchor.BottomCentre, Anchor.BottomCentre)
         {
             FontFamily = FontAwesome.Solid.TrashAlt.Family,
             SFontSize = 30f,

@@ -23,6 +23,7 @@ using NorlaRix.Game.Localisation;
 using NorlaRix.Game.Utils;
 using NorlaRix.Game.Enums;
 using NorlaRix.Game.Platform.Providers;
+using Strings = NorlaRix.Game.Localisation.Strings;
 
 namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.Settings.Pages;
 
@@ -226,7 +227,7 @@ public partial class GraphicsSettingPage : Container
 
             // During the intro and setup screens the renderer value is saved but no restart is
             // offered; it takes effect on the next launch.
-            if (GameBase.ScreenManager.CurrentScreen is IntroAnim or SetupScreen)
+            if (GameBase.ScreenManager.CurrentScreen is IntroAnim or Screens.SetupScreen)
                 return;
             
             // The dialog is awaited off the update thread so the dropdown handler returns at once.
@@ -356,7 +357,7 @@ public partial class GraphicsSettingPage : Container
 
             // The main menu keeps its background unblurred; other screens get a 20 blur when
             // shaders are re-enabled.
-            if (GameBase.ScreenManager.CurrentScreen is not MainMenu)
+            if (GameBase.ScreenManager.CurrentScreen is not Screens.MainMenu)
             {
                 Background.BlurTo(new Vector2(20), 100, Easing.None);
             }

@@ -253,7 +253,7 @@ public partial class HomepageSettingPage : Container
         
         y += 35;
         
-        Bindable<UpdateFeed> updateFeed = configManager.Get<UpdateFeed>(MainSettings.UpdateFeed);
+        Bindable<UpdateFeed> updateFeed = configManager.GetBindable<UpdateFeed>(MainSettings.UpdateFeed);
 
         // Each feed is listed under its enum name, so renaming an enum member changes what the
         // user sees.

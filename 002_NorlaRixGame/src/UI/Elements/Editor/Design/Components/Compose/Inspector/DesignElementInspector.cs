@@ -369,7 +369,7 @@ public partial class DesignElementInspector : Container
                             DesignableDrawable!.InvalidateContent();
                         });
                     });
-                })
+                }, Anchor.TopLeft, Anchor.TopLeft)
             {
                 RelativeSizeAxes = Axes.X,
             };
@@ -459,7 +459,7 @@ public partial class DesignElementInspector : Container
                 }
             }
 
-            Overlays.ShowMessage($"{path}\n{new string(' ', 10)}\\/\n{Path.Combine(baseFolder, filename)}");
+            Overlays.ShowMessage($"{path}\n{new string(' ', 10)}\\/\n{Path.Combine(baseFolder, filename)}", GameColors.Secondary);
             // The loop above has already picked an unused name, so overwriting can only replace a
             // file created in the meantime.
             File.Copy(path, Path.Combine(baseFolder, filename), true);

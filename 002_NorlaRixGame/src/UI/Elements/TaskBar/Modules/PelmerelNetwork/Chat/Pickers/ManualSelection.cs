@@ -21,6 +21,7 @@ using osu.Framework.Graphics.Textures;
 using osu.Framework.Input.Events;
 using osu.Framework.Localisation;
 using osuTK;
+using Strings = NorlaRix.Game.Localisation.Strings;
 
 namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat.Pickers
 {

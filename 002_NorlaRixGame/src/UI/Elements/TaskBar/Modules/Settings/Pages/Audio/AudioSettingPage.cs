@@ -156,7 +156,7 @@ public class AudioSettingPage : Container
             // Reset writes 0 as a float literal, matching the float type read back by the step
             // buttons and the display.
             GameConfigManager.SetValue(MainSettings.AudioOffset, 0f);
-        })
+        }, Anchor.TopCentre, Anchor.TopCentre)
         {
             // Reset is the only button that sets IncreaseCTAHighlight.
             IncreaseCTAHighlight = true
