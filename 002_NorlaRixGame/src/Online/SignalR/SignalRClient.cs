@@ -8,7 +8,8 @@
 //     (int type, string json)
 // type is the number of the packet's PacketType (Ping = 0, UserPresence = 1, PublicMessage = 2,
 // PrivateMessage = 3, ServerNotification = 4); json is the packet serialized by Newtonsoft.Json
-// with its default settings (IPacket.Type itself is not in the JSON).
+// with its default settings: the names of the packets' [JsonProperty] attributes, enums as numbers
+// (IPacket.Type itself is not in the JSON).
 // - Client to server: SendPacket, e.g. UserPresence (the signed-in user's presence),
 //   PublicMessage, PrivateMessage.
 // - Server to client: each packet is deserialized into the parameter type of the SignalRHandlers
