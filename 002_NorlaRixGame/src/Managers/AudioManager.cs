@@ -190,7 +190,7 @@ public partial class AudioManager : IDependencyInjectionCandidate
         // reused.
         StopSong(MapManager.CurrentSet, MapManager.CurrentSet != set);
 
-        if (MapManager.CurrentSet != set)
+        if (MapManager.CurrentSet != set || CurrentTrack == null)
         {
             // Get track path use from StorageResourceProvider with backend NativeStorage
             CurrentTrack = Audio.GetTrackStore(new StorageBackedResourceStore(Storage.GetStorageForDirectory(Path.Combine(set.SetPath)))).Get(set.AudioFile);

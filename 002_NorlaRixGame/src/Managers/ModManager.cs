@@ -128,7 +128,7 @@ namespace NorlaRix.Game.Managers
 
         public static Mods[] ListMods()
         {
-            return Enum.GetValues<Mods>().Where(s => s != Mods.None).ToArray();
+            return ListMods(Incompatible[Mods.None]);
         }
 
         public static int ModsCount(Mods mod)

@@ -55,6 +55,52 @@ public partial class MenuButton : Container, ITabbableDrawable
 
     public ITabbableDrawable NextTab { get; set; } = null!;
 
+    [BackgroundDependencyLoader]
+    private void Load(AudioManager audio)
+    {
+        _hoverSample = audio.Samples.Get("button-hover.wav");
+        _box = new Box
+        {
+            RelativeSizeAxes = Axes.Both,
+            Colour = new Colour4(0.2f, 0.2f, 0.2f, 0.5f)
+        };
+        _container = new Container
+        {
+            RelativeSizeAxes = Axes.Both,
+            Masking = true,
+            BorderThickness = 5,
+            BorderColour = _sColour,
+            Child = _box
+        };
+
+        Children = new Drawable[]
+        {
+            _container,
+            SText = new SpriteText
+            {
+                Text = _text,
+                Anchor = Anchor.Centre,
+                Origin = Anchor.Centre,
+                Font = new FontUsage(FontFamily, SFontSize),
+                Colour = _sColour
+            }
+        };
+
+        OnLoadComplete += load;
+    }
+
+    protected override void OnHoverLost(HoverLostEvent e)
+    {
+        if (!HandleInput)
+            return;
+
+        _container.TransformTo("BorderColour", (ColourInfo)_sColour, 100, Easing.Out);
+        SText.TransformTo("Colour", (ColourInfo)_sColour, 100, Easing.Out);
+        this.TransformTo("Size", _sSize, 100, Easing.Out);
+        this.TransformTo("Position", Vector2.Zero, 100, Easing.Out);
+        base.OnHoverLost(e);
+    }
+
     /// <summary>
     /// When HandleInput is false, hover is not consumed and there is no animation or sound.
     /// </summary>

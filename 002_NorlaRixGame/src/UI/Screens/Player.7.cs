@@ -176,6 +176,13 @@ public partial class Player : Screen
         base.OnEntering(last);
     }
 
+    protected override void LoadComplete()
+    {
+        base.LoadComplete();
+        if (this.IsCurrentScreen())
+            FinishLoading(Math.Min(UpperElements.First().Offset, LowerElements.First().Offset));
+    }
+
     public override bool OnExiting(ScreenExitEvent next)
     {
         IsExiting = true;

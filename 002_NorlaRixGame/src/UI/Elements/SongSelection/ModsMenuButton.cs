@@ -58,6 +58,51 @@ public partial class ModsMenuButton : Container
         _internalMods = Mods.None;
     }
 
+    [BackgroundDependencyLoader]
+    private void Load(osu.Framework.Audio.AudioManager audio)
+    {
+        _hoverSample = audio.Samples.Get("button-hover.wav");
+        _box = new Box
+        {
+            RelativeSizeAxes = Axes.Both,
+            Colour = Colour4.Black.Opacity(0.5f)
+        };
+        _container = new Container
+        {
+            RelativeSizeAxes = Axes.Both,
+            Masking = true,
+            BorderThickness = 5,
+            BorderColour = _sColour,
+            CornerRadius = 10,
+            Children = new Drawable[]
+            {
+                _box
+            }
+        };
+        Children = new Drawable[]
+        {
+            _container,
+            SText = new SpriteText
+            {
+                Text = "Mods",
+                Anchor = Anchor.CentreLeft,
+                Origin = Anchor.CentreLeft,
+                X = 20,
+                Font = new FontUsage(FontFamily, SFontSize),
+                Colour = _sColour
+            },
+            // One badge wide; further badges follow to the right of the first.
+            Display = new Container
+            {
+                Anchor = Anchor.CentreLeft,
+                Origin = Anchor.CentreLeft,
+                Size = new Vector2(65, 50)
+            }
+        };
+
+        SText.OnUpdate += UpdateDisplayPosition;
+    }
+
     /// <summary>
     /// Rebuilds the badge row only when the flags have changed and the button is loaded, since
     /// Display does not exist before loading.

@@ -816,7 +816,7 @@ public partial class ComposeSelector : Container
         };
 
         // Children[0] is the background Box declared first in the initialiser.
-        var background = (Box)button.Children[0];
+        var background = button.Children.OfType<Box>().First();
 
         button.OnHoverEvent += _ => { background.FadeTo(0.3f, 0); };
         button.OnHoverLostEvent += _ =>
@@ -907,7 +907,7 @@ public partial class ComposeSelector : Container
             ]
         };
 
-        var composeButtonBackground = (Box)composeButton.Children[0];
+        var composeButtonBackground = composeButton.Children.OfType<Box>().First();
 
         composeButton.OnClickEvent += _ => { CurrentMode = ComposeSelectorMode.Composing; };
 
@@ -1046,7 +1046,7 @@ public partial class ComposeSelector : Container
             ]
         };
 
-        var unlockButtonBackground = (Box)unlockButton.Children[0];
+        var unlockButtonBackground = unlockButton.Children.OfType<Box>().First();
 
         unlockButton.OnClickEvent += _ => { Locked = false; };
 

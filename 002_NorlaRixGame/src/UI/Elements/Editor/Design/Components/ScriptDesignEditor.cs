@@ -8,6 +8,7 @@ using NorlaRix.Game.Models.Design;
 using NorlaRix.Game.UI.Elements.Editor.Design.Components.Script;
 using NorlaRix.Game.UI.Elements.Editor.Design.Components.Shared;
 using NorlaRix.Game.Utils.DesignScripting;
+using Newtonsoft.Json;
 using osu.Framework.Allocation;
 using osu.Framework.Bindables;
 using osu.Framework.Graphics;
@@ -215,10 +216,13 @@ public partial class ScriptDesignEditor : Container
             return null;
         }
 
-        SetDesign?.Invoke(receiver.Design);
+        // Taken as a design file holds it: script numbers become the floats keyframes keep.
+        var design = JsonConvert.DeserializeObject<BeatmapDesign>(JsonConvert.SerializeObject(receiver.Design));
+
+        SetDesign?.Invoke(design);
         OnChangeTrigger?.Invoke();
 
-        return receiver.Design;
+        return design;
     }
 
     private void Log(string message, Colour4 colour)
