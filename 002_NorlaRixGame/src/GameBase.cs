@@ -570,7 +570,7 @@ namespace NorlaRix.Game
             // On mobile the limit is int.MaxValue, so the idle time can never exceed it and the
             // screensaver never starts. Elsewhere the limit is 180000 ms, which is 3 minutes.
             int AFKTIME = (PlatformProvider.Platform == Enums.Platform.Mobile) ? int.MaxValue : 180000;
-            if (!IsAFK && UtcTime - LastActive > AFKTIME && ScreenManager.CurrentScreen is Player && _blockingScreen.Alpha == 0f)
+            if (!IsAFK && UtcTime - LastActive > AFKTIME && ScreenManager.CurrentScreen is not Player && _blockingScreen.Alpha == 0f)
             {
                 if (ScreenManager.CurrentScreen is Player) return;
 

@@ -49,7 +49,8 @@ namespace osu.Framework.Screens
             if (index < 0)
                 return;
 
-            while (stack.Count > index && exitCurrent())
+            // A screen made current again may push a new one while resuming; that one stays.
+            while (stack.Contains((Screen)screen) && exitCurrent())
             {
             }
         }

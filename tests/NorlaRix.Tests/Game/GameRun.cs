@@ -2,6 +2,7 @@ using System.Diagnostics;
 using NorlaRix.Desktop;
 using NorlaRix.Desktop.Platform.SecureStorage;
 using NorlaRix.Game.Platform.Providers.Desktop;
+using NorlaRix.Game.UI.Screens;
 using osu.Framework.Platform;
 using osu.Framework.Screens;
 using osu.Framework.Timing;
@@ -16,7 +17,8 @@ public class GameCollection
 
 /// <summary>
 /// The desktop game as Program starts it, on the headless host, in a fresh game folder (HOME and
-/// the current directory point at a new temporary folder). Time runs four times faster.
+/// the current directory point at a new temporary folder, so do the framework's settings). Time
+/// runs four times faster.
 /// </summary>
 public sealed class GameRun : IDisposable
 {
@@ -38,8 +40,9 @@ public sealed class GameRun : IDisposable
         if (!firstRun)
             File.WriteAllText(Path.Combine(GamePath, "game.ini"), "WarnEpilepsy = False\n");
         prepareGameFolder?.Invoke(GamePath);
+        MainMenu.Locked = true;
 
-        Host = new DesktopGameHost("NorlaRix", new HostOptions { PortableInstallation = true }, new StopwatchClock(true) { Rate = 4 });
+        Host = new DesktopGameHost("NorlaRix", new HostOptions(), new StopwatchClock(true) { Rate = 4 });
         window = (HeadlessWindow)Host.Window;
         window.Input = null;
         window.Output = output;

@@ -200,7 +200,7 @@ namespace NorlaRix.Game.Managers.Scores
                         }
                         else
                             LiveCombo = 0;
-                        Ruleset.GetScoreValue(normalizeOffset, out var subJudgement);
+                        Ruleset.Opportunities.Add(Ruleset.GetScoreValue(normalizeOffset, out var subJudgement));
                         Judgements[judgement] += subJudgement;
                         if (rightNote is LongNote ln)
                         {
@@ -252,7 +252,7 @@ namespace NorlaRix.Game.Managers.Scores
                             elements.Remove(ln);
                             ln.SilentSkip();
                             expired.Add(ln);
-                            Ruleset.GetScoreValue(normalizeOffset, out var subJudgement);
+                            Ruleset.Opportunities.Add(Ruleset.GetScoreValue(normalizeOffset, out var subJudgement));
                             Judgements[judgement] += subJudgement;
 
                             for (int i = 0; i < ln.TotalTicks; i++)

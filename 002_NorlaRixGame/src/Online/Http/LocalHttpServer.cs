@@ -63,6 +63,8 @@ public class LocalHttpServer : IDisposable
     public void Stop()
     {
         _cts.Cancel();
+        if (_listener.IsListening)
+            _listener.Stop();
     }
 
     /// <summary>

@@ -102,7 +102,7 @@ public partial class EditorSelection : SongSelection
             newBeatmap.VideoFile = currentDiff.VideoFile;
             // Round-tripping through JSON gives the new difficulty its own copies of the events,
             // so editing them does not change the source difficulty.
-            newBeatmap.Events = JsonConvert.DeserializeObject<List<Event>>(JsonConvert.SerializeObject(currentDiff.Events));
+            newBeatmap.Events = JsonConvert.DeserializeObject<List<Event>>(JsonConvert.SerializeObject(currentDiff.Events, new EventJsonConverter()), new EventJsonConverter());
 
             // Every new difficulty in a set is written to the same file name, so adding a second
             // one before it is renamed overwrites the first on disk.

@@ -604,6 +604,10 @@ namespace NorlaRix.Game.UI.Screens
                 case Key.E:
                     Edit_OnClick();
                     break;
+
+                default:
+                    Unlock();
+                    break;
             }
 
             // Always false, so these keys still reach other handlers.

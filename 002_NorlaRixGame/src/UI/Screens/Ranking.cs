@@ -438,6 +438,7 @@ public partial class Ranking : Screen
         // Clears the game title while the results are shown.
         GameBase.Title = string.Empty;
         Background.FadeTo(0.5f, 300);
+        ComputeScore();
         base.OnEntering(last);
     }
 

@@ -661,6 +661,7 @@ namespace NorlaRix.Game.UI.Elements.Editor.Compose
                     WorkingBeatmap.Bookmarks.Sort();
                     _bookmarksMenu.ReloadBookmarks();
                     InvalidationRequested?.Invoke();
+                    TriggerChange();
                     break;
                 }
             }

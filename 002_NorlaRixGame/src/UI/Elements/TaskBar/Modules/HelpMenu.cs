@@ -217,11 +217,11 @@ public partial class HelpMenu : WindowContainer, ITaskbarModuleCustom
     private void Load()
     {
         // The section fills the whole panel, and RegenerateHelp fills it with rows.
-        InternalChild = Section = new ScrollableSection(Direction.Vertical)
+        AddInternal(Section = new ScrollableSection(Direction.Vertical)
         {
             RelativeSizeAxes = Axes.Both,
             ScrollbarVisible = false,
             Depth = 0,
-        };
+        });
     }
 }

@@ -537,7 +537,7 @@ public partial class WikiWindow : Container, ITaskbarModuleCustom
                     // at an intermediate level is never chosen.
                     if (level == pathLevel)
                     {
-                        var page = base_node.UnderlyingPages.Find(s => s.Name.ToLower() == path);
+                        var page = base_node?.UnderlyingPages.Find(s => s.Name.ToLower() == path);
                         if (page != null)
                         {
                             SetWindow(page);
@@ -552,7 +552,7 @@ public partial class WikiWindow : Container, ITaskbarModuleCustom
 
                     // An intermediate segment that matches no child node ends the walk with an
                     // error rather than skipping ahead.
-                    WikiNode node = base_node.UnderlyingNodes.Find(s => s.Name.ToLower() == path);
+                    WikiNode node = base_node?.UnderlyingNodes.Find(s => s.Name.ToLower() == path);
                     if (node != null)
                     {
                         base_node = node;

@@ -1,0 +1,182 @@
+using NorlaRix.Game;
+using NorlaRix.Game.Enums;
+using NorlaRix.Game.Managers.Registry;
+using NorlaRix.Game.UI.Elements.Overlays;
+using NorlaRix.Game.UI.Elements.TaskBar;
+using NorlaRix.Game.UI.Elements.TaskBar.Modules.NotifcationCenter;
+using NorlaRix.Game.UI.Screens;
+using osu.Framework.Allocation;
+using osu.Framework.Graphics;
+using osu.Framework.Platform;
+using SixLabors.ImageSharp.PixelFormats;
+
+namespace NorlaRix.Tests.Game;
+
+[Collection("Game")]
+public class ModuleTests
+{
+    /// <summary>
+    /// Added to the game to reach what it caches for injection.
+    /// </summary>
+    private class Probe : Drawable
+    {
+        [Resolved]
+        public ModulesOverlay Modules { get; private set; } = null!;
+
+        [Resolved]
+        public Registry Registry { get; private set; } = null!;
+
+        [Resolved]
+        public Clipboard Clipboard { get; private set; } = null!;
+    }
+
+    private static Probe Start(GameRun run)
+    {
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var probe = new Probe();
+        run.Game.Add(probe);
+        Assert.True(run.RunUntil(() => probe.IsLoaded));
+        return probe;
+    }
+
+    /// <summary>Clicks the middle of a drawable that shows no text, as a taskbar icon.</summary>
+    private static void Click(GameRun run, Drawable drawable)
+    {
+        var centre = drawable.ScreenSpaceDrawQuad.Centre;
+        run.Send(FormattableString.Invariant($"click {centre.X} {centre.Y}"));
+    }
+
+    [Fact]
+    public void SettingsGameplayPageWritesTheTrackSpeedToGameIni()
+    {
+        using var run = new GameRun(firstRun: false);
+        var probe = Start(run);
+
+        run.Send("key F12");
+        Click(run, probe.Modules.SettingsButton);
+        Assert.True(run.WaitForText("text: Server (Online) Status"));
+        run.Send("click \"Gameplay\"");
+        Assert.True(run.WaitForText("text: Track Speed"));
+        run.Send("click \"3.0\"");
+        run.Send("key Control+A");
+        run.Send("type 5.5");
+        run.Send("key Enter");
+
+        Assert.Contains("TrackSpeed = 5.5", File.ReadAllLines(Path.Combine(run.GamePath, "game.ini")));
+    }
+
+    [Fact]
+    public void NotificationCentreListsStoredMessagesAndRunningTasks()
+    {
+        using var run = new GameRun(firstRun: false);
+        var probe = Start(run);
+        string file = Path.Combine(run.Folder, "notes.txt");
+        File.WriteAllText(file, "text");
+
+        run.Send($"drop {file}");
+        Assert.True(run.WaitForText("text: Unsupported File"));
+        // Downloads and uploads put their task in the centre this way (MapManager, InstallTutorial).
+        var task = new NorlaRixTask("Downloading Band - Song", Colour4.Orange, NotificationSource.Server, 4);
+        probe.Modules.NotifCenter.StoreTask(task);
+        task.SetProgress(1);
+
+        run.Send("key F12");
+        Click(run, probe.Modules.DateTimeContainer);
+        Assert.True(run.WaitForText("text: Running tasks"));
+        string screen = run.Screen();
+        Assert.Contains("text: Downloading Band - Song", screen);
+        Assert.Contains("text: System", screen);
+        Assert.Contains("text: Unsupported File", screen);
+
+        task.Complete();
+        Assert.True(run.RunUntil(() => !run.Screen().Contains("text: Running tasks")));
+        Assert.Contains("text: Unsupported File", run.Screen());
+    }
+
+    [Fact]
+    public void HelpMenuShowsTheKeysOfTheCurrentScreen()
+    {
+        using var run = new GameRun(firstRun: false);
+        var probe = Start(run);
+
+        run.Send("key F12");
+        Click(run, probe.Modules.HelpMenuButton);
+        Assert.True(run.WaitForText("text: Toggle Taskbar"));
+        string screen = run.Screen();
+        Assert.Contains("text: F12", screen);
+        Assert.Contains("text: Previous song", screen);
+    }
+
+    [Fact]
+    public void WikiWithNoNetworkShowsItsLoadingError()
+    {
+        using var run = new GameRun(firstRun: false);
+        var probe = Start(run);
+
+        run.Send("key F12");
+        Click(run, probe.Modules.WikiMenuButton);
+        Assert.True(run.WaitForText("text: Error while loading the wiki: The server (GitHub) didn't responded  Click to retry."));
+    }
+
+    [Fact]
+    public void ScreensaverStartsAfterThreeIdleMinutesAndStopsOnInput()
+    {
+        using var run = new GameRun(firstRun: false);
+        Start(run);
+        var screenSaver = run.Game.Children.OfType<ScreenSaver>().Single();
+        Assert.Equal(0, screenSaver.Alpha);
+
+        // The user has not touched anything for just over three minutes.
+        GameBase.LastActive = GameBase.UtcTime - 181_000;
+        Assert.True(run.RunUntil(() => screenSaver.Alpha == 1, 10));
+        Assert.NotEmpty(screenSaver.Quads);
+
+        run.Send("key Space");
+        Assert.True(run.RunUntil(() => screenSaver.Alpha == 0, 10));
+        Assert.Empty(screenSaver.Quads);
+    }
+
+    [Fact]
+    public void ControlF9CopiesAScreenshotAndSavesItInScreenshots()
+    {
+        using var run = new GameRun(firstRun: false);
+        var probe = Start(run);
+
+        run.Send("key Control+F9");
+        Assert.True(run.WaitForText("text: Screenshot Copied into clipboard !"));
+        Assert.True(run.RunUntil(() => Directory.Exists(Path.Combine(run.GamePath, "Screenshots")) && Directory.GetFiles(Path.Combine(run.GamePath, "Screenshots"), "*.png").Length == 1));
+        Assert.NotNull(probe.Clipboard.GetImage<Rgba32>());
+    }
+
+    [Fact]
+    public void ControlF5OpensTheDebugRegistryAndValidationStopsScoreSubmission()
+    {
+        using var run = new GameRun(firstRun: false);
+        var probe = Start(run);
+
+        run.Send("key Control+F5");
+        Assert.True(run.WaitForText("text: Debug Registry"));
+        Assert.True(probe.Registry.InternalRegistry.CanSubmitScores.Value);
+        run.Send("click \"Validation\"");
+        Assert.True(run.RunUntil(() => !probe.Registry.InternalRegistry.CanSubmitScores.Value, 5));
+        Assert.True(run.RunUntil(() => !run.Screen().Contains("text: Validation"), 5));
+        Assert.Contains("text: PlayerRegistry", run.Screen());
+    }
+
+    [Fact]
+    public void LinksAskBeforeLeavingTheGameAndWikiLinksOpenTheWiki()
+    {
+        using var run = new GameRun(firstRun: false);
+        var probe = Start(run);
+
+        run.Game.Open("https://example.org/page", warn: true);
+        Assert.True(run.WaitForText("text: You are about to open an external link. Are you sure you want to open https://example.org/page?"));
+        run.Send("click \"No\"");
+        Assert.True(run.RunUntil(() => !run.Screen().Contains("text: External Link"), 10));
+
+        // A link under the game's website is handled inside the game; with no wiki loaded the page cannot be found.
+        run.Game.Open(General.WebURL + "wiki/Gameplay/Introduction");
+        Assert.True(run.WaitForText("text: Could not open the page"));
+        Assert.True(probe.Modules.WikiMenuButton.Active);
+    }
+}

@@ -1,0 +1,129 @@
+using System.Reflection;
+using System.Reflection.Emit;
+using NorlaRix.Common.Enums;
+using NorlaRix.Game.UI.Elements.TaskBar;
+using NorlaRix.Game.UI.Screens;
+using NorlaRix.SDK;
+using NorlaRix.SDK.Attributes;
+using osu.Framework.Allocation;
+using osu.Framework.Graphics;
+
+namespace NorlaRix.Tests.Game;
+
+[Collection("Game")]
+public class PluginTests
+{
+    private class Probe : Drawable
+    {
+        [Resolved]
+        public ModulesOverlay Modules { get; private set; } = null!;
+    }
+
+    /// <summary>
+    /// Writes a plugin as its author would ship it: an assembly whose class Main derives from
+    /// PluginBase. OnEnable keeps the GameSdk it is handed, shows "Plugin enabled" through it and
+    /// sets OnPlayStart to show "Play started".
+    /// </summary>
+    private static void WritePlugin(string path)
+    {
+        var assembly = new PersistedAssemblyBuilder(new AssemblyName("TestPlugin"), typeof(object).Assembly);
+        var main = assembly.DefineDynamicModule("TestPlugin").DefineType("TestPlugin.Main", TypeAttributes.Public | TypeAttributes.Class, typeof(PluginBase));
+        main.SetCustomAttribute(new CustomAttributeBuilder(typeof(PluginNameAttribute).GetConstructor([typeof(string)])!, ["Test Plugin"]));
+        main.DefineDefaultConstructor(MethodAttributes.Public);
+        var sdk = main.DefineField("sdk", typeof(GameSdkBase), FieldAttributes.Private);
+        var showAlert = typeof(GameSdkBase).GetMethod(nameof(GameSdkBase.ShowAlert))!;
+
+        var playStarted = main.DefineMethod("PlayStarted", MethodAttributes.Private, typeof(void), Type.EmptyTypes);
+        var il = playStarted.GetILGenerator();
+        il.Emit(OpCodes.Ldarg_0);
+        il.Emit(OpCodes.Ldfld, sdk);
+        il.Emit(OpCodes.Ldstr, "Play started");
+        il.Emit(OpCodes.Ldc_R4, 5000f);
+        il.Emit(OpCodes.Ldc_I4, (int)NotificationType.Info);
+        il.Emit(OpCodes.Callvirt, showAlert);
+        il.Emit(OpCodes.Ret);
+
+        var onEnable = main.DefineMethod(nameof(PluginBase.OnEnable), MethodAttributes.Public | MethodAttributes.Virtual | MethodAttributes.HideBySig, typeof(bool), [typeof(GameSdkBase)]);
+        il = onEnable.GetILGenerator();
+        il.Emit(OpCodes.Ldarg_0);
+        il.Emit(OpCodes.Ldarg_1);
+        il.Emit(OpCodes.Stfld, sdk);
+        il.Emit(OpCodes.Ldarg_1);
+        il.Emit(OpCodes.Ldarg_0);
+        il.Emit(OpCodes.Ldftn, playStarted);
+        il.Emit(OpCodes.Newobj, typeof(Action).GetConstructor([typeof(object), typeof(IntPtr)])!);
+        il.Emit(OpCodes.Callvirt, typeof(GameSdkBase).GetProperty(nameof(GameSdkBase.OnPlayStart))!.SetMethod!);
+        il.Emit(OpCodes.Ldarg_1);
+        il.Emit(OpCodes.Ldstr, "Plugin enabled");
+        il.Emit(OpCodes.Ldc_R4, 5000f);
+        il.Emit(OpCodes.Ldc_I4, (int)NotificationType.Info);
+        il.Emit(OpCodes.Callvirt, showAlert);
+        il.Emit(OpCodes.Ldc_I4_1);
+        il.Emit(OpCodes.Ret);
+
+        main.CreateType();
+        assembly.Save(path);
+    }
+
+    [Fact]
+    public void PluginInThePluginsFolderIsListedEnabledAndToldWhenPlayStarts()
+    {
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath =>
+        {
+            TestMaps.CreateSet(gamePath);
+            Directory.CreateDirectory(Path.Combine(gamePath, "Plugins"));
+            WritePlugin(Path.Combine(gamePath, "Plugins", "TestPlugin.dll"));
+        });
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var probe = new Probe();
+        run.Game.Add(probe);
+        Assert.True(run.RunUntil(() => probe.IsLoaded));
+
+        run.Send("key F12");
+        var centre = probe.Modules.PluginWindowMenuButton.ScreenSpaceDrawQuad.Centre;
+        run.Send(FormattableString.Invariant($"click {centre.X} {centre.Y}"));
+        Assert.True(run.WaitForText("text: Test Plugin"));
+        run.Send("click \"Test Plugin\"");
+        Assert.True(run.WaitForText("text: Enable plugin"));
+        run.Send("click \"Enable plugin\"");
+        Assert.True(run.WaitForText("text: Plugin enabled"));
+        Assert.True(run.WaitForText("text: Disable plugin"));
+
+        run.Send("key Escape");
+        run.Send("key F12");
+        run.Send("click 960 540");
+        run.Send("click \"Play\"");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is SongSelection));
+        Assert.True(run.WaitForText("text: Select difficulty"));
+        run.Send("click \"Select difficulty\"");
+        Assert.True(run.WaitForText("text: Play"));
+        run.Send("click \"Play\"");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is Player));
+        Assert.True(run.WaitForText("text: Play started"));
+    }
+
+    [Fact]
+    public void ImportPicksADllInTheInGamePickerAndInstallsIt()
+    {
+        using var run = new GameRun(firstRun: false);
+        WritePlugin(Path.Combine(run.Folder, "TestPlugin.dll"));
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var probe = new Probe();
+        run.Game.Add(probe);
+        Assert.True(run.RunUntil(() => probe.IsLoaded));
+
+        run.Send("key F12");
+        var centre = probe.Modules.PluginWindowMenuButton.ScreenSpaceDrawQuad.Centre;
+        run.Send(FormattableString.Invariant($"click {centre.X} {centre.Y}"));
+        // What the window's import button calls: the in-game picker opens on the Plugins folder.
+        probe.Modules.PluginWindow.PromptPluginInstall();
+        Assert.True(run.WaitForText("text: Select"));
+        run.Send("click \"User\"");
+        Assert.True(run.WaitForText("text: TestPlugin.dll"));
+        run.Send("click \"TestPlugin.dll\"");
+        run.Send("click \"Select\"");
+        Assert.True(run.WaitForText("text: Test Plugin"));
+        Assert.True(File.Exists(Path.Combine(run.GamePath, "Plugins", "TestPlugin.dll")));
+        Assert.False(File.Exists(Path.Combine(run.Folder, "TestPlugin.dll")));
+    }
+}
