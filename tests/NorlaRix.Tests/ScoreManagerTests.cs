@@ -39,6 +39,7 @@ public class ScoreManagerTests
         dependencies.Cache(new OverlayManager());
         dependencies.Cache(new ScreenStack());
         dependencies.Cache(new AuthManager());
+        dependencies.Cache(new NorlaRix.Game.Managers.AudioManager());
 
         var manager = new ScoreManager();
         dependencies.Inject(manager);

@@ -1,5 +1,8 @@
 using System.Runtime.CompilerServices;
 
+// Game tests change the current directory, HOME and files beside the program: no test runs beside another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace NorlaRix.Tests;
 
 internal static class TestSetup

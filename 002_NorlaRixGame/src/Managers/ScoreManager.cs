@@ -55,6 +55,9 @@ public class ScoreManager : DatabaseManager, IDependencyInjectionCandidate
     [Resolved]
     private AuthManager AuthManager { get; set; } = null!;
 
+    [Resolved]
+    private AudioManager AudioManager { get; set; } = null!;
+
     /// <summary>
     /// Every local score whose beatmap is installed, read fully (with the replay).
     /// </summary>
@@ -214,6 +217,14 @@ public class ScoreManager : DatabaseManager, IDependencyInjectionCandidate
         }
 
         ruleset.Score = score;
+
+        // The ranking and its replay show the score's own map, with its track playing.
+        if (MapManager.GetBeatmapByMD5(score.Beatmap.BeatmapMD5) is { } map)
+        {
+            MapManager.CurrentDiff = map;
+            AudioManager.StartSong(map.Set, true);
+        }
+
         ScreenStack.Push(new Ranking
         {
             Self = false,

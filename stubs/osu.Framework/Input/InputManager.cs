@@ -64,10 +64,10 @@ namespace osu.Framework.Input
             return true;
         }
 
-        /// <summary>Once a frame: drops the focus of a drawable that left the tree, and hovers what is under the mouse now.</summary>
+        /// <summary>Once a frame: drops the focus of a drawable that left the tree or is no longer shown, and hovers what is under the mouse now.</summary>
         internal void ProcessFrame()
         {
-            if (FocusedDrawable != null && !isInTree(FocusedDrawable))
+            if (FocusedDrawable != null && !isShownInTree(FocusedDrawable))
                 ChangeFocus(null);
 
             if (mousePositionKnown)
@@ -348,6 +348,20 @@ namespace osu.Framework.Input
             {
                 if (d == this)
                     return true;
+            }
+
+            return false;
+        }
+
+        /// <summary>In the tree, and present itself with every parent.</summary>
+        private bool isShownInTree(Drawable drawable)
+        {
+            for (var d = drawable; d != null; d = d.Parent)
+            {
+                if (d == this)
+                    return true;
+                if (!d.IsPresent)
+                    return false;
             }
 
             return false;

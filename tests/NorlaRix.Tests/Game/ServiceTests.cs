@@ -88,14 +88,7 @@ public class ServiceTests
     {
         string chartFile = null!;
         using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath =>
-        {
-            string setFolder = Path.Combine(gamePath, "Maps", "1 Band - Song");
-            Directory.CreateDirectory(setFolder);
-            var chart = new CommonBeatmap { Title = "Song", Artist = "Band", Creator = "mapper", DifficultyName = "Hard", AudioFile = "audio.mp3", Sensitivity = 5 };
-            chart.HitObjects.Add(new HitObject { StartTime = 1000, Position = NotePosition.Top });
-            chartFile = Path.Combine(setFolder, "Hard.map.json");
-            File.WriteAllText(chartFile, JsonConvert.SerializeObject(chart));
-        });
+            chartFile = Path.Combine(TestMaps.CreateSet(gamePath, charts: TestMaps.Chart(notes: 1)), "Hard.map.json"));
 
         // Key 1 is the first key of the upper lane; it is pressed 10 ms before the note.
         var score = new Score(true)

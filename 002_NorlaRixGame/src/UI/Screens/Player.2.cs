@@ -300,7 +300,7 @@ namespace NorlaRix.Game.UI.Screens
                     {
                         Child=new Sprite
                         {
-                            Texture=background.Sprite.Texture,
+                            Texture=background.Sprite?.Texture,
                             RelativeSizeAxes=Axes.Both,
                             FillMode=FillMode.Fill,
                             Size=new Vector2(1f)

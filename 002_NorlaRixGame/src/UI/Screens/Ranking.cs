@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Frozen;
 using System.Collections.Immutable;
+using System.Globalization;
 using System.Linq;
 using NorlaRix.Common.Beatmaps.Scores;
 using NorlaRix.Common.Enums;
@@ -123,6 +124,178 @@ public partial class Ranking : Screen
 
     [Resolved]
     private GameConfigManager GameConfigManager { get; set; }
+
+    [BackgroundDependencyLoader]
+    private void Load()
+    {
+        // The score carries the map it was played on; a score shown from a file or a download may
+        // belong to another map than the one currently selected.
+        _level = MapManager.GetBeatmapByMD5(ScoreAttach.Beatmap.BeatmapMD5);
+
+        AddInternal(TitleSprite = new SpriteText
+        {
+            Text = _level.Title,
+            Anchor = Anchor.TopCentre,
+            Origin = Anchor.TopCentre,
+            Font = new FontUsage("TimeBurner", 100),
+            Y = 40
+        });
+        AddInternal(ArtistSprite = new SpriteText
+        {
+            Text = _level.Artist,
+            Anchor = Anchor.TopCentre,
+            Origin = Anchor.TopCentre,
+            Font = new FontUsage("Varela", 50),
+            Colour = GameColors.PrimarySubtle,
+            Y = 150
+        });
+
+        // The score sits on a panel along the left edge, the accuracy and the combo on one along
+        // the right edge, each topped by a line; the rank letter stands between them.
+        AddInternal(LeftBox = new Box
+        {
+            Anchor = Anchor.CentreLeft,
+            Origin = Anchor.CentreLeft,
+            Size = new Vector2(650, 220),
+            Y = -50,
+            Colour = GameColors.Background,
+            Alpha = 0.7f
+        });
+        AddInternal(LeftLine = new SmoothPath
+        {
+            PathRadius = 5,
+            Vertices = [Vector2.Zero, new Vector2(650, 0)],
+            Anchor = Anchor.CentreLeft,
+            Origin = Anchor.CentreLeft,
+            Y = -160,
+            Colour = GameColors.Primary
+        });
+        AddInternal(RightBox = new Box
+        {
+            Anchor = Anchor.CentreRight,
+            Origin = Anchor.CentreRight,
+            Size = new Vector2(650, 220),
+            Y = -50,
+            Colour = GameColors.Background,
+            Alpha = 0.7f
+        });
+        AddInternal(RightLine = new SmoothPath
+        {
+            PathRadius = 5,
+            Vertices = [Vector2.Zero, new Vector2(650, 0)],
+            Anchor = Anchor.CentreRight,
+            Origin = Anchor.CentreRight,
+            Y = -160,
+            Colour = GameColors.Primary
+        });
+
+        AddInternal(ScoreLabel = new SpriteText
+        {
+            Text = GlobalStrings.Score,
+            Anchor = Anchor.CentreLeft,
+            Origin = Anchor.BottomLeft,
+            Font = new FontUsage("Varela", 40),
+            Colour = GameColors.Secondary,
+            X = 80,
+            Y = -60
+        });
+        // Grouped by thousands with spaces, as the song selection lists scores: 1234567 becomes
+        // "1 234 567".
+        AddInternal(ScoreText = new SpriteText
+        {
+            Text = Score.ToString("N0", CultureInfo.InvariantCulture).Replace(",", " "),
+            Anchor = Anchor.CentreLeft,
+            Origin = Anchor.TopLeft,
+            Font = new FontUsage("TimeBurner", 90),
+            X = 80,
+            Y = -60
+        });
+
+        AddInternal(RankLetter = new RankLetter(ScoreAttach.Rank, 250)
+        {
+            Anchor = Anchor.Centre,
+            Origin = Anchor.Centre,
+            Y = -60
+        });
+        AddInternal(ModsDisplay = new ModsDisplay(ScoreAttach.Mods)
+        {
+            Anchor = Anchor.Centre,
+            Origin = Anchor.TopCentre,
+            Height = 50,
+            Y = 100
+        });
+
+        AddInternal(AccuracyLabel = new SpriteText
+        {
+            Text = GlobalStrings.Accuracy,
+            Anchor = Anchor.CentreRight,
+            Origin = Anchor.TopRight,
+            Font = new FontUsage("Varela", 35),
+            Colour = GameColors.Secondary,
+            X = -80,
+            Y = -150
+        });
+        AddInternal(AccuracySprite = new SpriteText
+        {
+            Text = $"{Math.Round(Accuracy, 2)}%",
+            Anchor = Anchor.CentreRight,
+            Origin = Anchor.TopRight,
+            Font = new FontUsage("Varela", 55),
+            X = -80,
+            Y = -115
+        });
+        AddInternal(ComboLabel = new SpriteText
+        {
+            Text = GlobalStrings.MaxCombo,
+            Anchor = Anchor.CentreRight,
+            Origin = Anchor.TopRight,
+            Font = new FontUsage("Varela", 35),
+            Colour = GameColors.Secondary,
+            X = -80,
+            Y = -50
+        });
+        // The combo is coloured only for a full combo.
+        AddInternal(ComboSprite = new SpriteText
+        {
+            Text = $"{MaxCombo}x",
+            Anchor = Anchor.CentreRight,
+            Origin = Anchor.TopRight,
+            Font = new FontUsage("Varela", 55),
+            Colour = FC ? GameColors.Secondary : Colour4.White,
+            X = -80,
+            Y = -15
+        });
+
+        // Depth -1 keeps the bar in front of the advanced panel, whose top rests along the bar's
+        // upper edge.
+        AddInternal(LowerBar = new Container
+        {
+            RelativeSizeAxes = Axes.X,
+            Height = 100,
+            Anchor = Anchor.BottomCentre,
+            Origin = Anchor.BottomCentre,
+            Depth = -1,
+            Children = new Drawable[]
+            {
+                new Box
+                {
+                    RelativeSizeAxes = Axes.Both,
+                    Colour = GameColors.Foreground1,
+                    Depth = 1
+                },
+                new MenuButton(GlobalStrings.Back, new Vector2(50, 100), new Vector2(300, 100), GameColors.Primary, () => this.Exit(), Anchor.BottomLeft, Anchor.BottomLeft)
+            }
+        });
+
+        if (CanReplay)
+            LowerBar.Add(new MenuButton(GlobalStrings.Replay, new Vector2(200, 100), new Vector2(300, 100), GameColors.Tertiary, ReplayScore, Anchor.BottomRight, Anchor.BottomRight));
+
+        // Only the player's own play came from a Player that can start the map again.
+        if (Self)
+            LowerBar.Add(new MenuButton(GlobalStrings.Retry, new Vector2(500, 100), new Vector2(300, 100), GameColors.Secondary, Restart, Anchor.BottomRight, Anchor.BottomRight));
+
+        AdvancedLoading();
+    }
 
     /// <summary>
     /// Builds a hover tooltip for one judgement, listing its Perfect, Good and Meh sub-counts.

@@ -109,7 +109,7 @@ namespace NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose
             // layer shows a highlighted element.
             folder.OnSelect += _ =>
             {
-                oppositeFolder.SelectElement(null);
+                oppositeFolder.SelectElement(null, false);
             };
             // Any folder selection also clears the scenery highlight, keeping scenery and layer
             // selections exclusive.
@@ -275,7 +275,7 @@ namespace NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose
             OnScenerySelect?.Invoke();
             // ToList takes a copy before ForEach runs, so changes to the flow's children during
             // deselection do not disturb the enumeration.
-            FlowingContent.OfType<DesignHierarchyFolder>().ToList().ForEach(folder => folder.SelectElement(null));
+            FlowingContent.OfType<DesignHierarchyFolder>().ToList().ForEach(folder => folder.SelectElement(null, false));
             SceneryElement.SetVisual(true);
         }
 

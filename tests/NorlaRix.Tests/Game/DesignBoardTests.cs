@@ -1,0 +1,156 @@
+using NorlaRix.Game.Enums.Design;
+using NorlaRix.Game.Models.Design;
+using NorlaRix.Game.Models.Design.Elements;
+using NorlaRix.Game.UI.Elements.DesignBoard.Elements;
+using NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose;
+using NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose.Inspector.States;
+using NorlaRix.Game.UI.Screens;
+using Newtonsoft.Json;
+using osu.Framework.Graphics;
+using osu.Framework.Graphics.Containers;
+using osuTK;
+
+namespace NorlaRix.Tests.Game;
+
+/// <summary>
+/// Designs and storyboards: made in the editor's Design tab, and played with the map.
+/// </summary>
+[Collection("Game")]
+public class DesignBoardTests
+{
+    /// <summary>The drawables of a type under a drawable, through the children of its containers.</summary>
+    private static IEnumerable<T> Find<T>(Drawable drawable)
+    {
+        if (drawable is T found)
+            yield return found;
+        if (drawable is CompositeDrawable composite)
+        {
+            var children = (IReadOnlyList<Drawable>)typeof(CompositeDrawable).GetProperty("InternalChildren", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(composite)!;
+            foreach (var child in children.SelectMany(Find<T>))
+                yield return child;
+        }
+    }
+
+    private static void Click(GameRun run, Drawable drawable, Vector2 position)
+    {
+        var screen = drawable.ToScreenSpace(position);
+        run.Send($"click {screen.X} {screen.Y}");
+    }
+
+    [Fact]
+    public void ABoxAddedInTheDesignTabMovesBetweenItsKeyframesAsTheMapPlaysAndIsSaved()
+    {
+        string setPath = null!;
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath => setPath = TestMaps.CreateSet(gamePath));
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        Assert.True(run.WaitForText("text: Press any key to start"));
+        run.Send("key E");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is EditorSelection));
+        Assert.True(run.WaitForText("text: Select difficulty"));
+        run.Send("click \"Select difficulty\"");
+        Assert.True(run.WaitForText("text: Edit"));
+        run.Send("click \"Edit\"");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is Editor editor && editor.IsLoaded));
+        var editor = (Editor)run.CurrentScreen!;
+
+        // A new design, named in the View tab.
+        run.Send("key F4");
+        Assert.True(run.WaitForText("text: New"));
+        run.Send("click \"New\"");
+        Assert.True(run.WaitForText("text: Name your design"));
+        run.Send("click \"Name your design\"");
+        run.Send("type Main");
+        run.Send("click \"Ok\"");
+        Assert.True(run.RunUntil(() => editor.DesignMenu.CurrentDesign != null));
+        Assert.True(File.Exists(Path.Combine(setPath, "Main.design.json")));
+
+        // Compose (the design menu's view, not the editor's tab of that name): at 6000 ms (key 5 seeks
+        // to half the track) the foreground's "+" makes a box, shown for a second.
+        var composeView = Find<osu.Framework.Graphics.Sprites.SpriteText>(editor.DesignMenu).First(t => t.Text == "Compose");
+        Click(run, composeView, composeView.DrawSize / 2);
+        run.Send("key 5");
+        Assert.True(run.RunUntil(() => editor.AudioTime.Value == 6000));
+        var foreground = Find<DesignHierarchyFolder>(editor.DesignMenu).Single(f => f.Layer == DesignLayer.Foreground && f.IsPresent);
+        Click(run, foreground, new Vector2(foreground.DrawWidth - 75, 30));
+        Assert.True(run.WaitForText("text: Create a Designable Drawable"));
+        run.Send("click \"Box\"");
+        var box = Assert.IsType<DesignableBox>(Assert.Single(editor.DesignMenu.CurrentDesign!.ForegroundLayer));
+        Assert.Equal(6000, box.StartTime);
+        Assert.Equal(7000, box.EndTime);
+
+        // Selected in the hierarchy, the box gets an X keyframe of 0 from the inspector's keyframe mark
+        // (left of the X row), and a beat later (Control+Right) an X of 300 typed in the row's box.
+        run.Send("click \"Box\"");
+        var xRow = Find<LinearStateRow>(editor.DesignMenu).Single(r => r.TransformationType == DesignableTransformationType.X && r.IsPresent);
+        Click(run, xRow, new Vector2(15, xRow.DrawHeight / 2));
+        run.Send("key Control+Right");
+        Assert.True(run.RunUntil(() => editor.AudioTime.Value > 6000));
+        double moved = editor.AudioTime.Value;
+        Click(run, xRow, new Vector2(xRow.DrawWidth * (1 - 0.33f / 2) - 10, xRow.DrawHeight / 2));
+        run.Send("key Control+A");
+        run.Send("type 300");
+        run.Send("key Enter");
+        var xFrames = box.Keyframes.Where(k => k.Transformation == DesignableTransformationType.X).OrderBy(k => k.AudioTime).ToList();
+        Assert.Equal(new[] { 6000d, moved }, xFrames.Select(k => k.AudioTime));
+        Assert.Equal(new[] { 0f, 300f }, xFrames.Select(k => Convert.ToSingle(k.Value)));
+        Assert.True(editor.DesignMenu.DesignChanged);
+
+        // The view plays it, at a quarter of the speed (Shift+Q): from 6000 ms the box moves from 0 to 300,
+        // and after 7000 ms it is gone.
+        var shown = Find<DesignableBoxDrawable>(editor.DesignMenu.Engine.Foreground).Single();
+        run.Send("key Shift+Q");
+        run.Send("key 5");
+        Assert.True(run.RunUntil(() => editor.AudioTime.Value == 6000 && shown.X == 0 && shown.Alpha == 1));
+        run.Send("key Space");
+        Assert.True(run.RunUntil(() => shown.X is > 0 and < 300));
+        Assert.True(run.RunUntil(() => editor.AudioTime.Value > moved && shown.X == 300));
+        Assert.True(run.RunUntil(() => editor.AudioTime.Value > 7000 && shown.Alpha == 0));
+        run.Send("key Space");
+
+        // Saved to the design file.
+        run.Send("key Control+S");
+        Assert.True(run.RunUntil(() => !editor.PendingChanges));
+        var saved = JsonConvert.DeserializeObject<BeatmapDesign>(File.ReadAllText(Path.Combine(setPath, "Main.design.json")))!;
+        var savedBox = Assert.IsType<DesignableBox>(Assert.Single(saved.ForegroundLayer));
+        Assert.Equal(new[] { 0f, 300f }, savedBox.Keyframes.Where(k => k.Transformation == DesignableTransformationType.X).OrderBy(k => k.AudioTime).Select(k => Convert.ToSingle(k.Value)));
+        Assert.Equal("Main.design.json", editor.WorkingMap.DesignboardFile);
+
+        // The hierarchy's Scenery row (between the layers) selects the scenery: the inspector shows its lighting.
+        var scenery = Find<DesignHierarchyElement>(editor.DesignMenu).Single(e => e.Target == null && e.IsPresent);
+        Click(run, scenery, new Vector2(scenery.DrawWidth / 2, 20));
+        Assert.Contains(Find<LinearStateRow>(editor.DesignMenu), r => r.TransformationType == DesignableTransformationType.SceneryGlow && r.IsPresent);
+    }
+
+    [Fact]
+    public void AMapWithADesignPlaysItsElementsDuringARun()
+    {
+        // A box in the foreground from 1000 ms to 3000 ms, moving from X 0 to X 500.
+        var design = new BeatmapDesign();
+        var box = new DesignableBox { StartTime = 1000, EndTime = 3000 };
+        box.Keyframes.AddRange([
+            new DesignKeyframe(DesignableTransformationType.Alpha, 1000, 1f, Easing.None),
+            new DesignKeyframe(DesignableTransformationType.X, 1000, 0f, Easing.None),
+            new DesignKeyframe(DesignableTransformationType.X, 3000, 500f, Easing.None),
+        ]);
+        design.ForegroundLayer.Add(box);
+        var chart = TestMaps.Chart(notes: 6);
+        chart.DesignboardFile = "Main.design.json";
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath =>
+            File.WriteAllText(Path.Combine(TestMaps.CreateSet(gamePath, charts: chart), "Main.design.json"), JsonConvert.SerializeObject(design)));
+
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        Assert.True(run.WaitForText("text: Press any key to start"));
+        run.Send("click 960 540");
+        run.Send("click \"Play\"");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is SongSelection));
+        Assert.True(run.WaitForText("text: Select difficulty"));
+        run.Send("click \"Select difficulty\"");
+        run.Send("click \"Play\"");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is Player player && player.ForegroundDesignEngine?.IsLoaded == true));
+        var player = (Player)run.CurrentScreen!;
+
+        var shown = Assert.IsType<DesignableBoxDrawable>(Assert.Single(player.ForegroundDesignEngine.DesignChildren));
+        Assert.True(run.RunUntil(() => player.AudioTime.Value is > 1000 and < 3000 && shown.Alpha == 1 && shown.X is > 0 and < 500));
+        Assert.True(run.RunUntil(() => player.AudioTime.Value > 3000 && shown.Alpha == 0));
+    }
+}

@@ -1,0 +1,150 @@
+using NorlaRix.Game.Managers;
+using NorlaRix.Game.UI.Screens;
+using Microsoft.Data.Sqlite;
+using osu.Framework.Allocation;
+using osu.Framework.Graphics;
+
+namespace NorlaRix.Tests.Game;
+
+[Collection("Game")]
+public class MapImportTests
+{
+    /// <summary>Added to the game to reach what it caches for injection.</summary>
+    private class Probe : Drawable
+    {
+        [Resolved]
+        public MapManager MapManager { get; private set; } = null!;
+    }
+
+    private static Probe AddProbe(GameRun run)
+    {
+        var probe = new Probe();
+        run.Game.Schedule(() => run.Game.Add(probe));
+        Assert.True(run.RunUntil(() => probe.IsLoaded));
+        return probe;
+    }
+
+    private static string MapsFolder(GameRun run) => Path.Combine(run.GamePath, "Maps");
+
+    [Fact]
+    public void ADroppedDdzIsInstalledAndACorruptOneGoesToFailed()
+    {
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath => TestMaps.CreateSet(gamePath, "Band - Song"));
+        string downloads = Directory.CreateTempSubdirectory("norlarix-downloads-").FullName;
+        var chart = TestMaps.Chart("Insane");
+        chart.Title = "Other Song";
+        string ddz = TestMaps.CreateDdz(Path.Combine(downloads, "Band - Song.ddz"), chart);
+        string corrupt = Path.Combine(downloads, "Broken.ddz");
+        File.WriteAllText(corrupt, "not a zip archive");
+
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var probe = AddProbe(run);
+        run.Send($"drop {ddz}");
+
+        // The archive is moved into Maps/ and unpacked beside the set of the same name.
+        Assert.True(run.RunUntil(() => probe.MapManager.BeatmapSets.Count == 2));
+        Assert.True(run.WaitForText("text: New map successuflly installed"));
+        Assert.False(File.Exists(ddz));
+        Assert.Empty(Directory.GetFiles(MapsFolder(run), "*.ddz"));
+        string unpacked = Path.Combine(MapsFolder(run), "Band - Song - 1");
+        Assert.True(File.Exists(Path.Combine(unpacked, "Insane.map.json")));
+        var set = Assert.Single(probe.MapManager.BeatmapSets, s => s.Title == "Other Song");
+        Assert.Equal(unpacked, set.SetPath);
+        Assert.Equal(16, Assert.Single(set.Beatmaps).HitObjects.Count);
+
+        run.Send($"drop {corrupt}");
+        Assert.True(run.RunUntil(() => File.Exists(Path.Combine(MapsFolder(run), "Failed", "Broken.ddz"))));
+        Assert.True(run.WaitForText("text: Map Broken.ddz couldn't be parsed, the map is likely corrupted"));
+        Assert.Equal(2, probe.MapManager.BeatmapSets.Count);
+    }
+
+    [Fact]
+    public void DdzFilesInMapsAreUnpackedAtStartAndACorruptOneGoesToFailed()
+    {
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath =>
+        {
+            Directory.CreateDirectory(Path.Combine(gamePath, "Maps"));
+            TestMaps.CreateDdz(Path.Combine(gamePath, "Maps", "1 Band - Song.ddz"));
+            File.WriteAllBytes(Path.Combine(gamePath, "Maps", "Broken.ddz"), [1, 2, 3, 4]);
+        });
+
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var probe = AddProbe(run);
+
+        var set = Assert.Single(probe.MapManager.BeatmapSets);
+        Assert.Equal(Path.Combine(MapsFolder(run), "1 Band - Song"), set.SetPath);
+        Assert.Equal("Hard", Assert.Single(set.Beatmaps).DifficultyName);
+        Assert.Empty(Directory.GetFiles(MapsFolder(run), "*.ddz"));
+        Assert.True(File.Exists(Path.Combine(MapsFolder(run), "Failed", "Broken.ddz")));
+        Assert.False(Directory.Exists(Path.Combine(MapsFolder(run), "Broken")));
+    }
+
+    [Fact]
+    public void ALegacyDdChartIsLoadedAsAV1ChartAndAnUnreadableChartIsLeftOut()
+    {
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath =>
+        {
+            string set = TestMaps.CreateSet(gamePath, "7 Galrerel - Tutorial Song", 12, TestMaps.Chart("Hard"));
+            string legacy = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "legacy.dd")).Replace("Audio:audio.mp3", "Audio:audio.wav");
+            File.WriteAllText(Path.Combine(set, "Easy.dd"), legacy);
+            // A chart saved again in the new format supersedes its .dd.
+            File.WriteAllText(Path.Combine(set, "Hard.dd"), legacy.Replace("DiffName:Easy", "DiffName:Hard"));
+            File.WriteAllText(Path.Combine(set, "Broken.map.json"), "{ not json");
+        });
+
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var probe = AddProbe(run);
+
+        var set = Assert.Single(probe.MapManager.BeatmapSets);
+        Assert.Equal(["Easy", "Hard"], set.Beatmaps.Select(b => b.DifficultyName).Order());
+        var easy = set.Beatmaps.Single(b => b.DifficultyName == "Easy");
+        Assert.Equal("Easy.dd", easy.File);
+        Assert.Equal("Tutorial Song", easy.Title);
+        Assert.Equal("Galrerel", easy.Artist);
+        Assert.Equal(7, easy.BeatmapSetId);
+        Assert.Equal(2.5f, easy.Sensitivity);
+        Assert.Equal([1000, 1500], easy.HitObjects.Select(h => h.StartTime));
+        Assert.Equal(400, easy.HitObjects[1].Length);
+        Assert.Equal(120, easy.GetBPMChanges().Single().BPM);
+        Assert.Equal("Hard.map.json", set.Beatmaps.Single(b => b.DifficultyName == "Hard").File);
+    }
+
+    [Fact]
+    public void TheMapsDatabaseHoldsNoRowsAfterAParse()
+    {
+        string database = null!;
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath =>
+        {
+            TestMaps.CreateSet(gamePath);
+            // Rows left by an earlier run, in the tables the game creates.
+            database = Path.Combine(Directory.GetCurrentDirectory(), "NorlaRix.Maps.db");
+            using var connection = new SqliteConnection($"Data Source={database};Pooling=False");
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText =
+                "CREATE TABLE `beatmaps` (`ID` int(11) NOT NULL, `SetID` int(10) NOT NULL, `DiffName` varchar(45) NOT NULL, `Artist` varchar(45) NOT NULL," +
+                " `Title` varchar(45) NOT NULL, `Mapper` varchar(45) NOT NULL, `FileMD5` char(32) NOT NULL, `FilePath` mediumtext NOT NULL," +
+                " `Thumbnail` varchar(64) DEFAULT NULL, `Background` varchar(64) DEFAULT NULL, `Folder` varchar(64) NOT NULL, `AudioFile` varchar(64) NOT NULL);" +
+                "CREATE TABLE `beatmapsets` (`id` int(10) NOT NULL, `Folder` varchar(64) NOT NULL);" +
+                "INSERT INTO `beatmaps` VALUES (3, 2, 'Old', 'Gone', 'Gone', 'mapper', '00000000000000000000000000000000', 'Maps/Gone/Old.map.json', NULL, NULL, 'Maps/Gone', 'audio.wav');" +
+                "INSERT INTO `beatmapsets` VALUES (2, 'Maps/Gone');";
+            command.ExecuteNonQuery();
+        });
+
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var probe = AddProbe(run);
+        Assert.Single(probe.MapManager.BeatmapSets);
+
+        // The parse empties both tables; the sets it found are kept in memory only.
+        using var connection = new SqliteConnection($"Data Source={database};Mode=ReadOnly;Pooling=False");
+        connection.Open();
+        long Count(string table)
+        {
+            using var command = connection.CreateCommand();
+            command.CommandText = $"SELECT count(*) FROM `{table}`";
+            return (long)command.ExecuteScalar()!;
+        }
+        Assert.Equal(0, Count("beatmaps"));
+        Assert.Equal(0, Count("beatmapsets"));
+    }
+}

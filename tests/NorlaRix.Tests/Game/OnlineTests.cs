@@ -1,0 +1,406 @@
+using System.Diagnostics;
+using System.Net.Http.Json;
+using Microsoft.AspNetCore.SignalR.Client;
+using NorlaRix.Common.Beatmaps;
+using NorlaRix.Common.Beatmaps.Enums.Notes;
+using NorlaRix.Common.Constants;
+using NorlaRix.Common.Enums.Server.Packets;
+using NorlaRix.Common.Server.Packets.Chat;
+using NorlaRix.Desktop.Platform.SecureStorage;
+using NorlaRix.Game.Enums.Online.Auth;
+using NorlaRix.Game.Managers;
+using NorlaRix.Game.Managers.Auth;
+using NorlaRix.Game.Online;
+using NorlaRix.Game.Online.Auth.Pkce;
+using NorlaRix.Game.UI.Elements.TaskBar;
+using NorlaRix.Game.UI.Screens;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using osu.Framework.Allocation;
+using osu.Framework.Graphics;
+using osu.Framework.Platform;
+using osuTK.Input;
+
+namespace NorlaRix.Tests.Game;
+
+/// <summary>
+/// The online server stand-in (stubs/OnlineServer) as its own process, fresh for each test, at the
+/// address the game is pointed at (TestSetup). Its /_seed routes fill it.
+/// </summary>
+public sealed class OnlineServer : IDisposable
+{
+    public static readonly string Address = $"http://127.0.0.1:{TestSetup.SERVER_PORT}";
+
+    public HttpClient Http { get; } = new() { BaseAddress = new Uri(Address) };
+
+    private Process process = null!;
+
+    public OnlineServer()
+    {
+        // Other test runs on this machine may hold the port for a while; the server that cannot
+        // take it stops at once, and is started again.
+        while (!TryStart())
+            process.WaitForExit();
+    }
+
+    private bool TryStart()
+    {
+        WaitUntilFree(TestSetup.SERVER_PORT);
+        var start = new ProcessStartInfo("dotnet")
+        {
+            ArgumentList = { "OnlineServer.dll", "--urls", Address },
+            WorkingDirectory = AppContext.BaseDirectory,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true
+        };
+        process = Process.Start(start)!;
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+
+        var stopwatch = Stopwatch.StartNew();
+        while (!process.HasExited)
+        {
+            try
+            {
+                if (Http.GetAsync("/").Result.IsSuccessStatusCode)
+                    return !process.HasExited;
+            }
+            catch (AggregateException) when (stopwatch.Elapsed.TotalSeconds < 30)
+            {
+                Thread.Sleep(100);
+            }
+        }
+        return false;
+    }
+
+    /// <summary>Waits until nothing on this machine listens on the port (at most two minutes).</summary>
+    public static void WaitUntilFree(int port)
+    {
+        var stopwatch = Stopwatch.StartNew();
+        while (stopwatch.Elapsed.TotalSeconds < 120)
+        {
+            try
+            {
+                using var client = new System.Net.Sockets.TcpClient("127.0.0.1", port);
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return;
+            }
+            Thread.Sleep(500);
+        }
+    }
+
+    public JObject Seed(string route, object body) => JObject.Parse(Http.PostAsJsonAsync(route, body).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result);
+
+    public JObject SeedSet(byte[] ddz) => JObject.Parse(Http.PostAsync("/_seed/beatmapset", new ByteArrayContent(ddz)).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result);
+
+    /// <summary>An access token for the user, through the server's sign-in (code with PKCE), as any client gets one.</summary>
+    public string AccessToken(string user)
+    {
+        var pkce = PkceChallenge.Create();
+        const string redirect = "http://127.0.0.1:1/callback";
+        using var noRedirect = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = Http.BaseAddress };
+        var answer = noRedirect.GetAsync($"/realms/master/protocol/openid-connect/auth?response_type=code&client_id={AuthConstants.GameServiceAudience}&login_hint={user}" +
+                                         $"&redirect_uri={Uri.EscapeDataString(redirect)}&code_challenge={pkce.CodeChallenge}&code_challenge_method=S256").Result;
+        string code = System.Web.HttpUtility.ParseQueryString(answer.Headers.Location!.Query)["code"]!;
+        var token = Http.PostAsync("/realms/master/protocol/openid-connect/token", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["client_id"] = AuthConstants.GameServiceAudience, ["grant_type"] = "authorization_code", ["code"] = code,
+            ["code_verifier"] = pkce.CodeVerifier, ["redirect_uri"] = redirect
+        })).Result.EnsureSuccessStatusCode();
+        return (string)JObject.Parse(token.Content.ReadAsStringAsync().Result)["access_token"]!;
+    }
+
+    public void Dispose()
+    {
+        process.Kill(entireProcessTree: true);
+        process.WaitForExit();
+        Http.Dispose();
+        // The game keeps the session's refresh token beside the program; the session ends here.
+        File.Delete(Path.Combine(AppContext.BaseDirectory, "NorlaRix.Auth.dat"));
+    }
+}
+
+/// <summary>
+/// Stands in for the desktop's browser: an "xdg-open" first on PATH, where the game's shell
+/// execute of a URL looks for the opener. It writes down each URL it is given.
+/// </summary>
+public sealed class Browser : IDisposable
+{
+    private readonly string folder = Directory.CreateTempSubdirectory("norlarix-browser-").FullName;
+    private readonly string? previousPath = Environment.GetEnvironmentVariable("PATH");
+    private string Opened => Path.Combine(folder, "opened");
+
+    public Browser()
+    {
+        string opener = Path.Combine(folder, "xdg-open");
+        File.WriteAllText(opener, $"#!/bin/sh\nprintf '%s\\n' \"$1\" >> '{Opened}'\n");
+        File.SetUnixFileMode(opener, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        Environment.SetEnvironmentVariable("PATH", folder + ":" + previousPath);
+    }
+
+    public string? LastOpened => File.Exists(Opened) ? File.ReadAllLines(Opened).LastOrDefault() : null;
+
+    public void Dispose() => Environment.SetEnvironmentVariable("PATH", previousPath);
+}
+
+[Collection("Game")]
+public class OnlineTests
+{
+    /// <summary>Added to the game to reach what it caches for injection.</summary>
+    private class Probe : Drawable
+    {
+        [Resolved]
+        public OnlineClient OnlineClient { get; private set; } = null!;
+
+        [Resolved]
+        public ModulesOverlay Modules { get; private set; } = null!;
+
+        [Resolved]
+        public MapManager Maps { get; private set; } = null!;
+    }
+
+    /// <summary>Holds each note's key for 50 ms of track time from the note's time, as a finger does.</summary>
+    private static void HitNotes(GameRun run, Player player, CommonBeatmap chart)
+    {
+        foreach (var note in chart.HitObjects)
+        {
+            var key = note.Position == NotePosition.Top ? Key.D : Key.J;
+            Assert.True(run.RunUntil(() => player.AudioTime?.Value >= note.StartTime));
+            run.Host.Root.PressKey(key);
+            Assert.True(run.RunUntil(() => player.AudioTime.Value >= note.StartTime + 50));
+            run.Host.Root.ReleaseKey(key);
+        }
+    }
+
+    /// <summary>Clicks the middle of a drawable that shows no text (an icon button).</summary>
+    private static void ClickOn(GameRun run, Drawable drawable)
+    {
+        var centre = drawable.ScreenSpaceDrawQuad.Centre;
+        run.Send(FormattableString.Invariant($"click {centre.X} {centre.Y}"));
+    }
+
+    /// <summary>Signs in from the taskbar's user panel, as the default user "player".</summary>
+    private static Probe SignIn(GameRun run, Browser browser)
+    {
+        var probe = AddProbe(run);
+        run.Send("key F12");
+        run.Send("click \"Guest\"");
+        run.Send("click \"Login\"");
+        FollowSignIn(run, browser);
+        Assert.True(run.RunUntil(() => probe.OnlineClient.LoginState == LoginState.Online, 20));
+        return probe;
+    }
+
+    /// <summary>The game's sign-in callback listens on a fixed port, which other game runs on this machine may hold for a while.</summary>
+    private static void WaitForCallbackPort() => OnlineServer.WaitUntilFree(34588);
+
+    private static Probe AddProbe(GameRun run)
+    {
+        var probe = new Probe();
+        run.Game.Schedule(() => run.Game.Add(probe));
+        Assert.True(run.RunUntil(() => probe.IsLoaded));
+        return probe;
+    }
+
+    /// <summary>
+    /// Follows the sign-in page the game opened, as the browser would: the server redirects to the
+    /// game's local callback, which completes the game's own code exchange.
+    /// </summary>
+    private static void FollowSignIn(GameRun run, Browser browser)
+    {
+        Assert.True(run.RunUntil(() => browser.LastOpened != null, 10));
+        using var http = new HttpClient();
+        var callback = http.GetAsync(browser.LastOpened);
+        Assert.True(run.RunUntil(() => callback.IsCompleted, 20));
+        Assert.True(callback.Result.IsSuccessStatusCode, callback.Result.Content.ReadAsStringAsync().Result);
+    }
+
+    [Fact]
+    public void SignInThroughTheLocalCallbackMakesTheUserSelf()
+    {
+        using var server = new OnlineServer();
+        using var browser = new Browser();
+        WaitForCallbackPort();
+        using var run = new GameRun(firstRun: false);
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+
+        var probe = SignIn(run, browser);
+
+        Assert.Equal("player", probe.OnlineClient.Self!.Name);
+        Assert.True(probe.OnlineClient.ClientLiveConnected);
+        // The taskbar's user button shows the signed-in name instead of "Guest".
+        Assert.True(run.WaitForText("text: player"));
+    }
+
+    [Fact]
+    public void PublicMessageFromAnotherClientShowsInTheChat()
+    {
+        using var server = new OnlineServer();
+        server.Seed("/_seed/user", new { name = "other" });
+        using var browser = new Browser();
+        WaitForCallbackPort();
+        using var run = new GameRun(firstRun: false);
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var probe = SignIn(run, browser);
+
+        // The other client: a plain hub connection with the second user's token.
+        var received = new System.Collections.Concurrent.ConcurrentQueue<(int Type, string Json)>();
+        var other = new HubConnectionBuilder().WithUrl(OnlineServer.Address + "/hub", o => o.AccessTokenProvider = () => Task.FromResult<string?>(server.AccessToken("other"))).Build();
+        other.On<int, string>("Packet", (type, json) => received.Enqueue((type, json)));
+        other.StartAsync().Wait();
+
+        try
+        {
+            // The network window, its channel "general".
+            Assert.True(run.RunUntil(() => probe.Modules.PelmerelNetwork.ChatView.Channels.Count > 0, 10));
+            ClickOn(run, probe.Modules.PelmerelNetworkButton);
+            run.Send("click \"general\"");
+
+            other.SendAsync("Packet", (int)PacketType.PublicMessage, JsonConvert.SerializeObject(new PublicMessage { ChannelID = 1, Content = "Bonjour" })).Wait();
+            Assert.True(run.WaitForText("text: Bonjour", 10));
+            Assert.Contains("text: other", run.Screen());
+
+            // And the way back: typed in the game's message box, it reaches the other client.
+            run.Send("click \"Send a message\"");
+            run.Send("type Salut");
+            run.Send("key Enter");
+            Assert.True(run.RunUntil(() => received.Any(p => p.Type == (int)PacketType.PublicMessage && p.Json.Contains("\"Salut\"")), 10));
+            var reply = JsonConvert.DeserializeObject<PublicMessage>(received.First(p => p.Json.Contains("\"Salut\"")).Json)!;
+            Assert.Equal(("player", 1), (reply.SenderName, reply.ChannelID));
+        }
+        finally
+        {
+            other.DisposeAsync().AsTask().Wait();
+        }
+    }
+
+    [Fact]
+    public void FinishedPlayIsSubmittedAndShowsInTheOnlineLeaderboard()
+    {
+        using var server = new OnlineServer();
+        var chart = TestMaps.Chart(notes: 4);
+        var set = server.SeedSet(File.ReadAllBytes(TestMaps.CreateDdz(Path.Combine(Directory.CreateTempSubdirectory("norlarix-").FullName, "set.ddz"), chart)));
+        long beatmapId = (long)set["beatmaps"]![0]!["id"]!;
+        // The published set, as downloaded into the game folder.
+        byte[] published = server.Http.GetByteArrayAsync($"/api/beatmapsets/{set["id"]}/download").Result;
+        using var browser = new Browser();
+        WaitForCallbackPort();
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath =>
+            File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(gamePath, "Maps")).FullName, "1 Band - Song.ddz"), published));
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        SignIn(run, browser);
+        // Escape closes the user panel; Enter is the main menu's Play.
+        run.Send("key Escape");
+        run.Send("key Enter");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is SongSelection));
+        run.Send("click \"Select difficulty\"");
+        run.Send("click \"Play\"");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is Player));
+        HitNotes(run, (Player)run.CurrentScreen!, chart);
+        Assert.True(run.RunUntil(() => run.CurrentScreen is Ranking, 20));
+
+        // The server has it on the map's leaderboard...
+        Assert.True(run.RunUntil(() => server.Http.GetStringAsync($"/api/beatmaps/{beatmapId}/scores").Result.Contains("\"user_name\":\"player\""), 10));
+        // ...and song selection shows it there.
+        run.Send("key Escape");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is SongSelection));
+        Assert.True(run.WaitForText("text: #1", 10));
+        Assert.Contains("text: player", run.Screen());
+    }
+
+    [Fact]
+    public void MapFoundInTheBeatmapManagerIsDownloadedIntoTheMapList()
+    {
+        using var server = new OnlineServer();
+        foreach (string title in new[] { "Faraway", "Nearby" })
+        {
+            var chart = TestMaps.Chart();
+            chart.Title = title;
+            server.SeedSet(File.ReadAllBytes(TestMaps.CreateDdz(Path.Combine(Directory.CreateTempSubdirectory("norlarix-").FullName, "set.ddz"), chart)));
+        }
+        using var run = new GameRun(firstRun: false);
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var probe = AddProbe(run);
+
+        run.Send("key F12");
+        ClickOn(run, probe.Modules.BeatmapManagerButton);
+        Assert.True(run.WaitForText("text: Nearby", 10));
+        run.Send("click \"Search terms\"");
+        run.Send("type Far");
+        run.Send("key Enter");
+        Assert.True(run.RunUntil(() => !run.Screen().Contains("text: Nearby") && run.Screen().Contains("text: Faraway"), 10));
+        run.Send("click \"Faraway\"");
+        run.Send("click \"Download map\"");
+
+        Assert.True(run.WaitForText("text: in your library", 10));
+        Assert.True(File.Exists(Path.Combine(run.GamePath, "Maps", "1 - Faraway [Band]", "Hard.map.json")));
+        // Its library button shows it in song selection.
+        run.Send("click \"in your library\"");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is SongSelection));
+        Assert.True(run.WaitForText("text: Faraway"));
+    }
+
+    [Fact]
+    public void RegistrationWithTheCaptchaCreatesTheAccount()
+    {
+        using var server = new OnlineServer();
+        using var run = new GameRun(firstRun: false);
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var probe = AddProbe(run);
+
+        run.Send("key F12");
+        run.Send("click \"Guest\"");
+        run.Send("click \"Register\"");
+        foreach (var (field, text) in new[] { ("Username", "newcomer"), ("Email", "newcomer@example.org"), ("Password", "Tr0ub4dor&3x"), ("Confirm password", "Tr0ub4dor&3x") })
+        {
+            run.Send($"click \"{field}\"");
+            run.Send($"type {text}");
+        }
+        ClickOn(run, probe.Modules.RegisterForm.AcceptTerms);
+        run.Send("click \"Register\"");
+
+        // The captcha's answer, as the image shows it.
+        Assert.True(run.RunUntil(() => probe.Modules.RegisterForm.CaptchaToken != null, 10));
+        string code = server.Http.GetStringAsync($"/_seed/captcha/{probe.Modules.RegisterForm.CaptchaToken}").Result;
+        run.Send("click \"Captcha\"");
+        run.Send($"type {code}");
+        run.Send("click \"Continue\"");
+
+        Assert.True(run.WaitForText("text: Your account has been successfully created. Please check your email to verify your account before logging in.", 10));
+        Assert.Contains("\"newcomer\"", server.Http.GetStringAsync("/api/users/search?query=newcomer").Result);
+    }
+
+    [Fact]
+    public void SignOutEndsTheSession()
+    {
+        using var server = new OnlineServer();
+        using var browser = new Browser();
+        WaitForCallbackPort();
+        using var run = new GameRun(firstRun: false);
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var probe = SignIn(run, browser);
+
+        Assert.True(run.WaitForText("text: Logout"));
+        // The user panel slides in; the button is clicked once it has settled.
+        run.Send("wait 1000");
+        run.Send("click \"Logout\"");
+        Assert.True(run.RunUntil(() => probe.OnlineClient.LoginState == LoginState.Offline));
+        Assert.Null(probe.OnlineClient.Self);
+        Assert.True(run.WaitForText("text: Login"));
+        Assert.Contains("text: Guest", run.Screen());
+        // The refresh token kept for the next start is gone.
+        Assert.True(run.RunUntil(() => new RawCredentialManager().RetrieveToken(nameof(AuthManager)).Result == null, 5));
+    }
+
+    [Fact]
+    public void UpdaterFindsTheNewerVersionOnTheFeed()
+    {
+        using var server = new OnlineServer();
+        server.Http.PutAsync("/_seed/version/latest", new StringContent("99.0.0")).Result.EnsureSuccessStatusCode();
+        using var run = new GameRun(firstRun: false);
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        Assert.True(run.WaitForText("text: NorlaRix has a pending update, Click here to restart it", 10));
+    }
+}

@@ -1,0 +1,265 @@
+using NorlaRix.Common.Beatmaps;
+using NorlaRix.Common.Beatmaps.Scores;
+using NorlaRix.Common.Scores;
+using NorlaRix.Game.Enums.Online.Auth;
+using NorlaRix.Game.Managers;
+using NorlaRix.Game.Online;
+using NorlaRix.Game.UI.Screens;
+using NorlaRix.Game.Utils;
+using osu.Framework.Allocation;
+using osu.Framework.Graphics;
+using osu.Framework.Platform;
+
+namespace NorlaRix.Tests.Game;
+
+[Collection("Game")]
+public class PlayTests
+{
+    /// <summary>
+    /// The test set: 16 notes from 4000 ms, 500 ms apart, alternating the upper lane (key D) and the lower lane (key J).
+    /// The first note is 4 s in because a shorter lead-in is timed on the wall clock (GameBase.UtcTime), which runs
+    /// slower than the game's fast clock here.
+    /// </summary>
+    private static void CreateSet(string gamePath)
+    {
+        var chart = TestMaps.Chart();
+        foreach (var note in chart.HitObjects)
+            note.StartTime += 3000;
+        TestMaps.CreateSet(gamePath, seconds: 15, charts: chart);
+    }
+
+    private static int NoteTime(int i) => 4000 + i * 500;
+
+    private static string NoteKey(int i) => i % 2 == 0 ? "D" : "J";
+
+    /// <summary>From the main menu, unlocked first if it is not, to the song selection.</summary>
+    private static void OpenSongSelection(GameRun run)
+    {
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        if (!run.WaitForText("text: Play", 1))
+        {
+            Assert.True(run.WaitForText("text: Press any key to start"));
+            run.Send("click 960 540");
+            Assert.True(run.WaitForText("text: Play"));
+        }
+        run.Send("click \"Play\"");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is SongSelection));
+    }
+
+    /// <summary>From the main menu to the chosen set's difficulty view, with the given mods turned on.</summary>
+    private static void OpenDifficultyView(GameRun run, params string[] mods)
+    {
+        OpenSongSelection(run);
+        Assert.True(run.WaitForText("text: Select difficulty"));
+        run.Send("click \"Select difficulty\"");
+        foreach (string mod in mods)
+        {
+            run.Send("click \"Mods\"");
+            run.Send($"click \"{mod}\"");
+            run.Send("click \"Mods\"");
+        }
+    }
+
+    private static Player StartPlay(GameRun run, params string[] mods)
+    {
+        OpenDifficultyView(run, mods);
+        run.Send("click \"Play\"");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is Player));
+        return (Player)run.CurrentScreen!;
+    }
+
+    /// <summary>Presses a key for one frame at about the time; the window takes it on the next frame, so it is sent a little ahead.</summary>
+    private static void PressAt(GameRun run, Player player, double time, string key)
+    {
+        Assert.True(run.RunUntil(() => player.AudioTime?.Value >= time - 50));
+        ((HeadlessWindow)run.Host.Window).Enqueue($"key {key}");
+        run.RunUntil(() => false, 0.02);
+    }
+
+    /// <summary>Added to the game to reach what it caches for injection.</summary>
+    private class Probe : Drawable
+    {
+        [Resolved]
+        public MapManager MapManager { get; private set; } = null!;
+
+        [Resolved]
+        public OnlineClient OnlineClient { get; private set; } = null!;
+    }
+
+    private static Probe AddProbe(GameRun run)
+    {
+        var probe = new Probe();
+        run.Game.Schedule(() => run.Game.Add(probe));
+        Assert.True(run.RunUntil(() => probe.IsLoaded));
+        return probe;
+    }
+
+    [Fact]
+    public void SongSelectionSearchesPicksADifficultyAndListsItsLocalScores()
+    {
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath =>
+        {
+            string song = TestMaps.CreateSet(gamePath, "1 Band - Song", 12, TestMaps.Chart("Easy", notes: 4), TestMaps.Chart("Hard"));
+            var tune = TestMaps.Chart("Normal");
+            tune.Title = "Tune";
+            tune.Artist = "Other";
+            TestMaps.CreateSet(gamePath, "2 Other - Tune", 12, tune);
+
+            var score = new Score(true)
+            {
+                Beatmap = new CommonBeatmap { BeatmapMD5 = CryptographyUtils.GetFileMD5Hash(Path.Combine(song, "Hard.map.json")), Title = "Song", Artist = "Band", DifficultyName = "Hard" },
+                Username = "someone",
+                UserID = "42",
+                Accuracy = 97.5f,
+                MaxCombo = 16,
+                Scorepts = 876543,
+                PlayTime = new DateTime(2024, 3, 5, 14, 30, 0, DateTimeKind.Utc),
+                Completed = ScoreStatus.Ok,
+                Replay = new Replay()
+            };
+            score.Save(Directory.CreateDirectory(Path.Combine(gamePath, "Scores")).FullName);
+        });
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var probe = AddProbe(run);
+        OpenSongSelection(run);
+
+        // The search narrows the list to the matching set, which becomes the chosen one.
+        Assert.True(run.WaitForText("text: Type in keywords"));
+        run.Send("click \"Type in keywords\"");
+        run.Send("type Tune");
+        Assert.True(run.RunUntil(() => probe.MapManager.CurrentSet?.Title == "Tune"));
+        for (int i = 0; i < 4; i++)
+            run.Send("key BackSpace");
+        run.Send("type band");
+        Assert.True(run.RunUntil(() => probe.MapManager.CurrentSet?.Title == "Song"));
+
+        // Its difficulties; the chosen one shows its local scores.
+        run.Send("click \"Select difficulty\"");
+        Assert.True(run.WaitForText("text: Hard"));
+        run.Send("click \"Easy\"");
+        Assert.True(run.RunUntil(() => probe.MapManager.CurrentDiff.DifficultyName == "Easy"));
+        Assert.True(run.WaitForText("text: There is no score registered for this map"));
+        run.Send("click \"Hard\"");
+        Assert.True(run.RunUntil(() => probe.MapManager.CurrentDiff.DifficultyName == "Hard"));
+        Assert.True(run.WaitForText("text: someone"));
+        Assert.Contains("text: 97.5%", run.Screen());
+    }
+
+    [Fact]
+    public void AutoPlayFromSongSelectionReachesTheRanking()
+    {
+        using var run = new GameRun(firstRun: false, prepareGameFolder: CreateSet);
+
+        var player = StartPlay(run, "Auto");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is Ranking));
+        var ranking = (Ranking)run.CurrentScreen!;
+        Assert.Same(player.Score, ranking.ScoreAttach);
+        Assert.Equal("NorlaRix", ranking.Username);
+        // Auto hits all 16 notes.
+        Assert.Equal(16, ranking.ScoreAttach.Judgements.Where(j => j.Key != Judgement.Miss).Sum(j => j.Value.Count));
+        Assert.Equal(0, ranking.ScoreAttach.Judgements[Judgement.Miss].Count);
+        Assert.True(ranking.FC);
+        Assert.True(ranking.Score > 0);
+        Assert.False(ranking.CanSubmit);
+    }
+
+    [Fact]
+    public void KeysOnTheNotesAreJudgedAndEscapePausesAndResumes()
+    {
+        using var run = new GameRun(firstRun: false, prepareGameFolder: CreateSet);
+
+        var player = StartPlay(run);
+        for (int i = 0; i < 4; i++)
+            PressAt(run, player, NoteTime(i), NoteKey(i));
+        Assert.True(run.RunUntil(() => player.AudioTime.Value > NoteTime(4) + 300));
+
+        // The four pressed notes are hits, the one let pass is a miss.
+        Assert.Equal(1, player.Score.Judgements[Judgement.Miss].Count);
+        Assert.Equal(4, player.Score.Judgements.Where(j => j.Key != Judgement.Miss).Sum(j => j.Value.Count));
+        Assert.True(player.Score.Scorepts > 0);
+
+        run.Send("key Escape");
+        Assert.True(player.IsGamePaused);
+        Assert.True(run.WaitForText("text: Your game is currently paused"));
+        double pausedAt = player.AudioTime.Value;
+        run.RunUntil(() => false, 0.5);
+        Assert.Equal(pausedAt, player.AudioTime.Value);
+
+        run.Send("key Escape");
+        // A 3-2-1 countdown, then the track runs again.
+        Assert.True(run.RunUntil(() => !player.IsGamePaused && player.AudioTime.Value > pausedAt + 500));
+    }
+
+    [Fact]
+    public void AMissWithNoMissFailsThePlayAndRetryStartsItAgain()
+    {
+        using var run = new GameRun(firstRun: false, prepareGameFolder: CreateSet);
+
+        var player = StartPlay(run, "No Miss");
+
+        Assert.True(run.RunUntil(() => player.IsFailed));
+        Assert.True(run.WaitForText("text: Retry"));
+        run.Send("click \"Retry\"");
+
+        Assert.True(run.RunUntil(() => run.CurrentScreen is Player again && again != player));
+    }
+
+    [Fact]
+    public void AFinishedOwnPlayIsSavedAndListedAgain()
+    {
+        using var server = new OnlineServer();
+        using var browser = new Browser();
+        WaitForSignInCallbackPort();
+        using var run = new GameRun(firstRun: false, prepareGameFolder: CreateSet);
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var probe = AddProbe(run);
+
+        // Signs in from the taskbar's user panel; the browser's page answers at once and sends the game to its callback.
+        run.Send("key F12");
+        run.Send("click \"Guest\"");
+        run.Send("click \"Login\"");
+        Assert.True(run.RunUntil(() => browser.LastOpened != null, 10));
+        using (var http = new HttpClient())
+        {
+            var callback = http.GetAsync(browser.LastOpened);
+            Assert.True(run.RunUntil(() => callback.IsCompleted, 20));
+        }
+        Assert.True(run.RunUntil(() => probe.OnlineClient.LoginState == LoginState.Online, 20));
+        // A click beside the user panel closes it.
+        run.Send("click 1400 800");
+        Assert.True(run.RunUntil(() => !run.Screen().Contains("text: Logout"), 10));
+
+        var player = StartPlay(run);
+        for (int i = 0; i < 16; i++)
+            PressAt(run, player, NoteTime(i), NoteKey(i));
+        Assert.True(run.RunUntil(() => run.CurrentScreen is Ranking { IsLoaded: true }));
+
+        string saved = Assert.Single(Directory.GetFiles(Path.Combine(run.GamePath, "Scores"), "*.ddr"));
+        Assert.StartsWith("player - Band - Song [Hard]", Path.GetFileName(saved));
+
+        // Back in the song selection, the local scores list the play.
+        run.Send("key Escape");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is SongSelection));
+        Assert.True(run.WaitForText("text: Local Scores"));
+        run.Send("click \"Local Scores\"");
+        Assert.True(run.WaitForText("text: #1"));
+    }
+
+    /// <summary>The game's sign-in callback listens on a fixed port, which another game run on this machine may hold for a while.</summary>
+    private static void WaitForSignInCallbackPort()
+    {
+        var stopwatch = System.Diagnostics.Stopwatch.StartNew();
+        while (stopwatch.Elapsed.TotalSeconds < 120)
+        {
+            try
+            {
+                using var client = new System.Net.Sockets.TcpClient("127.0.0.1", 34588);
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return;
+            }
+            Thread.Sleep(500);
+        }
+    }
+}
