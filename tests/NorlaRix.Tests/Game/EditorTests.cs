@@ -64,7 +64,7 @@ public class EditorTests
         Assert.True(run.RunUntil(() => run.CurrentScreen is EditorSelection));
         Assert.True(run.WaitForText("text: Create new map"));
         // The screen slides in; the button is clicked once it has come to rest.
-        run.RunUntil(() => false, 1);
+        run.RunFor(2000);
         run.Send("click \"Create new map\"");
         Assert.True(run.WaitForText("text: My Song.wav"));
         run.Send("click \"My Song.wav\"");

@@ -17,16 +17,21 @@ public class GameCollection
 
 /// <summary>
 /// The desktop game as Program starts it, on the headless host, in a fresh game folder (HOME and
-/// the current directory point at a new temporary folder, so do the framework's settings). Time
-/// runs four times faster.
+/// the current directory point at a new temporary folder, so do the framework's settings). Every
+/// frame moves the game's time on by the same step, so a test's frames and what they see are the same on
+/// a fast machine and on a busy one.
 /// </summary>
 public sealed class GameRun : IDisposable
 {
+    /// <summary>The game time of one frame (60 frames a second).</summary>
+    public const double FRAME_TIME = 1000 / 60.0;
+
     public string Folder { get; } = Directory.CreateTempSubdirectory("norlarix-").FullName;
     public string GamePath => Path.Combine(Folder, ".local/share/NorlaRix");
     public DesktopGame Game { get; }
     public DesktopGameHost Host { get; }
 
+    private readonly ManualClock clock = new() { IsRunning = true };
     private readonly HeadlessWindow window;
     private readonly StringWriter output = new();
     private readonly string previousDirectory = Directory.GetCurrentDirectory();
@@ -42,7 +47,7 @@ public sealed class GameRun : IDisposable
         prepareGameFolder?.Invoke(GamePath);
         MainMenu.Locked = true;
 
-        Host = new DesktopGameHost("NorlaRix", new HostOptions(), new StopwatchClock(true) { Rate = 4 });
+        Host = new DesktopGameHost("NorlaRix", new HostOptions(), clock);
         window = (HeadlessWindow)Host.Window;
         window.Input = null;
         window.Output = output;
@@ -59,18 +64,32 @@ public sealed class GameRun : IDisposable
         {
             if (Host.ExitRequested || stopwatch.Elapsed.TotalSeconds > seconds)
                 return condition();
-            Host.RunFrames(Game, 1);
+            runFrame();
         }
         return true;
     }
 
+    /// <summary>Runs frames over the given span of game time (milliseconds).</summary>
+    public void RunFor(double milliseconds)
+    {
+        double end = clock.CurrentTime + milliseconds;
+        while (clock.CurrentTime < end && !Host.ExitRequested)
+            runFrame();
+    }
+
+    private void runFrame()
+    {
+        clock.CurrentTime += FRAME_TIME;
+        Host.RunFrames(Game, 1);
+    }
+
     public bool Exited => Host.ExitRequested;
 
-    /// <summary>Sends a window command line and runs frames until the window has taken it.</summary>
+    /// <summary>Sends a window command line and runs frames over a second of game time, so the window takes it and the game answers.</summary>
     public void Send(string command)
     {
         window.Enqueue(command);
-        RunUntil(() => false, 0.3);
+        RunFor(1000);
     }
 
     /// <summary>What the window's "screen" command prints.</summary>
@@ -89,7 +108,7 @@ public sealed class GameRun : IDisposable
         {
             if (Host.ExitRequested || stopwatch.Elapsed.TotalSeconds > seconds)
                 return false;
-            RunUntil(() => false, 0.2);
+            RunFor(200);
         }
         return true;
     }

@@ -73,7 +73,7 @@ public class PlayTests
     {
         Assert.True(run.RunUntil(() => player.AudioTime?.Value >= time - 50));
         ((HeadlessWindow)run.Host.Window).Enqueue($"key {key}");
-        run.RunUntil(() => false, 0.02);
+        run.RunFor(GameRun.FRAME_TIME);
     }
 
     /// <summary>Added to the game to reach what it caches for injection.</summary>
@@ -182,7 +182,7 @@ public class PlayTests
         Assert.True(player.IsGamePaused);
         Assert.True(run.WaitForText("text: Your game is currently paused"));
         double pausedAt = player.AudioTime.Value;
-        run.RunUntil(() => false, 0.5);
+        run.RunFor(1000);
         Assert.Equal(pausedAt, player.AudioTime.Value);
 
         run.Send("key Escape");

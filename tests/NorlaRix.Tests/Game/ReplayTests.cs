@@ -11,14 +11,11 @@ namespace NorlaRix.Tests.Game;
 public class ReplayTests
 {
     /// <summary>
-    /// Holds a key over a note as a finger does, from 100 ms before it to 100 ms after it. A short rest
-    /// before the press keeps the press frame apart from the last one, so the recorder (about 60 frames
-    /// a second) takes the press at the time it was judged.
+    /// Holds a key over a note as a finger does, from 100 ms before it to 100 ms after it.
     /// </summary>
     private static void Hold(GameRun run, Player player, double noteTime, Key key)
     {
         Assert.True(run.RunUntil(() => player.AudioTime?.Value >= noteTime - 100));
-        Thread.Sleep(5);
         run.Host.Root.PressKey(key);
         Assert.True(run.RunUntil(() => player.AudioTime.Value >= noteTime + 100));
         run.Host.Root.ReleaseKey(key);
@@ -26,7 +23,7 @@ public class ReplayTests
 
     /// <summary>
     /// Note by note, whether it was let pass: a note no press judged is marked -1 in the hit map. (Which
-    /// judgement a press gets also depends on where the frames fall, one to a few tens of ms apart here.)
+    /// judgement a press gets also depends on where the frames fall.)
     /// </summary>
     private static bool[] LetPass(Score score) => score.HitMap.OrderBy(h => h.ms).Select(h => h.hit == -1).ToArray();
 
@@ -70,9 +67,8 @@ public class ReplayTests
         run.Send("move 960 1075");
         run.Send("click \"0.25%\"");
         double before = replay.AudioTime.Value;
-        var halfSecond = System.Diagnostics.Stopwatch.StartNew();
-        run.RunUntil(() => false, 0.5);
-        Assert.InRange(replay.AudioTime.Value - before, 1, 1.5 * halfSecond.ElapsedMilliseconds);
+        run.RunFor(500);
+        Assert.InRange(replay.AudioTime.Value - before, 1, 0.5 * 500);
         Assert.True(run.RunUntil(() => replay.AudioTime.Value > 6800, 60));
 
         // The recorded presses hit the notes again, and the notes let pass are missed again.
@@ -82,7 +78,7 @@ public class ReplayTests
         // Space pauses the track.
         run.Send("key Space");
         double pausedAt = replay.AudioTime.Value;
-        run.RunUntil(() => false, 0.5);
+        run.RunFor(1000);
         Assert.Equal(pausedAt, replay.AudioTime.Value);
 
         // Right steps 16 ms on, Left 16 ms back; a step rebuilds the play from the recorded inputs,

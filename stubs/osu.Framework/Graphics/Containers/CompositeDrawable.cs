@@ -146,11 +146,12 @@ namespace osu.Framework.Graphics.Containers
                     continue;
                 }
 
-                if (child.IsAlive)
+                if (child.IsAlive && IsPresent)
                     child.UpdateSubTree();
             }
 
-            UpdateAfterChildren();
+            if (IsPresent)
+                UpdateAfterChildren();
             return true;
         }
 
