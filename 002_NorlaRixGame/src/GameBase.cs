@@ -419,7 +419,7 @@ namespace NorlaRix.Game
                 // Folder names are compared in lower case against the set of visible folders.
                 if (!new string[] { "exports", "maps", "scores", "logs", "submitcache", "screenshots", "plugins" }.Contains(Name.ToLower()))
                 {
-                    File.SetAttributes(Path.GetFileName(folder), FileAttributes.Hidden | FileAttributes.Directory);
+                    File.SetAttributes(folder, FileAttributes.Hidden | FileAttributes.Directory);
                 }
             }
 

@@ -25,12 +25,15 @@ public class StartTests
         Assert.True(run.WaitForText("text: Are you sure you want to exit?"));
         run.Send("click \"Yes\"");
         Assert.True(run.RunUntil(() => run.Exited));
+        // The exit fades the track, not the sound effects setting.
+        Assert.Contains("VolumeEffect = 1", File.ReadAllLines(run.Host.Storage.GetFullPath("framework.ini")));
     }
 
     [Fact]
     public void LaterRunsGoFromTheIntroToTheMainMenu()
     {
-        using var run = new GameRun(firstRun: false);
+        // A folder of the player's own in the game folder does not stop the start.
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath => Directory.CreateDirectory(Path.Combine(gamePath, "My Songs")));
 
         Assert.True(run.RunUntil(() => run.CurrentScreen is IntroAnim));
         Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));

@@ -370,12 +370,8 @@ namespace NorlaRix.Game.UI.Screens
             }
             // The quit is timed after the refill and the two-second volume fade below.
             Scheduler.AddDelayed(GameBase.Exit, 2000);
-            // This bindable is bound to the framework's effect-volume setting, so fading it to
-            // zero also lowers that setting, not only this track.
-            BindableDouble bass = new(FrameworkConfigManager.Get<double>(FrameworkSetting.VolumeEffect))
-            {
-                BindTarget = FrameworkConfigManager.GetBindable<double>(FrameworkSetting.VolumeEffect)
-            };
+            // This bindable starts at the effect volume and fades only this track's volume.
+            BindableDouble bass = new(FrameworkConfigManager.Get<double>(FrameworkSetting.VolumeEffect));
             this.TransformBindableTo(bass, 0, 2000, Easing.InCubic);
 
             (AudioManager ?.CurrentTrack as ITrack)?.AddAdjustment(AdjustableProperty.Volume, bass);

@@ -117,6 +117,7 @@ public partial class InstallTutorial : Container
             _downloadBundle.TooltipDesc = string.Empty;
         }
         
+        AddInternal(_downloadTutorial);
         AddInternal(_downloadBundle);
 
         AddInternal(new Sprite
