@@ -37,11 +37,7 @@ public partial class AudioManager : IDependencyInjectionCandidate
     [Resolved]
     private osu.Framework.Audio.AudioManager Audio { get; set; }
 
-    /// <summary>
-    /// Expression-bodied, so every read builds a fresh empty list; items added or removed through
-    /// this property are not kept between calls.
-    /// </summary>
-    public List<BeatmapSet> AlreadyPlayed => [];
+    public List<BeatmapSet> AlreadyPlayed { get; } = [];
     public Track            CurrentTrack  { get; set; }
 
     public double AudioTime  => CurrentTrack?.CurrentTime ?? 0;

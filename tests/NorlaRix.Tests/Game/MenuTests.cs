@@ -60,10 +60,20 @@ public class MenuTests : IDisposable
         run.Send($"click {at}");
     }
 
-    /// <summary>A game with one set of two minutes, started at the unlocked main menu.</summary>
-    private static (GameRun Run, Probe Probe) UnlockedMenu()
+    /// <summary>A game with one set of two minutes (or more, the titles given), started at the unlocked main menu.</summary>
+    private static (GameRun Run, Probe Probe) UnlockedMenu(params string[] titles)
     {
-        var run = new GameRun(firstRun: false, prepareGameFolder: gamePath => TestMaps.CreateSet(gamePath, seconds: 120));
+        var run = new GameRun(firstRun: false, prepareGameFolder: gamePath =>
+        {
+            if (titles.Length == 0)
+                TestMaps.CreateSet(gamePath, seconds: 120);
+            foreach (string title in titles)
+            {
+                var chart = TestMaps.Chart();
+                chart.Title = title;
+                TestMaps.CreateSet(gamePath, $"Band - {title}", 120, chart);
+            }
+        });
 
         try
         {
@@ -136,6 +146,21 @@ public class MenuTests : IDisposable
 
         run.Send("click \"Exit\"");
         Assert.True(run.RunUntil(() => run.Exited));
+    }
+
+    [Fact]
+    public void F5PlaysAnotherSongAndF1GoesBackToTheOneBefore()
+    {
+        var (run, probe) = UnlockedMenu("One", "Two", "Three");
+        using var _ = run;
+        Assert.True(run.RunUntil(() => probe.Audio.IsRunning));
+        var first = probe.Maps.CurrentSet;
+
+        run.Send("key F5");
+        Assert.True(run.RunUntil(() => probe.Maps.CurrentSet != first && probe.Audio.IsRunning));
+        run.Send("key F1");
+        Assert.True(run.RunUntil(() => probe.Maps.CurrentSet == first && probe.Audio.IsRunning));
+        Assert.True(run.WaitForText($"text: {first.Title}"));
     }
 
     [Fact]

@@ -261,19 +261,18 @@ namespace NorlaRix.Game.UI.Elements
                                 inflationPercentage: Vector2.Divide(localInverse, barSize.Yx));
                         }
 
-                        // Indices 98..196 read _audioData[197 - i], so they mirror the first half
-                        // (i = 196 reads index 1). i = 98 reads 99, which is never raised and
-                        // stays 0.
+                        // Indices 98..196 read _audioData[196 - i], so they mirror the first half
+                        // (i = 196 reads index 0, i = 98 reads 98).
                         for (int i = BAR_COUNT - 99; i < BAR_COUNT; i++)
                         {
                             // During fever these bars start brighter (0.7) and ramp up more
                             // gently.
                             var barColour = _audioManager.IsFever
-                                ? colourInfo.MultiplyAlpha(Math.Min(0.7f + _audioData[i] * 2f, 1))
-                                : colourInfo.MultiplyAlpha(Math.Min(0.5f + _audioData[i] * 4f, 1));
+                                ? colourInfo.MultiplyAlpha(Math.Min(0.7f + _audioData[BAR_COUNT - 1 - i] * 2f, 1))
+                                : colourInfo.MultiplyAlpha(Math.Min(0.5f + _audioData[BAR_COUNT - 1 - i] * 4f, 1));
 
                             var barSize = new Vector2(Source.NodeHeight / BAR_COUNT,
-                                BAR_LENGTH * _audioData[BAR_COUNT - i] * (0.25f * layer));
+                                BAR_LENGTH * _audioData[BAR_COUNT - 1 - i] * (0.25f * layer));
                             var barPos =
                                 new Vector2(0, i * barSize.X + 0.5f + barSize.X / 2);
                             var halfbarSize = new Vector2(0 * barSize.X / 2, barSize.X / 2);

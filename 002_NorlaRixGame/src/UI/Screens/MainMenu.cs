@@ -98,6 +98,7 @@ namespace NorlaRix.Game.UI.Screens
 
                 // With a single set, index 0 is taken directly instead of drawing a random index.
                 var num = MapManager.BeatmapSets.Count == 1 ? 0 : GameBase.RNG.Next(0, MapManager.BeatmapSets.Count - 1);
+                AudioManager.AlreadyPlayed.Add(MapManager.BeatmapSets[num]);
                 AudioManager.StartSong(MapManager.BeatmapSets[num]);
             });
 
@@ -574,8 +575,8 @@ namespace NorlaRix.Game.UI.Screens
 
                 case Key.F1:
                     AudioManager.Prev(true);
-                    // Scheduled so the random-song start and the tab animation run on the next
-                    // update after the track change.
+                    // Scheduled so the tab animation runs on the next update after the track
+                    // change.
                     Schedule(OnMusicChange);
                     break;
 
@@ -616,7 +617,6 @@ namespace NorlaRix.Game.UI.Screens
 
         public void OnMusicChange()
         {
-            AudioManager.StartNewRandomSong();
             Schedule(() =>
             {
                 NowPlayingTab.ClearTransforms();
