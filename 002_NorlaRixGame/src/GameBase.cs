@@ -579,23 +579,23 @@ namespace NorlaRix.Game
 
                 // The status is swapped only when it matches exactly, so a user who chose another
                 // status keeps it.
-                if (OnlineClient.SelfPresence.Status == UserStatus.DND)
+                if (OnlineClient.SelfPresence.Status == UserStatus.Online)
                 {
-                    OnlineClient.SelfPresence.Status = UserStatus.Online;
+                    OnlineClient.SelfPresence.Status = UserStatus.AFK;
                     OnlineClient.SetPresence();
                 }
                 _screenSaver.FadeIn(300, Easing.None);
                 _screenSaver.LoadTriangles();
             }
             // Any input updates LastActive through Handle, which brings the elapsed time back
-            // under the limit and leaves AFK here. A DND status set on entering AFK is restored to
-            // Online in the branch above, and Online is switched back to DND here.
+            // under the limit and leaves AFK here. The away status set on entering AFK is restored
+            // to Online here.
             if (IsAFK && UtcTime - LastActive < AFKTIME)
             {
                 IsAFK = false;
-                if (OnlineClient.SelfPresence.Status == UserStatus.Online)
+                if (OnlineClient.SelfPresence.Status == UserStatus.AFK)
                 {
-                    OnlineClient.SelfPresence.Status = UserStatus.DND;
+                    OnlineClient.SelfPresence.Status = UserStatus.Online;
                     OnlineClient.SetPresence();
                 }
                 _screenSaver.FadeOut(300, Easing.None);

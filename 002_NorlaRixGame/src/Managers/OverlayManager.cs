@@ -98,13 +98,12 @@ namespace NorlaRix.Game.Managers
             Schedule(() =>
             {
                 // Retries every 100 ms until messages are allowed and no live (non-replay) Player
-                // screen is active, so gameplay is not interrupted. Retries always store the
-                // notification, whatever storeNotif was.
+                // screen is active, so gameplay is not interrupted.
                 if (CanShowMessages && GameBase.ScreenManager.CurrentScreen is Player { IsReplay: true } or not Player) {} else
                 {
                     Scheduler.AddDelayed(() =>
                     {
-                        this.ShowMessage(text, colour, duration, action, source, true);
+                        this.ShowMessage(text, colour, duration, action, source, storeNotif);
                     }, 100, false);
 
                     return;
@@ -151,9 +150,6 @@ namespace NorlaRix.Game.Managers
 
         internal void ShowMessage(User user, Common.Server.Packets.Chat.Message message, float duration = 5000, Action action = null, bool storeNotif = true)
         {
-            // Receiving a chat message enables messages for every later call of either overload.
-            CanShowMessages = true;
-
             Schedule(() =>
             {
                 // Unlike system messages, chat messages wait during replays too.

@@ -1,6 +1,8 @@
 using NorlaRix.Game;
 using NorlaRix.Game.Enums;
+using NorlaRix.Common.Enums.Online;
 using NorlaRix.Game.Managers.Registry;
+using NorlaRix.Game.Online;
 using NorlaRix.Game.UI.Elements.Overlays;
 using NorlaRix.Game.UI.Elements.TaskBar;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.NotifcationCenter;
@@ -28,6 +30,9 @@ public class ModuleTests
 
         [Resolved]
         public Clipboard Clipboard { get; private set; } = null!;
+
+        [Resolved]
+        public OnlineClient OnlineClient { get; private set; } = null!;
     }
 
     private static Probe Start(GameRun run)
@@ -46,6 +51,16 @@ public class ModuleTests
         run.Send(FormattableString.Invariant($"click {centre.X} {centre.Y}"));
     }
 
+    /// <summary>Types 5.5 over the box showing the track speed and commits it with one Enter; game.ini then holds it.</summary>
+    private static void SetTrackSpeed(GameRun run, string shown)
+    {
+        run.Send($"click \"{shown}\"");
+        run.Send("key Control+A");
+        run.Send("type 5.5");
+        run.Send("key Enter");
+        Assert.Contains("TrackSpeed = 5.5", File.ReadAllLines(Path.Combine(run.GamePath, "game.ini")));
+    }
+
     [Fact]
     public void SettingsGameplayPageWritesTheTrackSpeedToGameIni()
     {
@@ -57,12 +72,7 @@ public class ModuleTests
         Assert.True(run.WaitForText("text: Server (Online) Status"));
         run.Send("click \"Gameplay\"");
         Assert.True(run.WaitForText("text: Track Speed"));
-        run.Send("click \"3.0\"");
-        run.Send("key Control+A");
-        run.Send("type 5.5");
-        run.Send("key Enter");
-
-        Assert.Contains("TrackSpeed = 5.5", File.ReadAllLines(Path.Combine(run.GamePath, "game.ini")));
+        SetTrackSpeed(run, "3.0");
     }
 
     [Fact]
@@ -91,6 +101,11 @@ public class ModuleTests
         task.Complete();
         Assert.True(run.RunUntil(() => !run.Screen().Contains("text: Running tasks")));
         Assert.Contains("text: Unsupported File", run.Screen());
+
+        // The clock closes the centre it opened.
+        Click(run, probe.Modules.DateTimeContainer);
+        Assert.True(run.RunUntil(() => !run.Screen().Contains("text: Unsupported File")));
+        Assert.False(probe.Modules.NotifCenter.IsShown);
     }
 
     [Fact]
@@ -122,18 +137,21 @@ public class ModuleTests
     public void ScreensaverStartsAfterThreeIdleMinutesAndStopsOnInput()
     {
         using var run = new GameRun(firstRun: false);
-        Start(run);
+        var probe = Start(run);
         var screenSaver = run.Game.Children.OfType<ScreenSaver>().Single();
         Assert.Equal(0, screenSaver.Alpha);
+        Assert.Equal(UserStatus.Online, probe.OnlineClient.SelfPresence.Status);
 
-        // The user has not touched anything for just over three minutes.
+        // The user has not touched anything for just over three minutes: an online player is away.
         GameBase.LastActive = GameBase.UtcTime - 181_000;
         Assert.True(run.RunUntil(() => screenSaver.Alpha == 1, 10));
         Assert.NotEmpty(screenSaver.Quads);
+        Assert.Equal(UserStatus.Away, probe.OnlineClient.SelfPresence.Status);
 
         run.Send("key Space");
         Assert.True(run.RunUntil(() => screenSaver.Alpha == 0, 10));
         Assert.Empty(screenSaver.Quads);
+        Assert.Equal(UserStatus.Online, probe.OnlineClient.SelfPresence.Status);
     }
 
     [Fact]
@@ -161,6 +179,11 @@ public class ModuleTests
         Assert.True(run.RunUntil(() => !probe.Registry.InternalRegistry.CanSubmitScores.Value, 5));
         Assert.True(run.RunUntil(() => !run.Screen().Contains("text: Validation"), 5));
         Assert.Contains("text: PlayerRegistry", run.Screen());
+
+        // A number typed into a setting and committed with one Enter is saved.
+        run.Send("click \"GameConfigManager\"");
+        Assert.True(run.WaitForText("text: TrackSpeed<Single>"));
+        SetTrackSpeed(run, "3");
     }
 
     [Fact]

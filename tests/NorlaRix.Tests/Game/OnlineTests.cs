@@ -217,6 +217,19 @@ public class OnlineTests
         Assert.True(callback.Result.IsSuccessStatusCode, callback.Result.Content.ReadAsStringAsync().Result);
     }
 
+    /// <summary>Opens the registration form from the user panel and fills it in for "newcomer".</summary>
+    private static void FillRegisterForm(GameRun run, string confirmPassword)
+    {
+        run.Send("key F12");
+        run.Send("click \"Guest\"");
+        run.Send("click \"Register\"");
+        foreach (var (field, text) in new[] { ("Username", "newcomer"), ("Email", "newcomer@example.org"), ("Password", "Tr0ub4dor&3x"), ("Confirm password", confirmPassword) })
+        {
+            run.Send($"click \"{field}\"");
+            run.Send($"type {text}");
+        }
+    }
+
     [Fact]
     public void SignInThroughTheLocalCallbackMakesTheUserSelf()
     {
@@ -350,14 +363,7 @@ public class OnlineTests
         Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
         var probe = AddProbe(run);
 
-        run.Send("key F12");
-        run.Send("click \"Guest\"");
-        run.Send("click \"Register\"");
-        foreach (var (field, text) in new[] { ("Username", "newcomer"), ("Email", "newcomer@example.org"), ("Password", "Tr0ub4dor&3x"), ("Confirm password", "Tr0ub4dor&3x") })
-        {
-            run.Send($"click \"{field}\"");
-            run.Send($"type {text}");
-        }
+        FillRegisterForm(run, "Tr0ub4dor&3x");
         ClickOn(run, probe.Modules.RegisterForm.AcceptTerms);
         run.Send("click \"Register\"");
 
@@ -370,6 +376,40 @@ public class OnlineTests
 
         Assert.True(run.WaitForText("text: Your account has been successfully created. Please check your email to verify your account before logging in.", 10));
         Assert.Contains("\"newcomer\"", server.Http.GetStringAsync("/api/users/search?query=newcomer").Result);
+    }
+
+    [Fact]
+    public void EnterInTheConfirmationBoxChecksTheFormFirst()
+    {
+        using var run = new GameRun(firstRun: false);
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var probe = AddProbe(run);
+
+        FillRegisterForm(run, "Tr0ub4dor&3y");
+        run.Send("key Enter");
+
+        Assert.True(run.WaitForText("text: Passwords do not match", 10));
+        Assert.Null(probe.Modules.RegisterForm.CaptchaToken);
+    }
+
+    [Fact]
+    public void SetupDownloadsTheTutorialFromTheServer()
+    {
+        using var server = new OnlineServer();
+        // The tutorial is the server's set 21.
+        byte[] ddz = File.ReadAllBytes(TestMaps.CreateDdz(Path.Combine(Directory.CreateTempSubdirectory("norlarix-").FullName, "set.ddz")));
+        for (int set = 1; set <= 21; set++)
+            server.SeedSet(ddz);
+        using var run = new GameRun();
+        Assert.True(run.WaitForText("text: Proceed"));
+        run.Send("click \"Proceed\"");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is SetupScreen));
+        var probe = AddProbe(run);
+
+        run.Send("click \"Next\"");
+        Assert.True(run.WaitForText("text: Download Tutorial"));
+        run.Send("click \"Download Tutorial\"");
+        Assert.True(run.RunUntil(() => probe.Maps.GetSetByID(21) != null, 20));
     }
 
     [Fact]

@@ -25,10 +25,7 @@ public partial class NotificationCenter : Container, ITaskbarModuleCustom
     private ModulesOverlay Modules { get; set; }
 
     public NotificationMenu NotifContainer { get; set; }
-    /// <summary>
-    /// Always false, so Toggle always calls Show.
-    /// </summary>
-    public bool IsShown => false;
+    public bool IsShown { get; private set; }
 
     public NotificationCenter()
     {
@@ -45,6 +42,7 @@ public partial class NotificationCenter : Container, ITaskbarModuleCustom
 
     public override void Show()
     {
+        IsShown = true;
         NotifContainer.Show();
 
         Modules.DateTimeContainer.SetVisual(true);
@@ -60,6 +58,7 @@ public partial class NotificationCenter : Container, ITaskbarModuleCustom
 
     public override void Hide()
     {
+        IsShown = false;
         NotifContainer.Hide();
 
         Schedule(() =>

@@ -507,9 +507,7 @@ public partial class RegisterForm : Container
 
         PasswordTextBox.OnCommit += (_, _) => GetContainingInputManager()!.ChangeFocus(PwConfirmTextBox);
 
-        // Enter in the confirmation box calls Submit directly instead of going through
-        // GetCaptcha's checks.
-        PwConfirmTextBox.OnCommit += (_, _) => { Submit(); };
+        PwConfirmTextBox.OnCommit += (_, _) => { GetCaptcha(); };
         AddInternal(CaptchaContainer = new Container
         {
             RelativeSizeAxes = Axes.Both,

@@ -121,9 +121,9 @@ public partial class RegistryEntry : Container
                     });
                     StringTextBox.OnCommit += (sender, text) =>
                     {
-                        // The handler runs only when the commit flag is false; a true flag leaves
-                        // the stored value unchanged.
-                        if (!text)
+                        // The handler runs only when the commit flag is true, on a commit of changed
+                        // text.
+                        if (text)
                         {
                             // ParseNumber is generic, so it is closed over Entry.Type at runtime;
                             // the private method name must stay "ParseNumber" and non-public
@@ -141,7 +141,7 @@ public partial class RegistryEntry : Container
                     container.Add(StringTextBox = new NorlaRixTextBox() { Text = Entry.Value.ToString(), RelativeSizeAxes = Axes.X, Height = 30 });
                     StringTextBox.OnCommit += (sender, text) =>
                     {
-                        if (!text)
+                        if (text)
                             Entry.Set(sender.Text);
                     };
                     if (Entry.Bindable != null)

@@ -217,9 +217,9 @@ public partial class MessageIntegrationsEngine : IDependencyInjectionCandidate
         Colour4 colour;
 
         // Non-hex colours are looked up by lowercased Colour4 property name; unknown names fall
-        // back to white, but the lookup key itself is not lowercased, so "Red" misses.
+        // back to white.
         if (!emoteColour.StartsWith("#"))
-            colour = WebColourAssociations.TryGetValue(emoteColour, out var value) ? value : Colour4.White;
+            colour = WebColourAssociations.TryGetValue(emoteColour.ToLower(), out var value) ? value : Colour4.White;
         else
             colour = Colour4.FromHex(emoteColour);
 

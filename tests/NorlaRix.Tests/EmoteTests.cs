@@ -1,0 +1,16 @@
+using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat.Emotes;
+using osu.Framework.Graphics;
+
+namespace NorlaRix.Tests;
+
+public class EmoteTests
+{
+    [Fact]
+    public void EmoteColourNamesAreReadWhateverTheirCase()
+    {
+        var engine = new MessageIntegrationsEngine();
+
+        Assert.Equal(Colour4.Red, engine.ParseEmote("<emote:font-awesome:heart:Red>").Colour);
+        Assert.Equal(Colour4.Red, engine.ParseEmote("<emote:font-awesome:heart:red>").Colour);
+    }
+}
