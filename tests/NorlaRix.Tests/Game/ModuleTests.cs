@@ -1,6 +1,7 @@
 using NorlaRix.Game;
 using NorlaRix.Game.Enums;
 using NorlaRix.Common.Enums.Online;
+using NorlaRix.Game.Managers;
 using NorlaRix.Game.Managers.Registry;
 using NorlaRix.Game.Online;
 using NorlaRix.Game.UI.Elements.Overlays;
@@ -33,6 +34,9 @@ public class ModuleTests
 
         [Resolved]
         public OnlineClient OnlineClient { get; private set; } = null!;
+
+        [Resolved]
+        public OverlayManager Overlays { get; private set; } = null!;
     }
 
     private static Probe Start(GameRun run)
@@ -102,10 +106,17 @@ public class ModuleTests
         Assert.True(run.RunUntil(() => !run.Screen().Contains("text: Running tasks")));
         Assert.Contains("text: Unsupported File", run.Screen());
 
-        // The clock closes the centre it opened.
+        // A message that comes while the centre is open is listed there, not stacked among the toasts.
+        Assert.True(run.RunUntil(() => probe.Overlays.Notifications.Count == 0));
+        var toasts = probe.Overlays.Children.OfType<Notification>().ToList();
+        run.Send($"drop {file}");
+        Assert.True(run.RunUntil(() => probe.Overlays.Children.OfType<Notification>().Except(toasts).Any()));
+        Assert.Empty(probe.Overlays.Notifications);
+
+        // The clock closes the centre it opened (once the toast over it has gone).
+        Assert.True(run.RunUntil(() => !probe.Overlays.Children.OfType<Notification>().Any()));
         Click(run, probe.Modules.DateTimeContainer);
         Assert.True(run.RunUntil(() => !run.Screen().Contains("text: Unsupported File")));
-        Assert.False(probe.Modules.NotifCenter.IsShown);
     }
 
     [Fact]
