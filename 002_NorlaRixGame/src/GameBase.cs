@@ -609,6 +609,7 @@ namespace NorlaRix.Game
         /// <param name="path">Full path</param>
         private void HandleNewDDZ(string path)
         {
+            int sets = MapManager.BeatmapSets.Count;
             try
             {
                 // Direct installation meants
@@ -630,8 +631,10 @@ namespace NorlaRix.Game
                 Logger.Error(e, $"Error during ddz filedrop : {path}", LoggingTarget.Network, false);
                 return;
             }
-            // This message is shown only when no exception was thrown.
-            Overlays.ShowMessage(MapManagerStrings.MapInstalled, Color4.LimeGreen, 5000f, null, NotificationSource.System, true);
+            // ParseNewDDZ tells of an archive it can't install itself, so the success is shown only
+            // when a set was added.
+            if (MapManager.BeatmapSets.Count > sets)
+                Overlays.ShowMessage(MapManagerStrings.MapInstalled, Color4.LimeGreen, 5000f, null, NotificationSource.System, true);
         }
         private void FileDrop(string path)
         {

@@ -158,7 +158,34 @@ public class MapManager : DatabaseManager
 
     public void StoreBeatmapSetInDB(BeatmapSet set)
     {
+        RemoveMapFromDB(set);
+        ExecuteRange(DbRows(set));
     }
+
+    /// <summary>
+    /// The set's row in beatmapsets and one row per chart in beatmaps.
+    /// </summary>
+    private static IEnumerable<KeyValuePair<string, Dictionary<string, object?>>> DbRows(BeatmapSet set) =>
+        set.Beatmaps.Select(map => new KeyValuePair<string, Dictionary<string, object?>>(
+            "INSERT INTO beatmaps VALUES (@id, @setId, @diffName, @artist, @title, @mapper, @md5, @filePath, @thumbnail, @background, @folder, @audioFile);", new()
+            {
+                { "id", map.BeatmapId },
+                { "setId", map.BeatmapSetId },
+                { "diffName", map.DifficultyName },
+                { "artist", map.Artist },
+                { "title", map.Title },
+                { "mapper", map.Creator },
+                { "md5", map.BeatmapMD5 },
+                { "filePath", Path.Combine(set.SetPath, map.File) },
+                { "thumbnail", (object?)map.ThumbnailFile ?? DBNull.Value },
+                { "background", (object?)map.BackgroundFile ?? DBNull.Value },
+                { "folder", set.SetPath },
+                { "audioFile", map.AudioFile }
+            })).Prepend(new("INSERT INTO beatmapsets VALUES (@id, @folder);", new()
+            {
+                { "id", set.SetID },
+                { "folder", set.SetPath }
+            }));
 
     internal void Delete(BeatmapSet attach)
     {
@@ -277,7 +304,7 @@ public class MapManager : DatabaseManager
         return (long)row["c"]! > 0;
     }
 
-    protected void RePopulateDbFromMemory() { }
+    protected void RePopulateDbFromMemory() => ExecuteRange(BeatmapSets.SelectMany(DbRows).ToList());
 
     public Colour4 GetDiffColour(double diff)
     {
@@ -675,12 +702,13 @@ public class MapManager : DatabaseManager
                 BeatmapSet? set = Load(Path.Combine(PlatformProvider.GamePath!, "Maps", destination));
 
                 if (set is not null)
+                {
                     BeatmapSets.Add(set);
+                    StoreBeatmapSetInDB(set);
+                }
 
                 // Somehow, on windows, this needs to be done every time to not get an exception.
                 BeatmapSets = BeatmapSets.OrderBy(s => s.Title).ToList();
-
-                StoreBeatmapSetInDB(set!);
             }
             catch (InvalidDataException)
             {
@@ -770,7 +798,7 @@ public class MapManager : DatabaseManager
         }
         ParseBeatmap(set, PlatformProvider);
 
-        return set;
+        return set.Beatmaps.Count > 0 ? set : null;
     }
 
     public BeatmapSet CreateNewBeatmap(string path, string audioFile)
