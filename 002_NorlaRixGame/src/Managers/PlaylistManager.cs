@@ -55,8 +55,8 @@ namespace NorlaRix.Game.Managers
                 return true;
 
             // A playlist's path is its folder, a slash, then its name; for "Rock/Old" with name
-            // "Best" that is "Rock/Old/Best".
-            return folder.Content.Any(item => item is Playlist p && (p.Folder + "/" + p.Name).ToLower() == path.ToLower());
+            // "Best" that is "Rock/Old/Best". With no folder it is the bare name.
+            return folder.Content.Any(item => item is Playlist p && (p.Folder == null ? p.Name : p.Folder + "/" + p.Name).ToLower() == path.ToLower());
         }
 
         private PlaylistFolder BuildPlaylistTree(Playlist[] playlists)

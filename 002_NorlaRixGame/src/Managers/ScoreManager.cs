@@ -96,16 +96,9 @@ public class ScoreManager : DatabaseManager, IDependencyInjectionCandidate
 
         foreach (string file in Directory.GetFiles(ScorePath, "*.ddr"))
         {
-            try
-            {
-                var score = ParseScore(file);
-                if (score != null)
-                    Scores.Add(score);
-            }
-            catch (Exception e)
-            {
-                Logger.Error(e, $"Score \"{file}\" can't be read", LoggingTarget.Database);
-            }
+            var score = ParseScore(file);
+            if (score != null)
+                Scores.Add(score);
         }
     }
 
@@ -113,14 +106,24 @@ public class ScoreManager : DatabaseManager, IDependencyInjectionCandidate
     /// Reads one score file.
     /// </summary>
     /// <param name="path">The .ddr file.</param>
-    /// <param name="notify">Whether a missing beatmap is told to the user.</param>
-    /// <returns>The score, or null when its beatmap is not installed.</returns>
+    /// <param name="notify">Whether an unreadable file or a missing beatmap is told to the user.</param>
+    /// <returns>The score, or null when the file can't be read or its beatmap is not installed.</returns>
     public Score? ParseScore(string path, bool notify = false)
     {
         string md5;
         Score score;
-        using (var stream = File.OpenRead(path))
-            score = Score.Read(stream, out md5);
+        try
+        {
+            using (var stream = File.OpenRead(path))
+                score = Score.Read(stream, out md5);
+        }
+        catch (Exception e)
+        {
+            Logger.Error(e, $"Score \"{path}\" can't be read", LoggingTarget.Database);
+            if (notify)
+                Overlays.ShowMessage(GlobalStrings.UnsupportedFile, Colour4.Red, 5000, null, NotificationSource.System);
+            return null;
+        }
 
         score.Beatmap = MapManager.GetBeatmapByMD5(md5);
         if (score.Beatmap == null)

@@ -309,8 +309,8 @@ public partial class Player
                 EndBreak();
 
         // Once every note is consumed, ranking is scheduled after 2 s. IsBreak is set so the break
-        // checks above stay quiet. This block runs every frame while both lists stay empty.
-        if (UpperElements.Count == 0 && LowerElements.Count == 0 && !IsReplay)
+        // checks above stay quiet and this block schedules it only once.
+        if (UpperElements.Count == 0 && LowerElements.Count == 0 && !IsReplay && !IsBreak)
         {
             Scheduler.AddDelayed(GoToRanking, 2000);
 

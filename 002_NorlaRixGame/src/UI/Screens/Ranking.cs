@@ -402,9 +402,7 @@ public partial class Ranking : Screen
             }
         );
 
-        // When CanSubmit is true the graph stays hidden here; no other line in this file shows it.
-        if (!CanSubmit)
-            ScoreCountGraph.FadeIn(300);
+        ScoreCountGraph.FadeIn(300);
 
         // Without a hit map there is nothing to plot, so the grid, the slide-up panel and its
         // graphs are skipped entirely.

@@ -95,9 +95,8 @@ public class AdvancedHitGraph : Container
             switch (judgement)
             {
                 case Judgement.Flawless:
-                    // Assigning here replaces the counts the early pass stored under key 0, so the
-                    // centre bars show only the late pass.
-                    subJudgements[0].Good = items.Count(s => s <= 0.33d);
+                    // Added to the counts the early pass stored under key 0.
+                    subJudgements[0].Good += items.Count(s => s <= 0.33d);
                     subJudgements[0].Perfect = items.Count(s => s > 0.33d);
                     break;
 

@@ -85,9 +85,9 @@ namespace NorlaRix.Game.UI.Elements.Ranking
                     Boxes.Add(box);
 
                     box.TooltipText = LocalisableString.Interpolate($"{judgement.GetLabel()} ({label})");
-                    // The percentage is this segment's share of the total, but the number after
-                    // the slashes is the whole judgement's count, not the segment's own count.
-                    box.TooltipDesc = LocalisableString.Interpolate($"{(float)cnt / totalCount * 100:0.00}% // {subjudgement.Count}");
+                    // The percentage is this segment's share of the total; the number after the
+                    // slashes is the segment's own count.
+                    box.TooltipDesc = LocalisableString.Interpolate($"{(float)cnt / totalCount * 100:0.00}% // {cnt}");
                     // Hovering brightens the hovered segment and dims all the others. The fade is
                     // scheduled on this container, while leaving the segment restores every
                     // segment right away.

@@ -1170,8 +1170,8 @@ public partial class BeatmapView : Container
     /// </summary>
     internal bool OpenUrl(string internalURL)
     {
-        // https://beatmaps.example/beatmapset/33/309/whatever -> beatmaps.example/beatmapset/33/309
-        Regex regex = new Regex(@"beatmaps\.example\/beatmapset\/(\d+)\/(\d+)");
+        // /beatmapset/33/309/whatever -> /beatmapset/33/309
+        Regex regex = new Regex(@"^\/beatmapset\/(\d+)\/(\d+)");
         Match regMatch = regex.Match(internalURL);
         if (!regMatch.Success)
             return false;

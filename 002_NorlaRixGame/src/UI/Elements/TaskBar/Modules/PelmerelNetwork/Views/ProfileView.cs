@@ -1110,7 +1110,7 @@ public partial class ProfileView : Container
     /// </summary>
     internal async Task<bool> OpenURL(string internalURL)
     {
-        var userIdCatch = new Regex(@"(?<=arcade-portal\.example\/user\/)(.+)");
+        var userIdCatch = new Regex(@"(?<=^\/user\/)(.+)");
 
         var match = userIdCatch.Match(internalURL);
         // When there is no match, Value is empty, but it is returned before use.
