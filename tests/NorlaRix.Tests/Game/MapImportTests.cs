@@ -1,5 +1,6 @@
 using NorlaRix.Game.Managers;
 using NorlaRix.Game.UI.Screens;
+using NorlaRix.Game.Utils;
 using Microsoft.Data.Sqlite;
 using osu.Framework.Allocation;
 using osu.Framework.Graphics;
@@ -39,9 +40,16 @@ public class MapImportTests
 
         Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
         var probe = AddProbe(run);
-        run.Send($"drop {ddz}");
+
+        // The corrupt one only tells of the failure.
+        run.Send($"drop {corrupt}");
+        Assert.True(run.RunUntil(() => File.Exists(Path.Combine(MapsFolder(run), "Failed", "Broken.ddz"))));
+        Assert.True(run.WaitForText("text: Map Broken.ddz couldn't be parsed, the map is likely corrupted"));
+        Assert.DoesNotContain("text: New map successuflly installed", run.Screen());
+        Assert.Single(probe.MapManager.BeatmapSets);
 
         // The archive is moved into Maps/ and unpacked beside the set of the same name.
+        run.Send($"drop {ddz}");
         Assert.True(run.RunUntil(() => probe.MapManager.BeatmapSets.Count == 2));
         Assert.True(run.WaitForText("text: New map successuflly installed"));
         Assert.False(File.Exists(ddz));
@@ -51,11 +59,6 @@ public class MapImportTests
         var set = Assert.Single(probe.MapManager.BeatmapSets, s => s.Title == "Other Song");
         Assert.Equal(unpacked, set.SetPath);
         Assert.Equal(16, Assert.Single(set.Beatmaps).HitObjects.Count);
-
-        run.Send($"drop {corrupt}");
-        Assert.True(run.RunUntil(() => File.Exists(Path.Combine(MapsFolder(run), "Failed", "Broken.ddz"))));
-        Assert.True(run.WaitForText("text: Map Broken.ddz couldn't be parsed, the map is likely corrupted"));
-        Assert.Equal(2, probe.MapManager.BeatmapSets.Count);
     }
 
     [Fact]
@@ -110,12 +113,34 @@ public class MapImportTests
     }
 
     [Fact]
-    public void TheMapsDatabaseHoldsNoRowsAfterAParse()
+    public void ASetWhoseOnlyChartIsCorruptIsLeftOutAndSongSelectionOpens()
+    {
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath =>
+        {
+            TestMaps.CreateSet(gamePath, "1 Band - Song");
+            File.WriteAllText(Path.Combine(TestMaps.CreateSet(gamePath, "2 Band - Broken", 12, TestMaps.Chart("Broken")), "Broken.map.json"), "{ not json");
+        });
+
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var probe = AddProbe(run);
+        Assert.Equal("Song", Assert.Single(probe.MapManager.BeatmapSets).Title);
+
+        Assert.True(run.WaitForText("text: Press any key to start"));
+        run.Send("click 960 540");
+        run.Send("click \"Play\"");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is SongSelection));
+        Assert.True(run.WaitForText("text: Select difficulty"));
+        Assert.False(run.Exited);
+    }
+
+    [Fact]
+    public void TheMapsDatabaseHoldsEverySetAndChartAfterTheStartAndADrop()
     {
         string database = null!;
         using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath =>
         {
-            TestMaps.CreateSet(gamePath);
+            TestMaps.CreateSet(gamePath, "1 Band - Song", 12, TestMaps.Chart("Easy", setId: 1), TestMaps.Chart("Hard", setId: 1));
+            TestMaps.CreateSet(gamePath, "2 Band - Tune", 12, TestMaps.Chart("Normal", setId: 2));
             // Rows left by an earlier run, in the tables the game creates.
             database = Path.Combine(Directory.GetCurrentDirectory(), "NorlaRix.Maps.db");
             using var connection = new SqliteConnection($"Data Source={database};Pooling=False");
@@ -130,21 +155,33 @@ public class MapImportTests
                 "INSERT INTO `beatmapsets` VALUES (2, 'Maps/Gone');";
             command.ExecuteNonQuery();
         });
+        string downloads = Directory.CreateTempSubdirectory("norlarix-downloads-").FullName;
+        string ddz = TestMaps.CreateDdz(Path.Combine(downloads, "3 Band - Other.ddz"), TestMaps.Chart("Insane", setId: 3));
 
         Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
         var probe = AddProbe(run);
-        Assert.Single(probe.MapManager.BeatmapSets);
+        run.Send($"drop {ddz}");
+        Assert.True(run.RunUntil(() => probe.MapManager.BeatmapSets.Count == 3));
 
-        // The parse empties both tables; the sets it found are kept in memory only.
+        // The parse replaced the earlier run's rows: a row per set, and a row per chart with its file's MD5.
         using var connection = new SqliteConnection($"Data Source={database};Mode=ReadOnly;Pooling=False");
         connection.Open();
-        long Count(string table)
+        List<string> Rows(string query)
         {
             using var command = connection.CreateCommand();
-            command.CommandText = $"SELECT count(*) FROM `{table}`";
-            return (long)command.ExecuteScalar()!;
+            command.CommandText = query;
+            using var reader = command.ExecuteReader();
+            var rows = new List<string>();
+            while (reader.Read())
+                rows.Add(string.Join(" | ", Enumerable.Range(0, reader.FieldCount).Select(reader.GetValue)));
+            return rows;
         }
-        Assert.Equal(0, Count("beatmaps"));
-        Assert.Equal(0, Count("beatmapsets"));
+        string Folder(string name) => Path.Combine(MapsFolder(run), name);
+        Assert.Equal([$"1 | {Folder("1 Band - Song")}", $"2 | {Folder("2 Band - Tune")}", $"3 | {Folder("3 Band - Other")}"],
+            Rows("SELECT id, Folder FROM beatmapsets").Order());
+        string Chart(long setId, string folder, string difficulty) =>
+            $"{setId} | {difficulty} | {CryptographyUtils.GetFileMD5Hash(Path.Combine(Folder(folder), difficulty + ".map.json"))} | {Folder(folder)}";
+        Assert.Equal([Chart(1, "1 Band - Song", "Easy"), Chart(1, "1 Band - Song", "Hard"), Chart(2, "2 Band - Tune", "Normal"), Chart(3, "3 Band - Other", "Insane")],
+            Rows("SELECT SetID, DiffName, FileMD5, Folder FROM beatmaps").Order());
     }
 }

@@ -234,6 +234,12 @@ public class PlayTests
             PressAt(run, player, NoteTime(i), NoteKey(i));
         Assert.True(run.RunUntil(() => run.CurrentScreen is Ranking { IsLoaded: true }));
 
+        // The results show the judgement counts, each segment telling its own count.
+        var ranking = (Ranking)run.CurrentScreen!;
+        Assert.True(ranking.CanSubmit);
+        Assert.True(run.RunUntil(() => ranking.ScoreCountGraph.Alpha == 1));
+        Assert.Equal(16, ranking.ScoreCountGraph.Boxes.Sum(b => int.Parse(b.TooltipDesc.ToString()!.Split("// ")[1])));
+
         string saved = Assert.Single(Directory.GetFiles(Path.Combine(run.GamePath, "Scores"), "*.ddr"));
         Assert.StartsWith("player - Band - Song [Hard]", Path.GetFileName(saved));
 

@@ -60,4 +60,20 @@ public class RankingTests
         Assert.True(run.RunUntil(() => run.CurrentScreen is Player { IsReplay: true } player && player.IsLoaded));
         Assert.Same(ranking.ScoreAttach, ((Player)run.CurrentScreen!).BackedScore);
     }
+
+    [Fact]
+    public void ADroppedBrokenReplayIsUnsupportedAndTheGameGoesOn()
+    {
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath => TestMaps.CreateSet(gamePath));
+        // A score file cut short after its header.
+        string broken = Path.Combine(run.Folder, "broken.ddr");
+        using (var writer = new BinaryWriter(File.Create(broken)))
+            writer.Write($"ddr{Score.SCORE_FILE_VERSION}");
+
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        run.Send($"drop {broken}");
+        Assert.True(run.WaitForText("text: Unsupported File"));
+        Assert.False(run.Exited);
+        Assert.IsType<MainMenu>(run.CurrentScreen);
+    }
 }
