@@ -1118,11 +1118,13 @@ public partial class ProfileView : Container
         if (!match.Success)
             return false;
 
-        var user = await OnlineClient.GetUser(id);
+        // The caller waits on the update thread, so the lookup runs and ends off it, and the
+        // profile is shown on it later.
+        var user = await Task.Run(() => OnlineClient.GetUser(id)).ConfigureAwait(false);
         if (user == null)
             return false;
 
-        ViewProfile(user);
+        Schedule(() => ViewProfile(user));
         return true;
     }
 }
