@@ -49,6 +49,24 @@ public class PlaylistTests : IDisposable
     }
 
     [Fact]
+    public void ANameTakenAtTheTopOrInAFolderCollides()
+    {
+        File.WriteAllText(Path.Combine(gamePath, "NorlaRix.Playlists.json"), """
+            [
+              { "Name": "Mix", "Folder": null, "Sets": [] },
+              { "Name": "Chill", "Folder": "Favourites", "Sets": [] }
+            ]
+            """);
+
+        var manager = loadManager();
+
+        // As the playlist rows build the path of a new name: the bare name at the top, "Folder/Name" below.
+        Assert.True(manager.DoPathsCollide("mix"));
+        Assert.True(manager.DoPathsCollide("Favourites/Chill"));
+        Assert.False(manager.DoPathsCollide("Chill"));
+    }
+
+    [Fact]
     public void MissingFileStartsAnEmptyTree()
     {
         var manager = loadManager();

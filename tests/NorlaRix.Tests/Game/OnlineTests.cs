@@ -7,12 +7,14 @@ using NorlaRix.Common.Constants;
 using NorlaRix.Common.Enums.Server.Packets;
 using NorlaRix.Common.Server.Packets.Chat;
 using NorlaRix.Desktop.Platform.SecureStorage;
+using NorlaRix.Game;
 using NorlaRix.Game.Enums.Online.Auth;
 using NorlaRix.Game.Managers;
 using NorlaRix.Game.Managers.Auth;
 using NorlaRix.Game.Online;
 using NorlaRix.Game.Online.Auth.Pkce;
 using NorlaRix.Game.UI.Elements.TaskBar;
+using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.enums;
 using NorlaRix.Game.UI.Screens;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -274,6 +276,25 @@ public class OnlineTests
         {
             other.DisposeAsync().AsTask().Wait();
         }
+    }
+
+    [Fact]
+    public void AProfileLinkOfTheSiteOpensTheProfileInTheGame()
+    {
+        using var server = new OnlineServer();
+        string id = (string)server.Seed("/_seed/user", new { name = "other" })["id"]!;
+        using var browser = new Browser();
+        WaitForCallbackPort();
+        using var run = new GameRun(firstRun: false);
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var probe = SignIn(run, browser);
+        string signIn = browser.LastOpened!;
+
+        // As a link clicked in the game (chat, news, wiki) is opened.
+        run.Game.Schedule(() => run.Game.Open($"{General.WebURL}user/{id}"));
+        Assert.True(run.RunUntil(() => probe.Modules.PelmerelNetwork.ProfileView.Username.Text.ToString() == "other", 10));
+        Assert.Equal(View.Profile, probe.Modules.PelmerelNetwork.CurrentView);
+        Assert.Equal(signIn, browser.LastOpened);
     }
 
     [Fact]
