@@ -229,8 +229,8 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.SDK
             }
 
             // Names are lowercased on both sides, so "Foo.DLL" and "foo.dll" count as the same
-            // file. Only .dll files directly in the game folder are listed, not subfolders.
-            var dllFiles = Directory.GetFiles(PlatformProvider.GamePath, "*.dll")
+            // file. The .dll files in Plugins are listed, where the file is moved to.
+            var dllFiles = Directory.GetFiles(Path.Combine(PlatformProvider.GamePath, "Plugins"), "*.dll")
                                     .Select(s => Path.GetFileName(s).ToLower());
 
             if (dllFiles.Contains(Path.GetFileName(path).ToLower()))
@@ -241,7 +241,6 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.SDK
 
             var destination = Path.Combine(PlatformProvider.GamePath, "Plugins", Path.GetFileName(path));
             // The picked file is moved rather than copied, so it leaves its original folder.
-            // File.Move throws if a file with that name is already in Plugins.
             File.Move(path, destination);
 
             try
@@ -251,10 +250,11 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.SDK
             }
             catch (Exception e)
             {
-                // Only these two load failures are reported to the player as a non-library file.
-                // Any other exception is rethrown to the caller.
+                // Only these two load failures are reported to the player as a non-library file,
+                // and the file goes back where it was picked. Any other exception is rethrown.
                 if (e is EntryPointNotFoundException or BadImageFormatException)
                 {
+                    File.Move(destination, path);
                     Logger.Error(e, "While installing a plugin", LoggingTarget.Network);
                     Overlays.ShowMessage(PluginManagerStrings.FileIsNotDll, Colour4.Red, 5_000, source: NotificationSource.System);
                     return;

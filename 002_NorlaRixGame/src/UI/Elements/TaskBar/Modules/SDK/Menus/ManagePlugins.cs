@@ -147,11 +147,11 @@ public partial class ManagePlugins : Container
 
 	public void EnablePlugin(Plugin plugin)
 	{
-		// A plugin that fails to enable ends up in the rejected group. It is added there without
-		// being removed from the disabled group.
+		// A plugin leaves the disabled group either way; one that fails to enable ends up in the
+		// rejected group.
+		DisabledCategory.RemovePlugin(plugin);
 		if (plugin.State == PluginState.Enabled)
 		{
-			DisabledCategory.RemovePlugin(plugin);
 			EnabledCategory.AddPlugin(GeneratePluginEntry(plugin));
 		}
 		else
@@ -216,10 +216,11 @@ public partial class ManagePlugins : Container
 	{
 		switch (plugin.State)
 		{
+			// When an enabled plugin is unloaded, it is disabled first; the disable event moves it
+			// to the disabled group, from which it is then removed.
 			case PluginState.Enabled:
-				EnabledCategory.RemovePlugin(plugin);
-				// When an enabled plugin is unloaded, it is also disabled before it goes.
 				PluginManager.Disable(plugin);
+				DisabledCategory.RemovePlugin(plugin);
 				break;
 
 			case PluginState.Disabled:
