@@ -104,9 +104,11 @@ public partial class EditorSelection : SongSelection
             // so editing them does not change the source difficulty.
             newBeatmap.Events = JsonConvert.DeserializeObject<List<Event>>(JsonConvert.SerializeObject(currentDiff.Events, new EventJsonConverter()), new EventJsonConverter());
 
-            // Every new difficulty in a set is written to the same file name, so adding a second
-            // one before it is renamed overwrites the first on disk.
-            newBeatmap.File = Path.Combine(currentDiff.Set.SetPath, "new diff" + ".map" + ".json");
+            // Each new difficulty gets a free file name: "new diff", then "new diff (1)", "new diff (2)" and so on.
+            var fileName = "new diff";
+            for (var extra = 1; File.Exists(Path.Combine(currentDiff.Set.SetPath, fileName + ".map.json")); extra++)
+                fileName = $"new diff ({extra})";
+            newBeatmap.File = Path.Combine(currentDiff.Set.SetPath, fileName + ".map" + ".json");
             newBeatmap.Set = currentDiff.Set;
             string serializedBeatmaps = JsonConvert.SerializeObject(newBeatmap);
             File.WriteAllText(newBeatmap.File, serializedBeatmaps);

@@ -692,6 +692,7 @@ namespace NorlaRix.Game.UI.Elements.Editor.Compose
                     }
                     
                     ReloadNotes();
+                    TriggerChange();
                 
                     return true;
                 }

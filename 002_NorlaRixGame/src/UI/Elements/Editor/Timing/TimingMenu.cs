@@ -351,9 +351,10 @@ public class TimingMenu : EditorMenu
             Color4.White,
         () =>
         {
-            // Holding Control makes the step 0.25 BPM instead of 1. There is no lower bound here,
-            // so repeated presses can reach zero or below.
-            point.BPM -= GetContainingInputManager().CurrentState.Keyboard.ControlPressed ? .25f : 1;
+            // Holding Control makes the step 0.25 BPM instead of 1. A step to zero or below is
+            // refused, as a typed BPM is.
+            ValidatePositive(point.BPM - (GetContainingInputManager().CurrentState.Keyboard.ControlPressed ? .25f : 1), point.BPM, out float val);
+            point.BPM = val;
             bpm.TextBox.Text = point.BPM.ToString(CultureInfo.InvariantCulture);
             UpdateUI();
         }, Anchor.TopLeft, Anchor.TopLeft);

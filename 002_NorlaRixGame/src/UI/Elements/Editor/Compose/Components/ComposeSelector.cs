@@ -38,6 +38,9 @@ public partial class ComposeSelector : Container
 
     private bool NoteVolumeCanBeDetermined { get; set; } = true;
 
+    // Set while the sliders show a state, so showing it does not apply it to the selected notes.
+    private bool _showingState;
+
     public NoteStateApply CurrentState { get; private set; } = NoteStateApply.Default;
 
     public Bindable<ComposeSelectorMode> BindableComposeMode { get; }
@@ -142,8 +145,8 @@ public partial class ComposeSelector : Container
     public event Action<NoteStateApply>? ApplyChangeEvent;
 
     /// <summary>
-    /// Volume slider and text box, bound to one BindableFloat limited to 0..1. Any change of the
-    /// bindable also raises ApplyChangeEvent, including a change made while showing a selection.
+    /// Volume slider and text box, bound to one BindableFloat limited to 0..1. A change of the
+    /// bindable raises ApplyChangeEvent, except one made while showing a state.
     /// </summary>
     private void LoadHitSoundVolume()
     {
@@ -215,7 +218,8 @@ public partial class ComposeSelector : Container
         current.BindValueChanged(value =>
         {
             CurrentState = CurrentState with { HitSoundVolume = value.NewValue };
-            ApplyChangeEvent?.Invoke(CurrentState);
+            if (!_showingState)
+                ApplyChangeEvent?.Invoke(CurrentState);
             NoteVolumeCanBeDetermined = true;
             UpdatedEvent?.Invoke(CurrentState);
         }, true);
@@ -289,17 +293,17 @@ public partial class ComposeSelector : Container
         {
             // Setting the same value again does not notify the bindable, so text left as "-" stays
             // until the value actually changes.
+            _showingState = true;
             if (NoteVolumeCanBeDetermined)
                 current.Value = state.HitSoundVolume;
 
             else
             {
                 // A mixed selection resets the slider to the default before the text shows "-".
-                // That reset goes through the bindable's handlers, so it can raise
-                // ApplyChangeEvent with the default volume.
                 current.Value = NoteStateApply.Default.HitSoundVolume;
                 textBox.Text = "-";
             }
+            _showingState = false;
         };
     }
 
@@ -366,7 +370,8 @@ public partial class ComposeSelector : Container
         current.BindValueChanged(value =>
         {
             CurrentState = CurrentState with { Velocity = value.NewValue };
-            ApplyChangeEvent?.Invoke(CurrentState);
+            if (!_showingState)
+                ApplyChangeEvent?.Invoke(CurrentState);
             NoteVelocityCanBeDetermined = true;
             UpdatedEvent?.Invoke(CurrentState);
         }, true);
@@ -435,11 +440,13 @@ public partial class ComposeSelector : Container
         {
             // Unlike the volume panel, a mixed selection leaves the slider where it is and only
             // shows "-".
+            _showingState = true;
             if (NoteVelocityCanBeDetermined)
                 current.Value = state.Velocity;
 
             else
                 textBox.Text = "-";
+            _showingState = false;
         };
     }
 

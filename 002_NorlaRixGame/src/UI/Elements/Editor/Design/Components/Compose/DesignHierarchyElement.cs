@@ -349,16 +349,14 @@ public class DesignHierarchyElement : Container
 
     public bool RemoveElement(DesignableElement el)
     {
-        // Returns false for the scenery row, which has no target, and for any element that is not
-        // this row's own target.
-        if (Target is null || el != Target.Element)
+        // Returns false for the scenery row, which has no target.
+        if (Target is null)
             return false;
 
-        // For a container, the loop returns after the first child row, so later child rows are
-        // never visited; with no child rows it falls through to expire this row.
-        if (Target is DesignableContainerDrawable)
-            foreach (var child in DesignChildren)
-                return child.RemoveElement(el);
+        // An element that is not this row's own target is searched for in every child row of a
+        // container; this row's own target expires the row, its child rows with it.
+        if (el != Target.Element)
+            return Target is DesignableContainerDrawable && DesignChildren.Any(child => child.RemoveElement(el));
 
         Expire();
         return true;

@@ -272,15 +272,19 @@ public partial class DesignEngineEditorViewer : Container
             },
         };
 
-        // Each call fetches the bindable again and adds one more handler. TriggerChange then
-        // applies the current setting right away, so a fresh container starts with the right blur.
-        _shadersEnabled = GameConfigManager.GetBindable<bool>(MainSettings.Shaders);
-        _shadersEnabled.ValueChanged += (@event) =>
+        // Fetched as this viewer's own bound copy and subscribed once, on the first call. TriggerChange
+        // then applies the current setting to this copy's handler alone, so a fresh container starts
+        // with the right blur.
+        if (_shadersEnabled == null)
         {
-            // With shaders on, the full-screen copy is blurred at radius 20. With them off, the
-            // blur is removed.
-            LargeScreenSpriteBackground.BlurTo(new Vector2(@event.NewValue ? 20 : 0f), 100);
-        };
+            _shadersEnabled = GameConfigManager.GetBindable<bool>(MainSettings.Shaders).GetBoundCopy();
+            _shadersEnabled.ValueChanged += (@event) =>
+            {
+                // With shaders on, the full-screen copy is blurred at radius 20. With them off, the
+                // blur is removed.
+                LargeScreenSpriteBackground.BlurTo(new Vector2(@event.NewValue ? 20 : 0f), 100);
+            };
+        }
 
         _shadersEnabled.TriggerChange();
 

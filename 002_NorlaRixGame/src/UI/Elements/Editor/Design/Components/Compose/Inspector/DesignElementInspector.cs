@@ -103,7 +103,7 @@ public partial class DesignElementInspector : Container
 
         Section = new ScrollableSection(Direction.Vertical)
         {
-            RelativeSizeAxes = Axes.Both,
+            RelativeSizeAxes = Axes.X,
             Anchor = Anchor.BottomCentre,
             Origin = Anchor.BottomCentre
         };

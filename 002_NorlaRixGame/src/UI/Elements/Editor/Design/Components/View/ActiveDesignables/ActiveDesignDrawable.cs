@@ -141,9 +141,9 @@ public partial class ActiveDesignDrawable<T>(T source, BindableDouble audioTime)
     private Vector2 DesignPosition { get; set; } = Vector2.Zero;
     private Vector2 DesignSize { get; set; } = Vector2.Zero;
     /// <summary>
-    /// Starts at zero, so the size reads 0x0 until a ScaleX or ScaleY keyframe sets it.
+    /// Starts at one, so the size reads as it is until a ScaleX or ScaleY keyframe sets it.
     /// </summary>
-    private Vector2 DesignScale { get; set; } = Vector2.Zero;
+    private Vector2 DesignScale { get; set; } = Vector2.One;
     private float DesignAlpha { get; set; }
     private Colour4 DesignColour { get; set; }
     
