@@ -37,11 +37,12 @@ public class DesignBoardTests
         run.Send($"click {screen.X} {screen.Y}");
     }
 
-    [Fact]
-    public void ABoxAddedInTheDesignTabMovesBetweenItsKeyframesAsTheMapPlaysAndIsSaved()
+    /// <summary>
+    /// From the main menu into the editor's Design tab: a new design named Main, in the design menu's Compose
+    /// view (not the editor's tab of that name), at 6000 ms (key 5 seeks to half the track).
+    /// </summary>
+    private static Editor NewDesign(GameRun run, string setPath)
     {
-        string setPath = null!;
-        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath => setPath = TestMaps.CreateSet(gamePath));
         Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
         Assert.True(run.WaitForText("text: Press any key to start"));
         run.Send("key E");
@@ -64,23 +65,49 @@ public class DesignBoardTests
         Assert.True(run.RunUntil(() => editor.DesignMenu.CurrentDesign != null));
         Assert.True(File.Exists(Path.Combine(setPath, "Main.design.json")));
 
-        // Compose (the design menu's view, not the editor's tab of that name): at 6000 ms (key 5 seeks
-        // to half the track) the foreground's "+" makes a box, shown for a second.
-        var composeView = Find<osu.Framework.Graphics.Sprites.SpriteText>(editor.DesignMenu).First(t => t.Text == "Compose");
-        Click(run, composeView, composeView.DrawSize / 2);
+        ClickView(run, editor, "Compose");
         run.Send("key 5");
         Assert.True(run.RunUntil(() => editor.AudioTime.Value == 6000));
+        return editor;
+    }
+
+    private static void ClickView(GameRun run, Editor editor, string view)
+    {
+        var text = Find<osu.Framework.Graphics.Sprites.SpriteText>(editor.DesignMenu).First(t => t.Text == view);
+        Click(run, text, text.DrawSize / 2);
+    }
+
+    /// <summary>The foreground's "+" (or a container row's) opens the menu of new elements; one is picked.</summary>
+    private static void Create(GameRun run, Editor editor, string type, DesignHierarchyElement? row = null)
+    {
         var foreground = Find<DesignHierarchyFolder>(editor.DesignMenu).Single(f => f.Layer == DesignLayer.Foreground && f.IsPresent);
-        Click(run, foreground, new Vector2(foreground.DrawWidth - 75, 30));
+        if (row == null)
+            Click(run, foreground, new Vector2(foreground.DrawWidth - 75, 30));
+        else
+            Click(run, row, new Vector2(row.DrawWidth - 65, 20));
         Assert.True(run.WaitForText("text: Create a Designable Drawable"));
-        run.Send("click \"Box\"");
+        run.Send($"click \"{type}\"");
+    }
+
+    [Fact]
+    public void ABoxAddedInTheDesignTabMovesBetweenItsKeyframesAsTheMapPlaysAndIsSaved()
+    {
+        string setPath = null!;
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath => setPath = TestMaps.CreateSet(gamePath));
+        var editor = NewDesign(run, setPath);
+
+        // The foreground's "+" makes a box, shown for a second.
+        Create(run, editor, "Box");
         var box = Assert.IsType<DesignableBox>(Assert.Single(editor.DesignMenu.CurrentDesign!.ForegroundLayer));
         Assert.Equal(6000, box.StartTime);
         Assert.Equal(7000, box.EndTime);
 
-        // Selected in the hierarchy, the box gets an X keyframe of 0 from the inspector's keyframe mark
-        // (left of the X row), and a beat later (Control+Right) an X of 300 typed in the row's box.
+        // Selected in the hierarchy, the box shows in the inspector. It gets an X keyframe of 0 from the
+        // inspector's keyframe mark (left of the X row), and a beat later (Control+Right) an X of 300 typed
+        // in the row's box.
         run.Send("click \"Box\"");
+        Assert.True(run.WaitForText("text: Box Setup"));
+        Assert.Contains("text: Position", run.Screen());
         var xRow = Find<LinearStateRow>(editor.DesignMenu).Single(r => r.TransformationType == DesignableTransformationType.X && r.IsPresent);
         Click(run, xRow, new Vector2(15, xRow.DrawHeight / 2));
         run.Send("key Control+Right");
@@ -119,6 +146,51 @@ public class DesignBoardTests
         var scenery = Find<DesignHierarchyElement>(editor.DesignMenu).Single(e => e.Target == null && e.IsPresent);
         Click(run, scenery, new Vector2(scenery.DrawWidth / 2, 20));
         Assert.Contains(Find<LinearStateRow>(editor.DesignMenu), r => r.TransformationType == DesignableTransformationType.SceneryGlow && r.IsPresent);
+    }
+
+    [Fact]
+    public void AnElementInAContainerIsDeletedWithItsRowAndTheViewShowsNewElementsAtTheirSize()
+    {
+        string setPath = null!;
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath => setPath = TestMaps.CreateSet(gamePath));
+        var editor = NewDesign(run, setPath);
+
+        // A container in the foreground, and a box in it from the container row's "+".
+        Create(run, editor, "Container");
+        var container = Assert.IsType<DesignableContainer>(Assert.Single(editor.DesignMenu.CurrentDesign!.ForegroundLayer));
+        Assert.True(run.RunUntil(() => Find<DesignHierarchyElement>(editor.DesignMenu).Any(e => e.Target?.Element == container && e.IsPresent)));
+        var containerRow = Find<DesignHierarchyElement>(editor.DesignMenu).Single(e => e.Target?.Element == container && e.IsPresent);
+        Create(run, editor, "Box", containerRow);
+        var box = Assert.IsType<DesignableBox>(Assert.Single(container.Children));
+        Assert.True(run.RunUntil(() => Find<DesignHierarchyElement>(editor.DesignMenu).Any(e => e.Target?.Element == box && e.IsPresent)));
+
+        // Saved, and opened again: the View lists the container at the size its keyframes give, 100 by 100.
+        run.Send("key Control+S");
+        Assert.True(run.RunUntil(() => !editor.PendingChanges));
+        run.Send("key Escape");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is EditorSelection));
+        Assert.True(run.WaitForText("text: Edit"));
+        run.Send("click \"Edit\"");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is Editor again && again != editor && again.IsLoaded));
+        editor = (Editor)run.CurrentScreen!;
+        run.Send("key F4");
+        run.Send("key 5");
+        Assert.True(run.RunUntil(() => Find<osu.Framework.Graphics.Sprites.SpriteText>(editor.DesignMenu).Count(t => t.Text == "0:0 (100x100)") == 2));
+
+        ClickView(run, editor, "Compose");
+        container = Assert.IsType<DesignableContainer>(Assert.Single(editor.DesignMenu.CurrentDesign!.ForegroundLayer));
+        box = Assert.IsType<DesignableBox>(Assert.Single(container.Children));
+        // A right-click on the box's row, Delete and Yes: its row goes, the container's stays.
+        var boxRow = Find<DesignHierarchyElement>(editor.DesignMenu).Single(e => e.Target?.Element == box && e.IsPresent);
+        run.Host.Root.MoveMouseTo(boxRow.ToScreenSpace(new Vector2(boxRow.DrawWidth / 2, 20)));
+        run.Host.Root.PressButton(osuTK.Input.MouseButton.Right);
+        run.Host.Root.ReleaseButton(osuTK.Input.MouseButton.Right);
+        Assert.True(run.WaitForText("text: Delete"));
+        run.Send("click \"Delete\"");
+        Assert.True(run.WaitForText("text: Yes"));
+        run.Send("click \"Yes\"");
+        Assert.True(run.RunUntil(() => !Find<DesignHierarchyElement>(editor.DesignMenu).Any(e => e.Target?.Element == box && e.IsPresent), 5));
+        Assert.Contains(Find<DesignHierarchyElement>(editor.DesignMenu), e => e.Target?.Element == container && e.IsPresent);
     }
 
     [Fact]

@@ -104,6 +104,16 @@ public class EditorTests
         var newDiff = JsonConvert.DeserializeObject<CommonBeatmap>(File.ReadAllText(Path.Combine(setPath, "new diff.map.json")))!;
         Assert.Equal(("Song", "Band", "audio.wav"), (newDiff.Title, newDiff.Artist, newDiff.AudioFile));
         Assert.Equal(120, Assert.Single(newDiff.GetBPMChanges()).BPM);
+
+        // A second new difficulty gets a file of its own.
+        run.Send("key Escape");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is EditorSelection));
+        Assert.True(run.WaitForText("text: New"));
+        run.Send("click \"New\"");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is Editor second && second != editor && second.IsLoaded));
+        Assert.True(File.Exists(Path.Combine(setPath, "new diff (1).map.json")));
+        Assert.True(File.Exists(Path.Combine(setPath, "new diff.map.json")));
+        Assert.Equal(3, ((Editor)run.CurrentScreen!).WorkingMap.Set.Beatmaps.Count);
     }
 
     [Fact]
@@ -150,6 +160,43 @@ public class EditorTests
         run.Send("key Control+Y");
         run.Send("key Control+Y");
         Assert.Equal(NoteHitSound.Snare, Assert.Single(editor.WorkingMap.HitObjects, h => h.StartTime == 375).StartHitSound);
+    }
+
+    [Fact]
+    public void SelectingNotesLeavesThemAsTheyAreAndDeletingOneIsAnUnsavedChange()
+    {
+        // The second note is a clap at half volume, the others normal notes at volume 0.
+        var chart = TestMaps.Chart();
+        (chart.HitObjects[1].StartHitSound, chart.HitObjects[1].StartHitSoundVolume) = (NoteHitSound.Clap, 0.5f);
+        string setPath = null!;
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath => setPath = TestMaps.CreateSet(gamePath, charts: chart));
+        var editor = OpenEditor(run);
+        run.Send("key F3");
+        var notes = Find<ShortNoteEditorSprite>(editor.ComposeMenu).ToDictionary(n => n.HitObject.StartTime);
+
+        // A click selects the first note, Shift+click adds the clap: the values are shown, not written back.
+        Click(run, notes[1000].ScreenSpaceDrawQuad.Centre);
+        run.Host.Root.PressKey(osuTK.Input.Key.ShiftLeft);
+        Click(run, notes[1500].ScreenSpaceDrawQuad.Centre);
+        run.Host.Root.ReleaseKey(osuTK.Input.Key.ShiftLeft);
+        Assert.Equal((NoteHitSound.Clap, 0.5f), (notes[1500].HitObject.StartHitSound, notes[1500].HitObject.StartHitSoundVolume));
+        Assert.Equal(0, notes[1000].HitObject.StartHitSoundVolume);
+        Assert.False(editor.PendingChanges);
+
+        // Delete removes a selected note; it is an unsaved change, and saving writes the map without it.
+        Click(run, notes[2000].ScreenSpaceDrawQuad.Centre);
+        run.Send("key Delete");
+        Assert.DoesNotContain(editor.WorkingMap.HitObjects, h => h.StartTime == 2000);
+        Assert.True(run.WaitForText("text: Editor*"));
+        run.Send("key Escape");
+        Assert.True(run.WaitForText("text: You have unsaved changes, do you want to exit without saving ?"));
+        run.Send("click \"No\"");
+        run.Send("key Control+S");
+        Assert.True(run.RunUntil(() => !editor.PendingChanges));
+        var saved = JsonConvert.DeserializeObject<CommonBeatmap>(File.ReadAllText(Path.Combine(setPath, "Band - Song [Hard].map.json")))!;
+        Assert.Equal(15, saved.HitObjects.Count);
+        Assert.DoesNotContain(saved.HitObjects, h => h.StartTime == 2000);
+        Assert.Equal(NoteHitSound.Clap, saved.HitObjects.Single(h => h.StartTime == 1500).StartHitSound);
     }
 
     [Fact]
@@ -202,6 +249,14 @@ public class EditorTests
         run.Send("type 150");
         run.Send("key Enter");
         Assert.Equal(150, bpm.BPM);
+
+        // At 1 BPM, the -1 button is refused as a typed 0 is.
+        Click(run, bpmBox.ScreenSpaceDrawQuad.Centre);
+        run.Send("key Control+A");
+        run.Send("type 1");
+        run.Send("key Enter");
+        run.Send("click \"-1 BPM\"");
+        Assert.Equal(1, bpm.BPM);
 
         Assert.Equal(new[] { 0, 6000, 8400, 9600 }, editor.WorkingMap.Events.Select(e => e.StartTime));
         Assert.True(editor.PendingChanges);
