@@ -27,7 +27,12 @@ public static class General
     /// <summary>
     /// The file tree of the wiki repository, whose pages WikiManager reads.
     /// </summary>
-    public static string WikiURL { get; } = "https://api.github.com/repos/NorlaRix/dd-wiki/git/trees/master";
+    public static string WikiURL { get; } = $"{OnlineHttpConstants.WikiApiServer}/repos/NorlaRix/dd-wiki/git/trees/master";
+
+    /// <summary>
+    /// The raw files of the wiki repository, ending with a slash; a page's path follows it.
+    /// </summary>
+    public static string WikiRawURL { get; } = $"{OnlineHttpConstants.WikiRawServer}/NorlaRix/dd-wiki/master/";
 
     public static string HWID => FingerPrint.Value();
 }

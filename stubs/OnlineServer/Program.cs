@@ -1,7 +1,8 @@
 // A stand-in for the game's online server. One origin serves what the game splits over its
 // gateway, storage and auth servers (the game's NORLARIX_GATEWAY points all three at it): the REST
 // API under /api, the OpenID Connect endpoints under /realms/{realm}, the hub at /hub, and the
-// seeding routes under /_seed. Everything is kept in memory and lost when it stops.
+// seeding routes under /_seed; beside them, the wiki's file tree and pages (WikiEndpoints.cs).
+// Everything is kept in memory and lost when it stops.
 //
 // Address: --urls or ASPNETCORE_URLS, else http://127.0.0.1:5099.
 using System.Xml.Linq;
@@ -36,6 +37,7 @@ UserEndpoints.Map(app);
 ChatEndpoints.Map(app);
 BeatmapEndpoints.Map(app);
 SeedEndpoints.Map(app);
+WikiEndpoints.Map(app);
 app.MapHub<GameHub>("/hub");
 
 app.Run();

@@ -3,6 +3,7 @@
 //   POST /_seed/user        JSON {name, email?, roles?: ["default"|"moderator"|...]} → the user
 //   POST /_seed/beatmapset  ?owner=NAME (default "player"), body a .ddz archive → the set
 //   POST /_seed/news        JSON {title, subtitle, time, content_url, image_url}, shown in order
+//   PUT  /_seed/wiki/{path}     body a wiki page's Markdown (WikiEndpoints.cs)
 //   POST /_seed/channel     JSON {name} → the channel
 //   PUT  /_seed/version/{feed}  body the version as text (feed: latest, major or mandatory)
 //   GET  /_seed/captcha/{id}    the code of a captcha this server issued

@@ -1,6 +1,7 @@
 // A stand-in for the game's online server: accounts (ApiUris users, captcha, roles, recent scores,
 // socials, relationship). Registration needs a captcha this server issued, answered with the
-// code it drew; the image is blank, and GET /_seed/captcha/{id} gives the code.
+// code it drew; the image is blank, so the code is printed on the console when the captcha is
+// issued, and GET /_seed/captcha/{id} gives it too.
 using System.Security.Cryptography;
 
 namespace NorlaRix.OnlineServer;
@@ -49,6 +50,7 @@ public static class UserEndpoints
             var code = new string(Enumerable.Range(0, 6).Select(_ => captcha_alphabet[RandomNumberGenerator.GetInt32(captcha_alphabet.Length)]).ToArray());
             lock (store)
                 store.Captchas[id] = code;
+            Console.WriteLine($"Captcha {id}: {code}");
 
             context.Response.Headers["X-Resolver"] = id;
             return Results.File(BlankBitmap(200, 70), "image/bmp");

@@ -94,7 +94,7 @@ namespace NorlaRix.Game.Managers
                 Path = element["path"].ToString(),
                 Type = element["type"].ToString(),
 
-                Url = $"https://raw.githubusercontent.com/NorlaRix/dd-wiki/master/{element["path"]}"
+                Url = General.WikiRawURL + element["path"]
             }).ToList();
 
             BaseNode = ExploreSpace(string.Empty, entries);

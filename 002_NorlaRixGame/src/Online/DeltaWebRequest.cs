@@ -21,9 +21,14 @@ namespace NorlaRix.Game.Online;
 public class DeltaWebRequest
 {
     /// <summary>
-    /// One client for every request; each request bounds its own time with Timeout.
+    /// One client for every request; each request bounds its own time with Timeout. It names the
+    /// game in its User-Agent, which the wiki's API requires.
     /// </summary>
-    private static readonly HttpClient Client = new() { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
+    private static readonly HttpClient Client = new()
+    {
+        Timeout = System.Threading.Timeout.InfiniteTimeSpan,
+        DefaultRequestHeaders = { { "User-Agent", $"NorlaRix/{General.Version}" } }
+    };
 
     private bool _performed;
 

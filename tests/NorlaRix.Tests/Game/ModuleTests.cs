@@ -119,6 +119,31 @@ public class ModuleTests
     }
 
     [Fact]
+    public void WikiListsTheServersPagesAndItsLinksOpenInTheGame()
+    {
+        using var server = new OnlineServer();
+        foreach (var (path, markdown) in new[]
+                 {
+                     ("FAQ.md", "# Questions"),
+                     ("Gameplay/Introduction.md", "# Playing\n\nHit the notes; maps come from [the beatmap manager](/wiki/Gameplay/Beatmap%20Manager)."),
+                     ("Gameplay/Beatmap Manager.md", "# Downloading maps")
+                 })
+            server.Http.PutAsync("/_seed/wiki/" + path, new StringContent(markdown)).Result.EnsureSuccessStatusCode();
+        using var run = new GameRun(firstRun: false);
+        var probe = Start(run);
+
+        run.Send("key F12");
+        Click(run, probe.Modules.WikiMenuButton);
+        Assert.True(run.WaitForText("text: FAQ", 10));
+        run.Send("click \"Gameplay\"");
+        Assert.True(run.WaitForText("text: Introduction"));
+        run.Send("click \"Introduction\"");
+        Assert.True(run.WaitForText("text: Playing", 10));
+        run.Send("click \"the beatmap manager\"");
+        Assert.True(run.WaitForText("text: Downloading maps", 10));
+    }
+
+    [Fact]
     public void ScreensaverStartsAfterThreeIdleMinutesAndStopsOnInput()
     {
         using var run = new GameRun(firstRun: false);

@@ -123,24 +123,15 @@ public sealed class OnlineServer : IDisposable
 }
 
 /// <summary>
-/// Stands in for the desktop's browser: an "xdg-open" first on PATH, where the game's shell
-/// execute of a URL looks for the opener. It writes down each URL it is given.
+/// The browser stand-in (stubs/Browser, copied beside the tests) first on PATH, where the game's
+/// shell execute of an address looks for the opener: it follows the sign-in address to the game's
+/// callback.
 /// </summary>
 public sealed class Browser : IDisposable
 {
-    private readonly string folder = Directory.CreateTempSubdirectory("norlarix-browser-").FullName;
     private readonly string? previousPath = Environment.GetEnvironmentVariable("PATH");
-    private string Opened => Path.Combine(folder, "opened");
 
-    public Browser()
-    {
-        string opener = Path.Combine(folder, "xdg-open");
-        File.WriteAllText(opener, $"#!/bin/sh\nprintf '%s\\n' \"$1\" >> '{Opened}'\n");
-        File.SetUnixFileMode(opener, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-        Environment.SetEnvironmentVariable("PATH", folder + ":" + previousPath);
-    }
-
-    public string? LastOpened => File.Exists(Opened) ? File.ReadAllLines(Opened).LastOrDefault() : null;
+    public Browser() => Environment.SetEnvironmentVariable("PATH", Path.Combine(AppContext.BaseDirectory, "Browser") + ":" + previousPath);
 
     public void Dispose() => Environment.SetEnvironmentVariable("PATH", previousPath);
 }
@@ -181,14 +172,13 @@ public class OnlineTests
         run.Send(FormattableString.Invariant($"click {centre.X} {centre.Y}"));
     }
 
-    /// <summary>Signs in from the taskbar's user panel, as the default user "player".</summary>
-    private static Probe SignIn(GameRun run, Browser browser)
+    /// <summary>Signs in from the taskbar's user panel, as the default user "player", through the Browser on PATH.</summary>
+    private static Probe SignIn(GameRun run)
     {
         var probe = AddProbe(run);
         run.Send("key F12");
         run.Send("click \"Guest\"");
         run.Send("click \"Login\"");
-        FollowSignIn(run, browser);
         Assert.True(run.RunUntil(() => probe.OnlineClient.LoginState == LoginState.Online, 20));
         return probe;
     }
@@ -204,19 +194,6 @@ public class OnlineTests
         return probe;
     }
 
-    /// <summary>
-    /// Follows the sign-in page the game opened, as the browser would: the server redirects to the
-    /// game's local callback, which completes the game's own code exchange.
-    /// </summary>
-    private static void FollowSignIn(GameRun run, Browser browser)
-    {
-        Assert.True(run.RunUntil(() => browser.LastOpened != null, 10));
-        using var http = new HttpClient();
-        var callback = http.GetAsync(browser.LastOpened);
-        Assert.True(run.RunUntil(() => callback.IsCompleted, 20));
-        Assert.True(callback.Result.IsSuccessStatusCode, callback.Result.Content.ReadAsStringAsync().Result);
-    }
-
     [Fact]
     public void SignInThroughTheLocalCallbackMakesTheUserSelf()
     {
@@ -226,7 +203,7 @@ public class OnlineTests
         using var run = new GameRun(firstRun: false);
         Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
 
-        var probe = SignIn(run, browser);
+        var probe = SignIn(run);
 
         Assert.Equal("player", probe.OnlineClient.Self!.Name);
         Assert.True(probe.OnlineClient.ClientLiveConnected);
@@ -243,7 +220,7 @@ public class OnlineTests
         WaitForCallbackPort();
         using var run = new GameRun(firstRun: false);
         Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
-        var probe = SignIn(run, browser);
+        var probe = SignIn(run);
 
         // The other client: a plain hub connection with the second user's token.
         var received = new System.Collections.Concurrent.ConcurrentQueue<(int Type, string Json)>();
@@ -290,7 +267,7 @@ public class OnlineTests
         using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath =>
             File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(gamePath, "Maps")).FullName, "1 Band - Song.ddz"), published));
         Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
-        SignIn(run, browser);
+        SignIn(run);
         // Escape closes the user panel; Enter is the main menu's Play.
         run.Send("key Escape");
         run.Send("key Enter");
@@ -380,7 +357,7 @@ public class OnlineTests
         WaitForCallbackPort();
         using var run = new GameRun(firstRun: false);
         Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
-        var probe = SignIn(run, browser);
+        var probe = SignIn(run);
 
         Assert.True(run.WaitForText("text: Logout"));
         // The user panel slides in; the button is clicked once it has settled.

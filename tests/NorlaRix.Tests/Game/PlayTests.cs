@@ -218,12 +218,6 @@ public class PlayTests
         run.Send("key F12");
         run.Send("click \"Guest\"");
         run.Send("click \"Login\"");
-        Assert.True(run.RunUntil(() => browser.LastOpened != null, 10));
-        using (var http = new HttpClient())
-        {
-            var callback = http.GetAsync(browser.LastOpened);
-            Assert.True(run.RunUntil(() => callback.IsCompleted, 20));
-        }
         Assert.True(run.RunUntil(() => probe.OnlineClient.LoginState == LoginState.Online, 20));
         // A click beside the user panel closes it.
         run.Send("click 1400 800");
