@@ -4,6 +4,7 @@ using NorlaRix.Game.Managers.Registry;
 using NorlaRix.Game.UI.Elements.Overlays;
 using NorlaRix.Game.UI.Elements.TaskBar;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.NotifcationCenter;
+using NorlaRix.Game.UI.Elements.TaskBar.Modules.Wiki.Elements;
 using NorlaRix.Game.UI.Screens;
 using osu.Framework.Allocation;
 using osu.Framework.Graphics;
@@ -125,7 +126,7 @@ public class ModuleTests
         foreach (var (path, markdown) in new[]
                  {
                      ("FAQ.md", "# Questions"),
-                     ("Gameplay/Introduction.md", "# Playing\n\nHit the notes; maps come from [the beatmap manager](/wiki/Gameplay/Beatmap%20Manager)."),
+                     ("Gameplay/Introduction.md", "[Beatmap Manager](/wiki/Gameplay/Beatmap%20Manager) tells where maps come from.\n\n# Playing"),
                      ("Gameplay/Beatmap Manager.md", "# Downloading maps")
                  })
             server.Http.PutAsync("/_seed/wiki/" + path, new StringContent(markdown)).Result.EnsureSuccessStatusCode();
@@ -135,11 +136,16 @@ public class ModuleTests
         run.Send("key F12");
         Click(run, probe.Modules.WikiMenuButton);
         Assert.True(run.WaitForText("text: FAQ", 10));
+        var folder = probe.Modules.Wiki.NavigationMenu.MainSection.ScrollContent.OfType<FolderButton>().Single();
         run.Send("click \"Gameplay\"");
-        Assert.True(run.WaitForText("text: Introduction"));
+        // Its pages are clicked once the folder has unfolded.
+        Assert.True(run.RunUntil(() => folder.HideableContainer.Height == folder.FolderContent.Height));
         run.Send("click \"Introduction\"");
         Assert.True(run.WaitForText("text: Playing", 10));
-        run.Send("click \"the beatmap manager\"");
+
+        // The link starts the page's first line.
+        var page = probe.Modules.Wiki.Renderer.ScreenSpaceDrawQuad.TopLeft;
+        run.Send(FormattableString.Invariant($"click {page.X + 30} {page.Y + 30}"));
         Assert.True(run.WaitForText("text: Downloading maps", 10));
     }
 
