@@ -7,6 +7,7 @@ using NorlaRix.Game.Online;
 using NorlaRix.Game.UI.Elements.Overlays;
 using NorlaRix.Game.UI.Elements.TaskBar;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.NotifcationCenter;
+using NorlaRix.Game.UI.Elements.TaskBar.Modules.Wiki.Elements;
 using NorlaRix.Game.UI.Screens;
 using osu.Framework.Allocation;
 using osu.Framework.Graphics;
@@ -142,6 +143,36 @@ public class ModuleTests
         run.Send("key F12");
         Click(run, probe.Modules.WikiMenuButton);
         Assert.True(run.WaitForText("text: Error while loading the wiki: The server (GitHub) didn't responded  Click to retry."));
+    }
+
+    [Fact]
+    public void WikiListsTheServersPagesAndItsLinksOpenInTheGame()
+    {
+        using var server = new OnlineServer();
+        foreach (var (path, markdown) in new[]
+                 {
+                     ("FAQ.md", "# Questions"),
+                     ("Gameplay/Introduction.md", "[Beatmap Manager](/wiki/Gameplay/Beatmap%20Manager) tells where maps come from.\n\n# Playing"),
+                     ("Gameplay/Beatmap Manager.md", "# Downloading maps")
+                 })
+            server.Http.PutAsync("/_seed/wiki/" + path, new StringContent(markdown)).Result.EnsureSuccessStatusCode();
+        using var run = new GameRun(firstRun: false);
+        var probe = Start(run);
+
+        run.Send("key F12");
+        Click(run, probe.Modules.WikiMenuButton);
+        Assert.True(run.WaitForText("text: FAQ", 10));
+        var folder = probe.Modules.Wiki.NavigationMenu.MainSection.ScrollContent.OfType<FolderButton>().Single();
+        run.Send("click \"Gameplay\"");
+        // Its pages are clicked once the folder has unfolded.
+        Assert.True(run.RunUntil(() => folder.HideableContainer.Height == folder.FolderContent.Height));
+        run.Send("click \"Introduction\"");
+        Assert.True(run.WaitForText("text: Playing", 10));
+
+        // The link starts the page's first line.
+        var page = probe.Modules.Wiki.Renderer.ScreenSpaceDrawQuad.TopLeft;
+        run.Send(FormattableString.Invariant($"click {page.X + 30} {page.Y + 30}"));
+        Assert.True(run.WaitForText("text: Downloading maps", 10));
     }
 
     [Fact]
