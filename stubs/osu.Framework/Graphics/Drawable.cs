@@ -121,14 +121,6 @@ namespace osu.Framework.Graphics
                 OnLoadComplete?.Invoke(this);
             }
 
-            // A drawable that is not present (hidden, or scaled to nothing) runs only its transforms, which
-            // may show it again: its scheduler, Update and children wait until it is present.
-            if (!IsPresent)
-            {
-                UpdateTransforms(Time.Current);
-                return true;
-            }
-
             scheduler?.Update();
             UpdateTransforms(Time.Current);
             Update();

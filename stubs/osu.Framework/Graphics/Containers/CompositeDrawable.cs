@@ -146,12 +146,11 @@ namespace osu.Framework.Graphics.Containers
                     continue;
                 }
 
-                if (child.IsAlive && IsPresent)
+                if (child.IsAlive)
                     child.UpdateSubTree();
             }
 
-            if (IsPresent)
-                UpdateAfterChildren();
+            UpdateAfterChildren();
             return true;
         }
 
