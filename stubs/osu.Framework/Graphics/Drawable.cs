@@ -316,7 +316,7 @@ namespace osu.Framework.Graphics
                 return;
             }
 
-            if (transform.StartTime <= Time.Current)
+            if (transform.StartTime < Time.Current || transform.EndTime <= Time.Current)
                 processTransform(transform, Time.Current);
         }
 
@@ -881,7 +881,7 @@ namespace osu.Framework.Graphics
 
                 Matrix3 m = Matrix3.CreateTranslation(-relOrigin.X * drawSize.X, -relOrigin.Y * drawSize.Y) * Matrix3.CreateScale(scale.X, scale.Y);
                 if (shear != Vector2.Zero)
-                    m *= Matrix3.CreateShear(shear.X, shear.Y);
+                    m *= Matrix3.CreateShear(-shear.X, -shear.Y);
                 if (rotation != 0)
                     m *= Matrix3.CreateRotationZ(MathHelper.DegreesToRadians(rotation));
                 m *= Matrix3.CreateTranslation(translation.X, translation.Y);
