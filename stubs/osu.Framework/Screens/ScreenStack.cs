@@ -35,10 +35,12 @@ namespace osu.Framework.Screens
 
             next.Stack = this;
             stack.Add(next);
+            last?.OnSuspending(new ScreenTransitionEvent(last, next));
             AddInternal(next);
 
-            last?.OnSuspending(new ScreenTransitionEvent(last, next));
-            next.OnEntering(new ScreenTransitionEvent(last, next));
+            // A screen that exited while loading does not enter.
+            if (next.Stack == this)
+                next.OnEntering(new ScreenTransitionEvent(last, next));
             ScreenPushed?.Invoke(last, next);
         }
 
