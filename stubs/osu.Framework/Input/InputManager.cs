@@ -167,18 +167,19 @@ namespace osu.Framework.Input
 
             CurrentState.Keyboard.Keys.SetPressed(key, true);
 
+            // Platform actions go first; the key goes down as a key only when no drawable took its action.
             var queue = buildNonPositionalQueue();
-            if (dispatch(queue, new KeyDownEvent(CurrentState, key)) != null)
-                return;
-
             var action = platformActionFor(key, CurrentState.Keyboard);
-            if (action == null)
+            var handler = action == null ? null : dispatch(queue, new KeyBindingPressEvent<PlatformAction>(CurrentState, action.Value));
+
+            if (handler == null)
+            {
+                dispatch(queue, new KeyDownEvent(CurrentState, key));
                 return;
+            }
 
             pressedActions[key] = action.Value;
-            var handler = dispatch(queue, new KeyBindingPressEvent<PlatformAction>(CurrentState, action.Value));
-            if (handler != null)
-                keyBindingHandlers[key] = handler;
+            keyBindingHandlers[key] = handler;
         }
 
         public void ReleaseKey(Key key)

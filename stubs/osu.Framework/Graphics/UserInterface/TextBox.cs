@@ -7,6 +7,7 @@ using osu.Framework.Bindables;
 using osu.Framework.Graphics.Containers;
 using osu.Framework.Graphics.Sprites;
 using osu.Framework.Input;
+using osu.Framework.Input.Bindings;
 using osu.Framework.Input.Events;
 using osu.Framework.Localisation;
 using osuTK;
@@ -15,7 +16,7 @@ using osuTK.Input;
 
 namespace osu.Framework.Graphics.UserInterface
 {
-    public abstract partial class TextBox : Container, IHasDisplayedText, ITextInputTarget
+    public abstract partial class TextBox : Container, IHasDisplayedText, ITextInputTarget, IKeyBindingHandler<PlatformAction>
     {
         public delegate void OnCommitHandler(TextBox sender, bool newText);
 
@@ -296,11 +297,6 @@ namespace osu.Framework.Graphics.UserInterface
                         deleteForwards();
                     return true;
 
-                case Key.A when e.ControlPressed:
-                    selectionStart = 0;
-                    moveCaret(current.Value.Length, true);
-                    return true;
-
                 case Key.Enter:
                 case Key.KeypadEnter:
                     commit();
@@ -316,6 +312,32 @@ namespace osu.Framework.Graphics.UserInterface
 
             // keys that type text are taken here (the text itself comes through TypeText), so they trigger nothing else
             return !e.ControlPressed && !e.AltPressed && typesText(e.Key);
+        }
+
+        /// <summary>Select all and delete come as platform actions, which the focused text box takes before the rest of the tree.</summary>
+        public virtual bool OnPressed(KeyBindingPressEvent<PlatformAction> e)
+        {
+            if (!HasFocus)
+                return false;
+
+            switch (e.Action)
+            {
+                case PlatformAction.SelectAll:
+                    selectionStart = 0;
+                    moveCaret(current.Value.Length, true);
+                    return true;
+
+                case PlatformAction.Delete:
+                    if (canEdit)
+                        deleteForwards();
+                    return true;
+            }
+
+            return false;
+        }
+
+        public virtual void OnReleased(KeyBindingReleaseEvent<PlatformAction> e)
+        {
         }
 
         private static bool typesText(Key key) =>
