@@ -22,7 +22,10 @@ namespace osu.Framework.Platform
 
         public IEnumerable<InputHandler> AvailableInputHandlers { get; } = new InputHandler[] { new MouseHandler() };
 
-        /// <summary>The steps of the command being run, one per frame (a key or a button is held for one frame, then released).</summary>
+        /// <summary>How long (ms of game time) a <c>key</c> command holds its keys down, as a quick press of a real key.</summary>
+        private const double key_press_duration = 50;
+
+        /// <summary>The steps of the command being run, one per frame (a button is held for one frame, a key for <see cref="key_press_duration"/>, then released).</summary>
         private readonly Queue<Action> inputSteps = new Queue<Action>();
 
         /// <summary>Set by <c>wait MS</c>: no further command runs before the clock reaches it.</summary>
@@ -79,6 +82,8 @@ namespace osu.Framework.Platform
                                 CapsLockEnabled = !CapsLockEnabled;
                             Root.PressKey(key);
                         }
+
+                        waitUntil = Clock.CurrentTime + key_press_duration;
                     });
                     inputSteps.Enqueue(() =>
                     {
@@ -101,6 +106,11 @@ namespace osu.Framework.Platform
                     return;
 
                 case "click":
+                    // "click X Y right", "click "label" right": the right button.
+                    var button = argument.EndsWith(" right", StringComparison.Ordinal) ? MouseButton.Right : MouseButton.Left;
+                    if (button == MouseButton.Right)
+                        argument = argument.Substring(0, argument.Length - 6).TrimEnd();
+
                     bool byLabel = argument.Length >= 2 && argument.StartsWith('"') && argument.EndsWith('"');
                     var clickPosition = Vector2.Zero;
                     if (!byLabel && !tryParsePosition(argument, out clickPosition))
@@ -124,9 +134,9 @@ namespace osu.Framework.Platform
                         }
 
                         Root.MoveMouseTo(clickPosition);
-                        Root.PressButton(MouseButton.Left);
+                        Root.PressButton(button);
                     });
-                    inputSteps.Enqueue(() => Root.ReleaseButton(MouseButton.Left));
+                    inputSteps.Enqueue(() => Root.ReleaseButton(button));
                     return;
 
                 case "scroll":

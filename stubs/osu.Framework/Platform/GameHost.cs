@@ -28,8 +28,8 @@ namespace osu.Framework.Platform
         /// <summary>Always true here: the headless host has no inter-process channel to find another instance through.</summary>
         public bool IsPrimaryInstance { get; } = true;
 
-        /// <summary>The most frames a second while running in real time.</summary>
-        public int MaximumUpdateHz { get; set; } = 60;
+        /// <summary>The most frames a second while running in real time (the framework's update thread runs up to 1000).</summary>
+        public int MaximumUpdateHz { get; set; } = 1000;
 
         /// <summary>The most frames a second while the window is inactive (the headless window is always active).</summary>
         public int MaximumInactiveHz { get; set; } = 60;
