@@ -153,6 +153,17 @@ public class EditorTests
     }
 
     [Fact]
+    public void ControlASelectsEveryNoteInCompose()
+    {
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath => TestMaps.CreateSet(gamePath));
+        var editor = OpenEditor(run);
+        run.Send("key F3");
+
+        run.Send("key Control+A");
+        Assert.Equal(16, editor.ComposeMenu.SelectedNotes.Count);
+    }
+
+    [Fact]
     public void TimingAddsAndEditsBpmFeverAndSpeedPoints()
     {
         using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath => TestMaps.CreateSet(gamePath));

@@ -116,6 +116,24 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
+    public void ALanguageSwitchChangesTheWrappedTextsToo()
+    {
+        using var run = new GameRun();
+        Assert.True(run.WaitForText("text: Proceed"));
+        run.Send("click \"Proceed\"");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is SetupScreen));
+        var probe = AddProbe(run);
+        const string greeting = "text: Welcome to NorlaRix ! This screen is here to help you setup the game. First of all. Select your language";
+        Assert.True(run.WaitForText(greeting));
+
+        // The Debug language (offered by debug builds only) shows each text's key; the wrapped greeting follows it, and back.
+        probe.FrameworkConfig.SetValue(FrameworkSetting.Locale, "DEBUG");
+        Assert.True(run.WaitForText("text: SetupStrings:ChooseLanguage"));
+        probe.FrameworkConfig.SetValue(FrameworkSetting.Locale, "EN_GB");
+        Assert.True(run.WaitForText(greeting));
+    }
+
+    [Fact]
     public void MainMenuPlaysASetAndItsButtonsOpenSongSelectionTheEditorAndExit()
     {
         var (run, probe) = UnlockedMenu();
@@ -136,6 +154,19 @@ public class MenuTests : IDisposable
 
         run.Send("click \"Exit\"");
         Assert.True(run.RunUntil(() => run.Exited));
+    }
+
+    [Fact]
+    public void RightClickOnTheMainMenuOpensItsMusicMenu()
+    {
+        var (run, probe) = UnlockedMenu();
+        using var _ = run;
+        Assert.True(run.RunUntil(() => probe.Audio.IsRunning));
+
+        run.Send("click 960 540 right");
+        Assert.True(run.WaitForText("text: Previous"));
+        run.Send("click \"Pause\"");
+        Assert.True(run.RunUntil(() => !probe.Audio.IsRunning));
     }
 
     [Fact]

@@ -1,14 +1,17 @@
 using NorlaRix.Common.Beatmaps;
+using NorlaRix.Common.Beatmaps.Enums.Notes;
 using NorlaRix.Common.Beatmaps.Scores;
 using NorlaRix.Common.Scores;
 using NorlaRix.Game.Enums.Online.Auth;
 using NorlaRix.Game.Managers;
 using NorlaRix.Game.Online;
+using NorlaRix.Game.UI.Elements.SongSelection.Playlists.Elements;
 using NorlaRix.Game.UI.Screens;
 using NorlaRix.Game.Utils;
 using osu.Framework.Allocation;
 using osu.Framework.Graphics;
 using osu.Framework.Platform;
+using osuTK;
 
 namespace NorlaRix.Tests.Game;
 
@@ -68,8 +71,8 @@ public class PlayTests
         return (Player)run.CurrentScreen!;
     }
 
-    /// <summary>Presses a key for one frame at about the time; the window takes it on the next frame, so it is sent a little ahead.</summary>
-    private static void PressAt(GameRun run, Player player, double time, string key)
+    /// <summary>Presses a key through the window's key command at about the time; the window takes it on the next frame, so it is sent a little ahead.</summary>
+    internal static void PressAt(GameRun run, Player player, double time, string key)
     {
         Assert.True(run.RunUntil(() => player.AudioTime?.Value >= time - 50));
         ((HeadlessWindow)run.Host.Window).Enqueue($"key {key}");
@@ -136,6 +139,10 @@ public class PlayTests
         // Its difficulties; the chosen one shows its local scores.
         run.Send("click \"Select difficulty\"");
         Assert.True(run.WaitForText("text: Hard"));
+        // Each difficulty button shows its star rating after its name.
+        var lines = run.Screen().Split('\n');
+        foreach (string name in new[] { "Easy", "Hard" })
+            Assert.Matches(@"^text: \d+\.\d\d$", lines[Array.IndexOf(lines, $"text: {name}") + 1]);
         run.Send("click \"Easy\"");
         Assert.True(run.RunUntil(() => probe.MapManager.CurrentDiff.DifficultyName == "Easy"));
         Assert.True(run.WaitForText("text: There is no score registered for this map"));
@@ -143,6 +150,53 @@ public class PlayTests
         Assert.True(run.RunUntil(() => probe.MapManager.CurrentDiff.DifficultyName == "Hard"));
         Assert.True(run.WaitForText("text: someone"));
         Assert.Contains("text: 97.5%", run.Screen());
+    }
+
+    [Fact]
+    public void APlaylistIsCreatedGivenTheSetAndPicked()
+    {
+        using var run = new GameRun(firstRun: false, prepareGameFolder: CreateSet);
+        OpenSongSelection(run);
+        var explorer = ((SongSelection)run.CurrentScreen!).PlaylistExplorer;
+        Assert.True(run.WaitForText("text: Select a playlist"));
+        run.Send("click \"Select a playlist\"");
+
+        // The root folder's create buttons sit at its top right: new folder, then new playlist 60 to its left.
+        var root = explorer.RootFolderSprite;
+        var create = root.ScreenSpaceDrawQuad.TopRight + new Vector2(-85, 25);
+        run.Send(FormattableString.Invariant($"move {create.X} {create.Y}"));
+        run.Send(FormattableString.Invariant($"click {create.X} {create.Y}"));
+        var row = Assert.Single(root.Content.OfType<PlaylistSprite>());
+        run.Send("key Enter");
+        Assert.True(run.WaitForText("text: New Playlist"));
+
+        // The row's button at its right end adds the chosen set; a click on the row picks the playlist.
+        var add = row.ScreenSpaceDrawQuad.TopRight + new Vector2(-25, 25);
+        run.Send(FormattableString.Invariant($"move {add.X} {add.Y}"));
+        run.Send(FormattableString.Invariant($"click {add.X} {add.Y}"));
+        Assert.Single(row.Playlist.Sets);
+        run.Send("click \"New Playlist\"");
+        Assert.Same(row.Playlist, explorer.Selected);
+    }
+
+    [Fact]
+    public void AMapWithItsNotesInOneLaneIsRefusedAndSongSelectionWorksAfter()
+    {
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath =>
+        {
+            var oneLane = TestMaps.Chart("One lane", notes: 6);
+            oneLane.HitObjects.ForEach(h => h.Position = NotePosition.Top);
+            TestMaps.CreateSet(gamePath, charts: [oneLane, TestMaps.Chart("Hard")]);
+        });
+        OpenDifficultyView(run);
+        run.Send("click \"One lane\"");
+        run.Send("click \"Play\"");
+        Assert.True(run.WaitForText("text: This map is not complete, it cannot be played"));
+
+        // Song selection answers again: the other difficulty plays.
+        run.Send("click \"Hard\"");
+        run.Send("click \"Play\"");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is Player));
     }
 
     [Fact]

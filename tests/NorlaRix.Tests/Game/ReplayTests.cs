@@ -1,6 +1,6 @@
 using NorlaRix.Common.Beatmaps.Scores;
+using NorlaRix.Common.Scores;
 using NorlaRix.Game.UI.Screens;
-using osuTK.Input;
 
 namespace NorlaRix.Tests.Game;
 
@@ -10,20 +10,6 @@ namespace NorlaRix.Tests.Game;
 [Collection("Game")]
 public class ReplayTests
 {
-    /// <summary>
-    /// Holds a key over a note as a finger does, from 100 ms before it to 100 ms after it. A short rest
-    /// before the press keeps the press frame apart from the last one, so the recorder (about 60 frames
-    /// a second) takes the press at the time it was judged.
-    /// </summary>
-    private static void Hold(GameRun run, Player player, double noteTime, Key key)
-    {
-        Assert.True(run.RunUntil(() => player.AudioTime?.Value >= noteTime - 100));
-        Thread.Sleep(5);
-        run.Host.Root.PressKey(key);
-        Assert.True(run.RunUntil(() => player.AudioTime.Value >= noteTime + 100));
-        run.Host.Root.ReleaseKey(key);
-    }
-
     /// <summary>
     /// Note by note, whether it was let pass: a note no press judged is marked -1 in the hit map. (Which
     /// judgement a press gets also depends on where the frames fall, one to a few tens of ms apart here.)
@@ -49,11 +35,11 @@ public class ReplayTests
         Assert.True(run.RunUntil(() => run.CurrentScreen is Player));
         var play = (Player)run.CurrentScreen!;
 
-        // The first four notes are hit, the last two let pass.
-        Hold(run, play, 4000, Key.D);
-        Hold(run, play, 4500, Key.J);
-        Hold(run, play, 5000, Key.D);
-        Hold(run, play, 5500, Key.J);
+        // The first four notes are hit with the window's key command (a press as short as a real one), the last two let pass.
+        PlayTests.PressAt(run, play, 4000, "D");
+        PlayTests.PressAt(run, play, 4500, "J");
+        PlayTests.PressAt(run, play, 5000, "D");
+        PlayTests.PressAt(run, play, 5500, "J");
         Assert.True(run.RunUntil(() => run.CurrentScreen is Ranking, 60));
         var ranking = (Ranking)run.CurrentScreen!;
         var recorded = ranking.ScoreAttach;
@@ -78,6 +64,7 @@ public class ReplayTests
         // The recorded presses hit the notes again, and the notes let pass are missed again.
         Assert.Equal(LetPass(recorded), LetPass(replay.Score));
         Assert.Equal(recorded.Judgements.Sum(j => j.Value.Count), replay.Score.Judgements.Sum(j => j.Value.Count));
+        Assert.Equal(recorded.Judgements[Judgement.Miss].Count, replay.Score.Judgements[Judgement.Miss].Count);
 
         // Space pauses the track.
         run.Send("key Space");
