@@ -23,8 +23,11 @@ public class GameCollection
 /// </summary>
 public sealed class GameRun : IDisposable
 {
-    /// <summary>The game time of one frame (60 frames a second).</summary>
-    public const double FRAME_TIME = 1000 / 60.0;
+    /// <summary>
+    /// The game time of one frame: about 60 frames a second, in whole milliseconds, so that every frame
+    /// is at least the player's replay recording interval (1000/60 ms) from the last and records its keys.
+    /// </summary>
+    public const double FRAME_TIME = 17;
 
     public string Folder { get; } = Directory.CreateTempSubdirectory("norlarix-").FullName;
     public string GamePath => Path.Combine(Folder, ".local/share/NorlaRix");
