@@ -387,7 +387,7 @@ public partial class ChatView : Container
                 });
             }
 
-            var friends = await new UserSearchSource().Search(string.Empty, 100, true, 0, 0) ?? [];
+            var friends = await new UserSearchSource().Search(string.Empty, 100, true, 0, 0, AuthManager) ?? [];
 
             Schedule(() =>
             {

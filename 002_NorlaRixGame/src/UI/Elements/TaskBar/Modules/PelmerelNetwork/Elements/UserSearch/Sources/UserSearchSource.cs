@@ -10,6 +10,7 @@ using NorlaRix.Game.Constants;
 using NorlaRix.Game.Enums.Online.Chat;
 using NorlaRix.Game.Localisation.Strings.Modules;
 using NorlaRix.Game.Managers;
+using NorlaRix.Game.Managers.Auth;
 using NorlaRix.Game.Models.Online;
 using NorlaRix.Game.Models.Online.Chat;
 using NorlaRix.Game.Online;
@@ -117,7 +118,10 @@ public class UserSearchSource : ISmartSelectorElement
             };
         }
     }
-    public async Task<List<User>?> Search(string query, int limit, bool friends, int orderBy, int orderDirection)
+    /// <summary>
+    /// Friends are those of the signed-in user, so that search is sent with the session's token.
+    /// </summary>
+    public async Task<List<User>?> Search(string query, int limit, bool friends, int orderBy, int orderDirection, AuthManager? authManager = null)
     {
         var request = new DeltaWebRequest(HttpMethod.Get, ApiUris.User("search"), new Dictionary<string, string>
         {
@@ -127,6 +131,8 @@ public class UserSearchSource : ISmartSelectorElement
             { "order_by", orderBy.ToString() },
             { "order_direction", orderDirection.ToString() }
         });
+        if (authManager != null)
+            await authManager.AuthentifyWebRequest(request);
         
         return await request.GetJson<List<User>>(false);
     }
