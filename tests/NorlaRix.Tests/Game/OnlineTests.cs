@@ -1,11 +1,16 @@
 using System.Diagnostics;
+using System.IO.Compression;
 using System.Net.Http.Json;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.SignalR.Client;
 using NorlaRix.Common.Beatmaps;
 using NorlaRix.Common.Beatmaps.Enums.Notes;
 using NorlaRix.Common.Constants;
+using NorlaRix.Common.Enums.Online;
 using NorlaRix.Common.Enums.Server.Packets;
 using NorlaRix.Common.Server.Packets.Chat;
+using NorlaRix.Common.Server.Packets.Users;
+using NorlaRix.Common.Server.Users;
 using NorlaRix.Desktop.Platform.SecureStorage;
 using NorlaRix.Game.Enums.Online.Auth;
 using NorlaRix.Game.Managers;
@@ -159,6 +164,9 @@ public class OnlineTests
 
         [Resolved]
         public MapManager Maps { get; private set; } = null!;
+
+        [Resolved]
+        public Updater Updater { get; private set; } = null!;
     }
 
     /// <summary>Holds each note's key for 50 ms of track time from the note's time, as a finger does.</summary>
@@ -308,6 +316,10 @@ public class OnlineTests
         Assert.True(run.RunUntil(() => run.CurrentScreen is SongSelection));
         Assert.True(run.WaitForText("text: #1", 10));
         Assert.Contains("text: player", run.Screen());
+        // Once, as the server returns it, after the row has faded in.
+        var rows = ((SongSelection)run.CurrentScreen!).ScoreSection;
+        Assert.True(run.RunUntil(() => rows.Children.All(c => c.Alpha == 1), 10));
+        Assert.Single(Regex.Matches(run.Screen(), "text: #1\\b"));
     }
 
     [Fact]
@@ -395,12 +407,85 @@ public class OnlineTests
     }
 
     [Fact]
-    public void UpdaterFindsTheNewerVersionOnTheFeed()
+    public void FriendsWhoFollowBackShowOnlineInTheNetworkWindow()
     {
         using var server = new OnlineServer();
-        server.Http.PutAsync("/_seed/version/latest", new StringContent("99.0.0")).Result.EnsureSuccessStatusCode();
-        using var run = new GameRun(firstRun: false);
-        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
-        Assert.True(run.WaitForText("text: NorlaRix has a pending update, Click here to restart it", 10));
+        string otherId = (string)server.Seed("/_seed/user", new { name = "other" })["id"]!;
+        string playerId = (string)JArray.Parse(server.Http.GetStringAsync("/api/users/search?query=player").Result)[0]["id"]!;
+        foreach (var (user, followed) in new[] { ("player", otherId), ("other", playerId) })
+        {
+            using var follow = new HttpRequestMessage(HttpMethod.Put, $"/api/users/{followed}/relationship") { Content = JsonContent.Create(new { follow = true }) };
+            follow.Headers.Authorization = new("Bearer", server.AccessToken(user));
+            server.Http.Send(follow).EnsureSuccessStatusCode();
+        }
+        // "other" is online: connected to the hub, with the presence a game sends.
+        var other = new HubConnectionBuilder().WithUrl(OnlineServer.Address + "/hub", o => o.AccessTokenProvider = () => Task.FromResult<string?>(server.AccessToken("other"))).Build();
+        other.StartAsync().Wait();
+        other.SendAsync("Packet", (int)PacketType.UserPresence, JsonConvert.SerializeObject(new UserPresencePacket { Presence = new UserOnlinePresence { Status = UserStatus.Online } })).Wait();
+
+        try
+        {
+            using var browser = new Browser();
+            WaitForCallbackPort();
+            using var run = new GameRun(firstRun: false);
+            Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+            var probe = SignIn(run, browser);
+
+            Assert.True(run.RunUntil(() => probe.Modules.PelmerelNetwork.ChatView.Channels.Count > 0, 10));
+            ClickOn(run, probe.Modules.PelmerelNetworkButton);
+            Assert.True(run.WaitForText("text: 1 Friends online", 10));
+            Assert.Contains("text: other", run.Screen());
+        }
+        finally
+        {
+            other.DisposeAsync().AsTask().Wait();
+        }
+    }
+
+    [Fact]
+    public void NewerVersionOnTheFeedIsDownloadedAndPutInPlaceWhenTheGameCloses()
+    {
+        using var server = new OnlineServer();
+        // A package for an older and a newer version than the running 1.0.0, each a small zip.
+        foreach (string version in new[] { "0.9.0", "99.0.0" })
+        {
+            using var zip = new MemoryStream();
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            using (var writer = new StreamWriter(archive.CreateEntry("Notes/version.txt").Open()))
+                writer.Write(version);
+            server.Http.PutAsync($"/_seed/package/{version}", new ByteArrayContent(zip.ToArray())).Result.EnsureSuccessStatusCode();
+        }
+        server.Http.PutAsync("/_seed/version/latest", new StringContent("0.9.0")).Result.EnsureSuccessStatusCode();
+
+        string folder;
+        using (var run = new GameRun(firstRun: false, prepareGameFolder: gamePath => TestMaps.CreateSet(gamePath)))
+        {
+            folder = run.Folder;
+            Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+            // An older version on the feed is no update.
+            var probe = AddProbe(run);
+            var check = probe.Updater.PerformUpdate();
+            Assert.True(run.RunUntil(() => check.IsCompleted));
+            Assert.False(probe.Updater.Pending);
+            Assert.DoesNotContain("pending update", run.Screen());
+
+            // The main menu checks again when it comes back.
+            server.Http.PutAsync("/_seed/version/latest", new StringContent("99.0.0")).Result.EnsureSuccessStatusCode();
+            Assert.True(run.WaitForText("text: Press any key to start"));
+            run.Send("key Space");
+            run.Send("click \"Play\"");
+            Assert.True(run.RunUntil(() => run.CurrentScreen is SongSelection));
+            run.Send("click \"Back\"");
+            Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+            Assert.True(run.WaitForText("text: NorlaRix has a pending update, Click here to restart it", 10));
+
+            run.Send("quit");
+            Assert.True(run.WaitForText("text: Are you sure you want to exit?"));
+            run.Send("click \"Yes\"");
+            Assert.True(run.RunUntil(() => run.Exited));
+        }
+
+        // The game was closed in the folder beside the program (the current directory).
+        Assert.Equal("99.0.0", File.ReadAllText(Path.Combine(folder, "Notes", "version.txt")));
     }
 }

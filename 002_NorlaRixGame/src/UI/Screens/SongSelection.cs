@@ -1236,13 +1236,10 @@ namespace NorlaRix.Game.UI.Screens {
 			Modules.Show();
 			ReloadSongs();
 			// The reload is scheduled after ReloadSongs so the list is rebuilt before the current
-			// set is reapplied.
+			// set is reapplied; reapplying it loads the scores.
 			Schedule(() => {
 				SetMapset(MapManager.CurrentSet, true, true);
 			});
-			_cancellationTokenSource?.Cancel();
-			System.Threading.Tasks.Task.Run(async () =>
-		   await LoadScores(), (_cancellationTokenSource = new CancellationTokenSource()).Token);
 		}
 
 		public void GoToLower() {
