@@ -791,13 +791,15 @@ namespace NorlaRix.Game
             Overlays.Add(ActiveContextMenu);
         }
         /// <summary>
-        /// Everything started in Load is shut down before the base dispose runs.
+        /// Everything started in Load is shut down before the base dispose runs, and an update marked
+        /// at exit is put in place.
         /// </summary>
         protected override void Dispose(bool isDisposing)
         {
             DiscordRPCClient?.Dispose();
             SignalRClient.StopAsync();
             LocalHttpServer.Stop();
+            Updater.Install();
             base.Dispose(isDisposing);
         }
 

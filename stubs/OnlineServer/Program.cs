@@ -36,6 +36,7 @@ UserEndpoints.Map(app);
 ChatEndpoints.Map(app);
 BeatmapEndpoints.Map(app);
 SeedEndpoints.Map(app);
+UpdateEndpoints.Map(app);
 app.MapHub<GameHub>("/hub");
 
 app.Run();
