@@ -38,6 +38,7 @@ ChatEndpoints.Map(app);
 BeatmapEndpoints.Map(app);
 SeedEndpoints.Map(app);
 WikiEndpoints.Map(app);
+UpdateEndpoints.Map(app);
 app.MapHub<GameHub>("/hub");
 
 app.Run();
