@@ -465,7 +465,7 @@ public class OnlineTests
             WaitForCallbackPort();
             using var run = new GameRun(firstRun: false);
             Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
-            var probe = SignIn(run, browser);
+            var probe = SignIn(run);
 
             Assert.True(run.RunUntil(() => probe.Modules.PelmerelNetwork.ChatView.Channels.Count > 0, 10));
             ClickOn(run, probe.Modules.PelmerelNetworkButton);
