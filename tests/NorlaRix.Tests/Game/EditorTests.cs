@@ -63,10 +63,9 @@ public class EditorTests
         run.Send("key E");
         Assert.True(run.RunUntil(() => run.CurrentScreen is EditorSelection));
         Assert.True(run.WaitForText("text: Create new map"));
-        // The screen slides in; the button is clicked once it has come to rest, and once the wiki's load
-        // error (no wiki is served here), shown for five seconds over the top right, has gone.
+        // The screen slides in; the button is clicked once it has come to rest.
         run.RunFor(1000);
-        Assert.True(run.RunUntil(() => !run.Screen().Contains("Error while loading the wiki")));
+        Assert.True(run.WaitForNoWikiError());
         run.Send("click \"Create new map\"");
         Assert.True(run.WaitForText("text: My Song.wav"));
         run.Send("click \"My Song.wav\"");

@@ -104,6 +104,12 @@ public sealed class GameRun : IDisposable
         return output.ToString();
     }
 
+    /// <summary>
+    /// Runs frames until the wiki's load error is not shown. The wiki module loads from the start, and where no wiki
+    /// is served its error shows for five seconds over the top right, where buttons are then clicked.
+    /// </summary>
+    public bool WaitForNoWikiError() => RunUntil(() => !Screen().Contains("Error while loading the wiki"));
+
     public bool WaitForText(string text, double seconds = 30)
     {
         var stopwatch = Stopwatch.StartNew();
