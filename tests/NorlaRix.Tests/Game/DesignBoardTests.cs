@@ -181,7 +181,7 @@ public class DesignBoardTests
         ClickView(run, editor, "Compose");
         container = Assert.IsType<DesignableContainer>(Assert.Single(editor.DesignMenu.CurrentDesign!.ForegroundLayer));
         box = Assert.IsType<DesignableBox>(Assert.Single(container.Children));
-        // A right-click on the box's row, Delete and Yes: its row goes, the container's stays.
+        // A right-click on the box's row, Delete and Yes: its row and its place in the container go, the container's stay.
         var boxRow = Find<DesignHierarchyElement>(editor.DesignMenu).Single(e => e.Target?.Element == box && e.IsPresent);
         run.Host.Root.MoveMouseTo(boxRow.ToScreenSpace(new Vector2(boxRow.DrawWidth / 2, 20)));
         run.Host.Root.PressButton(osuTK.Input.MouseButton.Right);
@@ -192,6 +192,8 @@ public class DesignBoardTests
         run.Send("click \"Yes\"");
         Assert.True(run.RunUntil(() => !Find<DesignHierarchyElement>(editor.DesignMenu).Any(e => e.Target?.Element == box && e.IsPresent), 5));
         Assert.Contains(Find<DesignHierarchyElement>(editor.DesignMenu), e => e.Target?.Element == container && e.IsPresent);
+        Assert.Empty(container.Children);
+        Assert.Same(container, Assert.Single(editor.DesignMenu.CurrentDesign!.ForegroundLayer));
     }
 
     [Fact]

@@ -284,9 +284,9 @@ public class DesignHierarchyElement : Container
 
     private void DeleteProcess()
     {
-        var container = Target as DesignableContainerDrawable;
-        // Container is null when the target is not a container; handlers get the target itself as
-        // the second argument either way.
+        // The container that holds the target, or null for an element directly in its layer;
+        // handlers get the target itself as the second argument either way.
+        var container = Target.Parent as DesignableContainerDrawable;
         OnDeleting?.Invoke(container, Target);
         // Removes only this row; handlers on the delete event must remove the target from the
         // scene.
