@@ -165,7 +165,7 @@ public class DesignBoardTests
         var box = Assert.IsType<DesignableBox>(Assert.Single(container.Children));
         Assert.True(run.RunUntil(() => Find<DesignHierarchyElement>(editor.DesignMenu).Any(e => e.Target?.Element == box && e.IsPresent)));
 
-        // Saved, and opened again: the View lists the container at the size its keyframes give, 100 by 100.
+        // Saved, and opened again: the View lists on screen the container and the box at the size their keyframes give, 100 by 100.
         run.Send("key Control+S");
         Assert.True(run.RunUntil(() => !editor.PendingChanges));
         run.Send("key Escape");
@@ -177,6 +177,7 @@ public class DesignBoardTests
         run.Send("key F4");
         run.Send("key 5");
         Assert.True(run.RunUntil(() => Find<osu.Framework.Graphics.Sprites.SpriteText>(editor.DesignMenu).Count(t => t.Text == "0:0 (100x100)") == 2));
+        Assert.True(run.WaitForText("text: 0:0 (100x100)"));
 
         ClickView(run, editor, "Compose");
         container = Assert.IsType<DesignableContainer>(Assert.Single(editor.DesignMenu.CurrentDesign!.ForegroundLayer));

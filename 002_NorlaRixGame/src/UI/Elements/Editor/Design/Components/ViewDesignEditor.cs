@@ -83,7 +83,7 @@ namespace NorlaRix.Game.UI.Elements.Editor.Design.Components
 
             ActiveElementsHierarchy = new ActiveElementsHierarchy(WorkingBeatmap, AudioTime)
             {
-                RelativeSizeAxes = Axes.Both
+                RelativeSizeAxes = Axes.X
             };
 
             LeftSection.Add(ActiveElementsHierarchy);
