@@ -31,6 +31,7 @@ using NorlaRix.Game.Models;
 using NorlaRix.Game.Models.Online.Api;
 using osuTK.Graphics;
 using System.Net.Http;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Strings = NorlaRix.Game.Localisation.Strings;
@@ -670,10 +671,15 @@ public class MapManager : DatabaseManager
         return false;
     }
 
+    // Downloads end on their own threads: one parse runs at a time, so each archive is unpacked and stored once.
+    [MethodImpl(MethodImplOptions.Synchronized)]
     public void ParseNewDDZ()
     {
         foreach (string file in Directory.GetFiles(Path.Combine(PlatformProvider.GamePath!, "Maps"), "*.ddz"))
         {
+            // An archive that is still being downloaded is parsed by its own download once it is whole.
+            if (Downloading.Contains(Path.GetFileName(file)))
+                continue;
             try
             {
 

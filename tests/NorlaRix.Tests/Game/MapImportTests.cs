@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using NorlaRix.Game.Managers;
 using NorlaRix.Game.UI.Screens;
 using NorlaRix.Game.Utils;
@@ -183,5 +184,51 @@ public class MapImportTests
             $"{setId} | {difficulty} | {CryptographyUtils.GetFileMD5Hash(Path.Combine(Folder(folder), difficulty + ".map.json"))} | {Folder(folder)}";
         Assert.Equal([Chart(1, "1 Band - Song", "Easy"), Chart(1, "1 Band - Song", "Hard"), Chart(2, "2 Band - Tune", "Normal"), Chart(3, "3 Band - Other", "Insane")],
             Rows("SELECT SetID, DiffName, FileMD5, Folder FROM beatmaps").Order());
+    }
+
+    [Fact]
+    public void ArchivesParsedByTwoDownloadsAtOnceAreEachInstalledOnceAndOneStillDownloadingIsLeft()
+    {
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath => TestMaps.CreateSet(gamePath, "1 Band - Song", 12, TestMaps.Chart(setId: 1)));
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var probe = AddProbe(run);
+        // Archives whose downloads have ended, and one that a download is still writing.
+        for (int set = 2; set <= 13; set++)
+            TestMaps.CreateDdz(Path.Combine(MapsFolder(run), $"{set} Band - Song.ddz"), TestMaps.Chart(setId: set));
+        probe.MapManager.Downloading.Add("14 Band - Song.ddz");
+        using var partial = new FileStream(Path.Combine(MapsFolder(run), "14 Band - Song.ddz"), FileMode.Create, FileAccess.Write, FileShare.None);
+
+        // Two downloads that end together each parse the folder from their own thread.
+        using var barrier = new Barrier(2);
+        var errors = new ConcurrentQueue<Exception>();
+        var threads = Enumerable.Range(0, 2).Select(_ => new Thread(() =>
+        {
+            barrier.SignalAndWait();
+            try
+            {
+                probe.MapManager.ParseNewDDZ();
+            }
+            catch (Exception e)
+            {
+                errors.Enqueue(e);
+            }
+        })).ToList();
+        threads.ForEach(thread => thread.Start());
+        threads.ForEach(thread => thread.Join());
+
+        Assert.Empty(errors);
+        var sets = Enumerable.Range(1, 13).Select(id => (long)id).ToList();
+        Assert.Equal(sets, probe.MapManager.BeatmapSets.Select(set => set.SetID).Order());
+        Assert.Equal(13, Directory.GetDirectories(MapsFolder(run)).Length);
+        Assert.Equal(["14 Band - Song.ddz"], Directory.GetFiles(MapsFolder(run), "*.ddz").Select(Path.GetFileName));
+        using var connection = new SqliteConnection($"Data Source={Path.Combine(run.Folder, "NorlaRix.Maps.db")};Mode=ReadOnly;Pooling=False");
+        connection.Open();
+        using var command = connection.CreateCommand();
+        command.CommandText = "SELECT id FROM beatmapsets ORDER BY id";
+        using var reader = command.ExecuteReader();
+        var stored = new List<long>();
+        while (reader.Read())
+            stored.Add(reader.GetInt64(0));
+        Assert.Equal(sets, stored);
     }
 }
