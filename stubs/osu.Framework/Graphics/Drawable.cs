@@ -101,12 +101,13 @@ namespace osu.Framework.Graphics
         {
         }
 
-        /// <summary>Runs once a frame while the drawable is alive.</summary>
+        /// <summary>Runs once a frame while the drawable is alive and present.</summary>
         protected virtual void Update()
         {
         }
 
-        /// <summary>Runs the frame for this drawable: clock, LoadComplete, scheduled work, transforms, Update. False when not updated.</summary>
+        /// <summary>Runs the frame for this drawable: clock, LoadComplete, transforms, then, while present, scheduled work and Update.
+        /// False when not updated or not present.</summary>
         internal virtual bool UpdateSubTree()
         {
             if (IsDisposed || LoadState < LoadState.Ready)
@@ -121,8 +122,11 @@ namespace osu.Framework.Graphics
                 OnLoadComplete?.Invoke(this);
             }
 
-            scheduler?.Update();
             UpdateTransforms(Time.Current);
+            if (!IsPresent)
+                return false;
+
+            scheduler?.Update();
             Update();
             OnUpdate?.Invoke(this);
             return true;

@@ -35,7 +35,10 @@ namespace osu.Framework.Localisation
         };
 
         /// <summary>The text shown: made with the store the locale setting chose, else the fallback text.</summary>
-        public override string ToString() => GetLocalised(LocalisationManager.Current?.CurrentParameters.Value?.Store);
+        internal string Localised() => GetLocalised(LocalisationManager.Current?.CurrentParameters.Value?.Store);
+
+        /// <summary>The fallback text, formatted with its arguments; only what shows the text makes it in the current language.</summary>
+        public override string ToString() => GetLocalised(null);
 
         public bool Equals(LocalisableString other) => Data is string text ? other.Data is string otherText && text == otherText : Equals(Data, other.Data);
 

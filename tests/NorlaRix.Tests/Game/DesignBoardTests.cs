@@ -65,7 +65,6 @@ public class DesignBoardTests
         Assert.True(run.RunUntil(() => editor.DesignMenu.CurrentDesign != null));
         Assert.True(File.Exists(Path.Combine(setPath, "Main.design.json")));
 
-        Assert.True(run.WaitForNoWikiError());
         ClickView(run, editor, "Compose");
         run.Send("key 5");
         Assert.True(run.RunUntil(() => editor.AudioTime.Value == 6000));

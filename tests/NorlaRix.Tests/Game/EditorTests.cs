@@ -65,7 +65,6 @@ public class EditorTests
         Assert.True(run.WaitForText("text: Create new map"));
         // The screen slides in; the button is clicked once it has come to rest.
         run.RunFor(1000);
-        Assert.True(run.WaitForNoWikiError());
         run.Send("click \"Create new map\"");
         Assert.True(run.WaitForText("text: My Song.wav"));
         run.Send("click \"My Song.wav\"");

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using NorlaRix.Desktop;
 using NorlaRix.Desktop.Platform.SecureStorage;
 using NorlaRix.Game.Platform.Providers.Desktop;
+using NorlaRix.Game.UI.Elements.TaskBar;
 using NorlaRix.Game.UI.Screens;
 using osu.Framework.Platform;
 using osu.Framework.Screens;
@@ -105,10 +106,14 @@ public sealed class GameRun : IDisposable
     }
 
     /// <summary>
-    /// Runs frames until the wiki's load error is not shown. The wiki module loads from the start, and where no wiki
-    /// is served its error shows for five seconds over the top right, where buttons are then clicked.
+    /// Shows the taskbar (F12) and runs frames until its buttons stand side by side. The taskbar lays them out again at most
+    /// every 300 ms of real time, so a button that widened as the taskbar first showed covers its neighbour until then.
     /// </summary>
-    public bool WaitForNoWikiError() => RunUntil(() => !Screen().Contains("Error while loading the wiki"));
+    public bool ShowTaskbar(ModulesOverlay modules)
+    {
+        Send("key F12");
+        return RunUntil(() => modules.TasksArea.Children.Zip(modules.TasksArea.Children.Skip(1)).All(pair => pair.Second.X <= pair.First.X - pair.First.Width));
+    }
 
     public bool WaitForText(string text, double seconds = 30)
     {

@@ -135,9 +135,11 @@ public class ModuleTests
     }
 
     [Fact]
-    public void WikiWithNoNetworkShowsItsLoadingError()
+    public void WikiWithNoNetworkShowsItsLoadingErrorOnceOpened()
     {
         using var run = new GameRun(firstRun: false);
+        // The closed wiki loads nothing, so no error shows at start.
+        Assert.False(run.WaitForText("text: Error while loading the wiki", 3));
         var probe = Start(run);
 
         run.Send("key F12");

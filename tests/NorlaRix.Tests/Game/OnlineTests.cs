@@ -186,7 +186,7 @@ public class OnlineTests
     private static Probe SignIn(GameRun run)
     {
         var probe = AddProbe(run);
-        run.Send("key F12");
+        Assert.True(run.ShowTaskbar(probe.Modules));
         run.Send("click \"Guest\"");
         run.Send("click \"Login\"");
         Assert.True(run.RunUntil(() => probe.OnlineClient.LoginState == LoginState.Online, 20));
@@ -205,9 +205,9 @@ public class OnlineTests
     }
 
     /// <summary>Opens the registration form from the user panel and fills it in for "newcomer".</summary>
-    private static void FillRegisterForm(GameRun run, string confirmPassword)
+    private static void FillRegisterForm(GameRun run, Probe probe, string confirmPassword)
     {
-        run.Send("key F12");
+        Assert.True(run.ShowTaskbar(probe.Modules));
         run.Send("click \"Guest\"");
         run.Send("click \"Register\"");
         foreach (var (field, text) in new[] { ("Username", "newcomer"), ("Email", "newcomer@example.org"), ("Password", "Tr0ub4dor&3x"), ("Confirm password", confirmPassword) })
@@ -253,9 +253,9 @@ public class OnlineTests
 
         try
         {
-            // The network window, its channel "general".
-            Assert.True(run.RunUntil(() => probe.Modules.PelmerelNetwork.ChatView.Channels.Count > 0, 10));
+            // The network window, its channel "general" (the chat fills its lists once it is shown).
             ClickOn(run, probe.Modules.PelmerelNetworkButton);
+            Assert.True(run.RunUntil(() => probe.Modules.PelmerelNetwork.ChatView.Channels.Count > 0, 10));
             run.Send("click \"general\"");
 
             other.SendAsync("Packet", (int)PacketType.PublicMessage, JsonConvert.SerializeObject(new PublicMessage { ChannelID = 1, Content = "Bonjour" })).Wait();
@@ -277,10 +277,12 @@ public class OnlineTests
     }
 
     [Fact]
-    public void AProfileLinkOfTheSiteOpensTheProfileInTheGame()
+    public void ProfileAndMapLinksOfTheSiteOpenInTheGame()
     {
         using var server = new OnlineServer();
         string id = (string)server.Seed("/_seed/user", new { name = "other" })["id"]!;
+        var set = server.SeedSet(File.ReadAllBytes(TestMaps.CreateDdz(Path.Combine(Directory.CreateTempSubdirectory("norlarix-").FullName, "set.ddz"), TestMaps.Chart("Easy"), TestMaps.Chart("Hard"))));
+        long hard = (long)set["beatmaps"]!.Single(map => (string)map["difficulty_name"]! == "Hard")["id"]!;
         using var browser = new Browser();
         WaitForCallbackPort();
         using var run = new GameRun(firstRun: false);
@@ -291,6 +293,14 @@ public class OnlineTests
         run.Game.Schedule(() => run.Game.Open($"{General.WebURL}user/{id}"));
         Assert.True(run.RunUntil(() => probe.Modules.PelmerelNetwork.ProfileView.Username.Text.ToString() == "other", 10));
         Assert.Equal(View.Profile, probe.Modules.PelmerelNetwork.CurrentView);
+
+        // A map link opens its set in the Beatmap Manager, with the linked difficulty chosen.
+        var view = probe.Modules.BeatmapManager.BeatmapView;
+        run.Game.Schedule(() => run.Game.Open($"{General.WebURL}beatmapset/{set["id"]}/{hard}"));
+        Assert.True(run.RunUntil(() => view.DiffDropDown?.Selected?.ID == hard, 10));
+        Assert.Equal((long)set["id"]!, view.LoadedSet.ID);
+        Assert.True(probe.Modules.BeatmapManagerButton.Active);
+        Assert.False(run.Exited);
     }
 
     [Fact]
@@ -371,7 +381,7 @@ public class OnlineTests
         Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
         var probe = AddProbe(run);
 
-        FillRegisterForm(run, "Tr0ub4dor&3x");
+        FillRegisterForm(run, probe, "Tr0ub4dor&3x");
         ClickOn(run, probe.Modules.RegisterForm.AcceptTerms);
         run.Send("click \"Register\"");
 
@@ -393,7 +403,7 @@ public class OnlineTests
         Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
         var probe = AddProbe(run);
 
-        FillRegisterForm(run, "Tr0ub4dor&3y");
+        FillRegisterForm(run, probe, "Tr0ub4dor&3y");
         run.Send("key Enter");
 
         Assert.True(run.WaitForText("text: Passwords do not match", 10));
@@ -467,7 +477,6 @@ public class OnlineTests
             Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
             var probe = SignIn(run);
 
-            Assert.True(run.RunUntil(() => probe.Modules.PelmerelNetwork.ChatView.Channels.Count > 0, 10));
             ClickOn(run, probe.Modules.PelmerelNetworkButton);
             Assert.True(run.WaitForText("text: 1 Friends online", 10));
             Assert.Contains("text: other", run.Screen());

@@ -6,6 +6,7 @@ using NorlaRix.Game.Enums.Online.Auth;
 using NorlaRix.Game.Managers;
 using NorlaRix.Game.Online;
 using NorlaRix.Game.UI.Elements.SongSelection.Playlists.Elements;
+using NorlaRix.Game.UI.Elements.TaskBar;
 using NorlaRix.Game.UI.Screens;
 using NorlaRix.Game.Utils;
 using osu.Framework.Allocation;
@@ -36,6 +37,12 @@ public class PlayTests
     private static string NoteKey(int i) => i % 2 == 0 ? "D" : "J";
 
     /// <summary>From the main menu, unlocked first if it is not, to the song selection.</summary>
+    /// <summary>
+    /// Song selection drops a change of set that comes within five frame times of real time (GameBase.UtcTime) after the
+    /// last one; test frames run faster than real time, so that much real time is let pass before the next change.
+    /// </summary>
+    private static void LetSetChangeThrough() => Thread.Sleep(TimeSpan.FromMilliseconds(6 * GameRun.FRAME_TIME));
+
     private static void OpenSongSelection(GameRun run)
     {
         Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
@@ -87,6 +94,9 @@ public class PlayTests
 
         [Resolved]
         public OnlineClient OnlineClient { get; private set; } = null!;
+
+        [Resolved]
+        public ModulesOverlay Modules { get; private set; } = null!;
     }
 
     private static Probe AddProbe(GameRun run)
@@ -129,10 +139,12 @@ public class PlayTests
         // The search narrows the list to the matching set, which becomes the chosen one.
         Assert.True(run.WaitForText("text: Type in keywords"));
         run.Send("click \"Type in keywords\"");
+        LetSetChangeThrough();
         run.Send("type Tune");
         Assert.True(run.RunUntil(() => probe.MapManager.CurrentSet?.Title == "Tune"));
         for (int i = 0; i < 4; i++)
             run.Send("key BackSpace");
+        LetSetChangeThrough();
         run.Send("type band");
         Assert.True(run.RunUntil(() => probe.MapManager.CurrentSet?.Title == "Song"));
 
@@ -269,7 +281,7 @@ public class PlayTests
         var probe = AddProbe(run);
 
         // Signs in from the taskbar's user panel; the browser's page answers at once and sends the game to its callback.
-        run.Send("key F12");
+        Assert.True(run.ShowTaskbar(probe.Modules));
         run.Send("click \"Guest\"");
         run.Send("click \"Login\"");
         Assert.True(run.RunUntil(() => probe.OnlineClient.LoginState == LoginState.Online, 20));

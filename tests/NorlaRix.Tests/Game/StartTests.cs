@@ -18,7 +18,6 @@ public class StartTests
         Assert.True(run.RunUntil(() => run.CurrentScreen is SetupScreen));
 
         Assert.True(run.WaitForText("text: Skip Setup"));
-        Assert.True(run.WaitForNoWikiError());
         run.Send("click \"Skip Setup\"");
         Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
 

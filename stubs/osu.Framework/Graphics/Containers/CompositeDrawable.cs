@@ -131,7 +131,8 @@ namespace osu.Framework.Graphics.Containers
 
         internal override bool UpdateSubTree()
         {
-            if (!base.UpdateSubTree())
+            bool updated = base.UpdateSubTree();
+            if (IsDisposed || LoadState < LoadState.Loaded)
                 return false;
 
             foreach (var child in internalChildren.ToList())
@@ -139,16 +140,19 @@ namespace osu.Framework.Graphics.Containers
                 if (child.Parent != this)
                     continue;
 
-                // children whose lifetime has ended are removed and disposed
+                // children whose lifetime has ended are removed and disposed, also while this is not present
                 if (child.Clock != null && child.Time.Current >= child.LifetimeEnd)
                 {
                     RemoveInternal(child, true);
                     continue;
                 }
 
-                if (child.IsAlive)
+                if (updated && child.IsAlive)
                     child.UpdateSubTree();
             }
+
+            if (!updated)
+                return false;
 
             UpdateAfterChildren();
             return true;

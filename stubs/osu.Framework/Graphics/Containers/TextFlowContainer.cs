@@ -67,7 +67,7 @@ namespace osu.Framework.Graphics.Containers
         private List<SpriteText> addWords(LocalisableString text, Action<SpriteText> creationParameters, List<Drawable> drawables)
         {
             var words = new List<SpriteText>();
-            string[] lines = text.ToString().Replace("\r\n", "\n").Split('\n');
+            string[] lines = text.Localised().Replace("\r\n", "\n").Split('\n');
 
             for (int i = 0; i < lines.Length; i++)
             {

@@ -87,7 +87,7 @@ namespace osu.Framework.Graphics.Sprites
         {
             get
             {
-                int count = text.ToString().Length;
+                int count = text.Localised().Length;
                 return count * CHARACTER_WIDTH * font.Size + Math.Max(0, count - 1) * spacing.X;
             }
         }
@@ -113,7 +113,7 @@ namespace osu.Framework.Graphics.Sprites
             return font.Size + padding.Top + padding.Bottom;
         }
 
-        string IHasDisplayedText.DisplayedText => text.ToString();
+        string IHasDisplayedText.DisplayedText => text.Localised();
 
         public override string ToString() => $"{base.ToString()}: {text}";
     }

@@ -447,7 +447,7 @@ namespace osu.Framework.Graphics.UserInterface
             get
             {
                 if (characters.Count == 0)
-                    return placeholderText.ToString();
+                    return placeholderText.Localised();
 
                 var builder = new StringBuilder();
                 foreach (var drawable in characters)
@@ -461,7 +461,7 @@ namespace osu.Framework.Graphics.UserInterface
             switch (drawable)
             {
                 case SpriteText spriteText:
-                    return spriteText.Text.ToString();
+                    return spriteText.Text.Localised();
 
                 case CompositeDrawable composite:
                     return composite.InternalChildren.Select(shownText).FirstOrDefault(t => t != null);

@@ -1124,7 +1124,7 @@ public partial class ProfileView : Container
         if (user == null)
             return false;
 
-        Schedule(() => ViewProfile(user));
+        GlobalScheduler.Add(() => ViewProfile(user));
         return true;
     }
 }
