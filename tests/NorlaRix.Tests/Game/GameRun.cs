@@ -106,13 +106,17 @@ public sealed class GameRun : IDisposable
     }
 
     /// <summary>
-    /// Shows the taskbar (F12) and runs frames until its buttons stand side by side. The taskbar lays them out again at most
-    /// every 300 ms of real time, so a button that widened as the taskbar first showed covers its neighbour until then.
+    /// Runs frames until the taskbar's buttons stand side by side. The taskbar lays them out again at most every 300 ms of
+    /// real time, so a button that widened as the taskbar first showed covers its neighbour until then.
     /// </summary>
+    public bool WaitForTaskbarLayout(ModulesOverlay modules)
+        => RunUntil(() => modules.TasksArea.Children.Zip(modules.TasksArea.Children.Skip(1)).All(pair => pair.Second.X <= pair.First.X - pair.First.Width));
+
+    /// <summary>Shows the taskbar (F12), once its buttons stand side by side.</summary>
     public bool ShowTaskbar(ModulesOverlay modules)
     {
         Send("key F12");
-        return RunUntil(() => modules.TasksArea.Children.Zip(modules.TasksArea.Children.Skip(1)).All(pair => pair.Second.X <= pair.First.X - pair.First.Width));
+        return WaitForTaskbarLayout(modules);
     }
 
     public bool WaitForText(string text, double seconds = 30)

@@ -82,6 +82,8 @@ public class MenuTests : IDisposable
             Assert.True(run.WaitForText("text: Press any key to start"));
             run.Send("key Space");
             Assert.True(run.WaitForText("text: Play"));
+            // The taskbar shows with the menu.
+            Assert.True(run.WaitForTaskbarLayout(probe.Modules));
             return (run, probe);
         }
         catch

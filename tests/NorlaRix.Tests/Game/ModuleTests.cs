@@ -72,7 +72,7 @@ public class ModuleTests
         using var run = new GameRun(firstRun: false);
         var probe = Start(run);
 
-        run.Send("key F12");
+        Assert.True(run.ShowTaskbar(probe.Modules));
         Click(run, probe.Modules.SettingsButton);
         Assert.True(run.WaitForText("text: Server (Online) Status"));
         run.Send("click \"Gameplay\"");
@@ -95,7 +95,7 @@ public class ModuleTests
         probe.Modules.NotifCenter.StoreTask(task);
         task.SetProgress(1);
 
-        run.Send("key F12");
+        Assert.True(run.ShowTaskbar(probe.Modules));
         Click(run, probe.Modules.DateTimeContainer);
         Assert.True(run.WaitForText("text: Running tasks"));
         string screen = run.Screen();
@@ -126,7 +126,7 @@ public class ModuleTests
         using var run = new GameRun(firstRun: false);
         var probe = Start(run);
 
-        run.Send("key F12");
+        Assert.True(run.ShowTaskbar(probe.Modules));
         Click(run, probe.Modules.HelpMenuButton);
         Assert.True(run.WaitForText("text: Toggle Taskbar"));
         string screen = run.Screen();
@@ -142,7 +142,7 @@ public class ModuleTests
         Assert.False(run.WaitForText("text: Error while loading the wiki", 3));
         var probe = Start(run);
 
-        run.Send("key F12");
+        Assert.True(run.ShowTaskbar(probe.Modules));
         Click(run, probe.Modules.WikiMenuButton);
         Assert.True(run.WaitForText("text: Error while loading the wiki: The server (GitHub) didn't responded  Click to retry."));
     }
@@ -161,7 +161,7 @@ public class ModuleTests
         using var run = new GameRun(firstRun: false);
         var probe = Start(run);
 
-        run.Send("key F12");
+        Assert.True(run.ShowTaskbar(probe.Modules));
         Click(run, probe.Modules.WikiMenuButton);
         Assert.True(run.WaitForText("text: FAQ", 10));
         var folder = probe.Modules.Wiki.NavigationMenu.MainSection.ScrollContent.OfType<FolderButton>().Single();

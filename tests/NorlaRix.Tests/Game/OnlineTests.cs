@@ -355,7 +355,7 @@ public class OnlineTests
         Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
         var probe = AddProbe(run);
 
-        run.Send("key F12");
+        Assert.True(run.ShowTaskbar(probe.Modules));
         ClickOn(run, probe.Modules.BeatmapManagerButton);
         Assert.True(run.WaitForText("text: Nearby", 10));
         run.Send("click \"Search terms\"");

@@ -78,7 +78,7 @@ public class PluginTests
         run.Game.Add(probe);
         Assert.True(run.RunUntil(() => probe.IsLoaded));
 
-        run.Send("key F12");
+        Assert.True(run.ShowTaskbar(probe.Modules));
         var centre = probe.Modules.PluginWindowMenuButton.ScreenSpaceDrawQuad.Centre;
         run.Send(FormattableString.Invariant($"click {centre.X} {centre.Y}"));
         return probe;
