@@ -28,6 +28,20 @@ public class MapImportTests
 
     private static string MapsFolder(GameRun run) => Path.Combine(run.GamePath, "Maps");
 
+    /// <summary>The rows a query reads from the database, each as its values joined by " | ".</summary>
+    private static List<string> DatabaseRows(string database, string query)
+    {
+        using var connection = new SqliteConnection($"Data Source={database};Mode=ReadOnly;Pooling=False");
+        connection.Open();
+        using var command = connection.CreateCommand();
+        command.CommandText = query;
+        using var reader = command.ExecuteReader();
+        var rows = new List<string>();
+        while (reader.Read())
+            rows.Add(string.Join(" | ", Enumerable.Range(0, reader.FieldCount).Select(reader.GetValue)));
+        return rows;
+    }
+
     [Fact]
     public void ADroppedDdzIsInstalledAndACorruptOneGoesToFailed()
     {
@@ -165,18 +179,7 @@ public class MapImportTests
         Assert.True(run.RunUntil(() => probe.MapManager.BeatmapSets.Count == 3));
 
         // The parse replaced the earlier run's rows: a row per set, and a row per chart with its file's MD5.
-        using var connection = new SqliteConnection($"Data Source={database};Mode=ReadOnly;Pooling=False");
-        connection.Open();
-        List<string> Rows(string query)
-        {
-            using var command = connection.CreateCommand();
-            command.CommandText = query;
-            using var reader = command.ExecuteReader();
-            var rows = new List<string>();
-            while (reader.Read())
-                rows.Add(string.Join(" | ", Enumerable.Range(0, reader.FieldCount).Select(reader.GetValue)));
-            return rows;
-        }
+        List<string> Rows(string query) => DatabaseRows(database, query);
         string Folder(string name) => Path.Combine(MapsFolder(run), name);
         Assert.Equal([$"1 | {Folder("1 Band - Song")}", $"2 | {Folder("2 Band - Tune")}", $"3 | {Folder("3 Band - Other")}"],
             Rows("SELECT id, Folder FROM beatmapsets").Order());
@@ -221,14 +224,6 @@ public class MapImportTests
         Assert.Equal(sets, probe.MapManager.BeatmapSets.Select(set => set.SetID).Order());
         Assert.Equal(13, Directory.GetDirectories(MapsFolder(run)).Length);
         Assert.Equal(["14 Band - Song.ddz"], Directory.GetFiles(MapsFolder(run), "*.ddz").Select(Path.GetFileName));
-        using var connection = new SqliteConnection($"Data Source={Path.Combine(run.Folder, "NorlaRix.Maps.db")};Mode=ReadOnly;Pooling=False");
-        connection.Open();
-        using var command = connection.CreateCommand();
-        command.CommandText = "SELECT id FROM beatmapsets ORDER BY id";
-        using var reader = command.ExecuteReader();
-        var stored = new List<long>();
-        while (reader.Read())
-            stored.Add(reader.GetInt64(0));
-        Assert.Equal(sets, stored);
+        Assert.Equal(sets.Select(id => id.ToString()), DatabaseRows(Path.Combine(run.Folder, "NorlaRix.Maps.db"), "SELECT id FROM beatmapsets ORDER BY id"));
     }
 }

@@ -36,13 +36,13 @@ public class PlayTests
 
     private static string NoteKey(int i) => i % 2 == 0 ? "D" : "J";
 
-    /// <summary>From the main menu, unlocked first if it is not, to the song selection.</summary>
     /// <summary>
     /// Song selection drops a change of set that comes within five frame times of real time (GameBase.UtcTime) after the
     /// last one; test frames run faster than real time, so that much real time is let pass before the next change.
     /// </summary>
     private static void LetSetChangeThrough() => Thread.Sleep(TimeSpan.FromMilliseconds(6 * GameRun.FRAME_TIME));
 
+    /// <summary>From the main menu, unlocked first if it is not, to the song selection.</summary>
     private static void OpenSongSelection(GameRun run)
     {
         Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
