@@ -105,19 +105,18 @@ public static class BeatmapParser
                             p.SetValue(value, val.Trim());
                             continue;
                         }
-                        // res is always a long, so an int property fails on SetValue.
+                        // res is always a long, so it is converted to the property's type before SetValue.
                         if(type == typeof(int) || type == typeof(long))
                         {
                             if(!long.TryParse(val, out var res))
                                 throw new InvalidCastException($"Cannot cast value of key '{bproperty.Name}' in the header '{header.Name}' to the expected type '{type}'");
-                            p.SetValue(value, res);
+                            p.SetValue(value, Convert.ChangeType(res, type));
                             continue;
                         }
-                        // Unlike the float branch, double uses the current culture, so "1.5" may
-                        // fail where the comma is the decimal mark.
+                        // Like the float branch, double uses the invariant culture.
                         if(type == typeof(double))
                         {
-                            if(!double.TryParse(val, out var res))
+                            if(!double.TryParse(val, NumberStyles.Any, CultureInfo.InvariantCulture, out var res))
                                 throw new InvalidCastException($"Cannot cast value of key '{bproperty.Name}' in the header '{header.Name}' to the expected type '{type}'");
                             p.SetValue(value, res);
                             continue;
@@ -181,9 +180,9 @@ public static class BeatmapParser
                     var beatmapProp = (BeatmapPropertyAttribute?) p.GetCustomAttribute(typeof(BeatmapPropertyAttribute));
                     if(parsed.ContainsKey(beatmapProp.Name)) 
                         throw new InvalidCastException("The key '" + beatmapProp.Name + "' is defined twice in header " + header.Name);
-                    // ToString uses the current culture, so floats may be written with a comma,
-                    // which the invariant-culture read then misparses.
-                    parsed.Add(beatmapProp.Name, p.GetValue(prop.GetValue(obj)).ToString());
+                    // Values are written with the invariant culture, and booleans as 0 or 1.
+                    var pv = p.GetValue(prop.GetValue(obj));
+                    parsed.Add(beatmapProp.Name, pv is bool bv ? (bv ? "1" : "0") : Convert.ToString(pv, CultureInfo.InvariantCulture));
                 }
                 headerDict[header.Name] = parsed.Select(x => x.Key + ":" + x.Value).ToArray();
             }
