@@ -68,7 +68,7 @@ public static class EventParser
     }
 
     /// <summary>
-    /// Floats are written through interpolation with the current culture, which can produce a comma
+    /// Floats are written with the invariant culture, so the decimal point never becomes a comma
     /// that Deserialize splits on.
     /// </summary>
     public static string Serialize(Event evnt)
@@ -76,8 +76,8 @@ public static class EventParser
         return evnt switch
         {
             Fever fev => $"{(int) EventType.Fever},{fev.Offset},{(fev.State ? 1 : 0)}",
-            BPMChange bpm => $"{(int) EventType.TimingPoint},{bpm.Offset},{bpm.BPM}",
-            SpeedChange vel => $"{(int) EventType.SpeedChange},{vel.Offset},{vel.Speed}",
+            BPMChange bpm => $"{(int) EventType.TimingPoint},{bpm.Offset},{bpm.BPM.ToString(CultureInfo.InvariantCulture)}",
+            SpeedChange vel => $"{(int) EventType.SpeedChange},{vel.Offset},{vel.Speed.ToString(CultureInfo.InvariantCulture)}",
             _ => throw new InvalidOperationException("Cannot determine the event type.")
         };
     }
