@@ -10,6 +10,7 @@ namespace NorlaRix.Common
     public class DatabaseHandler
     {
         protected SqliteConnection Connection { get; set; }
+        private readonly object syncRoot = new object();
         public DatabaseHandler(string Filename, bool virtualDb = false)
         {
             // A relative file name resolves against the current working directory, not the
@@ -44,8 +45,8 @@ namespace NorlaRix.Common
         /// </summary>
         public Dictionary<string, object>? Fetch(string query, Dictionary<string, string>? parameters = null)
         {
-            var stm = Prepare(query, parameters);
-            var reader = stm.ExecuteReader();
+            using var stm = Prepare(query, parameters);
+            using var reader = stm.ExecuteReader();
             if (!reader.HasRows)
                 return null;
 
@@ -66,9 +67,9 @@ namespace NorlaRix.Common
 
         public List<Dictionary<string, object>> FetchAll(string query, Dictionary<string, string>? parameters = null)
         {
-            var stm = Prepare(query, parameters);
+            using var stm = Prepare(query, parameters);
 
-            var reader = stm.ExecuteReader();
+            using var reader = stm.ExecuteReader();
 
             if (!reader.HasRows)
                 return new List<Dictionary<string, object>>();
@@ -132,13 +133,13 @@ namespace NorlaRix.Common
         }
 
         /// <summary>
-        /// These async forms only move the blocking call onto a thread-pool thread and still share
-        /// the one connection.
+        /// These async forms move the blocking call onto a thread-pool thread and take turns on
+        /// the one shared connection.
         /// </summary>
-        public Task<Dictionary<string, object>?> FetchAsync(string query, Dictionary<string, string>? parameters = null) => Task.Run(() => Fetch(query, parameters));
-        public Task<List<Dictionary<string, object>>> FetchAllAsync(string query, Dictionary<string, string>? parameters = null) => Task.Run(() => FetchAll(query, parameters));
-        public Task ExecuteRangeAsync(IEnumerable<string> values) => Task.Run(() => { ExecuteRange(values); });
-        public Task ExecuteRangeAsync(IEnumerable<KeyValuePair<string, Dictionary<string, string>?>> values) => Task.Run(() => { ExecuteRange(values); });
+        public Task<Dictionary<string, object>?> FetchAsync(string query, Dictionary<string, string>? parameters = null) => Task.Run(() => { lock (syncRoot) return Fetch(query, parameters); });
+        public Task<List<Dictionary<string, object>>> FetchAllAsync(string query, Dictionary<string, string>? parameters = null) => Task.Run(() => { lock (syncRoot) return FetchAll(query, parameters); });
+        public Task ExecuteRangeAsync(IEnumerable<string> values) => Task.Run(() => { lock (syncRoot) ExecuteRange(values); });
+        public Task ExecuteRangeAsync(IEnumerable<KeyValuePair<string, Dictionary<string, string>?>> values) => Task.Run(() => { lock (syncRoot) ExecuteRange(values); });
         protected SqliteCommand Prepare(string query, Dictionary<string, string>? parameters)
         {
             var stm = Connection.CreateCommand();
