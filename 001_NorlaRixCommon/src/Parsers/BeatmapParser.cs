@@ -182,8 +182,9 @@ public static class BeatmapParser
                             throw new InvalidCastException($"The key '{bproperty.Name}' is defined twice in header {attr.Name}");
 
                         // Values are written with ToString in the current culture, and bools come
-                        // out as "True" or "False", not as the 0 or 1 that Deserialize accepts.
-                        dict.Add(bproperty.Name, childproperty.GetValue(property.GetValue(obj))!.ToString()!);
+                        // out as the 1 or 0 that Deserialize accepts.
+                        var childValue = childproperty.GetValue(property.GetValue(obj))!;
+                        dict.Add(bproperty.Name, childValue is bool b ? (b ? "1" : "0") : childValue.ToString()!);
                     }
 
                     data[attr.Name] = dict.Select(x => x.Key + ":" + x.Value).ToArray();
