@@ -31,7 +31,7 @@ public static class EventParser
                     throw new InvalidOperationException($"An invalid amount of values was specified. Expected: 3 Actual: {values.Length}");
                 if (!int.TryParse(values[1], out var offset2))
                     throw new InvalidOperationException("Error at index 1: Cannot parse the value to an interger.");
-                if (!float.TryParse(values[2], out var BPM))
+                if (!float.TryParse(values[2], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out var BPM))
                     throw new InvalidOperationException("Error at index 2: Cannot parse the value to a float.");
                 return new BPMChange(offset2, BPM);
             case EventType.SpeedChange:
@@ -39,7 +39,7 @@ public static class EventParser
                     throw new InvalidOperationException($"An invalid amount of values was specified. Expected: 3 Actual: {values.Length}");
                 if (!int.TryParse(values[1], out var offset3))
                     throw new InvalidOperationException("Error at index 1: Cannot parse the value to an interger.");
-                if (!float.TryParse(values[2], out var speed))
+                if (!float.TryParse(values[2], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out var speed))
                     throw new InvalidOperationException("Error at index 2: Cannot parse the value to a float.");
                 return new SpeedChange(offset3, speed);
 
@@ -62,12 +62,12 @@ public static class EventParser
         if (evnt is BPMChange)
         {
             var evnt2 = (evnt as BPMChange)!;
-            return $"1,{evnt2.Offset},{evnt2.BPM}";
+            return FormattableString.Invariant($"1,{evnt2.Offset},{evnt2.BPM}");
         }
         if (evnt is SpeedChange)
         {
             var evnt2 = (evnt as SpeedChange)!;
-            return $"2,{evnt2.Offset},{evnt2.Speed}";
+            return FormattableString.Invariant($"2,{evnt2.Offset},{evnt2.Speed}");
         }
 
         throw new InvalidOperationException("Cannot determine the event type.");
