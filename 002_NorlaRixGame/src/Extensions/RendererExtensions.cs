@@ -5,11 +5,13 @@ using osu.Framework.Graphics.Rendering.Vertices;
 using osu.Framework.Graphics.Textures;
 using osu.Framework.Graphics.Colour;
 using osuTK;
+using System.Runtime.CompilerServices;
 
 namespace NorlaRix.Game.Extensions;
 
 public static class RendererExtensions
 {
+    private static readonly ConditionalWeakTable<IRenderer, IVertexBatch<TexturedVertex2D>> defaultQuadBatches = new();
     /// <summary>
     /// Emits the four corners in order bottom-left, bottom-right, top-right, top-left;
     /// originalShape shifts each corner's texture coordinate to give custom corner shapes.
@@ -49,8 +51,8 @@ public static class RendererExtensions
         // inflation is given.
         var blendRange = blendRangeOverride ?? inflationAmount;
 
-        // With no caller-supplied action, a fresh quad batch is created on every call.
-        vertexAction ??= renderer.CreateQuadBatch<TexturedVertex2D>(100, 1000).AddAction;
+        // With no caller-supplied action, a quad batch kept per renderer is reused.
+        vertexAction ??= defaultQuadBatches.GetValue(renderer, r => r.CreateQuadBatch<TexturedVertex2D>(100, 1000)).AddAction;
 
         // Bottom corners offset Y by one minus the shape's Y, whereas the top corners subtract the
         // shape's Y directly.
@@ -58,7 +60,7 @@ public static class RendererExtensions
         {
             Position = vertexQuad.BottomLeft,
             TexturePosition =
-                new Vector2(inflatedTexturePosition.Left - originalShape.BottomLeft.X, inflatedTexturePosition.Bottom - (1f - originalShape.BottomLeft.Y)),
+                new Vector2(inflatedTexturePosition.Left + originalShape.BottomLeft.X, inflatedTexturePosition.Bottom - (1f - originalShape.BottomLeft.Y)),
             TextureRect =
                 new Vector4(screenSpaceTexturePosition.Left, screenSpaceTexturePosition.Top, screenSpaceTexturePosition.Right, screenSpaceTexturePosition.Bottom),
             BlendRange = blendRange,
