@@ -80,10 +80,10 @@ namespace NorlaRix.Game.Localisation
         public Task<string?> GetAsync(string name, CancellationToken cancellationToken = default) => Task.Run(() => (string?)Get(name), cancellationToken);
 
         /// <summary>
-        /// Suppresses the null warning; with an unknown key or an uninitialised store Get returns
-        /// null and Encoding.GetBytes throws.
+        /// Returns null when Get returns null, i.e. with an unknown key or an uninitialised
+        /// store.
         /// </summary>
-        public Stream GetStream(string name) => new MemoryStream(Encoding.UTF8.GetBytes(Get(name)!));
+        public Stream GetStream(string name) => Get(name) is string value ? new MemoryStream(Encoding.UTF8.GetBytes(value)) : null!;
 
         public IEnumerable<string> GetAvailableResources() => throw new NotImplementedException();
     }
