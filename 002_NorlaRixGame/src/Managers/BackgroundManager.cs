@@ -139,7 +139,7 @@ public partial class BackgroundManager : BufferedContainer
 
                         // The night background is hidden only after the fade-in ends, so nothing
                         // empty shows during the crossfade.
-                        Sprite.FadeInFromZero(fadingTime).Then()
+                        newBG.FadeInFromZero(fadingTime).Then()
                            .Schedule(delegate
                                 {
                                     DefaultBackground.Hide();
@@ -167,11 +167,16 @@ public partial class BackgroundManager : BufferedContainer
     {
         if (string.IsNullOrEmpty(path) || VideoBinded || !GameConfigManager.Get<bool>(MainSettings.BeatmapBackground)) return;
 
+        var stream = NativeStorage.GetStream(path);
+        if (stream == null || stream.Length == 0)
+        {
+            stream?.Dispose();
+            Overlays.ShowMessage(MapManagerStrings.LoadVideoError, Colour4.Red, 5000, null, NotificationSource.System);
+            return;
+        }
+
         // Parallax is turned off while a video is bound; UnBindVideo turns it back on.
         GameBase.Parralax = false;
-
-        var stream = NativeStorage.GetStream(path);
-        if (stream.Length == 0) Overlays.ShowMessage(MapManagerStrings.LoadVideoError, Colour4.Red, 5000, null, NotificationSource.System);
 
         var vid = new Video(stream)
         {
@@ -186,12 +191,13 @@ public partial class BackgroundManager : BufferedContainer
         Video                      =  vid;
         Video.OnLoadComplete       += a =>
         {
+            if (Video != vid) return;
             // The absolute sequence starting at 0 lets the fade be timed from the clock origin,
             // and playback is lined up with the container's current time.
-            using (Video.BeginAbsoluteSequence(0, true))
+            using (vid.BeginAbsoluteSequence(0, true))
             {
-                Schedule(() => { Video.PlaybackPosition = Time.Current; });
-                Video.FadeIn(500);
+                Schedule(() => { vid.PlaybackPosition = Time.Current; });
+                vid.FadeIn(500);
             }
         };
         // Set at once, so a second call made before the scheduled add returns early.
@@ -241,9 +247,9 @@ public partial class BackgroundManager : BufferedContainer
             // The frame time is clamped so a long frame cannot push the easing past its end.
             var elapsed = Math.Clamp(Clock.ElapsedFrameTime, 0, PARALLAX_DURATION);
             if (Sprite == null) return;
-            Sprite.Position = Interpolation.ValueAt(elapsed, Position, offset, 0, PARALLAX_DURATION, Easing.OutQuint);
+            Sprite.Position = Interpolation.ValueAt(elapsed, Sprite.Position, offset, 0, PARALLAX_DURATION, Easing.OutQuint);
             // Scaled to 1.02 so the moved image still covers the edges.
-            Sprite.Scale    = Interpolation.ValueAt(elapsed, Scale,  new Vector2(1f + Math.Abs(PARALLAX_AMOUNT)), 0, 1000, Easing.OutQuint);
+            Sprite.Scale    = Interpolation.ValueAt(elapsed, Sprite.Scale,  new Vector2(1f + Math.Abs(PARALLAX_AMOUNT)), 0, 1000, Easing.OutQuint);
         }
         else
         {
