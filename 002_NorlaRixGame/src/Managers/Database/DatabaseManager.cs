@@ -10,6 +10,8 @@ namespace NorlaRix.Game.Managers.Database
     {
         protected SqliteConnection Connection { get; set; }
 
+        private readonly object asyncLock = new object();
+
         protected DatabaseManager(string filename, bool inMemory = false)
         {
             // File databases resolve against the current working directory, not the executable's
@@ -46,9 +48,9 @@ namespace NorlaRix.Game.Managers.Database
         /// </summary>
         protected Dictionary<string, object> Fetch(string query, Dictionary<string, object> parameters = null)
         {
-            var command = Prepare(query, parameters);
+            using var command = Prepare(query, parameters);
 
-            var result = command.ExecuteReader();
+            using var result = command.ExecuteReader();
             if (!result.HasRows)
             {
                 return null;
@@ -73,9 +75,9 @@ namespace NorlaRix.Game.Managers.Database
         /// </summary>
         protected List<Dictionary<string, object>> FetchAll(string query, Dictionary<string, object> parameters = null)
         {
-            var command = Prepare(query, parameters);
+            using var command = Prepare(query, parameters);
 
-            var result = command.ExecuteReader();
+            using var result = command.ExecuteReader();
             if (!result.HasRows)
             {
                 return [];
@@ -130,23 +132,23 @@ namespace NorlaRix.Game.Managers.Database
 
         /// <summary>
         /// The async helpers only move the synchronous calls onto the thread pool and share one
-        /// connection, so concurrent calls run on the same SqliteConnection.
+        /// connection, so concurrent async calls are run one at a time on the same SqliteConnection.
         /// </summary>
         public Task<Dictionary<string, object>> FetchAsync(string query, Dictionary<string, object> parameters = null)
         {
-            return Task.Run(() => Fetch(query, parameters));
+            return Task.Run(() => { lock (asyncLock) { return Fetch(query, parameters); } });
         }
         public Task<List<Dictionary<string, object>>> FetchAllAsync(string query, Dictionary<string, object> parameters = null)
         {
-            return Task.Run(() => FetchAll(query, parameters));
+            return Task.Run(() => { lock (asyncLock) { return FetchAll(query, parameters); } });
         }
         public Task ExecuteRangeAsync(IEnumerable<string> values)
         {
-            return Task.Run(() => ExecuteRange(values));
+            return Task.Run(() => { lock (asyncLock) { ExecuteRange(values); } });
         }
         public Task ExecuteRangeAsync(IEnumerable<KeyValuePair<string, Dictionary<string, object>>> values)
         {
-            return Task.Run(() => ExecuteRange(values));
+            return Task.Run(() => { lock (asyncLock) { ExecuteRange(values); } });
         }
     }
 
