@@ -53,6 +53,7 @@ namespace NorlaRix.Game.Managers
             _active?.Abort();
 
             _active = new NotificationAlert(text, duration, type);
+            var alert = _active;
 
             _active.Parent?.Remove(_active, true);
 
@@ -60,7 +61,7 @@ namespace NorlaRix.Game.Managers
             // threads.
             Schedule(() =>
             {
-                Add(_active);
+                Add(alert);
             });
         }
 
@@ -121,6 +122,8 @@ namespace NorlaRix.Game.Managers
 
                         foreach (Notification shown in Notifications)
                         {
+                            if (shown == notif) continue;
+
                             // Finishes any running slide so the height and position used for the
                             // next offset are final.
                             shown.FinishTransforms();
@@ -144,7 +147,7 @@ namespace NorlaRix.Game.Managers
                 // not tracked for on-screen stacking.
                 if (storeNotif && Modules.NotifCenter.IsShown) return;
 
-                Notifications.Add(notif);
+                Notifications.Insert(0, notif);
             });
         }
 
@@ -176,6 +179,8 @@ namespace NorlaRix.Game.Managers
 
                         foreach (Notification shown in Notifications)
                         {
+                            if (shown == notif) continue;
+
                             shown.FinishTransforms();
 
                             shown.MoveToY(offset, 300, Easing.InOutCubic);
@@ -193,7 +198,7 @@ namespace NorlaRix.Game.Managers
                 if (storeNotif)
                     Modules.NotifCenter.StoreNotif(notif);
 
-                Notifications.Add(notif);
+                Notifications.Insert(0, notif);
             });
         }
 
@@ -215,12 +220,12 @@ namespace NorlaRix.Game.Managers
 
             Schedule(() =>
             {
-                GameBase.Add(YesNoDialog);
+                GameBase.Add(diag);
             });
 
             // Polls every 100 ms until the dialog reports closed; the caller's await resumes with
             // its result.
-            while (YesNoDialog.IsOpen)
+            while (diag.IsOpen)
                 await Task.Delay(100);
 
             // Cleared only if no newer dialog has replaced this one meanwhile.

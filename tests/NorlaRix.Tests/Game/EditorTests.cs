@@ -320,6 +320,9 @@ public class EditorTests
         Assert.True(run.RunUntil(() => !run.Screen().Contains("unsaved changes"), 5));
         Assert.Same(editor, run.CurrentScreen);
 
+        // The newest message sits at the top right, over the Test button, until it goes.
+        Assert.True(run.RunUntil(() => !run.Screen().Contains("text: An error occurred trying to start process")));
+
         // Test saves, then plays the map.
         run.Send("click \"Test\"");
         Assert.True(run.RunUntil(() => run.CurrentScreen is Player));
