@@ -35,7 +35,7 @@ namespace NorlaRix.Game.Managers.Rulesets
             {
                 return Convert.ToDouble(new DataTable().Compute(expression, null));
             }
-            catch (EvaluateException e)
+            catch (InvalidExpressionException e)
             {
                 _overlays.ShowMessage("Lambda not applicable\n" + e.Message + "\nApplying '1/x'", Colour4.Red, source: NotificationSource.System);
                 return 1 / x;
