@@ -223,7 +223,7 @@ namespace NorlaRix.Game.Managers.Scores
                         var hitOffset = ln.Offset + ln.Length - audioTime;
                         var normalizeOffset = Math.Abs(hitOffset);
                         // Releasing more than one window before the tail ends the long note early.
-                        // It is logged as -1 and all its ticks score as at zero offset.
+                        // It is logged as -1 and all its ticks score as at the edge of the window.
                         if (audioTime < ln.Offset + ln.Length - Ruleset.TotalHitWindow)
                         {
                             elements.Remove(ln);
@@ -234,7 +234,7 @@ namespace NorlaRix.Game.Managers.Scores
                             LiveHealth = Math.Max(0, LiveHealth - HealthDrop);
                             for (int i = 0; i < ln.TotalTicks; i++)
                             {
-                                Ruleset.Opportunities.Add(Ruleset.GetScoreValue(0, out _));
+                                Ruleset.Opportunities.Add(Ruleset.GetScoreValue(Ruleset.TotalHitWindow, out _));
                             }
                         }
                         else
