@@ -183,6 +183,7 @@ namespace NorlaRix.Game.Managers
         public async Task<UserChannel> GetOrCreateUserChannel(string userID)
         {
             var user = await OnlineClient.GetUser(userID);
+            if (user == null) return null!;
             return GetOrCreateUserChannel(user);
         }
 
