@@ -115,9 +115,10 @@ namespace NorlaRix.Game.Managers
 
             // A child sits exactly one level deeper than this node and starts with its path; at
             // the root currentLevel is 0, so only entries with one segment match.
-            var nodes = elements.Where(s => s.Type == "tree" && Level(s.Path) == currentLevel + 1 && s.Path.StartsWith(url));
+            string prefix = url == "" ? "" : url + "/";
+            var nodes = elements.Where(s => s.Type == "tree" && Level(s.Path) == currentLevel + 1 && s.Path.StartsWith(prefix));
             // Only Markdown blobs become pages; other files in the tree are ignored.
-            var pages = elements.Where(s => s.Type == "blob" && Level(s.Path) == currentLevel + 1 && s.Path.StartsWith(url) && s.Path.EndsWith(".md"));
+            var pages = elements.Where(s => s.Type == "blob" && Level(s.Path) == currentLevel + 1 && s.Path.StartsWith(prefix) && s.Path.EndsWith(".md"));
 
             foreach (var underlyingNode in nodes)
             {
