@@ -165,10 +165,18 @@ public class LocalHttpServer : IDisposable
         context.Response.ContentType = "application/json";
 
         byte[] buffer = Encoding.UTF8.GetBytes(responseString);
-        context.Response.ContentLength64 = buffer.Length;
-        await context.Response.OutputStream.WriteAsync(buffer, 0, buffer.Length);
-        // Closing the output stream ends the response; without it the browser keeps waiting.
-        context.Response.OutputStream.Close();
+        try
+        {
+            context.Response.ContentLength64 = buffer.Length;
+            await context.Response.OutputStream.WriteAsync(buffer, 0, buffer.Length);
+            // Closing the output stream ends the response; without it the browser keeps waiting.
+            context.Response.OutputStream.Close();
+        }
+        catch (Exception ex)
+        {
+            Logger.Log("[HTTP Server] Error writing response: " + ex.Message, LoggingTarget.Network, osu.Framework.Logging.LogLevel.Verbose, true);
+            context.Response.Abort();
+        }
     }
 
     /// <summary>
