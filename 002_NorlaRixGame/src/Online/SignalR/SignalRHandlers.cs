@@ -12,6 +12,7 @@ using NorlaRix.Game.UI.Elements.TaskBar;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat;
 using NorlaRix.Game.Utils;
 using osu.Framework.Allocation;
+using osu.Framework.Development;
 using osu.Framework.Graphics;
 using osu.Framework.Threading;
 using System;
@@ -61,9 +62,17 @@ namespace NorlaRix.Game.Online.SignalR
         [SignalRHandler(PacketType.PublicMessage)]
         public void PublicMessage(PublicMessage publicMessage)
         {
-            // Assumes the channel is already known to the chat view; a message for an unlisted
-            // channel leaves chan null and the next line throws.
+            // The channel's message list is read and written on the update thread only, so a push
+            // arriving on the hub's thread is handled there.
+            if (!ThreadSafety.IsUpdateThread)
+            {
+                Scheduler.Add(() => PublicMessage(publicMessage));
+                return;
+            }
+
+            // A message for a channel not yet listed in the chat view is dropped.
             var chan = Modules.PelmerelNetwork.ChatView.Channels.Find(s => s.ChannelId == publicMessage.ChannelID);
+            if (chan == null) return;
 
             // Server pushes can repeat, so a message whose ID is already stored is dropped before
             // any display or popup.
@@ -117,13 +126,14 @@ namespace NorlaRix.Game.Online.SignalR
                 return;
             }
 
-            // Distance from the top to the bottom of the scroll range; a LastScroll within 10 of
-            // it means the user was reading at the bottom.
+            // Distance from the top to the bottom of the scroll range; a scroll position within 10
+            // of it means the user was reading at the bottom.
             var lastScrolled = Modules.PelmerelNetwork.ChatView.MainContainer.AvailableContent - Modules.PelmerelNetwork.ChatView.MainContainer.DisplayableContent;
 
             // At the bottom, the mark is cleared with -1 and the view follows new messages;
             // scrolled up, the message counts as unread.
-            if (Math.Abs(chan.LastScroll - lastScrolled) < 10)
+            var followEnd = Modules.PelmerelNetwork.ChatView.MainContainer.Current >= lastScrolled - 10;
+            if (followEnd)
                 chan.LastScroll = -1;
             else
             {
@@ -158,10 +168,11 @@ namespace NorlaRix.Game.Online.SignalR
 
                 // The 20 ms delay lets the new or grown sprite get its size before the view
                 // scrolls to the end.
-                Scheduler.AddDelayed(() =>
-                {
-                    Modules.PelmerelNetwork.ChatView.MainContainer.ScrollToEnd(animated: false);
-                }, 20);
+                if (followEnd)
+                    Scheduler.AddDelayed(() =>
+                    {
+                        Modules.PelmerelNetwork.ChatView.MainContainer.ScrollToEnd(animated: false);
+                    }, 20);
             });
         }
 
@@ -174,15 +185,18 @@ namespace NorlaRix.Game.Online.SignalR
             // For own messages the channel is keyed by the other user, otherwise by the sender, so
             // both directions land in one conversation.
             var chan = await UserManager.GetOrCreateUserChannel(
-                string.Equals(privateMessage.SenderID, OnlineClient.Self.ID, StringComparison.InvariantCultureIgnoreCase) ? privateMessage.User : privateMessage.SenderID);
+                string.Equals(privateMessage.SenderID, OnlineClient.Self.ID, StringComparison.InvariantCultureIgnoreCase) ? privateMessage.User : privateMessage.SenderID)
+                .ContinueWith(t => t.IsCompletedSuccessfully ? t.Result : null);
 
-            if (chan.Messages.Any(s => s.ID == privateMessage.ID)) return;
-            chan.Messages.Add(privateMessage);
+            if (chan == null) return;
 
-            // Everything after the await may run on another thread, so all UI work, including the
-            // popup, goes through the scheduler.
+            // Everything after the await may run on another thread, so the channel's message list
+            // and all UI work, including the popup, go through the scheduler.
             Scheduler.Add(() =>
             {
+                if (chan.Messages.Any(s => s.ID == privateMessage.ID)) return;
+                chan.Messages.Add(privateMessage);
+
                 if (Modules.PelmerelNetwork.ChatView.CurrentChannel != chan || Modules.PelmerelNetwork.CurrentView != View.Chat || !Modules.PelmerelNetwork.IsActive)
                 {
                     chan.Unread();
@@ -220,7 +234,8 @@ namespace NorlaRix.Game.Online.SignalR
 
                 var lastScrolled = Modules.PelmerelNetwork.ChatView.MainContainer.AvailableContent - Modules.PelmerelNetwork.ChatView.MainContainer.DisplayableContent;
 
-                if (Math.Abs(chan.LastScroll - lastScrolled) < 10)
+                var followEnd = Modules.PelmerelNetwork.ChatView.MainContainer.Current >= lastScrolled - 10;
+                if (followEnd)
                     chan.LastScroll = -1;
                 else
                 {
@@ -246,10 +261,11 @@ namespace NorlaRix.Game.Online.SignalR
                     newMessage.LoadAvatar();
                 }
 
-                Scheduler.AddDelayed(() =>
-                {
-                    Modules.PelmerelNetwork.ChatView.MainContainer.ScrollToEnd(animated: false);
-                }, 20);
+                if (followEnd)
+                    Scheduler.AddDelayed(() =>
+                    {
+                        Modules.PelmerelNetwork.ChatView.MainContainer.ScrollToEnd(animated: false);
+                    }, 20);
             });
         }
 
