@@ -41,6 +41,7 @@ namespace NorlaRix.Game.Online
         /// read by GetStoredUser and GetUser.
         /// </summary>
         private Dictionary<long, User> UserDictionnary = new Dictionary<long, User>();
+        private readonly object usersLock = new object();
         /// <summary>
         /// IDs with a GetUser request still in flight, so that callers waiting on the same user
         /// send only one request.
@@ -83,10 +84,13 @@ namespace NorlaRix.Game.Online
         /// <returns></returns>
         public User? GetStoredUser(long id)
         {
-            if (UserDictionnary.ContainsKey(id))
-                return UserDictionnary[id];
-            else
-                return null;
+            lock (usersLock)
+            {
+                if (UserDictionnary.ContainsKey(id))
+                    return UserDictionnary[id];
+                else
+                    return null;
+            }
         }
 
         /// <summary>
@@ -198,7 +202,7 @@ namespace NorlaRix.Game.Online
         public async Task<User?> GetUser(long id, int timeoutDelay = 1000)
         {
             if (Token == string.Empty) return null;
-            if (UserDictionnary.Keys.Contains(id))
+            if (GetStoredUser(id) != null)
             {
                 return GetStoredUser(id);
             }
@@ -206,15 +210,21 @@ namespace NorlaRix.Game.Online
             {
                 // Concurrent calls for the same ID share one request and each polls the cache on
                 // its own.
-                if (!RequestingUsers.Contains(id))
+                bool firstRequest;
+                lock (usersLock)
+                {
+                    firstRequest = !RequestingUsers.Contains(id);
+                    if (firstRequest)
+                        RequestingUsers.Add(id);
+                }
+                if (firstRequest)
                 {
                     Send(ClientPacket.SingleValuePacket(ClientPackets.GetUser, "id", id));
-                    RequestingUsers.Add(id);
                 }
 
                 int timeout = 0;
 
-                while (!UserDictionnary.Keys.Contains(id))
+                while (GetStoredUser(id) == null)
                 {
                     timeout += 50;
                     await Task.Delay(50);
@@ -222,13 +232,17 @@ namespace NorlaRix.Game.Online
                     {
                         // The ID is removed on timeout so that a later call will send a new
                         // request.
-                        RequestingUsers.Remove(id);
+                        lock (usersLock)
+                            RequestingUsers.Remove(id);
                         return null;
                     }
                 }
 
-                if (RequestingUsers.Contains(id))
-                    RequestingUsers.Remove(id);
+                lock (usersLock)
+                {
+                    if (RequestingUsers.Contains(id))
+                        RequestingUsers.Remove(id);
+                }
 
                 return GetStoredUser(id);
             }
@@ -551,9 +565,12 @@ namespace NorlaRix.Game.Online
                     };
                     // Any older copy of this user is replaced in both the list and the dictionary,
                     // so each ID appears only once.
-                    Users.RemoveAll(x => x.ID == user.ID);
-                    Users.Add(user);
-                    UserDictionnary[user.ID] = user;
+                    lock (usersLock)
+                    {
+                        Users.RemoveAll(x => x.ID == user.ID);
+                        Users.Add(user);
+                        UserDictionnary[user.ID] = user;
+                    }
 
                     OnUserReceive?.Invoke(user);
                     break;
@@ -655,7 +672,8 @@ namespace NorlaRix.Game.Online
                         // A notification is shown when someone else mentions this user's name,
                         // case-insensitive, or when the message's channel ID equals this user's
                         // ID.
-                        if ((message.Content.ToLower().Contains(Self.Username.ToLower()) && message.Sender != SelfID) || message.ChannelID == SelfID)
+                        User? self = Self;
+                        if ((self != null && message.Content.ToLower().Contains(self.Username.ToLower()) && message.Sender != SelfID) || message.ChannelID == SelfID)
                         {
                             TaskUtils.LongRun(async () =>
                             {
