@@ -332,7 +332,9 @@ public partial class NightBackground : Container
 
         // Fever and BPM lists are cached per beatmap hash and reloaded only when the selected
         // difficulty changes.
-        if ((MapManager.CurrentDiff?.BeatmapMD5 ?? string.Empty) != MapMD5)
+        if (MapManager.CurrentDiff == null)
+            MapMD5 = string.Empty;
+        else if ((MapManager.CurrentDiff.BeatmapMD5 ?? string.Empty) != MapMD5)
         {
             Fevers = MapManager.CurrentDiff.GetFevers().ToList();
             Bpms = MapManager.CurrentDiff.GetBPMChanges().ToList();
