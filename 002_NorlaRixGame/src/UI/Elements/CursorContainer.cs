@@ -250,7 +250,7 @@ namespace NorlaRix.Game.UI.Elements
 
             Scheduler.AddDelayed(() =>
             {
-                cachedTooltipContainer?.Clear();
+                cachedTooltipContainer?.Clear(false);
                 cachedTooltipContainer?.Expire();
             }, 200);
 
@@ -258,12 +258,12 @@ namespace NorlaRix.Game.UI.Elements
 
         public void ShowTooltip(IHasTooltip hasTooltipDrawable)
         {
-            ShownTooltip = hasTooltipDrawable;
-
-            // A custom tooltip that already has a parent is not added again; ShownTooltip is still
-            // set so Update does not retry it every frame.
+            // A custom tooltip that already has a parent is not added again; ShownTooltip is left
+            // unset so Update retries it once the old container has released it.
             if (hasTooltipDrawable == null || hasTooltipDrawable.CustomTooltip?.Parent != null)
                 return;
+
+            ShownTooltip = hasTooltipDrawable;
 
             TooltipContainer = new Container()
             {
