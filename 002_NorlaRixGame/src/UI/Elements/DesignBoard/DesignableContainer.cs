@@ -66,6 +66,7 @@ namespace NorlaRix.Game.UI.Elements.DesignBoard
             ret.ShadowColour = ShadowColour;
             ret.ShadowRadius = ShadowRadius;
             ret.Rotation = Rotation;
+            ret.Scale = Scale;
             ret.X = X;
             ret.Y = Y;
             ret.Width = Width;
