@@ -68,8 +68,8 @@ internal partial class DesignableText : SpriteText, IDesignableDrawable
     float IDesignableDrawable.Height
     {
         get => base.Height;
-        // Setting height resizes the font, and this rebuild does not pass italics along.
-        set => base.Font = new FontUsage(Font, value);
+        // Setting height resizes the font, and this rebuild passes italics along.
+        set => base.Font = new FontUsage(Font, value, italics: Italic);
     }
 
     Colour4 IDesignableDrawable.Colour
@@ -130,6 +130,7 @@ internal partial class DesignableText : SpriteText, IDesignableDrawable
             ShadowColour = ShadowColour,
             ShadowRadius = ShadowRadius,
             Rotation = Rotation,
+            Scale = Scale,
             X = X,
             Y = Y,
             Width = Width,
