@@ -119,7 +119,9 @@ public partial class DesignableContainer : Container, IDesignableDrawable
         clone.Width = Width;
         clone.Height = Height;
         clone.Depth = Depth;
-        // ScaleX and ScaleY are not copied here.
+        // ScaleX and ScaleY are copied here.
+        clone.ScaleX = ScaleX;
+        clone.ScaleY = ScaleY;
         clone.Alpha = Alpha;
         ((IDesignableDrawable)clone).KeyFrames = new List<Keyframe>(((IDesignableDrawable)this).KeyFrames);
 
