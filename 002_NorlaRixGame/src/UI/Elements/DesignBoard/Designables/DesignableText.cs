@@ -74,9 +74,8 @@ public partial class DesignableText : SpriteText, IDesignableDrawable
     float IDesignableDrawable.Height
     {
         get => Height;
-        // Height through the contract sets the font size, and this rebuild always sets italics to
-        // false.
-        set => (((SpriteText)this).Font) = new FontUsage(Font, value, italics: false);
+        // Height through the contract sets the font size, and this rebuild passes italics along.
+        set => (((SpriteText)this).Font) = new FontUsage(Font, value, italics: Italic);
     }
 
     public float ScaleX
@@ -139,6 +138,7 @@ public partial class DesignableText : SpriteText, IDesignableDrawable
             ShadowColour = ShadowColour,
             ShadowRadius = ShadowRadius,
             Rotation = Rotation,
+            Scale = Scale,
             X = X,
             Y = Y,
             Width = Width,
