@@ -19,6 +19,8 @@ namespace NorlaRix.Game.UI.Elements.DesignBoard.Elements
         [Resolved]
         private MapManager MapManager { get; set; }
 
+        private Drawable content;
+
         public DesignableSpriteDrawable(DesignableSprite element)
             : base(element)
         {
@@ -38,9 +40,11 @@ namespace NorlaRix.Game.UI.Elements.DesignBoard.Elements
             // visible and selectable.
             Size = texture?.Size ?? new Vector2(100);
 
+            content?.Expire();
+
             if (texture == null)
             {
-                AddInternal(new Box
+                AddInternal(content = new Box
                 {
                     RelativeSizeAxes = Axes.Both,
                     Colour = Colour4.Black
@@ -48,7 +52,7 @@ namespace NorlaRix.Game.UI.Elements.DesignBoard.Elements
                 return;
             }
 
-            AddInternal(new Sprite
+            AddInternal(content = new Sprite
             {
                 RelativeSizeAxes = Axes.Both,
                 Texture = texture
