@@ -154,8 +154,8 @@ internal class HierarchyObject : Container
     public void Duplicate()
     {
         IDesignableDrawable clone = null!;
-        // Only sprites and boxes get a clone; for any other type clone stays null and the next
-        // line throws.
+        // Only sprites and boxes get a clone; for any other type clone stays null and nothing is
+        // duplicated.
         switch (Attach.GetType().Name)
         {
             case "DesignableSprite":
@@ -167,6 +167,9 @@ internal class HierarchyObject : Container
                 clone = new DesignableBox(Editor.DesignEngine.Children.Max(s => ((IDesignableDrawable)s).ID) + 1);
                 break;
         }
+
+        if (clone == null)
+            return;
 
         clone.KeyFrames = new(Attach.KeyFrames);
         // IDs are the highest ID on the board plus one; Max throws if the board holds no children.
