@@ -36,7 +36,7 @@ namespace NorlaRix.Game.UI.Elements
 		public bool Self { get; private set; }
 		public DynamicAvatar(User user)
 		{
-			Instances.Add(this);
+			lock (Instances) Instances.Add(this);
 
 			User = user;
 			Self = user.ID == GameBase.Instance.SoltevikClient.SelfID;
@@ -55,7 +55,7 @@ namespace NorlaRix.Game.UI.Elements
 				if (u != null)
 				{
 					User = u;
-					Instances.Add(this);
+					lock (Instances) Instances.Add(this);
 					Self = userID == GameBase.Instance.SoltevikClient.SelfID;
 				}
 				else
@@ -93,19 +93,22 @@ namespace NorlaRix.Game.UI.Elements
 					}
 
 					// Joins the registry only after the fetch loop has ended.
-					Instances.Add(this);
+					lock (Instances) Instances.Add(this);
 				});
 			}
 			else
 			{
-				Instances.Add(this);
+				lock (Instances) Instances.Add(this);
 			}
 
 			Self = true;
 			User = null;
 		}
 
-		~DynamicAvatar() => Instances.Remove(this);
+		~DynamicAvatar()
+		{
+			lock (Instances) Instances.Remove(this);
+		}
 
 		[BackgroundDependencyLoader]
 		private void Load(TextureStore store)
@@ -117,9 +120,14 @@ namespace NorlaRix.Game.UI.Elements
 
 		public static List<DynamicAvatar> Instances = new List<DynamicAvatar>();
 
+		private static List<DynamicAvatar> SnapshotInstances()
+		{
+			lock (Instances) return Instances.ToList();
+		}
+
 		public static void ReloadAllSelf(User? u)
 		{
-			foreach(var avatar in Instances)
+			foreach(var avatar in SnapshotInstances())
 			{
 				if (avatar.Self)
 				{
@@ -130,7 +138,7 @@ namespace NorlaRix.Game.UI.Elements
 
 		public static void Reload(User? u)
 		{
-			Instances.ToList().ForEach(s => s.ReloadAvatar(u));
+			SnapshotInstances().ForEach(s => s.ReloadAvatar(u));
 		}
 
 		public async Task ReloadAvatar(User? u, bool force = false)
@@ -173,7 +181,7 @@ namespace NorlaRix.Game.UI.Elements
 		protected override void Dispose(bool isDisposing)
 		{
    			base.Dispose(isDisposing);
-			Instances.Remove(this);
+			lock (Instances) Instances.Remove(this);
 		}
     }
 }
