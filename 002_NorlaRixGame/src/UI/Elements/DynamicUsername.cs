@@ -29,7 +29,7 @@ namespace NorlaRix.Game.UI.Elements
 
         public DynamicUsername(User user)
         {
-            Instances.Add(this);
+            lock (Instances) Instances.Add(this);
 
             User = user;
             Self = user.ID == GameBase.Instance.SoltevikClient.SelfID;
@@ -39,23 +39,26 @@ namespace NorlaRix.Game.UI.Elements
         {
             // It is added to Instances again once the fetch completes, so this instance may be
             // listed twice.
-            Instances.Add(this);
+            lock (Instances) Instances.Add(this);
 
             Task.Run(async () =>
             {
                 var u = await GameBase.Instance.SoltevikClient.GetUser(userID, 1000);
 
                User = u;
-               Instances.Add(this);
+               lock (Instances) Instances.Add(this);
                Self = userID == GameBase.Instance.SoltevikClient.SelfID;
             });
         }
 
-        ~DynamicUsername() => Instances.Remove(this);
+        ~DynamicUsername()
+        {
+            lock (Instances) Instances.Remove(this);
+        }
 
         public DynamicUsername()
         {
-            Instances.Add(this);
+            lock (Instances) Instances.Add(this);
 
             Self = true;
             User = null!;
@@ -75,18 +78,23 @@ namespace NorlaRix.Game.UI.Elements
 
         public static void ReloadAllSelf(User u)
         {
-            foreach (var username in Instances)
+            lock (Instances)
             {
-                if (username.Self)
+                foreach (var username in Instances)
                 {
-                    username.User = u;
+                    if (username.Self)
+                    {
+                        username.User = u;
+                    }
                 }
             }
         }
 
         public static void Reload(User u)
         {
-            Instances.ToList().ForEach(s => s.ReloadUsername(u));
+            List<DynamicUsername> snapshot;
+            lock (Instances) snapshot = Instances.ToList();
+            snapshot.ForEach(s => s.ReloadUsername(u));
         }
 
         public async Task ReloadUsername(User u)
@@ -123,7 +131,7 @@ namespace NorlaRix.Game.UI.Elements
         protected override void Dispose(bool isDisposing)
         {
             base.Dispose(isDisposing);
-            Instances.Remove(this);
+            lock (Instances) Instances.RemoveAll(i => i == this);
         }
     }
 }
