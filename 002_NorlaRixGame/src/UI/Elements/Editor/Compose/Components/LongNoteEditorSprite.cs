@@ -44,6 +44,9 @@ public class LongNoteEditorSprite : Container, IEditorNote
     private double _lastTime;
     private Sample _startSound;
     private Sample _endSound;
+    private StorageBackedResourceStore _backedStorage;
+    private ISampleStore _setSampleStore;
+    private ISampleStore _defaultSampleStore;
     public NorlaRix.Common.Beatmaps.Migrations._1.HitObject HitObject { get; }
     public FlexContainer Head { get; private set; }
     public FlexContainer Tail { get; private set; }
@@ -169,13 +172,13 @@ public class LongNoteEditorSprite : Container, IEditorNote
         });
 
 
-        // The tail is anchored at the left edge and extends left from it, so that dragging the
+        // The tail is anchored at the right edge and extends left from it, so that dragging the
         // tail is how the note is resized.
         AddInternal(Tail = new FlexContainer
         {
             RelativeSizeAxes = Axes.Y,
             Width = 20,
-            Anchor = Anchor.CentreLeft,
+            Anchor = Anchor.CentreRight,
             Origin = Anchor.CentreRight,
             Masking = true,
 
@@ -415,6 +418,9 @@ public class LongNoteEditorSprite : Container, IEditorNote
 
     public void Reload()
     {
+        // The fade below runs only when the colour changed, so a selected note keeps its
+        // highlight and a note no longer stacked gets its lane colour back.
+        var previousColour = _baseColour;
         _baseColour = HitObject.Position == NotePosition.Left
             ? GameColors.Tertiary
             : GameColors.Primary;
@@ -455,17 +461,19 @@ public class LongNoteEditorSprite : Container, IEditorNote
                     _baseColour = GameColors.DeltaGameplaySecondaryLow;
                 }
             }
-
-
-            _bg.FadeColour(_baseColour, 100);
-            Head.FadeColour(_baseColour, 100);
-            Tail.FadeColour(_baseColour, 100);
         }
+
+        if (_baseColour == previousColour)
+            return;
+
+        _bg.FadeColour(_baseColour, 100);
+        Head.FadeColour(_baseColour, 100);
+        Tail.FadeColour(_baseColour, 100);
     }
 
     public void ReloadHitSounds()
     {
-        var backedStorage =
+        var backedStorage = _backedStorage ??=
             new StorageBackedResourceStore(Storage.GetStorageForDirectory(WorkingBeatmap.Set.SetPath));
 
         _startSound = LoadHitSound(HitObject.StartHitSound, HitObject.StartHitSoundGroup, backedStorage);
@@ -496,17 +504,17 @@ public class LongNoteEditorSprite : Container, IEditorNote
 
         if (System.IO.File.Exists(groupedHitsoundPath))
         {
-            return Audio.GetSampleStore(backedStorage)
+            return (_setSampleStore ??= Audio.GetSampleStore(backedStorage))
                 .Get(groupedHitsoundPath);
         }
 
         if (System.IO.File.Exists(localHitsoundPath))
         {
-            return Audio.GetSampleStore(backedStorage)
+            return (_setSampleStore ??= Audio.GetSampleStore(backedStorage))
                 .Get(localHitsoundPath);
         }
 
-        return Audio.GetSampleStore()
+        return (_defaultSampleStore ??= Audio.GetSampleStore())
             .Get($"{fileName}.wav");
     }
 
@@ -725,4 +733,11 @@ public class LongNoteEditorSprite : Container, IEditorNote
     /// The explicit interface implementation forwards to the drawable's own Expire.
     /// </summary>
     void IEditorNote.Expire(bool calculateLifetimeStart = false) => base.Expire(calculateLifetimeStart);
+
+    protected override void Dispose(bool isDisposing)
+    {
+        base.Dispose(isDisposing);
+        _setSampleStore?.Dispose();
+        _backedStorage?.Dispose();
+    }
 }
