@@ -62,6 +62,8 @@ public partial class ShortNoteEditorSprite : Container, IEditorNote
     private FlexContainer _noteCont;
     private double _lastTime;
     private Sample _hitSound;
+    private StorageBackedResourceStore _backedStorage;
+    private ISampleStore _setSampleStore;
     private SpriteIcon _hitSoundIcon;
     private SpriteText _hitSoundGroupIcon;
     private CircularProgress _volumeCircle;
@@ -235,8 +237,10 @@ public partial class ShortNoteEditorSprite : Container, IEditorNote
 
     public void Reload()
     {
-        // Reset first so a note that is no longer stacked falls back to its lane colour, since no
-        // fade runs for it below.
+        // Reset first so a note that is no longer stacked falls back to its lane colour, which the
+        // fade below then applies; it runs only when the colour changed, so a selected note keeps
+        // its highlight.
+        var previousColour = _baseColour;
         _baseColour = HitObject.Position == NotePosition.Left ? GameColors.Tertiary : GameColors.Primary;
 
         // {self note} {delta}
@@ -274,11 +278,12 @@ public partial class ShortNoteEditorSprite : Container, IEditorNote
                 // Exactly two notes at the same time in different lanes.
                 _baseColour = GameColors.DeltaGameplaySecondaryLow;
             }
-
-            // _baseColour is also what Deselect fades back to, so a stacked colour survives
-            // selection.
-            _noteCont.FadeColour(_baseColour, 100);
         }
+
+        // _baseColour is also what Deselect fades back to, so a stacked colour survives
+        // selection.
+        if (_baseColour != previousColour)
+            _noteCont.FadeColour(_baseColour, 100);
 
 
         return;
@@ -293,7 +298,7 @@ public partial class ShortNoteEditorSprite : Container, IEditorNote
     {
         // The store is rooted at the set folder; LoadHitSound still checks the files on disk
         // through Path and File.
-        var storage = new StorageBackedResourceStore(Storage.GetStorageForDirectory(WorkingBeatmap.Set.SetPath));
+        var storage = _backedStorage ??= new StorageBackedResourceStore(Storage.GetStorageForDirectory(WorkingBeatmap.Set.SetPath));
 
         _hitSound = LoadHitSound(HitObject.StartHitSound, HitObject.StartHitSoundGroup, storage);
         // Volume goes on the sample, so a new sample must get it again each reload.
@@ -315,12 +320,12 @@ public partial class ShortNoteEditorSprite : Container, IEditorNote
         // default sample of the same name.
         if (File.Exists(groupPath))
         {
-            return Audio.GetSampleStore(backedStorage).Get(groupPath);
+            return (_setSampleStore ??= Audio.GetSampleStore(backedStorage)).Get($"{file}-{group}.wav");
         }
 
         if (File.Exists(basePath))
         {
-            return Audio.GetSampleStore(backedStorage).Get(basePath);
+            return (_setSampleStore ??= Audio.GetSampleStore(backedStorage)).Get($"{file}.wav");
         }
 
         // Falls back to the built-in sample store when the set has no file of its own.
@@ -404,5 +409,12 @@ public partial class ShortNoteEditorSprite : Container, IEditorNote
         // Recorded even when no sound plays, so the next frame's crossing test works from this
         // frame's position.
         _lastTime = AudioTime.Value;
+    }
+
+    protected override void Dispose(bool isDisposing)
+    {
+        base.Dispose(isDisposing);
+        _setSampleStore?.Dispose();
+        _backedStorage?.Dispose();
     }
 }
