@@ -177,7 +177,7 @@ namespace NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose
             {
                 // Converts the cursor's x in Content to a track time. With Content 1000 px wide
                 // and a 120000 ms track, x = 250 gives 30000 ms.
-                double posX = Content.ToLocalSpace(e.ScreenSpaceLastMousePosition).X / Content.DrawWidth * AudioManager.CurrentTrack.Length;
+                double posX = Content.ToLocalSpace(e.ScreenSpaceMousePosition).X / Content.DrawWidth * AudioManager.CurrentTrack.Length;
                 // The snap distance is 5 px expressed as time. With the same numbers, 5 / 1000 *
                 // 120000 = 600 ms.
                 double sepsi_posX = 5 / Content.DrawWidth * AudioManager.CurrentTrack.Length;
