@@ -51,10 +51,17 @@ public partial class CurrentStateManager : Container
 
     public void Reload()
     {
-        // Clear removes the children only; States keeps its old rows, so after a reload
-        // RefreshKeyFrames and the change forwarding in Load also reach rows that are no longer
-        // shown.
+        // Clear removes the children; States is emptied too, so after a reload RefreshKeyFrames
+        // and the change forwarding in Load reach only the rows that are shown.
         Clear();
+        States.Clear();
+        Mask = new BlockingBox
+        {
+            RelativeSizeAxes = Axes.Both,
+            Colour = GameColors.Background,
+            Alpha = 0.5f,
+            Depth = -2
+        };
         Load();
     }
 
@@ -134,9 +141,8 @@ public partial class CurrentStateManager : Container
         GenerateColors();
         GenerateScenery();
         
-        // Runs after all Generate methods so every row created by this Load is wired; rows left in
-        // States from an earlier Load get a second forwarding handler here, so one edit can raise
-        // OnChangeTriggered more than once.
+        // Runs after all Generate methods so every row created by this Load is wired; States holds
+        // only rows from this Load, so each row gets one forwarding handler.
         States.ForEach(state =>
         {
             state.OnChangeTriggered += () =>
