@@ -636,6 +636,7 @@ public class DesignElementKeyframeInspector : Container
 
     public void Close()
     {
+        OnMenuClosed?.Invoke(Keyframe);
         this.FadeOut(200, Easing.OutQuint);
         this.ScaleTo(0.8f, 200, Easing.OutQuint);
         // Expire removes the panel once its running transforms end, which lets the 200 ms fade and
