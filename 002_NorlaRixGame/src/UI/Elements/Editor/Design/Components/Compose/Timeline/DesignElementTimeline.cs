@@ -347,7 +347,7 @@ public partial class DesignElementTimeline : Container
         SliderHead.OnDragEvent += e =>
         {
             
-            var relPos = (SliderContainer.ToLocalSpace(e.ScreenSpaceLastMousePosition).X / SliderContainer.DrawWidth);
+            var relPos = (SliderContainer.ToLocalSpace(e.ScreenSpaceMousePosition).X / SliderContainer.DrawWidth);
             // The upper bound keeps the head at least 0.1 before the tail, and never past 0.9, so
             // the window can never be narrower than a tenth of the range.
             relPos = Math.Clamp(relPos, 0, Math.Min(0.9f, TimeEnd- 0.1f));
@@ -415,7 +415,7 @@ public partial class DesignElementTimeline : Container
 
             if (relEndClick > 1)
             {
-                relStartClick -= (1 - relEndClick);
+                relStartClick -= (relEndClick - 1);
                 relEndClick = 1;
             }
 
