@@ -489,7 +489,8 @@ public class DesignElementTimelineFrameContainer : Container
                 // Arrow keys only act when the open inspector shows a frame of this row's
                 // property, so only one row responds.
                 if (Editor?.KeyframeInspector is {IsAlive: true} &&
-                    Editor.KeyframeInspector.Keyframe.Transformation == TransformationType)
+                    Editor.KeyframeInspector.Keyframe.Transformation == TransformationType &&
+                    Frames.Count > 0)
                 {
                     // Down moves to the next frame and wraps to the first; an inspected frame not
                     // found in Frames gives index 0.
@@ -512,7 +513,8 @@ public class DesignElementTimelineFrameContainer : Container
             case Key.Up:
             {
                 if (Editor?.KeyframeInspector is {IsAlive: true} &&
-                    Editor.KeyframeInspector.Keyframe.Transformation == TransformationType)
+                    Editor.KeyframeInspector.Keyframe.Transformation == TransformationType &&
+                    Frames.Count > 0)
                 {
                     // Up moves to the previous frame and wraps to the last.
                     var index = Frames.IndexOf(Editor.KeyframeInspector.Keyframe) - 1;
