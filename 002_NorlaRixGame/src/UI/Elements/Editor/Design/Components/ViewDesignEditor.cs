@@ -250,9 +250,9 @@ namespace NorlaRix.Game.UI.Elements.Editor.Design.Components
                 return;
             }
 
-            // In the legacy branch this replaces the generated name set earlier with the .ddb file
-            // name.
-            WorkingBeatmap.DesignboardFile = file?.Name;
+            // The legacy branch keeps the generated name set earlier instead of the .ddb file name.
+            if (file.Extension.ToLower() != ".ddb")
+                WorkingBeatmap.DesignboardFile = file?.Name;
 
             OnDesignSelect?.Invoke(beatmapDesign);
         }
@@ -454,12 +454,18 @@ namespace NorlaRix.Game.UI.Elements.Editor.Design.Components
         }
 
         /// <summary>
-        /// The name is used as entered. Path.Combine takes it relative to the set folder, so the
-        /// name's characters decide the final path. An existing file is never overwritten; the user
+        /// Names holding characters that are invalid in a file name are refused with a message, so
+        /// the file stays in the set folder. An existing file is never overwritten; the user
         /// gets a five-second message instead.
         /// </summary>
         private void CreateNewDesign(string name)
         {
+            if (name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+            {
+                Overlays.ShowMessage("Design name " + name + " is not a valid file name", osu.Framework.Graphics.Colour4.Red, 5000);
+                return;
+            }
+
             var fileName = name + ".design.json";
             var filepath = Path.Combine(WorkingBeatmap.Set.SetPath, fileName);
 
