@@ -76,7 +76,7 @@ public partial class BeatSnapIndicator : Container
             // last one.
             int clipEnd = (int)Math.Round((end - bpm.StartTime) / bpmLength);
 
-            for (int i = (int)Math.Floor((startBPMtime - bpm.StartTime) / bpmLength); i < clipEnd; i++)
+            for (int i = Math.Max(0, (int)Math.Floor((startBPMtime - bpm.StartTime) / bpmLength)); i < clipEnd; i++)
             {
                 float time = bpm.StartTime + (float)(bpmLength * i);
 
