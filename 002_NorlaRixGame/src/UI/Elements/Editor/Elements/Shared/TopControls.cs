@@ -125,7 +125,7 @@ public partial class TopControls : Container
         TimeLine = new Container
         {
             RelativeSizeAxes = Axes.Y,
-            Width = (float)(AudioManager.CurrentTrack.Length / Zoom.Value),
+            Width = (float)(AudioManager.CurrentTrack.Length / (Zoom.MaxValue + 1 - Zoom.Value)),
             Anchor = Anchor.Centre,
             Origin = Anchor.CentreLeft,
             Depth = 0,
