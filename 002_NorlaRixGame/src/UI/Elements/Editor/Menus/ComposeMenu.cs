@@ -225,7 +225,7 @@ public partial class ComposeMenu : EditorMenu, IKeyBindingHandler<PlatformAction
         // A change to the bookmarks both marks the map as changed and redraws the timing on all
         // tracks.
         _bookmarksMenu.TriggerChange += TriggerChange;
-        _bookmarksMenu.TriggerChange += InvalidationRequested;
+        _bookmarksMenu.TriggerChange += () => InvalidationRequested?.Invoke();
 
         AddInternal(_hitsoundsMenu = new HitsoundsMenu(WorkingBeatmap)
         {
@@ -703,6 +703,7 @@ public partial class ComposeMenu : EditorMenu, IKeyBindingHandler<PlatformAction
                     note.Expire(false);
                 }
 
+                TriggerChange();
                 ReloadNotes();
                 return true;
 
