@@ -151,7 +151,8 @@ namespace NorlaRix.Game.UI.Elements.Editor
                 // Intervals more than 100 ms from the mean are dropped. Example: taps 500, 510,
                 // 900 ms apart average 636.7, so 900 is removed and the estimate is 505 ms, which
                 // gives 119 BPM.
-                diffs.RemoveAll(s => Math.Abs(s - diffs.Average()) > 100);
+                double meanDiff = diffs.Average();
+                diffs.RemoveAll(s => Math.Abs(s - meanDiff) > 100);
                 // From the 11th tap the alert counts down to 15. Example: at 12 taps it shows "4
                 // left".
                 GameBase.Instance.Context.Overlays.ShowAlert("Continue Tapping !" + (timeInputs.Count < 11? "" : " " + ((15 - timeInputs.Count) + 1) + " left"), 5000, NotificationType.Info);
@@ -176,7 +177,8 @@ namespace NorlaRix.Game.UI.Elements.Editor
                 {
                     diffs.RemoveRange(0, 5);
                 }
-                diffs.RemoveAll(s => Math.Abs(s - diffs.Average()) > 100);
+                double meanDiff = diffs.Average();
+                diffs.RemoveAll(s => Math.Abs(s - meanDiff) > 100);
                 if (diffs.Count > 0)
                 {
                     // Precision is the spread between the longest and shortest kept interval.
@@ -202,10 +204,10 @@ namespace NorlaRix.Game.UI.Elements.Editor
                 for (int i = 0; i < timeInputs.Count; i++)
                 {
                     double time = timeInputs[i];
-                    // Each value is the negative distance of a tap past the previous beat boundary
-                    // counted from time zero. Example: a tap at 1230 with a 500 ms beat gives 1000
-                    // - 1230 = -230.
-                    double differenceFromFirstStrike = InBetweenBeat * Math.Floor(time / InBetweenBeat) - time;
+                    // Each value is the distance of a tap past the previous beat boundary
+                    // counted from time zero. Example: a tap at 1230 with a 500 ms beat gives 1230
+                    // - 1000 = 230.
+                    double differenceFromFirstStrike = time - InBetweenBeat * Math.Floor(time / InBetweenBeat);
                     offsets.Add(differenceFromFirstStrike);
                 }
                 double averageOffset = offsets.Average();
