@@ -166,8 +166,9 @@ public partial class MetronomeArea : Container
                     diffs.Add(_timeInputs[i + 1] - _timeInputs[i]);
 
                 // Intervals more than 100 ms from the mean are dropped as missed or doubled taps.
-                // The mean is recomputed for each element as removal proceeds.
-                diffs.RemoveAll(s => Math.Abs(s - diffs.Average()) > 100);
+                // The mean is computed once before removal starts.
+                var mean = diffs.Average();
+                diffs.RemoveAll(s => Math.Abs(s - mean) > 100);
 
                 if (_timeInputs.Count < 11)
                     Overlays.ShowAlert(EditorStrings.ContinueTappingNoCountdown, 5000);
@@ -196,7 +197,8 @@ public partial class MetronomeArea : Container
                 if (diffs.Count > 16)
                     diffs.RemoveRange(0, 5);
 
-                diffs.RemoveAll(s => Math.Abs(s - diffs.Average()) > 100);
+                var mean = diffs.Average();
+                diffs.RemoveAll(s => Math.Abs(s - mean) > 100);
 
                 if (diffs.Count > 0)
                 {
@@ -218,9 +220,9 @@ public partial class MetronomeArea : Container
             // One beat in whole milliseconds, e.g. 120 BPM gives 500.
             var bpmLength = (int) (60_000 / _estimatedBpm);
 
-            // Each tap's distance back to the previous beat boundary, which is zero or negative. A
-            // tap at 1230 with 500 ms beats gives -230.
-            offsetDiffs.AddRange(_timeInputs.Select(el => bpmLength * Math.Floor(el / bpmLength) - el));
+            // Each tap's distance forward from the previous beat boundary, which is zero or positive. A
+            // tap at 1230 with 500 ms beats gives 230.
+            offsetDiffs.AddRange(_timeInputs.Select(el => el - bpmLength * Math.Floor(el / bpmLength)));
 
             var offset = offsetDiffs.Average();
 
