@@ -550,7 +550,7 @@ public class TimingMenu : EditorMenu
             Height = 50,
             X = 25,
             Y = 190,
-            Text = point.Speed.ToString(),
+            Text = point.Speed.ToString(CultureInfo.InvariantCulture),
             PlaceholderText = EditorStrings.SpeedMultiplier,
             BackgroundColour = GameColors.Background.Darken(.5f)
         };
@@ -562,7 +562,8 @@ public class TimingMenu : EditorMenu
             // The value is clamped to the slider's 0.1 to 10 range. Calling TriggerChange makes
             // the ValueChanged handler run even when the clamped value equals the current one, so
             // the text box is reformatted to the stored value.
-            if (float.TryParse(o.Text, NumberStyles.Any, CultureInfo.InvariantCulture, out var val))
+            if (float.TryParse(o.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var val)
+                || float.TryParse(o.Text, NumberStyles.Float, CultureInfo.CurrentCulture, out val))
             {
                 float clamp = Math.Clamp(val, .1f, 10f);
                 slider.Current.Value = clamp;
@@ -571,7 +572,7 @@ public class TimingMenu : EditorMenu
         };
         slider.Current.ValueChanged += (e) =>
         {
-            textBox.Text = Math.Round(e.NewValue, 2).ToString();
+            textBox.Text = Math.Round(e.NewValue, 2).ToString(CultureInfo.InvariantCulture);
             // Speed is stored rounded to two decimals, matching what the text box shows.
             point.Speed = (float)Math.Round(e.NewValue, 2);
             UpdateUI();
