@@ -122,7 +122,7 @@ namespace NorlaRix.Game.UI.Elements.Editor
             RelativeSizeAxes = RefObject.Type == NoteType.Tap ? Axes.Y : Axes.Both;
             RelativePositionAxes = Axes.Both;
             // Hold width is Length over track length, e.g. 2000 / 120000 ≈ 0.0167 of the timeline.
-            Width = (float)(RefObject.Type == NoteType.Tap ? 10 : (float)RefObject.Length / (float)Editor.CurrentMap.Set.Track.Length);
+            Width = (float)(RefObject.Type == NoteType.Tap ? 5 : (float)RefObject.Length / (float)Editor.CurrentMap.Set.Track.Length);
 
             AddInternal(label = new DragLabel(this));
 
@@ -236,8 +236,8 @@ namespace NorlaRix.Game.UI.Elements.Editor
                     item.X += (float)(Editor.NearestBeat(Dif) / Editor.CurrentMap.Set.Track.Length);
                 }
 
-                // Reset each frame, so each OnDrag applies only the movement since the last frame.
-                BeginPos = e.MousePosition.X * Editor.Zoom;
+                // Advanced by the applied snapped delta, so movement below one snap step carries over.
+                BeginPos += Editor.NearestBeat(e.MousePosition.X * Editor.Zoom - BeginPos);
             }
         }
 
@@ -387,7 +387,7 @@ namespace NorlaRix.Game.UI.Elements.Editor
                 // Only same-lane objects are left: those covering this note's start or starting
                 // after it and no later than the new end.
                 tempObjects.RemoveAll(s => s.Position != Parent.RefObject.Position);
-                tempObjects.RemoveAll(s => s.Offset <= Parent.RefObject.Offset && !(s.Offset + s.Length > Parent.RefObject.Offset));
+                tempObjects.RemoveAll(s => s.Offset < Parent.RefObject.Offset && !(s.Offset + s.Length > Parent.RefObject.Offset));
                 tempObjects.RemoveAll(s => s.Offset > Parent.RefObject.Offset + Length);
 
                 // With more than one such object, the width snaps back to the stored length and
