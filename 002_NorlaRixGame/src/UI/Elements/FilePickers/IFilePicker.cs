@@ -6,10 +6,10 @@ namespace NorlaRix.Game.UI.Elements.FilePickers;
 public interface IFilePicker
 {
     /// <summary>
-    /// Static and get-only, so the value is shared across all pickers rather than held by each
+    /// Static, so the value is shared across all pickers rather than held by each
     /// instance.
     /// </summary>
-    public static string LastDirectory { get; }
+    public static string LastDirectory { get; set; }
     public string CurrentDirectory { get; set; }
     public string[] Filters { get; set; }
     public NorlaRixUiTextBox FileSelectBar { get; set; }
