@@ -40,6 +40,8 @@ public class MobileFilePicker : Container, IFilePicker
     
     public string CurrentDirectory { get; set; }
 
+    private int searchVersion;
+
     protected ScrollableSection MainDirectorySection { get; set; }
     protected Container LeftPanel { get; set; }
     
@@ -224,6 +226,7 @@ public class MobileFilePicker : Container, IFilePicker
             .ForEach(s => ((QuickAccessButton)s).UpdateStatus(path));
         
         MainDirectorySection.Clear();
+        int version = ++searchVersion;
         // The folder listing is read off the update thread. Each drawable is added through
         // Schedule, so the offset and i counters advance on the update thread in the order the
         // callbacks were queued.
@@ -238,6 +241,7 @@ public class MobileFilePicker : Container, IFilePicker
                 var fold = ((Folder)folderFile);
                 Schedule(() =>
                 {
+                    if (version != searchVersion) return;
                     MainDirectorySection.Add(new FolderSprite(fold)
                     {
                         Y = offset,  Picker = this, ID = i
@@ -253,6 +257,7 @@ public class MobileFilePicker : Container, IFilePicker
                 var file = ((NorlaRix.Game.Models.IO.File)folderFile);
                 Schedule(() =>
                 {
+                    if (version != searchVersion) return;
                     MainDirectorySection.Add(new FileSprite(file)
                     {
                         Y = offset,  Picker = this, ID = i
