@@ -76,6 +76,8 @@ namespace NorlaRix.Game.UI.Elements.FilePickers
         
         public string? CurrentDirectory { get; set; }
 
+        private int searchVersion;
+
         public NorlaRixUiTextBox FileSelectBar { get; set; } = null!;
 
         public void SelectFile()
@@ -274,6 +276,7 @@ namespace NorlaRix.Game.UI.Elements.FilePickers
             // Cleared before the background load so items from the previous folder never mix with
             // the new one.
             MainDirectorySection.Clear();
+            var version = ++searchVersion;
             Task.Run(() =>
             {
                 // The listing is read off the update thread so large folders do not stall the UI.
@@ -288,6 +291,7 @@ namespace NorlaRix.Game.UI.Elements.FilePickers
                     // IDs and rows before files in scheduling order.
                     Schedule(() =>
                     {
+                        if (version != searchVersion) return;
                         MainDirectorySection.Add(new FolderSprite(folder)
                         {
                             Y = offset,
@@ -304,6 +308,7 @@ namespace NorlaRix.Game.UI.Elements.FilePickers
                 {
                     Schedule(() =>
                     {
+                        if (version != searchVersion) return;
                         MainDirectorySection.Add(new FileSprite(file)
                         {
                             Y = offset,
