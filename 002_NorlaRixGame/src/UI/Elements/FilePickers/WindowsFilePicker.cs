@@ -64,6 +64,8 @@ public class WindowsFilePicker : Container, IFilePicker
         Depth = -0.999f;
     }
 
+    private int searchVersion;
+
     public static string LastDirectory { get; } = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
     public string CurrentDirectory { get; set; }
     public NorlaRixUiTextBox FileSelectBar { get; set; }
@@ -163,7 +165,7 @@ public class WindowsFilePicker : Container, IFilePicker
         {
             if (string.IsNullOrEmpty(filter))
             {
-                foreach (IDirectoryElement s in MainDirectorySection.OrderBy(s => ((IDirectoryElement)s).ID))
+                foreach (IDirectoryElement s in MainDirectorySection.OfType<IDirectoryElement>().OrderBy(s => s.ID))
                 {
                     // Folders always pass; a file passes only if the filters hold "*" or its exact
                     // Extension string, so the match depends on how File formats Extension.
@@ -178,7 +180,7 @@ public class WindowsFilePicker : Container, IFilePicker
             }
             else
             {
-                foreach (IDirectoryElement s in MainDirectorySection.OrderBy(s => ((IDirectoryElement)s).ID))
+                foreach (IDirectoryElement s in MainDirectorySection.OfType<IDirectoryElement>().OrderBy(s => s.ID))
                 {
                     // Name matching ignores case and looks for a substring anywhere, e.g. "map"
                     // matches "MyMap.osu".
@@ -197,7 +199,7 @@ public class WindowsFilePicker : Container, IFilePicker
         {
             if (string.IsNullOrEmpty(filter))
             {
-                foreach (IDirectoryElement s in MainDirectorySection.OrderBy(s => ((IDirectoryElement)s).ID))
+                foreach (IDirectoryElement s in MainDirectorySection.OfType<IDirectoryElement>().OrderBy(s => s.ID))
                 {
                     ((Drawable)s).Alpha = 1;
                     ((Drawable)s).Y = offset * 45;
@@ -206,7 +208,7 @@ public class WindowsFilePicker : Container, IFilePicker
             }
             else
             {
-                foreach (IDirectoryElement s in MainDirectorySection.OrderBy(s => ((IDirectoryElement)s).ID))
+                foreach (IDirectoryElement s in MainDirectorySection.OfType<IDirectoryElement>().OrderBy(s => s.ID))
                 {
                     if (s.Name.ToLower().Contains(filter.ToLower()))
                     {
@@ -248,6 +250,7 @@ public class WindowsFilePicker : Container, IFilePicker
         TopBar.UpdateUrl(path, false);
         LeftPanel.Where(s => s is QuickAccessButton).ForEach(s => ((QuickAccessButton)s).UpdateStatus(path));
         MainDirectorySection.Clear();
+        int version = ++searchVersion;
 
         // Folder listing goes to a task because reading a large directory can stall the frame; the
         // drive list below is built on the calling thread.
@@ -266,6 +269,7 @@ public class WindowsFilePicker : Container, IFilePicker
                     Folder fold = (Folder)s;
                     Schedule(() =>
                     {
+                        if (version != searchVersion) return;
                         MainDirectorySection.Add(new FolderSprite(fold)
                         {
                             Y = offset,
@@ -284,6 +288,7 @@ public class WindowsFilePicker : Container, IFilePicker
                     File file = (File)s;
                     Schedule(() =>
                     {
+                        if (version != searchVersion) return;
                         MainDirectorySection.Add(new FileSprite(file)
                         {
                             Y = offset,
@@ -297,7 +302,7 @@ public class WindowsFilePicker : Container, IFilePicker
 
                 // Scheduled after all add callbacks, so it runs once every row exists and relays
                 // them in ID order, hiding rows that fail the type filter.
-                Schedule(() => { Filter(""); });
+                Schedule(() => { if (version == searchVersion) Filter(""); });
             });
         }
         else
