@@ -6,5 +6,12 @@ namespace osu.Framework.Allocation
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = false)]
     public sealed class BackgroundDependencyLoaderAttribute : Attribute
     {
+        /// <param name="permitNulls">Whether a parameter missing from the dependencies is passed as null instead of failing.</param>
+        public BackgroundDependencyLoaderAttribute(bool permitNulls = false)
+        {
+            PermitNulls = permitNulls;
+        }
+
+        public bool PermitNulls { get; }
     }
 }

@@ -67,8 +67,9 @@ namespace osu.Framework.Allocation
 
                 foreach (MethodInfo method in t.GetMethods(declared_instance))
                 {
-                    if (method.GetCustomAttribute<BackgroundDependencyLoaderAttribute>() != null)
-                        steps.Add(new Step { DeclaringType = t, Method = method, CanBeNull = method.GetParameters().Select(p => isNullable(p) || p.HasDefaultValue).ToArray() });
+                    var loader = method.GetCustomAttribute<BackgroundDependencyLoaderAttribute>();
+                    if (loader != null)
+                        steps.Add(new Step { DeclaringType = t, Method = method, CanBeNull = method.GetParameters().Select(p => loader.PermitNulls || isNullable(p) || p.HasDefaultValue).ToArray() });
                 }
             }
 

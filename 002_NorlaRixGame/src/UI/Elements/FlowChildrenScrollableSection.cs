@@ -60,6 +60,7 @@ public partial class FlowChildrenScrollableSection : ScrollableSection
         base.Update();
     }
 
+    [BackgroundDependencyLoader(permitNulls: true)]
     private void load(Drawable s)
     {
         ScrollContent.RelativeSizeAxes = Direction == Direction.Vertical ? Axes.X : Axes.Y;
