@@ -1,4 +1,5 @@
 // A stand-in for osu!framework: tracks and samples from resource stores, and the volume settings (nothing is heard).
+using osu.Framework.Audio.Sample;
 using osu.Framework.Bindables;
 using osu.Framework.IO.Stores;
 using osu.Framework.Timing;

@@ -1,5 +1,6 @@
 // A stand-in for osu!framework: samples read from a resource store.
 using System.Collections.Concurrent;
+using osu.Framework.Audio.Sample;
 using osu.Framework.IO.Stores;
 
 namespace osu.Framework.Audio
@@ -27,5 +28,8 @@ namespace osu.Framework.Audio
 
             return samples.GetOrAdd(name, _ => new Sample.Sample());
         }
+
+        /// <summary>Drops the samples read so far (there is no device to release).</summary>
+        public void Dispose() => samples.Clear();
     }
 }

@@ -33,6 +33,7 @@ public class LongNote : Container, INote
     private CircularProgress _secondBody;
     private Sample _startSound,
         _endSound;
+    private ISampleStore _mapSampleStore;
     private bool _double,
         _jump;
 
@@ -208,23 +209,24 @@ public class LongNote : Container, INote
         var name1 = Note.StartHitSound.GetFileName();
 
         var ss = new StorageBackedResourceStore(storage.GetStorageForDirectory(MapManager.CurrentSet.SetPath));
+        _mapSampleStore = audio.GetSampleStore(ss);
         // Lookup order: song folder "name-group.wav", then song folder "name.wav", then the
         // default sample store.
         _startSound = File.Exists(Path.Combine(MapManager.CurrentSet.SetPath, $"{name1}-{Note.StartHitSoundGroup}.wav"))
-            ? audio.GetSampleStore(ss)
+            ? _mapSampleStore
                 .Get(Path.Combine(MapManager.CurrentSet.SetPath, $"{name1}-{Note.StartHitSoundGroup}.wav"))
             : File.Exists(Path.Combine(MapManager.CurrentSet.SetPath, name1 + ".wav"))
-                ? audio.GetSampleStore(ss).Get(Path.Combine(MapManager.CurrentSet.SetPath, name1 + ".wav"))
+                ? _mapSampleStore.Get(Path.Combine(MapManager.CurrentSet.SetPath, name1 + ".wav"))
                 : audio.GetSampleStore().Get(name1 + ".wav");
 
         _startSound.Volume.Value = Note.StartHitSoundVolume;
 
         var name2 = Note.EndHitSound.GetFileName();
         _endSound = File.Exists(Path.Combine(MapManager.CurrentSet.SetPath, $"{name2}-{Note.EndHitSoundGroup}.wav"))
-            ? audio.GetSampleStore(ss)
+            ? _mapSampleStore
                 .Get(Path.Combine(MapManager.CurrentSet.SetPath, $"{name2}-{Note.EndHitSoundGroup}.wav"))
             : File.Exists(Path.Combine(MapManager.CurrentSet.SetPath, name2 + ".wav"))
-                ? audio.GetSampleStore(ss).Get(Path.Combine(MapManager.CurrentSet.SetPath, name2 + ".wav"))
+                ? _mapSampleStore.Get(Path.Combine(MapManager.CurrentSet.SetPath, name2 + ".wav"))
                 : audio.GetSampleStore().Get(name2 + ".wav");
 
         _endSound.Volume.Value = Note.EndHitSoundVolume;
@@ -288,8 +290,8 @@ public class LongNote : Container, INote
             _scrollSpeed = 1;
             // Fade times scale with track frequency, so a rate-changed track keeps the fade in
             // step with the sweep.
-            var time = OffsetSpeed * AudioManager.CurrentTrack.Frequency.Value / 4;
-            var hiddenTime = OffsetSpeed * AudioManager.CurrentTrack.Frequency.Value / 2;
+            var time = OffsetSpeed / AudioManager.CurrentTrack.Frequency.Value / 4;
+            var hiddenTime = OffsetSpeed / AudioManager.CurrentTrack.Frequency.Value / 2;
             Add(_firstBody);
             Add(_secondBody);
             // Hidden fades the note out after it appears, but only for notes late enough in the
@@ -368,6 +370,12 @@ public class LongNote : Container, INote
             if (InputConfigManager.IsGamepad(Handling))
                 GamepadUtils.RumbleFollow();
         }
+    }
+
+    protected override void Dispose(bool isDisposing)
+    {
+        base.Dispose(isDisposing);
+        _mapSampleStore?.Dispose();
     }
 
     public void Finish()

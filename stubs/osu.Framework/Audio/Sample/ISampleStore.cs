@@ -1,9 +1,11 @@
 // A stand-in for osu!framework: samples by name.
-namespace osu.Framework.Audio
+using System;
+
+namespace osu.Framework.Audio.Sample
 {
-    public interface ISampleStore
+    public interface ISampleStore : IDisposable
     {
         /// <summary>The sample of that name, or null when the store has no such file.</summary>
-        Sample.Sample Get(string name);
+        Sample Get(string name);
     }
 }
