@@ -64,6 +64,7 @@ public class ShortNote : Container, INote
     private bool _hidden;
 
     private Sample _hitSound;
+    private ISampleStore _mapSampleStore;
 
     private bool _isDown;
     private float _scrollSpeed;
@@ -213,9 +214,9 @@ public class ShortNote : Container, INote
         // Hit-sound lookup order: the map's file with the sound group suffix, then the map's plain
         // file, then the game's built-in sample of the same name.
         if (File.Exists(Path.Combine(MapManager.CurrentSet.SetPath, $"{fn}-{Note.StartHitSoundGroup}.wav")))
-            _hitSound = manager.GetSampleStore(store).Get(Path.Combine(MapManager.CurrentSet.SetPath, $"{fn}-{Note.StartHitSoundGroup}.wav"));
+            _hitSound = (_mapSampleStore = manager.GetSampleStore(store)).Get(Path.Combine(MapManager.CurrentSet.SetPath, $"{fn}-{Note.StartHitSoundGroup}.wav"));
         else if (File.Exists(Path.Combine(MapManager.CurrentSet.SetPath, $"{fn}.wav")))
-            _hitSound = manager.GetSampleStore(store).Get(Path.Combine(MapManager.CurrentSet.SetPath, $"{fn}.wav"));
+            _hitSound = (_mapSampleStore = manager.GetSampleStore(store)).Get(Path.Combine(MapManager.CurrentSet.SetPath, $"{fn}.wav"));
         else
             _hitSound = manager.GetSampleStore().Get($"{fn}.wav");
         _hitSound.Volume.Value = Note.StartHitSoundVolume;
@@ -254,8 +255,8 @@ public class ShortNote : Container, INote
 
             // Fade durations scale with the track's frequency, so they keep step with the audio
             // when it plays faster or slower.
-            double fadeInOffset = (SpeedOffset * AudioManager.CurrentTrack.Frequency.Value) / 4;
-            double fadeOutOffset = (SpeedOffset * AudioManager.CurrentTrack.Frequency.Value) / 2;
+            double fadeInOffset = (SpeedOffset / AudioManager.CurrentTrack.Frequency.Value) / 4;
+            double fadeOutOffset = (SpeedOffset / AudioManager.CurrentTrack.Frequency.Value) / 2;
             // Under Hidden, the note fades in and then fades out before it reaches the line. Notes
             // too close to the start of the map skip the early fade-out.
             if (_hidden && Offset > 1200 + fadeOutOffset)
@@ -277,5 +278,11 @@ public class ShortNote : Container, INote
         Angle = (float)(90 * currentPercentage) - 45;
 
         base.Update();
+    }
+
+    protected override void Dispose(bool isDisposing)
+    {
+        base.Dispose(isDisposing);
+        _mapSampleStore?.Dispose();
     }
 }
