@@ -524,6 +524,9 @@ public class AnnouncementsScreen : Container
     
     public async void ViewCurrent()
     {
+        if (CurrentIndex >= Announcements.Count)
+            return;
+
         Schedule(() =>
         {
             BlockingBox.FadeIn(100);
