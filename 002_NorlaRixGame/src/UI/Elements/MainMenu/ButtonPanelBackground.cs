@@ -80,7 +80,7 @@ public class ButtonPanelBackground : Container
                         var delay = GameBase.RNG.Next(5000, 13000);
                         // The pulse dips to between 0.95 and 1.0 and comes back up, and each tile
                         // gets its own random half-period of 5 to 13 seconds.
-                        sp.FadeTo(.95f + (affectRNG * .05f), delay, Easing.InOutQuart).FadeIn(delay, Easing.InOutQuart).Delay(delay * 2).Loop();
+                        sp.FadeTo(.95f + (affectRNG * .05f), delay, Easing.InOutQuart).Then().FadeIn(delay, Easing.InOutQuart).Delay(delay * 2).Loop();
                     });
 
                     sp.ScaleTo(1, (500 * affectRNG), Easing.InQuart);
