@@ -81,8 +81,7 @@ namespace NorlaRix.Game.UI.Elements
                         }
                     });
                     ind += 1;
-                    // Narrow badges never set tooltip text and skip the width calculation, so
-                    // Width stays as the caller set it.
+                    // Narrow badges never set tooltip text.
                     continue;
                 }
 
@@ -132,8 +131,10 @@ namespace NorlaRix.Game.UI.Elements
             }
 
             // N badges and N-1 gaps, plus 0.4·Height for the shear overhang; three badges of
-            // Height 30 with margin 10 give 3·40 - 10 + 12 = 122.
-            Width = ind * (Height + margin) - margin + 0.4f * Height;
+            // Height 30 with margin 10 give 3·40 - 10 + 12 = 122. Narrow badges are 1.5·Height
+            // wide with a shear of 1, so their overhang is Height.
+            float badgeWidth = _narrow ? Height * 1.5f : Height;
+            Width = ind * (badgeWidth + margin) - margin + (_narrow ? 1f : 0.4f) * Height;
         }
 
         protected override bool OnHover(HoverEvent e)
