@@ -92,7 +92,7 @@ namespace NorlaRix.Game.UI.Elements
             // Clear() disposes children by default, so without this step the task group would be
             // disposed along with the notification groups.
             if (ScrollableSection.Contains(TaskContainer))
-                ScrollableSection.Remove(TaskContainer, true);
+                ScrollableSection.Remove(TaskContainer, false);
 
             ScrollableSection.Clear();
 
