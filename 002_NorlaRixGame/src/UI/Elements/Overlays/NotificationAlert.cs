@@ -141,8 +141,8 @@ namespace NorlaRix.Game.UI.Elements.Overlays
                                 case NotificationType.Error:
                                     // Warning and Error repeat the flash about once a second over
                                     // the hold. For example, 5000 ms gives floor(5) - 1 = 4 extra
-                                    // loops. Durations under 1000 ms give a negative count.
-                                    Icon.FlashColour(Colour4.White, 500, Easing.Out).Loop(500, (int)Math.Floor(_duration / 1000f) - 1);
+                                    // loops. Short durations still flash at least once.
+                                    Icon.FlashColour(Colour4.White, 500, Easing.Out).Loop(500, Math.Max(1, (int)Math.Floor(_duration / 1000f) - 1));
                                     break;
                             }
                         }
