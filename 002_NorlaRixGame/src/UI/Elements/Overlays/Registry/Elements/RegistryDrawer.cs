@@ -108,14 +108,15 @@ public partial class RegistryDrawer : Container
             var bindable = configs[pair.Key] as IBindable;
 
             var boundProprty = bindable.GetType().GetProperty("Value");
-            // The entry type comes from the current value's runtime type, so a null value makes
-            // GetType fail.
+            // The entry type comes from the current value's runtime type, or from the bindable's
+            // declared value type when the value is null.
             var initVal = boundProprty.GetValue(bindable);
+            var valueType = initVal?.GetType() ?? boundProprty.PropertyType;
 
             RegistryEntryModel model = new()
             {
                 Name = pair.Key.ToString() ?? "null",
-                Type = initVal.GetType(),
+                Type = valueType,
                 Value = initVal,
                 ReadOnly = initVal is IRegistryReadOnly,
                 Bindable = bindable,
@@ -126,7 +127,7 @@ public partial class RegistryDrawer : Container
                 // SetValue is generic, so it is closed over the value's runtime type, for example
                 // SetValue<int> for an int setting. This goes through the manager so the change is
                 // saved.
-                var generic = setMethod.MakeGenericMethod(initVal.GetType());
+                var generic = setMethod.MakeGenericMethod(valueType);
                 generic.Invoke(configManager, [pair.Key, value]);
             };
 
