@@ -81,7 +81,7 @@ public partial class RegistryEntry : Container
         {
             container.Add(ReadOnlyText = new osu.Framework.Graphics.Sprites.SpriteText()
             {
-                Text = Entry.Value.ToString(),
+                Text = Entry.Value?.ToString() ?? string.Empty,
                 Alpha = 0.5f,
                 Anchor = Anchor.Centre,
                 Origin = Anchor.Centre,
@@ -105,7 +105,7 @@ public partial class RegistryEntry : Container
                         X = -10,
                         Width = 30,
                         Height = 20,
-                        State = (bool)Entry.Value
+                        State = Entry.Value is true
                     });
 
                     BooleanSwitch.OnChange += () => Entry.Set(BooleanSwitch.State);
@@ -115,7 +115,7 @@ public partial class RegistryEntry : Container
                 case "Int32" or "Single" or "Double":
                     container.Add(StringTextBox = new NorlaRixTextBox()
                     {
-                        Text = Entry.Value.ToString(),
+                        Text = Entry.Value?.ToString() ?? string.Empty,
                         RelativeSizeAxes = Axes.X,
                         Height = 30
                     });
@@ -138,7 +138,7 @@ public partial class RegistryEntry : Container
                         SetEvent(nameof(StringBindableChange));
                     break;
                 case "String":
-                    container.Add(StringTextBox = new NorlaRixTextBox() { Text = Entry.Value.ToString(), RelativeSizeAxes = Axes.X, Height = 30 });
+                    container.Add(StringTextBox = new NorlaRixTextBox() { Text = Entry.Value?.ToString() ?? string.Empty, RelativeSizeAxes = Axes.X, Height = 30 });
                     StringTextBox.OnCommit += (sender, text) =>
                     {
                         if (text)
@@ -150,7 +150,7 @@ public partial class RegistryEntry : Container
                 default:
                     // Non-enum types without a dedicated editor fall through to a plain text
                     // display even when the entry is writable.
-                    if (Entry.Value.GetType().IsEnum)
+                    if (Entry.Value?.GetType().IsEnum == true)
                     {
                         var values = Enum.GetValues(Entry.Value.GetType());
                         var dict = new System.Collections.Generic.Dictionary<string, object>();
@@ -169,7 +169,7 @@ public partial class RegistryEntry : Container
                     }
                     container.Add(ReadOnlyText = new osu.Framework.Graphics.Sprites.SpriteText()
                     {
-                        Text = Entry.Value.ToString(),
+                        Text = Entry.Value?.ToString() ?? string.Empty,
                         Alpha = 0.5f,
                         Anchor = Anchor.Centre,
                         Origin = Anchor.Centre,
