@@ -49,8 +49,7 @@ public partial class ReplayNavigationMenu : Container
             s.StartTime + s.Length
         );
 
-        // An empty chart gives a length of zero; the progress ratio in Update then divides by
-        // zero, which Math.Clamp cannot bring back into range if the result is NaN.
+        // An empty chart gives a length of zero; Update then leaves the progress bar empty.
         _length = hitObject?.StartTime + hitObject?.Length ?? 0;
 
         FlexContainer play = new FlexContainer
@@ -142,7 +141,7 @@ public partial class ReplayNavigationMenu : Container
         {
             // Maps the click's X across the timeline width onto chart time: a click halfway along
             // a 1500-wide bar seeks to half the length.
-            double time = ((@event.MousePosition.X - timeLine.X) / timeLine.DrawWidth) * _length;
+            double time = (@event.MousePosition.X / timeLine.DrawWidth) * _length;
             Seek(time);
         };
 
@@ -206,7 +205,7 @@ public partial class ReplayNavigationMenu : Container
         if (_playPauseIcon is not null)
             _playPauseIcon.Icon = AudioManager!.IsRunning ? FontAwesome.Solid.Pause : FontAwesome.Solid.Play;
         if (_progress is not null)
-            _progress.Width = (float)Math.Clamp(AudioManager.CurrentTrack!.CurrentTime / _length, 0, 1);
+            _progress.Width = _length > 0 ? (float)Math.Clamp(AudioManager.CurrentTrack!.CurrentTime / _length, 0, 1) : 0;
 
         base.Update();
     }
