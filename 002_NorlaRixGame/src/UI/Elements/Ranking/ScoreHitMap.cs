@@ -191,6 +191,7 @@ namespace NorlaRix.Game.UI.Elements.Ranking
                         RelativePositionAxes = Axes.X,
                         Anchor = Anchor.BottomCentre,
                         Origin = Anchor.BottomRight,
+                        Width = 2,
                         X = x,
                         Colour = ColourInfo.GradientVertical(Colour4.White.Opacity(0), Colour4.White.Opacity(0.5f))
                     });
@@ -204,6 +205,7 @@ namespace NorlaRix.Game.UI.Elements.Ranking
                     Icon = FontAwesome.Solid.SortDown,
                     Anchor = Anchor.TopCentre,
                     Origin = Anchor.TopCentre,
+                    RelativePositionAxes = Axes.X,
                     X = average_x,
                     RelativeSizeAxes = Axes.Both,
                     Size = new Vector2(0.1f, 0.2f)
