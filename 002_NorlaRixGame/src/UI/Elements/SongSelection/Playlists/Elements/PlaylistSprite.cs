@@ -52,9 +52,9 @@ public partial class PlaylistSprite : Container
     private bool IsHovering => _input != null && Contains(_input.CurrentState.Mouse.Position);
     /// <summary>
     /// Membership is keyed by the file name of the current set's path, not the full path. This
-    /// throws when no set is current, so callers check MapManager.CurrentSet first.
+    /// is false when no set is current.
     /// </summary>
-    private bool SetPresent => Playlist.Sets.Contains(Path.GetFileName(MapManager.CurrentSet?.SetPath ?? throw new InvalidOperationException("Cannot check the presence of a map in a playlist when no map is our current map")));
+    private bool SetPresent => MapManager.CurrentSet is { } currentSet && Playlist.Sets.Contains(Path.GetFileName(currentSet.SetPath));
 
     private SpriteIcon _playlistIcon = null!;
     private SpriteText _playlistText = null!;
