@@ -268,6 +268,8 @@ public partial class ScoreContainer : Container
             // into the scene graph or overlays goes through Schedule.
             var _ = Task.Run(async () =>
                              {
+                                 try
+                                 {
                                  await req.AsyncPerform();
                                  // On a failed response the alert is left as is and the score
                                  // attached to the row is shown without a ruleset.
@@ -315,6 +317,16 @@ public partial class ScoreContainer : Container
                                               Overlays.AbortAlert();
                                               ScoreManager.ShowScore(score, ruleset);
                                           });
+                                 }
+                                 catch (Exception ex)
+                                 {
+                                     Logger.Error(ex, "Failed to load score", LoggingTarget.Network);
+                                     Schedule(() =>
+                                              {
+                                                  Overlays.AbortAlert();
+                                                  ScoreManager.ShowScore(Attach);
+                                              });
+                                 }
                              });
             return true;
         }
