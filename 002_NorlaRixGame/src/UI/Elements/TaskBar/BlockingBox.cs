@@ -29,8 +29,15 @@ public partial class BlockingBox : Container
     public override bool HandlePositionalInput { get; } = true;
     
     public Action<ClickEvent>? OnClickEvent { get; set; }
+    private bool skipReleaseClick;
     protected override bool OnClick(ClickEvent e)
     {
+        if (skipReleaseClick)
+        {
+            skipReleaseClick = false;
+            return true;
+        }
+
         OnClickEvent?.Invoke(e);
         return true;
     }
@@ -54,7 +61,9 @@ public partial class BlockingBox : Container
         }
         else
         {
+            skipReleaseClick = false;
             this.TriggerClick();
+            skipReleaseClick = true;
         }
     
         return true;
