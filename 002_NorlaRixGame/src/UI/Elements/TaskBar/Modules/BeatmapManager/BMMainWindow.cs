@@ -201,8 +201,8 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.BeatmapManager
 
         /// <summary>
         /// Runs on a pool thread, so every drawable change is wrapped in Schedule to run on the
-        /// update thread. The paging fields are written here directly, while the scheduled grid
-        /// builder reads them later.
+        /// update thread. The page number is written here directly, while the grid position is
+        /// reset on the update thread before the scheduled grid builder reads it.
         /// </summary>
         public async Task Search(string query, CancellationToken tok, bool continuation = false)
         {
@@ -213,7 +213,9 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.BeatmapManager
                 if (!continuation)
                 {
                     SearchResults.Clear();
-                    
+                    _row = 0;
+                    _column = 0;
+                    _endOfSearch = false;
                 }
 
             });
@@ -223,9 +225,6 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.BeatmapManager
                 // 1. Continuations keep the current grid position so new tiles follow the existing
                 // ones.
                 _page = 0;
-                _row = 0;
-                _column = 0;
-                _endOfSearch = false;
             }
             _page++;
             // Maps each Sort value to the term the search API expects. Every enum member must have
@@ -296,6 +295,10 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.BeatmapManager
             {
                 Schedule(() =>
                 {
+                    if (tok.IsCancellationRequested)
+                    {
+                        return;
+                    }
                     AddInternal(_errorCont = new Container()
                     {
                         Size = new Vector2(500, 400),
@@ -343,6 +346,10 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.BeatmapManager
             
             Schedule(() =>
             {
+                if (tok.IsCancellationRequested)
+                {
+                    return;
+                }
                 if (responses.Length == 0)
                 {
                     _endOfSearch = true;
