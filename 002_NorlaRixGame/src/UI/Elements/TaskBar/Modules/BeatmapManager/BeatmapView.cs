@@ -692,9 +692,10 @@ public partial class BeatmapView : Container
 
     /// <summary>
     /// Shows a set, hides the search results and resets the art, header and stat bars before
-    /// loading. Badges, the dropdown and the first difficulty's stats are then loaded.
+    /// loading. Badges, the dropdown and the stats of the selected difficulty (the easiest when
+    /// none is given) are then loaded.
     /// </summary>
-    public void ViewMapSet(BeatmapSetResponse set)
+    public void ViewMapSet(BeatmapSetResponse set, BeatmapResponse? selected = null)
     {
         this.FadeIn(100);
         // Setting this forces the next GetMapState call to check the new set's integrity rather
@@ -745,7 +746,7 @@ public partial class BeatmapView : Container
         });
         // Badges are rebuilt for each set because the download button, creator badge and
         // difficulty dropdown all capture this set.
-        LoadBadges(set);
+        LoadBadges(set, selected);
     }
 
     /// <summary>
@@ -807,7 +808,7 @@ public partial class BeatmapView : Container
         base.OnMouseUp(e);
     }
 
-    protected void LoadBadges(BeatmapSetResponse set)
+    protected void LoadBadges(BeatmapSetResponse set, BeatmapResponse? selected = null)
     {
         BadgesArea.Clear();
         BadgesArea.FadeIn(200);
@@ -1014,8 +1015,9 @@ public partial class BeatmapView : Container
         foreach (BeatmapResponse map in set.Beatmaps)
             dict_maps.Add($"{map.DifficultyName} ({map.DifficultyRating:0.00}*)", map);
 
-        // The easiest difficulty is selected first; First throws if the set has no beatmaps.
-        var map_itm = set.Beatmaps.OrderBy(s => s.DifficultyRating).First();
+        // The given difficulty, else the easiest, is selected first; First throws if the set has
+        // no beatmaps.
+        var map_itm = selected ?? set.Beatmaps.OrderBy(s => s.DifficultyRating).First();
 
         DiffDropDown = new DropDown<BeatmapResponse>(dict_maps, map_itm)
         {
@@ -1212,15 +1214,9 @@ public partial class BeatmapView : Container
             return;
         }
 
-        // ViewMapSet builds the dropdown when it runs; Schedule queues the selection on this
-        // drawable, and is meant to follow that rebuild so the linked difficulty ends up selected.
-        GlobalScheduler.Add(() => ViewMapSet(set), true);
-        // ChangeWOcall selects without raising OnChange, so the stats and scores are not loaded a
-        // second time.
-        Schedule(() =>  DiffDropDown.ChangeWOcall(beatmap));
+        // ViewMapSet builds the dropdown with the linked difficulty (the set's own entry, found by
+        // ID) selected and loads its stats and scores once, on the update thread.
+        GlobalScheduler.Add(() => ViewMapSet(set, set.Beatmaps.Find(b => b.ID == beatmap.ID)), true);
         
-        // This still runs on the continuation of the awaits, off the scheduled path, and loads the
-        // linked difficulty rather than the easiest one.
-        LoadAdditionnalInformationsForMap(beatmap);
     }
 }
