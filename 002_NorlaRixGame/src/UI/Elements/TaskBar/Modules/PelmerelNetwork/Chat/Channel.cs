@@ -274,6 +274,8 @@ public partial class Channel : Container
         // also counts as the end.
         if (json.Length < 50) HasHitChannelHistory = true;
 
+        Schedule(() =>
+        {
         foreach (var message in json)
         {
             long mid = Convert.ToInt64(message["id"]);
@@ -295,6 +297,7 @@ public partial class Channel : Container
                 );
             }
         }
+        });
 
         // Runs on a task-pool thread; PerformActive schedules its work back onto the drawable's
         // update thread before touching the UI.
