@@ -90,7 +90,7 @@ public partial class MessageIntegrationsEngine : IDependencyInjectionCandidate
         {
             var western = key;
             var emote = value;
-            text = text.Replace(western, emote);
+            text = Regex.Replace(text, $@"(?<!\S){Regex.Escape(western)}(?!\S)", emote);
         }
 
         // Splitting on spaces drops empty words and trims each word, so runs of spaces collapse to
@@ -142,12 +142,10 @@ public partial class MessageIntegrationsEngine : IDependencyInjectionCandidate
                 switch (category)
                 {
                     case "emote":
-                        // ParseEmote throws when the word does not start with "<" and end with ">"
-                        // or has fewer than three colon parts, for example "<emote:x>" or a tag
-                        // followed by punctuation; that exception escapes the enumeration.
-                        var emote = ParseEmote(sequence);
+                        // Words ParseEmote rejects, for example "<emote:x>" or a tag followed by
+                        // punctuation, stay plain text.
                         // Unknown sources fall back to plain text rather than failing.
-                        if (EmoteSources.Keys.Contains(emote.Source))
+                        if (TryParseEmote(sequence, out var emote) && EmoteSources.Keys.Contains(emote.Source))
                         {
                             yield return (EmoteSources[emote.Source].GetEmoteSprite(emote), sequence,
                                 MessageSegmentType.Emote);
@@ -157,8 +155,7 @@ public partial class MessageIntegrationsEngine : IDependencyInjectionCandidate
 
                         break;
                     case "sticker":
-                        var sticker = ParseEmote(sequence);
-                        if (StickerSources.Keys.Contains(sticker.Source))
+                        if (TryParseEmote(sequence, out var sticker) && StickerSources.Keys.Contains(sticker.Source))
                         {
                             // Stickers return no sprite; the rendered sticker is built elsewhere
                             // from the re-serialised signature.
@@ -196,6 +193,20 @@ public partial class MessageIntegrationsEngine : IDependencyInjectionCandidate
                 }, sequence, MessageSegmentType.URL);
             else
                 yield return result;
+        }
+    }
+
+    private bool TryParseEmote(string emoteSignature, out Emote emote)
+    {
+        try
+        {
+            emote = ParseEmote(emoteSignature);
+            return true;
+        }
+        catch (ArgumentException)
+        {
+            emote = default!;
+            return false;
         }
     }
 
