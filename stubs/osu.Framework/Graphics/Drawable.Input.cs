@@ -171,7 +171,7 @@ namespace osu.Framework.Graphics
         public virtual bool ReceivePositionalInputAt(Vector2 screenSpacePos) => Contains(screenSpacePos);
 
         /// <summary>Whether the input manager looks for mouse handlers in this drawable and below it.</summary>
-        internal virtual bool PropagatePositionalInputSubTree => IsPresent;
+        public virtual bool PropagatePositionalInputSubTree => IsPresent;
 
         /// <summary>Whether the input manager looks for key handlers in this drawable and below it.</summary>
         internal virtual bool PropagateNonPositionalInputSubTree => IsPresent;

@@ -17,7 +17,7 @@ namespace osu.Framework.Screens
         }
 
         /// <summary>Only the current screen gets input; a covered or exited one does not.</summary>
-        internal override bool PropagatePositionalInputSubTree => base.PropagatePositionalInputSubTree && Stack?.CurrentScreen == this;
+        public override bool PropagatePositionalInputSubTree => base.PropagatePositionalInputSubTree && Stack?.CurrentScreen == this;
 
         internal override bool PropagateNonPositionalInputSubTree => base.PropagateNonPositionalInputSubTree && Stack?.CurrentScreen == this;
 

@@ -44,6 +44,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat.Pickers
         private CancellationTokenSource? _cancellationTokenSource;
         
         public override bool AcceptsFocus => true;
+        public override bool PropagatePositionalInputSubTree => Alpha > 0 && base.PropagatePositionalInputSubTree;
         public event Action<string>? PickEvent;
 
         /// <summary>
@@ -238,8 +239,8 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat.Pickers
             
             _manualSelectionMenu = manualSelectionMenu;
             
-            // Cancelling the previous source only stops a LoadView that has not started yet. A
-            // fresh source is created for each switch.
+            // Cancelling the previous source stops a LoadView that has not started yet and keeps a
+            // running one from adding its content. A fresh source is created for each switch.
             _cancellationTokenSource?.Cancel();
             _cancellationTokenSource = new CancellationTokenSource();
             
@@ -262,6 +263,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat.Pickers
             // Vertical position of the next pack button. It grows by 40 per source, so the third
             // pack sits at y = 80.
             var y = 0f;
+            var token = _cancellationTokenSource!.Token;
             
             var emotesContainer = new FillFlowContainer
             {
@@ -371,7 +373,11 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat.Pickers
 
                 // Adding to the pack list is handed to the update thread because this method runs
                 // off it.
-                Schedule(() => _packList!.Add(button));
+                Schedule(() =>
+                {
+                    if (!token.IsCancellationRequested)
+                        _packList!.Add(button);
+                });
             }
             
             // Starts the collected texture loads, with 5 passed as the limit. It runs after every
@@ -380,7 +386,11 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat.Pickers
             
             // The whole element tree is added in one step on the update thread, after all sources
             // are in it.
-            Schedule(() => _elementList!.Add(emotesContainer));
+            Schedule(() =>
+            {
+                if (!token.IsCancellationRequested)
+                    _elementList!.Add(emotesContainer);
+            });
         }
         
         /// <summary>
