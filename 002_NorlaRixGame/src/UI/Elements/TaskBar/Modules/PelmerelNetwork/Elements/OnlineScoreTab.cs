@@ -280,6 +280,9 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Elements
 
                 BeatmapSetResponse? set = await GetSetRequest.GetJson<BeatmapSetResponse>(false);
 
+                if (set is null && Type is ScoreTabType.User)
+                    return;
+
 
                 // Drawables may only be changed on the update thread, so the layout work is queued
                 // there with Schedule.
