@@ -411,14 +411,12 @@ public class SmallProfile : Container
     /// </summary>
     private async void setRelationship(float offset)
     {
-        // An Unknown relationship triggers a server lookup, but its result is only compared and
-        // never stored in Relationship. A known result returns early, and an Unknown result falls
-        // into the default case below, which also returns, so no icon is shown either way.
-        if (Relationship == UserRelationship.Unknown &&
-            (await GameBase.Instance.SoltevikClient.GetUserRelationship(
-                await GameBase.Instance.SoltevikClient.GetUser(UserID, 1000), 100))
-            != UserRelationship.Unknown)
-            return;
+        // An Unknown relationship triggers a server lookup, and its result is stored in
+        // Relationship. An Unknown result falls into the default case below, which returns, so no
+        // icon is shown.
+        if (Relationship == UserRelationship.Unknown)
+            Relationship = await GameBase.Instance.SoltevikClient.GetUserRelationship(
+                await GameBase.Instance.SoltevikClient.GetUser(UserID, 1000), 100);
 
         IconUsage icon;
         Colour4 col;
