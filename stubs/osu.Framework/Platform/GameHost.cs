@@ -48,6 +48,9 @@ namespace osu.Framework.Platform
         /// <summary>Whether Exit was called; the frame loop ends after the current frame.</summary>
         public bool ExitRequested { get; private set; }
 
+        /// <summary>The thread running the frames; its scheduler runs at the start of each frame's update.</summary>
+        public GameThread UpdateThread { get; }
+
         private readonly IClock timeSource;
         private readonly FramedClock sceneClock;
         private Game game;
@@ -60,6 +63,7 @@ namespace osu.Framework.Platform
             Options = options ?? new HostOptions();
             this.timeSource = timeSource ?? new StopwatchClock(true);
             sceneClock = new FramedClock(this.timeSource);
+            UpdateThread = new GameThread(new Scheduler(() => ThreadSafety.IsUpdateThread, sceneClock));
             CreateWindow();
         }
 
@@ -157,6 +161,7 @@ namespace osu.Framework.Platform
             {
                 ProcessInput();
                 sceneClock.ProcessFrame();
+                UpdateThread.Scheduler.Update();
                 Root.UpdateSubTree();
             });
         }

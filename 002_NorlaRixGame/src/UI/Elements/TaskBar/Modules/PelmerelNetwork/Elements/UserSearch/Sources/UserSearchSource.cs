@@ -22,6 +22,7 @@ using osu.Framework.Graphics;
 using osu.Framework.Graphics.Containers;
 using osu.Framework.Graphics.Sprites;
 using osu.Framework.Graphics.Textures;
+using osu.Framework.Platform;
 using osuTK;
 
 namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Elements.UserSearch.Sources;
@@ -32,6 +33,8 @@ public class UserSearchSource : ISmartSelectorElement
     private GameConfigManager GameConfigManager { get; set; } = null!;
     [Resolved]
     private TextureStore Textures { get; set; } = null!;
+    [Resolved]
+    private GameHost Host { get; set; } = null!;
 
     public string DisplayName { get; } = PelmerelNetworkStrings.UserSearch.ToString();
     public MessageIntegrationSmartSelectorType Type { get; } = MessageIntegrationSmartSelectorType.Ping;
@@ -77,14 +80,14 @@ public class UserSearchSource : ISmartSelectorElement
                 Child = spr
             };
 
-            // Any status outside these four throws while the results are being enumerated.
+            // Any status outside these four uses the offline colour.
             var borderColour = r.Presence.Status switch
             {
                 UserStatus.Offline => GameColors.OfflineColor,
                 UserStatus.Afk => GameColors.AfkColor,
                 UserStatus.Dnd => GameColors.DndColor,
                 UserStatus.Online => GameColors.OnlineColor,
-                _ => throw new ArgumentOutOfRangeException()
+                _ => GameColors.OfflineColor
             };
 
             // Offline players get no border, so their colour from the switch is never shown.
@@ -98,8 +101,14 @@ public class UserSearchSource : ISmartSelectorElement
             // only after the texture arrives, so the icon can be shown before the load completes.
             Textures.GetAsync(ApiUris.UserAvatar(r.ID), _searchCancel.Token).ContinueWith(t =>
             {
-                spr.Texture = t.Result;
-                spr.FadeIn(100);
+                if (!t.IsCompletedSuccessfully) return;
+
+                var texture = t.Result;
+                Host.UpdateThread.Scheduler.Add(() =>
+                {
+                    spr.Texture = texture;
+                    spr.FadeIn(100);
+                });
             });
 
             // Builds a lowercase key with spaces turned to underscores, e.g. "Some Player "
