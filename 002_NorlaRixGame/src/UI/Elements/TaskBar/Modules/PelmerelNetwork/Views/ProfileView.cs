@@ -464,7 +464,7 @@ public partial class ProfileView : Container
         buttons.OnHoverLostEvent += _ => buttons.FadeTo(1, 100);
         buttons.OnClickEvent += s =>
         {
-            if (string.Equals(LoadedUser.ID, OnlineClient.Self.ID, StringComparison.InvariantCultureIgnoreCase))
+            if (LoadedUser == null || string.Equals(LoadedUser.ID, OnlineClient.Self.ID, StringComparison.InvariantCultureIgnoreCase))
                 return;
             
             var items = new List<IContextableItem>
@@ -488,13 +488,14 @@ public partial class ProfileView : Container
     
     /// <summary>
     /// Fire-and-forget async void: the await has no try/catch here. The token source is cancelled
-    /// and cleared so a load still running for an earlier profile is signalled to stop. ViewProfile
+    /// and replaced so a load still running for an earlier profile is signalled to stop. ViewProfile
     /// then creates a fresh one once the user arrives.
     /// </summary>
     public async void ViewProfileAsync(string id)
     {
         _cancellationTokenSource?.Cancel();
-        _cancellationTokenSource = null;
+        var cts = new CancellationTokenSource();
+        _cancellationTokenSource = cts;
 
         // The view is cleared and switched before the network wait, so the panel opens at once
         // with an empty header instead of showing the previous player's data.
@@ -522,6 +523,9 @@ public partial class ProfileView : Container
         // the scheduler.
         GlobalScheduler.Add(() =>
         {
+            if (cts.IsCancellationRequested)
+                return;
+
             ViewProfile(user);
         });
     }
