@@ -138,9 +138,9 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.SDK.Elements
             if (Extended) return;
             Extended = true;
 
-            // Height is rows times PluginEntry.HEIGHT plus one SPACING for the top padding, e.g. 3
-            // rows give 3 * 90 + 10 = 280. The spacing between rows is not counted.
-            PluginList.ResizeHeightTo(PluginList.Count * PluginEntry.HEIGHT + SPACING, 200, Easing.OutQuint);
+            // Height is rows times PluginEntry.HEIGHT plus one SPACING per row, covering the top
+            // padding and the gaps between rows, e.g. 3 rows give 3 * (90 + 10) = 300.
+            PluginList.ResizeHeightTo(PluginList.Count * (PluginEntry.HEIGHT + SPACING), 200, Easing.OutQuint);
             // Rotation 0 shows the caret pointing up for the extended state; Collapse turns it 180
             // degrees.
             ExtendedCaret.RotateTo(0, 200, Easing.OutQuint);
@@ -197,7 +197,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.SDK.Elements
            {
 
 
-               if (Extended) PluginList.ResizeHeightTo(PluginList.Count * PluginEntry.HEIGHT + SPACING, 200, Easing.OutQuint);
+               if (Extended) PluginList.ResizeHeightTo(PluginList.Count * (PluginEntry.HEIGHT + SPACING), 200, Easing.OutQuint);
 
 
            });
@@ -232,7 +232,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.SDK.Elements
            {
 
 
-               if (Extended) PluginList.ResizeHeightTo(PluginList.Count * PluginEntry.HEIGHT + SPACING, 200, Easing.OutQuint);
+               if (Extended) PluginList.ResizeHeightTo(PluginList.Count * (PluginEntry.HEIGHT + SPACING), 200, Easing.OutQuint);
 
 
            });
