@@ -233,13 +233,14 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.SDK
             var dllFiles = Directory.GetFiles(Path.Combine(PlatformProvider.GamePath, "Plugins"), "*.dll")
                                     .Select(s => Path.GetFileName(s).ToLower());
 
-            if (dllFiles.Contains(Path.GetFileName(path).ToLower()))
+            var destination = Path.Combine(PlatformProvider.GamePath, "Plugins", Path.GetFileName(path));
+
+            if (dllFiles.Contains(Path.GetFileName(path).ToLower()) || File.Exists(destination))
             {
                 Overlays.ShowMessage(LocalisableString.Interpolate($"{PluginManagerStrings.AlreadyExists} ('{Path.GetFileName(path)}')"), Colour4.Red, 5_000, source: NotificationSource.System);
                 return;
             }
 
-            var destination = Path.Combine(PlatformProvider.GamePath, "Plugins", Path.GetFileName(path));
             // The picked file is moved rather than copied, so it leaves its original folder.
             File.Move(path, destination);
 
