@@ -120,7 +120,8 @@ internal partial class GameplaySettingPage : Container
         {
             // Unparseable input leaves the setting unchanged. The old value reappears in the box
             // once focus leaves it.
-            if (float.TryParse(sender.Text, NumberStyles.Any, CultureInfo.InvariantCulture, out var result))
+            if (float.TryParse(sender.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var result)
+                || float.TryParse(sender.Text, NumberStyles.Float, CultureInfo.CurrentCulture, out result))
             {
                 // Rounds to one decimal, then clamps to the slider's 0–15 range. For example,
                 // "17.46" becomes 17.5, which clamps to 15, and "-2" becomes 0.
