@@ -368,7 +368,9 @@ public partial class HomepageSettingPage : Container
         {
             var dir = new DirectoryInfo(PlatformProvider.GamePath);
 
-            used.Text = IOUtils.GetSizeSuffix(IOUtils.GetDirectorySize(dir));
+            var size = IOUtils.GetSizeSuffix(IOUtils.GetDirectorySize(dir));
+
+            Schedule(() => used.Text = size);
         });
 
         y += 35;
