@@ -138,6 +138,7 @@ public class NavigationMenu : Container
             {
                 parse++;
                 foundFolder.Open();
+                currentNode = foundFolder.WikiNode;
                 // Later segments are only looked for inside the contents of the folder that was
                 // just opened.
                 currentDrawables = foundFolder.FolderContent.Children.ToList();
