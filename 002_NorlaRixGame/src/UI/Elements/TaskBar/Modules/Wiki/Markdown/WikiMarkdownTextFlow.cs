@@ -76,7 +76,7 @@ public partial class WikiMarkdownTextFlow : MarkdownTextFlowContainer
         AddDrawable(container);
         // The container is added at once and sized later, so the text lays out before the image
         // has loaded.
-        Textures.GetAsync(linkInline.Url, default).ContinueWith(task =>
+        Textures.GetAsync(linkInline.Url, default).ContinueWith(task => Schedule(() =>
         {
             var texture = task.Result;
             // A failed or missing texture leaves the image container empty at its initial size.
@@ -106,6 +106,6 @@ public partial class WikiMarkdownTextFlow : MarkdownTextFlowContainer
 
             container.Height = h * s;
             container.Width = w * s;
-        });
+        }));
     }
 }
