@@ -530,6 +530,11 @@ public partial class WikiWindow : Container, ITaskbarModuleCustom
             // update thread.
             Schedule(() =>
             {
+                if (this.NavigationMenu.WikiEngine == null)
+                {
+                    Overlays.ShowMessage(Strings.Modules.WikiStrings.PageError, Colour4.Red);
+                    return;
+                }
                 var base_node = this.NavigationMenu.WikiEngine.BaseNode;
                 foreach (string path in paths)
                 {
