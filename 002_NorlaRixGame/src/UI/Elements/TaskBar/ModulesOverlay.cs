@@ -394,7 +394,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar
                     Total += task.Total;
                 }
 
-                Done /= Total;
+                Done = Total > 0 ? Done / Total : 0;
             }
 
             TasksProgressBar.Height = (float)Done;
