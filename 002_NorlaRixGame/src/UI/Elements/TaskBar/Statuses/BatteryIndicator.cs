@@ -155,12 +155,15 @@ public partial class BatteryIndicator : Container, IHasTooltip {
 		LastUpdated = Clock.CurrentTime;
 
 		// Reads the charge level off the update thread, then hands the visual and alert updates
-		// back through Schedule. The level is stored by writing the fill container's Height from
-		// the background task.
+		// back through Schedule. The level is stored by writing the fill container's Height on
+		// the update thread.
 		Task.Run(() => {
-			BatteryLevel = (float)BatteryInfo.ChargeLevel!;
+			float level = (float)BatteryInfo.ChargeLevel!;
 
-			Schedule(Apply);
+			Schedule(() => {
+				BatteryLevel = level;
+				Apply();
+			});
 		});
 	}
 
