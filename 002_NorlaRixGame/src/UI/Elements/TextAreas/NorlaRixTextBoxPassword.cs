@@ -38,11 +38,11 @@ public partial class NorlaRixTextBoxPassword : BasicTextBox, IHasTooltip, ITabba
 
     public Color4 BackgroundColour
     {
-        // Write-only: the given alpha is dropped and forced to 255 so the field is always opaque;
+        // Write-only: the given alpha is dropped and forced to 1 so the field is always opaque;
         // the focused colour is the same colour lightened by 0.2.
         set
         {
-            BackgroundUnfocused = new Color4(value.R, value.G, value.B, 255);
+            BackgroundUnfocused = new Color4(value.R, value.G, value.B, 1f);
             BackgroundFocused = BackgroundUnfocused.Lighten(0.2f);
         }
     }
