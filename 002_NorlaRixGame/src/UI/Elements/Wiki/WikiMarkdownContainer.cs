@@ -103,8 +103,10 @@ namespace NorlaRix.Game.UI.Elements.Wiki
 
             // The container is added at once with no size; it gets its real size only when the
             // texture load completes, and stays empty if loading returns null.
-            GameBase.Instance.Textures.GetAsync(linkInline.Url).ContinueWith(task => 
+            GameBase.Instance.Textures.GetAsync(linkInline.Url).ContinueWith(task => Schedule(() =>
             {
+                if (task.Exception != null || task.IsCanceled)
+                    return;
                 Texture texture = task.Result;
                 if (texture == null)
                     return;
@@ -136,7 +138,7 @@ namespace NorlaRix.Game.UI.Elements.Wiki
 
                 container.Height = imageHeight * scale;
                 container.Width = imageWidth * scale;
-            });
+            }));
         }
     }
 }
