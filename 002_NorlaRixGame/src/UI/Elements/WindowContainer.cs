@@ -57,11 +57,11 @@ public partial class WindowContainer : Container
         );
 
         // Zero means unset, so the defaults come from the loaded height: a DrawHeight of 500 gives
-        // an OriginHeight of 150 and a TriangleHeight of 30.
-        if (OriginHeight == 0)
-            OriginHeight = DrawHeight * 0.3f;
+        // an OriginHeight of 500 and a TriangleHeight of 30.
         if (TriangleHeight == 0)
-            TriangleHeight = OriginHeight * 0.2f;
+            TriangleHeight = (OriginHeight == 0 ? DrawHeight * 0.3f : OriginHeight) * 0.2f;
+        if (OriginHeight == 0)
+            OriginHeight = DrawHeight;
 
         // Anchored at the bottom centre with a top-centre origin, so the triangles hang below the
         // window rather than inside it.
