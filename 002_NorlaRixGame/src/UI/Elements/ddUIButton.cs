@@ -37,7 +37,7 @@ namespace NorlaRix.Game.UI.Elements
             set
             {
                 _handle = value;
-                Colour = Colour4.White.Darken(0.5f);
+                Colour = value ? Colour4.White : Colour4.White.Darken(0.5f);
             }
         }
         public string TooltipText { get; set; } = null;
