@@ -351,10 +351,21 @@ public class Editor : Screen, IKeyBindingHandler<PlatformAction>
 
             if (WorkingMap.File != cleanName + ".map.json")
             {
-                if (File.Exists($"{cleanName}.dd"))
-                    File.Delete($"{cleanName}.dd");
+                if (WorkingMap.File != cleanName + ".dd" && File.Exists(Path.Combine(WorkingMap.Set.SetPath, cleanName + ".dd")))
+                    File.Delete(Path.Combine(WorkingMap.Set.SetPath, cleanName + ".dd"));
 
                 File.Move(Path.Combine(WorkingMap.Set.SetPath, WorkingMap.File), Path.Combine(WorkingMap.Set.SetPath, cleanName + ".dd"));
+            }
+        }
+        else
+        {
+            // Tries "name", then "name (1)" and so on, keeping this map's own file name if it
+            // matches, until no other .map.json with that name exists in the set folder.
+            var extra = 0;
+            while (File.Exists(Path.Combine(WorkingMap.Set.SetPath, (cleanName = name + (extra > 0 ? $" ({extra})" : string.Empty)) + ".map.json"))
+                   && WorkingMap.File != cleanName + ".map.json")
+            {
+                extra++;
             }
         }
 
