@@ -73,7 +73,7 @@ namespace NorlaRix.Game.UI.Screens
             Level=MapManager.CurrentDiff;
             Score.Beatmap=Level;
 
-            Ruleset=ScoreManager.GetNewRuleset(Level.Sensitivity,ModManager.GetMapSpeed(GameBase.Mods));
+            Ruleset=ScoreManager.GetNewRuleset(Level.Sensitivity,ModManager.GetMapSpeed(ActiveMods));
 
             //  Init
             if(Registry.PlayerRegistry.LongNoteTickSounds)
