@@ -138,8 +138,8 @@ namespace NorlaRix.Game.UI.Screens
 
 				ssCenter.ValueChanged += s =>
 				{
-					// Unlike the left tail, this tail update returns early while the right flag is
-					// set.
+					// Like the diagonal, this tail redraws at most once a frame: the right flag is
+					// cleared at the start of every Update.
 					if (_rightFrameOperated)
 						return;
 
@@ -231,7 +231,7 @@ namespace NorlaRix.Game.UI.Screens
 			// Only finer subdivisions are scaled back by the divider, so fast songs do not get
 			// needlessly dense ticks.
 			if (SubdivisionDen > 1)
-				SubdivisionDen /= divider;
+				SubdivisionDen = Math.Max(1, SubdivisionDen / divider);
 
 			_animLength = baseSubDiv / SubdivisionDen;
 
