@@ -559,7 +559,11 @@ namespace NorlaRix.Game.UI.Screens
             // succeeds, so a failed seek leaves them untouched.
             emulation.EmulateLive(time,ref up, ref l, ref e);
             ScoreUI.Value = Ruleset.GetCurrentScore();
-            if (!AudioManager.CurrentTrack.Seek(time)) return false;
+            if (!AudioManager.CurrentTrack.Seek(time))
+            {
+                IsCinematic = false;
+                return false;
+            }
             UpperElements = up;
             LowerElements = l;
             ExpiredElements = e;
