@@ -87,7 +87,7 @@ namespace NorlaRix.Game.UI.Screens
 
                 // Ticks award at most one per frame and never more than the total, so a long frame
                 // yields one tick and the remaining ticks follow on later frames.
-                if (toBegin > nextIndex && longNote.PassedTicks < longNote.TotalTicks)
+                if (longNote.IsKeyDown && toBegin > nextIndex && longNote.PassedTicks < longNote.TotalTicks)
                 {
                     longNote.PassedTicks += 1;
                     ShowOpportunities(0, true);
@@ -267,6 +267,7 @@ namespace NorlaRix.Game.UI.Screens
             // next break.
             IsTaskBarEnabled = Modules.Shown;
             Modules.InstantHide();
+            SongBreakAnimations.Hide();
         }
 
         protected void EndBreak()
