@@ -1282,14 +1282,14 @@ namespace NorlaRix.Game.UI.Screens {
 			AudioManager.StartSong(song, false, true);
 
 			// The screen background uses the set's first difficulty, while the tab and thumbnail
-			// below read MapManager.CurrentDiff, which may still be the previous set's difficulty
-			// at this point.
+			// below use the current difficulty when it belongs to this set, else the first one.
 			Background.SwitchBackground(song.Beatmaps[0].BackgroundPath, 300);
+			var artDiff = MapManager.CurrentDiff.Set == song ? MapManager.CurrentDiff : song.Beatmaps[0];
 			// Texture lookups run off the update thread; only the assignment to the sprites is
 			// scheduled back, since drawables may only be changed on the update thread. A missing
 			// background falls back to background.png.
 			TaskUtils.LongRun(() => {
-				var tex = Textures.Get(MapManager.CurrentDiff.BackgroundPath);
+				var tex = Textures.Get(artDiff.BackgroundPath);
 				if (tex == null)
 					tex = Textures.Get("background.png");
 
@@ -1299,7 +1299,7 @@ namespace NorlaRix.Game.UI.Screens {
 				});
 			});
 			TaskUtils.LongRun(() => {
-				var hy = Textures.Get(MapManager.CurrentDiff.ThumbPath);
+				var hy = Textures.Get(artDiff.ThumbPath);
 				// A missing thumbnail falls back to default.png.
 				var hu = hy ?? Textures.Get("default.png");
 
@@ -1512,6 +1512,7 @@ namespace NorlaRix.Game.UI.Screens {
 			}
 
 			var i = 0;
+			var scoreConts = new List<ScoreContainer>();
 			foreach (var score in scores) {
 				var id = -1L;
 				_ = scoreIDs.TryGetValue(score, out id);
@@ -1519,17 +1520,25 @@ namespace NorlaRix.Game.UI.Screens {
 					Alpha = 0,
 					ScoreID = id
 				};
-				Schedule(() =>
-					ScoreSection.Add(scoreCont)
-				);
-
-				// Entries fade in one after another, 100 ms apart: the fourth entry starts 300 ms
-				// after the first.
-				Scheduler.AddDelayed(() => {
-					scoreCont.FadeIn(300);
-				}, 100 * i);
+				scoreConts.Add(scoreCont);
 				i++;
 			}
+			// The list is replaced in one step, and only while the map is still current, so
+			// overlapping loads neither stack entries nor show another map's scores.
+			Schedule(() => {
+				if (map != MapManager.CurrentDiff)
+					return;
+				ScoreSection.Clear();
+				for (var n = 0; n < scoreConts.Count; n++) {
+					var scoreCont = scoreConts[n];
+					ScoreSection.Add(scoreCont);
+					// Entries fade in one after another, 100 ms apart: the fourth entry starts
+					// 300 ms after the first.
+					Scheduler.AddDelayed(() => {
+						scoreCont.FadeIn(300);
+					}, 100 * n);
+				}
+			});
 		}
 
 		/// <summary>
