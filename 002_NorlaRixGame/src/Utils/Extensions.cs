@@ -22,6 +22,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -130,6 +131,8 @@ public static class Extensions
         return default;
     }
 
+    private static readonly ConditionalWeakTable<IRenderer, IVertexBatch<TexturedVertex2D>> _quadBatches = new();
+
     /// <summary>
     /// Draws the specified <see cref="Texture"/> to the screen.
     /// </summary>
@@ -204,8 +207,8 @@ public static class Extensions
         // localRect as its bounds.
         texRect = texRect.Inflate(inflation);
 
-        // Without a caller-supplied action, a fresh quad batch is created for each call.
-        vertexAction ??= renderer.CreateQuadBatch<TexturedVertex2D>(100, 1000).AddAction;
+        // Without a caller-supplied action, a quad batch kept per renderer is reused.
+        vertexAction ??= _quadBatches.GetValue(renderer, r => r.CreateQuadBatch<TexturedVertex2D>(100, 1000)).AddAction;
 
         // Blend range defaults to the inflation, so the smooth-edge width matches the padding
         // added.
@@ -216,7 +219,7 @@ public static class Extensions
         {
             Position = vertexQuad.BottomLeft,
             TexturePosition = new Vector2(
-                texRect.Left - originalShape.BottomLeft.X,
+                texRect.Left + originalShape.BottomLeft.X,
                 texRect.Bottom - (1 - originalShape.BottomLeft.Y)),
             TextureRect = new Vector4(localRect.Left, localRect.Top, localRect.Right, localRect.Bottom),
             BlendRange = blendRange,
