@@ -394,6 +394,9 @@ namespace NorlaRix.Game.UI.Elements
         /// </summary>
         public async void ViewCurrent()
         {
+            if (CurrentIndex >= Announcements.Count)
+                return;
+
             Schedule(() =>
             {
                 this.BlockingBox.FadeIn(100);
