@@ -52,7 +52,7 @@ namespace NorlaRix.Game.UI.Elements.Ranking
             // The ruleset is rebuilt from the beatmap's sensitivity and the mod speed so the drawn
             // windows match the ones used to judge the play. The cast requires the beatmap to be a
             // V1CommonBeatmap.
-            var ruleset = ScoreManager.GetNewRuleset(((V1CommonBeatmap)Score.Beatmap).Sensitivity, ModManager.GetMapSpeed(GameBase.Mods));
+            var ruleset = ScoreManager.GetNewRuleset(((V1CommonBeatmap)Score.Beatmap).Sensitivity, ModManager.GetMapSpeed(Score.Mods));
             
 
             // Windows are drawn narrowest first, and each ring starts where the previous one
@@ -105,6 +105,7 @@ namespace NorlaRix.Game.UI.Elements.Ranking
                     RelativePositionAxes = Axes.X,
                     Anchor = Anchor.BottomCentre,
                     Origin = Anchor.BottomRight,
+                    Width = 2,
                     X = relativeX,
                     Colour = Colour4.White.Opacity(0.5f)
                 });
