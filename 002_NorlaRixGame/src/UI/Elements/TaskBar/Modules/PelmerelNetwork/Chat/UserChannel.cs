@@ -120,6 +120,9 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat
             if (response.Length < 50)
                 HasHitChannelHistory = true;
 
+            // The list is read and written on the update thread only.
+            Schedule(() =>
+            {
             foreach (var pm in response)
             {
                 var mid = Convert.ToInt64(pm["id"]);
@@ -136,6 +139,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat
                         User = pm["user"].ToString()
                     });
             }
+            });
 
             PerformActive();
         }
