@@ -92,9 +92,9 @@ namespace NorlaRix.Game.UI.Elements.TextAreas
         {
             set
             {
-                // Alpha is forced to 255 so a translucent input colour never makes the box
+                // Alpha is forced to 1 so a translucent input colour never makes the box
                 // see-through; focus then lightens that opaque colour by 20%.
-                BackgroundUnfocused = new Color4(value.R, value.G, value.B, 255);
+                BackgroundUnfocused = new Color4(value.R, value.G, value.B, 1f);
                 BackgroundFocused = BackgroundUnfocused.Lighten(0.2f);
             }
         }
