@@ -197,6 +197,20 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
+    public void AnnouncementsCardWithNoNewsLoadedOpensNothing()
+    {
+        var (run, _) = UnlockedMenu();
+        using var __ = run;
+        var announcements = ((MainMenu)run.CurrentScreen!).AnnouncementsScreen;
+
+        // No server answers, so no news is listed under the card when it is clicked.
+        ClickOn(run, announcements.TiltedContent);
+        run.RunFor(1000);
+        Assert.False(run.Exited);
+        Assert.Equal(0, announcements.AnnouncementContainer.Alpha);
+    }
+
+    [Fact]
     public void WithNoMapsPlayOpensTheBeatmapManager()
     {
         using var run = new GameRun(firstRun: false);

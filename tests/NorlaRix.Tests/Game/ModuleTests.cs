@@ -78,6 +78,13 @@ public class ModuleTests
         run.Send("click \"Gameplay\"");
         Assert.True(run.WaitForText("text: Track Speed"));
         SetTrackSpeed(run, "3.0");
+
+        // A comma is no thousands separator: "1,5" is not read as fifteen, the maximum.
+        run.Send("click \"5.5\"");
+        run.Send("key Control+A");
+        run.Send("type 1,5");
+        run.Send("key Enter");
+        Assert.DoesNotContain("TrackSpeed = 15", File.ReadAllLines(Path.Combine(run.GamePath, "game.ini")));
     }
 
     [Fact]
@@ -154,6 +161,7 @@ public class ModuleTests
         foreach (var (path, markdown) in new[]
                  {
                      ("FAQ.md", "# Questions"),
+                     ("Game/Controls.md", "# Keys"),
                      ("Gameplay/Introduction.md", "[Beatmap Manager](/wiki/Gameplay/Beatmap%20Manager) tells where maps come from.\n\n# Playing"),
                      ("Gameplay/Beatmap Manager.md", "# Downloading maps")
                  })
@@ -164,7 +172,10 @@ public class ModuleTests
         Assert.True(run.ShowTaskbar(probe.Modules));
         Click(run, probe.Modules.WikiMenuButton);
         Assert.True(run.WaitForText("text: FAQ", 10));
-        var folder = probe.Modules.Wiki.NavigationMenu.MainSection.ScrollContent.OfType<FolderButton>().Single();
+        var folders = probe.Modules.Wiki.NavigationMenu.MainSection.ScrollContent.OfType<FolderButton>().ToList();
+        // A folder lists only its own pages, not those of a folder whose name starts with its own.
+        Assert.Single(folders.Single(f => f.WikiNode.Name == "Game").FolderContent);
+        var folder = folders.Single(f => f.WikiNode.Name == "Gameplay");
         run.Send("click \"Gameplay\"");
         // Its pages are clicked once the folder has unfolded.
         Assert.True(run.RunUntil(() => folder.HideableContainer.Height == folder.FolderContent.Height));

@@ -18,6 +18,7 @@ using NorlaRix.Game.Managers;
 using NorlaRix.Game.Managers.Auth;
 using NorlaRix.Game.Online;
 using NorlaRix.Game.Online.Auth.Pkce;
+using NorlaRix.Game.UI.Elements;
 using NorlaRix.Game.UI.Elements.TaskBar;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.enums;
 using NorlaRix.Game.UI.Screens;
@@ -25,6 +26,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using osu.Framework.Allocation;
 using osu.Framework.Graphics;
+using osu.Framework.Graphics.Containers;
 using osu.Framework.Platform;
 using osuTK.Input;
 
@@ -293,6 +295,14 @@ public class OnlineTests
         run.Game.Schedule(() => run.Game.Open($"{General.WebURL}user/{id}"));
         Assert.True(run.RunUntil(() => probe.Modules.PelmerelNetwork.ProfileView.Username.Text.ToString() == "other", 10));
         Assert.Equal(View.Profile, probe.Modules.PelmerelNetwork.CurrentView);
+
+        // A click on a name the server does not know (a score's player, a set's mapper) shows that
+        // no user is found; the profile's "..." button then does nothing.
+        var profile = probe.Modules.PelmerelNetwork.ProfileView;
+        run.Game.Schedule(() => profile.ViewProfileAsync("nobody"));
+        Assert.True(run.WaitForText("text: User not found", 10));
+        ClickOn(run, ((Container)profile.Username.Parent!).Children.OfType<FlexContainer>().Single());
+        Assert.False(run.Exited);
 
         // A map link opens its set in the Beatmap Manager, with the linked difficulty chosen.
         var view = probe.Modules.BeatmapManager.BeatmapView;
