@@ -114,6 +114,18 @@ public class EditorTests
         Assert.True(File.Exists(Path.Combine(setPath, "new diff (1).map.json")));
         Assert.True(File.Exists(Path.Combine(setPath, "new diff.map.json")));
         Assert.Equal(3, ((Editor)run.CurrentScreen!).WorkingMap.Set.Beatmaps.Count);
+
+        // Saved without a difficulty name, two new difficulties still keep a file each.
+        var second = (Editor)run.CurrentScreen!;
+        run.Send("key Control+S");
+        run.Send("key Escape");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is EditorSelection));
+        Assert.True(run.WaitForText("text: New"));
+        run.Send("click \"New\"");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is Editor third && third != second && third.IsLoaded));
+        run.Send("key Control+S");
+        Assert.True(File.Exists(Path.Combine(setPath, "Band - Song [].map.json")));
+        Assert.True(File.Exists(Path.Combine(setPath, "Band - Song [] (1).map.json")));
     }
 
     [Fact]

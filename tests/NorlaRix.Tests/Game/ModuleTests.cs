@@ -102,6 +102,8 @@ public class ModuleTests
         probe.Modules.NotifCenter.StoreTask(task);
         task.SetProgress(1);
 
+        // The toast shows over the clock until it goes.
+        Assert.True(run.RunUntil(() => !probe.Overlays.Children.OfType<Notification>().Any()));
         Assert.True(run.ShowTaskbar(probe.Modules));
         Click(run, probe.Modules.DateTimeContainer);
         Assert.True(run.WaitForText("text: Running tasks"));
@@ -125,6 +127,14 @@ public class ModuleTests
         Assert.True(run.RunUntil(() => !probe.Overlays.Children.OfType<Notification>().Any()));
         Click(run, probe.Modules.DateTimeContainer);
         Assert.True(run.RunUntil(() => !run.Screen().Contains("text: Unsupported File")));
+
+        // Of two messages in a row, the newer shows at the top and the older moves below it.
+        run.Send($"drop {file}");
+        var first = Assert.Single(probe.Overlays.Notifications);
+        run.Send($"drop {file}");
+        var second = Assert.Single(probe.Overlays.Notifications, n => n != first);
+        Assert.True(run.RunUntil(() => !first.Transforms.Any() && !second.Transforms.Any()));
+        Assert.True(second.Y < first.Y);
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using NorlaRix.Common.Beatmaps;
 using NorlaRix.Common.Beatmaps.Enums.Notes;
+using NorlaRix.Common.Beatmaps.Migrations._1;
 using NorlaRix.Common.Beatmaps.Scores;
 using NorlaRix.Common.Scores;
 using NorlaRix.Game.Enums.Online.Auth;
@@ -254,6 +255,21 @@ public class PlayTests
         run.Send("key Escape");
         // A 3-2-1 countdown, then the track runs again.
         Assert.True(run.RunUntil(() => !player.IsGamePaused && player.AudioTime.Value > pausedAt + 500));
+    }
+
+    [Fact]
+    public void ALongNoteNeverHeldScoresNothing()
+    {
+        // A 1000 ms long note at 4000 ms in the upper lane, then notes 125 ms apart, which makes its ticks 125 ms apart.
+        var chart = TestMaps.Chart(notes: 6, spacing: 125);
+        chart.HitObjects.ForEach(h => h.StartTime += 5000);
+        chart.HitObjects.Insert(0, new HitObject { StartTime = 4000, Length = 1000, Type = NoteType.Long, Position = NotePosition.Top, Speed = 1 });
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath => TestMaps.CreateSet(gamePath, seconds: 15, charts: chart));
+
+        var player = StartPlay(run);
+        Assert.True(run.RunUntil(() => player.AudioTime.Value > 5200));
+        Assert.Equal(1, player.Score.Judgements[Judgement.Miss].Count);
+        Assert.Equal(0, player.Score.Scorepts);
     }
 
     [Fact]

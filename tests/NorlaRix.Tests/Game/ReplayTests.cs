@@ -82,5 +82,13 @@ public class ReplayTests
         // Space plays on.
         run.Send("key Space");
         Assert.True(run.RunUntil(() => replay.AudioTime.Value > pausedAt + 100));
+
+        // Paused, a click on the left end of the timeline seeks to the start; a step back from there
+        // goes nowhere and leaves the replay as it was, not in cinematic playback.
+        run.Send("key Space");
+        run.Send("click 91 1030");
+        Assert.InRange(replay.AudioTime.Value, 0, 15);
+        run.Send("key Left");
+        Assert.False(replay.IsCinematic);
     }
 }
