@@ -658,9 +658,7 @@ namespace NorlaRix.Game
                     {
                         scoreMultiplier = .75f;
                     }
-                    // The beatmap is cast to V1CommonBeatmap. Any other type throws an
-                    // InvalidCastException, which this method does not catch.
-                    IRuleset emulationRuleset = ScoreManager.GetNewRuleset(((V1CommonBeatmap)score.Beatmap).Sensitivity, scoreMultiplier);
+                    IRuleset emulationRuleset = ScoreManager.GetNewRuleset(score.Beatmap.Sensitivity, scoreMultiplier);
                     ScoreEmulator emulator = new(score, emulationRuleset);
                     // The score is replayed through the ruleset before it is shown.
                     emulator.EmulateScore();

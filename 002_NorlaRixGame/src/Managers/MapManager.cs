@@ -320,26 +320,22 @@ public class MapManager : DatabaseManager
 
     public Beatmap? GetBeatmapByMD5(string md5)
     {
-        var maps = BeatmapSets.SelectMany(set => set.Beatmaps).FirstOrDefault(map => map.BeatmapMD5 == md5);
-        return maps;
+        return BeatmapSets.SelectMany(set => set.Beatmaps).FirstOrDefault(map => map.BeatmapMD5 == md5);
     }
 
     public Beatmap? GetBeatmapByID(long id)
     {
-        var maps = BeatmapSets.SelectMany(set => set.Beatmaps).FirstOrDefault(map => ((Common.Beatmaps.Migrations._1.V1CommonBeatmap)map).BeatmapId == id);
-        return maps;
+        return BeatmapSets.SelectMany(set => set.Beatmaps).FirstOrDefault(map => map.BeatmapId == id);
     }
 
     public BeatmapSet? GetSetByID(long id)
     {
-        var maps = BeatmapSets.FirstOrDefault(map => map.SetID == id);
-        return maps;
+        return BeatmapSets.FirstOrDefault(map => map.SetID == id);
     }
 
     public BeatmapSet? GetSetByFolder(string folder)
     {
-        var maps = BeatmapSets.FirstOrDefault(map => map.SetPath == folder);
-        return maps;
+        return BeatmapSets.FirstOrDefault(map => map.SetPath == folder);
     }
 
     public void GetMapBundle()
@@ -445,7 +441,7 @@ public class MapManager : DatabaseManager
     {
         if (updateLocal)
             if (set.Beatmaps.All(s => s.Status != MapStatus.ToCheck))
-                return set.Beatmaps.All(s => ((Common.Beatmaps.Migrations._1.V1CommonBeatmap)s).BeatmapId <= 0) ? MapStatus.NotPublished : set.Beatmaps.All(s
+                return set.Beatmaps.All(s => s.BeatmapId <= 0) ? MapStatus.NotPublished : set.Beatmaps.All(s
                     => s.Status == MapStatus.UpToDate) ? MapStatus.UpToDate : MapStatus.NeedsUpdate;
 
         DeltaWebRequest webRequest = new(HttpMethod.Get, ApiUris.BeatmapSetAssets(set.SetID));
@@ -646,7 +642,7 @@ public class MapManager : DatabaseManager
 
             long setID = (long)response["id"];
             tsk.SetProgress(3, "Updating Signatures");
-            ((Common.Beatmaps.Migrations._1.V1CommonBeatmap)set.Beatmaps[0]).BeatmapSetId = setID;
+            set.Beatmaps[0].BeatmapSetId = setID;
             await UpdateSet(set);
 
             tsk.Complete();

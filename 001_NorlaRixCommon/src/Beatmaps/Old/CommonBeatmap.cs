@@ -60,12 +60,12 @@ namespace NorlaRix.Common.Beatmaps.Old
 
                 foreach (var rawEvent in rawList)
                 {
-                    if (rawEvent is BPMChange)
-                        newBpms.Add((BPMChange)rawEvent);
-                    else if (rawEvent is Fever)
-                        newFevers.Add((Fever)rawEvent);
-                    else if (rawEvent is SpeedChange)
-                        newSpeeds.Add((SpeedChange)rawEvent);
+                    if (rawEvent is BPMChange bpm)
+                        newBpms.Add(bpm);
+                    else if (rawEvent is Fever fever)
+                        newFevers.Add(fever);
+                    else if (rawEvent is SpeedChange speed)
+                        newSpeeds.Add(speed);
                 }
 
                 // The lists keep file order; the lookups below use TakeWhile and assume each list

@@ -176,7 +176,7 @@ namespace NorlaRix.Game.Managers.Rulesets
             }
 
             // Long notes count twice, matching a head and a tail combo step.
-            float combo = (float)score.MaxCombo / (float)((V1CommonBeatmap)score.Beatmap).HitObjects.Sum(s => s.Type == NorlaRix.Common.Beatmaps.Enums.Notes.NoteType.LongNote ? 2 : 1);
+            float combo = (float)score.MaxCombo / (float)score.Beatmap.HitObjects.Sum(s => s.Type == NorlaRix.Common.Beatmaps.Enums.Notes.NoteType.LongNote ? 2 : 1);
             Logger.Log($"{accuracy}//{combo}", LoggingTarget.Network);
 
             // 90% of MaxScore comes from accuracy and 10% from combo, e.g. accuracy 0.95 and combo

@@ -28,7 +28,7 @@ namespace NorlaRix.Game.Managers.Scores
         /// scoring opportunities. With 400 opportunities, 2/400*1000000 = 5000 per hit. A zero
         /// TotalOpportunities divides by zero before the int cast.
         /// </summary>
-        protected int HealthPop => (int)(2f / (float)Ruleset.TotalOpportunities * 1000000f);
+        protected int HealthPop => (int)(2f / Ruleset.TotalOpportunities * 1000000f);
         /// <summary>
         /// A miss costs twice what a good hit restores, so with 400 opportunities a
         /// drop is 10000.

@@ -101,7 +101,7 @@ namespace NorlaRix.Game.UI.Screens
                 // of 5 gives 5 * 2 / 10 * 150 = 150 px, the same spot as column i = 75.
                 configGraph.Add(new Box()
                 {
-                    X = ((V1CommonBeatmap)Level).Sensitivity * 2f / 10f * graphSize,
+                    X = Level.Sensitivity * 2f / 10f * graphSize,
                     Height = graphSize,
                     Width = 2,
                     Anchor = Anchor.TopLeft,

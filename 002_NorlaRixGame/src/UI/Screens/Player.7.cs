@@ -212,7 +212,7 @@ public partial class Player : Screen
         // Mods are reset after watching a replay, but not for the automatic player's score.
         if (IsReplay && Score.UserID != "auto")
         {
-            ((GameBase)GameBase).Mods = Common.Enums.Mods.None;
+            GameBase.Mods = Common.Enums.Mods.None;
         }
 
         // Returning false lets the exit go ahead.

@@ -287,10 +287,9 @@ public partial class Player : Screen
 
     /// <summary>
     /// The threshold rises 2.5 percentage points per point of the map's health value from a base of
-    /// 70%: a health value of 4 gives (70 + 10) / 100 = 0.80. Level must be a V1CommonBeatmap here,
-    /// or the cast throws.
+    /// 70%: a health value of 4 gives (70 + 10) / 100 = 0.80.
     /// </summary>
-    protected float ClearTreshold => (70f + ((V1CommonBeatmap)Level).Health * 2.5f) / 100f;
+    protected float ClearTreshold => (70f + Level.Health * 2.5f) / 100f;
     /// <summary>
     /// With MapTolerance fixed at 5 this is ClearTreshold - 0.025, so a threshold of 0.80 yields a
     /// tolerance of 0.775.

@@ -12,7 +12,7 @@ public static class BeatmapParser
     /// </summary>
     public static T Deserialize<T>(string raw)
     {
-        var headers = typeof(T).GetProperties().Select(x => (BeatmapHeaderAttribute?)x.GetCustomAttribute(typeof(BeatmapHeaderAttribute))).Where(x => x != null).ToArray();
+        var headers = typeof(T).GetProperties().Select(x => x.GetCustomAttribute<BeatmapHeaderAttribute>()).Where(x => x != null).ToArray();
         
         // Checked before parsing so that two properties can never both claim the same section.
         foreach(var header in headers)
@@ -72,7 +72,7 @@ public static class BeatmapParser
         var asObject = (T)Activator.CreateInstance(typeof(T));
         foreach(var prop in typeof(T).GetProperties())
         {
-            var header = (BeatmapHeaderAttribute?) prop.GetCustomAttribute(typeof(BeatmapHeaderAttribute));
+            var header = prop.GetCustomAttribute<BeatmapHeaderAttribute>();
             if(header is null) continue;
             // Sections missing from the text leave their property at its default.
             if(!parsed.ContainsKey(header.Name)) continue;
@@ -93,7 +93,7 @@ public static class BeatmapParser
                 value = Activator.CreateInstance(prop.PropertyType);
                 foreach (var p in prop.PropertyType.GetProperties())
                 {
-                    var bproperty = (BeatmapPropertyAttribute?) p.GetCustomAttribute(typeof(BeatmapPropertyAttribute));
+                    var bproperty = p.GetCustomAttribute<BeatmapPropertyAttribute>();
                     if(parsed[header.Name].Any(x => x.Item1 == bproperty.Name))
                     {
                         var type = p.PropertyType;
@@ -151,7 +151,7 @@ public static class BeatmapParser
 
         foreach (var prop in typeof(T).GetProperties())
         {
-            var header = (BeatmapHeaderAttribute?) prop.GetCustomAttribute(typeof(BeatmapHeaderAttribute));
+            var header = prop.GetCustomAttribute<BeatmapHeaderAttribute>();
             // Null sections are left out entirely, and Deserialize then keeps their default.
             if(prop.GetValue(obj) is null) continue;//Null properties wont be saved
             
@@ -177,7 +177,7 @@ public static class BeatmapParser
                     // written as an empty value.
                     if(p.GetValue(prop.GetValue(obj)) is null) continue;//Null properties wont be saved
                     
-                    var beatmapProp = (BeatmapPropertyAttribute?) p.GetCustomAttribute(typeof(BeatmapPropertyAttribute));
+                    var beatmapProp = p.GetCustomAttribute<BeatmapPropertyAttribute>();
                     if(parsed.ContainsKey(beatmapProp.Name)) 
                         throw new InvalidCastException("The key '" + beatmapProp.Name + "' is defined twice in header " + header.Name);
                     // Values are written with the invariant culture, and booleans as 0 or 1.

@@ -83,7 +83,7 @@ public class DesignKeyframeProcessor<T> : Dictionary<DesignableTransformationTyp
             {
                 var lerp = MathUtils.CalculateLerp(prev.AudioTime, next.AudioTime, audioTime, (Colour4)prev.Value,
                     (Colour4)next.Value, next.Easing);
-                ApplyTransformation(target, type, (object)lerp);
+                ApplyTransformation(target, type, lerp);
                 break;
             }
         }

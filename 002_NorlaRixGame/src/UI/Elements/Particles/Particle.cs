@@ -52,7 +52,7 @@ public class Particle : Container
     var point = _path.GetPointAtDistance(DistanceTraveled);
     float r = (float)GameBase.RNG.NextDouble() * 2 - 1;
 
-    _velocity = (float)Math.Clamp(_velocity + r, -1, 1);
+    _velocity = Math.Clamp(_velocity + r, -1, 1);
 
     float maxRadius = 100;
     float radius = (float)Math.Sin(DistanceTraveled * _randOscil) * maxRadius;

@@ -57,7 +57,7 @@ public partial class ParticleEngine : Container
     for (var i = 0; i < Path.TotalLength / Ppp; i++)
     {
       var particle = new Particle(Path, DrawableGenerator.Invoke()) { DistanceTraveled = i * Ppp };
-      float index = (float)i + ((float)1 / Path.TotalLength);
+      float index = i + 1 / Path.TotalLength;
 
       // Later particles move faster, and speed goes down as audio advancement approaches 1.
       particle.OnUpdate += _ => particle.Process((index * (0.001f * Speed)) + ((1 - audio.GetAdvancement()) * 0.1f));

@@ -43,9 +43,8 @@ public partial class ReplayNavigationMenu : Container
     [BackgroundDependencyLoader]
     private void Load()
     {
-        // Chart length is taken from the hit object that ends last, not the one that starts last;
-        // the cast assumes the current difficulty is a V1CommonBeatmap.
-        HitObject? hitObject = ((V1CommonBeatmap)MapManager.CurrentDiff).HitObjects.MaxBy(s =>
+        // Chart length is taken from the hit object that ends last, not the one that starts last.
+        HitObject? hitObject = MapManager.CurrentDiff.HitObjects.MaxBy(s =>
             s.StartTime + s.Length
         );
 

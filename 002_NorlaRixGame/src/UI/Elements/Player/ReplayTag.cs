@@ -80,11 +80,10 @@ public partial class ReplayTag : Container
       X = 125,
       Margin = new MarginPadding { Right = 30 }
     });
-    // These casts throw if the beatmap is not a V1CommonBeatmap.
     AddInternal(new SpriteText
     {
       Text =
-        $"{((V1CommonBeatmap)Score.Beatmap).Title} [{((V1CommonBeatmap)Score.Beatmap).DifficultyName}] // {((V1CommonBeatmap)Score.Beatmap).Creator}",
+        $"{Score.Beatmap.Title} [{Score.Beatmap.DifficultyName}] // {Score.Beatmap.Creator}",
       Font = new("Varela", 30),
       Colour = GameColors.Secondary,
       Y = 60,
@@ -94,7 +93,7 @@ public partial class ReplayTag : Container
 
     AddInternal(new SpriteText
     {
-      Text = ((V1CommonBeatmap)Score.Beatmap).Artist,
+      Text = Score.Beatmap.Artist,
       Font = new("Varela", 30),
       Colour = GameColors.SecondarySubtle,
       Y = 95,

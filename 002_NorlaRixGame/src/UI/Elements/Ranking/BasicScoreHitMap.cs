@@ -50,9 +50,8 @@ namespace NorlaRix.Game.UI.Elements.Ranking
              
             double offset = 0;
             // The ruleset is rebuilt from the beatmap's sensitivity and the mod speed so the drawn
-            // windows match the ones used to judge the play. The cast requires the beatmap to be a
-            // V1CommonBeatmap.
-            var ruleset = ScoreManager.GetNewRuleset(((V1CommonBeatmap)Score.Beatmap).Sensitivity, ModManager.GetMapSpeed(Score.Mods));
+            // windows match the ones used to judge the play.
+            var ruleset = ScoreManager.GetNewRuleset(Score.Beatmap.Sensitivity, ModManager.GetMapSpeed(Score.Mods));
             
 
             // Windows are drawn narrowest first, and each ring starts where the previous one

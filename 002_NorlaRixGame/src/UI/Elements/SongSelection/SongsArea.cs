@@ -346,7 +346,7 @@ public partial class SongsArea : Container
             var basePos = button.OriginPos * Spacing - ViewOffset;
 
             //The shit done here is to give a leaning effect to the buttons (to make them follow a curve)
-            var relative = Math.Clamp((float)(button.OriginPos - SelectedIndex), -1f, 1f);
+            var relative = Math.Clamp(button.OriginPos - SelectedIndex, -1f, 1f);
             var position = basePos + relative * 140;
 
             var offsetFromCentre = Math.Abs((position - DrawWidth / 2f) / (DrawWidth / 2f));

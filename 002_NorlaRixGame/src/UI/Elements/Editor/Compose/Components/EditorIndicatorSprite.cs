@@ -36,7 +36,7 @@ public partial class EditorIndicatorSprite : Container
                         Origin   = Anchor.TopCentre,
                         Size     = new osuTK.Vector2(DrawWidth - 10f, DrawHeight - 5f),
                         Depth    = 0.8f,
-                        Rotation = (float)(Anchor == Anchor.TopCentre ? 180 : 0),
+                        Rotation = Anchor == Anchor.TopCentre ? 180 : 0,
                         Colour   = GameColors.Background,
                     }
         );
@@ -47,7 +47,7 @@ public partial class EditorIndicatorSprite : Container
         AddInternal(new QuadrilaterSprite(quad)
                     {
                         Depth          = 1f,
-                        Rotation       = (float)(Anchor == Anchor.TopCentre ? 180 : 0),
+                        Rotation       = Anchor == Anchor.TopCentre ? 180 : 0,
                         RelativeSizeAxes = Axes.Both,
                         Anchor         = Origin,
                         Origin         = Anchor.TopCentre,

@@ -275,7 +275,7 @@ public partial class EditorTrack : Container
 
         // A red indicator warns that dropping here would collide. OnDragEnd runs the same check
         // and only raises the note event when it passes.
-        if (((V1CommonBeatmap)WorkingBeatmap).HitObjects.CheckNotePosition(endTime, startTime, NotePosition, NoteDirection))
+        if (WorkingBeatmap.HitObjects.CheckNotePosition(endTime, startTime, NotePosition, NoteDirection))
         {
             _composeDraggingIndicator.Colour = _baseColour.Opacity(0.5f);
         }
@@ -298,7 +298,7 @@ public partial class EditorTrack : Container
             // Resets the colour so a red warning does not carry over into the next drag.
             _composeDraggingIndicator.Colour = _baseColour;
             
-            if (((V1CommonBeatmap)WorkingBeatmap).HitObjects.CheckNotePosition(endTime, startTime, NotePosition, NoteDirection))
+            if (WorkingBeatmap.HitObjects.CheckNotePosition(endTime, startTime, NotePosition, NoteDirection))
             {
                 // The duration is the snapped span, truncated to int. A drag that snaps both ends
                 // to the same beat gives a zero-length note.
@@ -332,7 +332,7 @@ public partial class EditorTrack : Container
         
         // Tests a window of 10 time units on each side of the snapped time, so a click too close
         // to an existing note on this lane places nothing.
-        if (((V1CommonBeatmap)WorkingBeatmap).HitObjects.CheckNotePosition(resultTime - 10, resultTime + 10, NotePosition, NoteDirection))
+        if (WorkingBeatmap.HitObjects.CheckNotePosition(resultTime - 10, resultTime + 10, NotePosition, NoteDirection))
         {
             // Zero duration marks a short note.
             InvokeNoteEvent?.Invoke((int)resultTime, 0, NoteDirection, NotePosition);

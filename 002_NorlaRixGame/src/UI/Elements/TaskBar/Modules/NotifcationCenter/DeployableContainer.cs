@@ -263,7 +263,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.NotifcationCenter
             {
                 // Depth follows index, so the newest entry (index 0, lowest depth) draws on top of
                 // the older ones behind it.
-                InternalContainer.ChangeChildDepth((Drawable)notif, (float)index);
+                InternalContainer.ChangeChildDepth(notif, index);
                 notif.MoveToY(offset, 200, osu.Framework.Graphics.Easing.OutQuint);
                 if (index <= 5)
                 {
