@@ -89,9 +89,7 @@ namespace NorlaRix.Common
         {
             var stm = Prepare(query, parameters);
 
-            int affected = stm.ExecuteNonQuery();
-
-            return affected;
+            return stm.ExecuteNonQuery();
         }
 
         /// <summary>
@@ -108,7 +106,7 @@ namespace NorlaRix.Common
                 {
                     var stm = Prepare(v.Key, v.Value);
                     
-                    int affected = stm.ExecuteNonQuery();
+                    stm.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)

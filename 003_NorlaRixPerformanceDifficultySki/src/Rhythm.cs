@@ -32,9 +32,7 @@ class Rhythm : TimedChunkedDecayStrainSkill
         }
 
         // Coefficient of variation scaled by the gap count, so longer uneven chunks score higher.
-        var sd = rhythmStrains.StandardDeviation() / rhythmStrains.Average() * rhythmStrains.Count();
-
-        return sd;
+        return rhythmStrains.StandardDeviation() / rhythmStrains.Average() * rhythmStrains.Count();
     }
 }
 

@@ -266,7 +266,6 @@ public partial class DropDown<T> : Container
                 Alpha            = 0
             };
             cont.Add(bg);
-            var reg = bg;
             cont.Add(new SpriteText
             {
                 Text   = kvp.Key,
@@ -275,8 +274,8 @@ public partial class DropDown<T> : Container
                 Font   = new FontUsage("Varela", h - 10),
                 X      = 5
             });
-            cont.OnHoverEvent += _ => { reg.FadeIn(100); };
-            cont.OnHoverLostEvent += _ => { reg.FadeOut(100); };
+            cont.OnHoverEvent += _ => { bg.FadeIn(100); };
+            cont.OnHoverLostEvent += _ => { bg.FadeOut(100); };
             cont.OnClickEvent += _ => { ChangeSelected(kvp.Value); };
             // Each row is stacked 5 units below the last; with h = 40 and three rows v ends at
             // 135.
@@ -315,8 +314,7 @@ public partial class DropDown<T> : Container
         Selected = value;
         // FirstOrDefault leaves a null title when value is not in Items, instead of throwing as
         // the lookup during load does.
-        var title = Items.FirstOrDefault(s => Equals(s.Value, value)).Key;
-        Title.Text = title;
+        Title.Text = Items.FirstOrDefault(s => Equals(s.Value, value)).Key;
 
         ReloadSubmenu();
     }

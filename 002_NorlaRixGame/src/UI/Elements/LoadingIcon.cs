@@ -30,8 +30,6 @@ public partial class LoadingIcon : Container
     [BackgroundDependencyLoader]
     private void Load()
     {
-        List<Drawable> xd = new();
-
         for (int i = 0; i < PartCount; i++)
         {
             // With nine parts the triangles sit 40 degrees apart, at 0, 40, 80 and so on.

@@ -55,8 +55,7 @@ namespace NorlaRix.Game.UI.Primitives
             {
                 // Shoelace: half the absolute signed sum, e.g. the unit square gives 0.5 * |2| =
                 // 1.
-                var shoelaceArea = 0.5f;
-                return shoelaceArea * Math.Abs(GetVertices().GetOrientation());
+                return 0.5f * Math.Abs(GetVertices().GetOrientation());
             }
         }
     }

@@ -61,8 +61,7 @@ namespace NorlaRix.Game.UI.Primitives
             {
                 // Half the absolute shoelace sum, so clockwise and anticlockwise corners give the
                 // same positive area.
-                var shoelaceArea = 0.5f;
-                return shoelaceArea * Math.Abs(GetVertices().GetOrientation());
+                return 0.5f * Math.Abs(GetVertices().GetOrientation());
             }
         }
     }

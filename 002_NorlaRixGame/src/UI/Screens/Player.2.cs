@@ -294,9 +294,8 @@ namespace NorlaRix.Game.UI.Screens
                 // puts it behind the engine's other content.
                 BackgroundDesignEngine.OnLoadComplete+=(_) =>
                 {
-                    var el = BackgroundDesignEngine;
                     // add scenary background
-                    el.DirectAdd(new Container
+                    BackgroundDesignEngine.DirectAdd(new Container
                     {
                         Child=new Sprite
                         {

@@ -406,8 +406,7 @@ namespace NorlaRix.Game.UI.Screens
 
 			TimeSpan ts = TimeSpan.FromMilliseconds(SongEnd);
 			// Only minutes and seconds are shown, so lengths of an hour or more wrap around.
-			var elapsedTimeString = $"{ts.Minutes:D2}:{ts.Seconds:D2}";
-			Length.Text = elapsedTimeString;
+			Length.Text = $"{ts.Minutes:D2}:{ts.Seconds:D2}";
 
 			Health = 0;
 

@@ -177,18 +177,14 @@ public partial class Player
         {
             if (InputConfigManager.GetBindable<JoystickButton>(input) is not { } bindable) continue;
             
-            var joystickButton = bindable.Value;
-            
-            HandlingKeys[input] = Input.CurrentState.Joystick.Buttons.IsPressed(joystickButton);
+            HandlingKeys[input] = Input.CurrentState.Joystick.Buttons.IsPressed(bindable.Value);
         }
 
         foreach (var input in InputConfigManager.LowerKeysGamepad)
         {
             if (InputConfigManager.GetBindable<JoystickButton>(input) is not { } bindable) continue;
             
-            var joystickButton = bindable.Value;
-
-            HandlingKeys[input] = Input.CurrentState.Joystick.Buttons.IsPressed(joystickButton);
+            HandlingKeys[input] = Input.CurrentState.Joystick.Buttons.IsPressed(bindable.Value);
         }
 
         foreach (var input in InputConfigManager.UpperKeysKeyboard)
@@ -213,17 +209,13 @@ public partial class Player
             // physical input has no effect in those modes.
             Score.Replay.GetKeys(ElementsClock.CurrentTime, out var allKeys);
 
-            var operatedList = InputConfigManager.FromIntDictToInputDict(allKeys);
-            
-            HandlingKeys = operatedList;
+            HandlingKeys = InputConfigManager.FromIntDictToInputDict(allKeys);
         }
         else if (IsReplay)
         {
             BackedScore.Replay.GetKeys(ElementsClock.CurrentTime, out var allKeys);
 
-            var operatedList = InputConfigManager.FromIntDictToInputDict(allKeys);
-            
-            HandlingKeys = operatedList;
+            HandlingKeys = InputConfigManager.FromIntDictToInputDict(allKeys);
         }
 
 

@@ -404,15 +404,13 @@ namespace NorlaRix.Game.UI.Screens
                     case Key.Right:
                         if (!AudioManager.IsRunning)
                         {
-                            double seek = AudioManager.AudioTime + 16;
-                            ReplaySeek(seek);
+                            ReplaySeek(AudioManager.AudioTime + 16);
                         }
                         break;
                     case Key.Left:
                         if (!AudioManager.IsRunning)
                         {
-                            double seek = AudioManager.AudioTime - 16;
-                            ReplaySeek(seek);
+                            ReplaySeek(AudioManager.AudioTime - 16);
                         }
                         break;
                 }
@@ -490,9 +488,6 @@ namespace NorlaRix.Game.UI.Screens
             if (PlatformProvider.Platform == Enums.Platform.Mobile)
                 PlayerTouchArea.Hide();
             TimeSpan span = TimeSpan.FromMilliseconds(AudioManager.CurrentTrack.CurrentTime);
-            string timeFormated = $"{span.Seconds:D2} seconds";
-            if (span.Minutes > 0)
-                timeFormated = $"{span.Minutes} minutes and " + timeFormated;
 
             FailScreenText.Text =
                PlayerStrings.FailScreenText(span.ToString("g", GameBase.EffectiveCulture), MaxCombo, Accuracy.Text);

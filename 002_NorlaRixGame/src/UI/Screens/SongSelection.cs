@@ -1299,9 +1299,8 @@ namespace NorlaRix.Game.UI.Screens {
 				});
 			});
 			TaskUtils.LongRun(() => {
-				var hy = Textures.Get(artDiff.ThumbPath);
 				// A missing thumbnail falls back to default.png.
-				var hu = hy ?? Textures.Get("default.png");
+				var hu = Textures.Get(artDiff.ThumbPath) ?? Textures.Get("default.png");
 
 				Schedule(() => {
 					Thumbnail.Texture = hu;
@@ -1372,8 +1371,7 @@ namespace NorlaRix.Game.UI.Screens {
 			// at an hour: 3 725 000 ms shows as 02:05.
 			var lastObjectTime = TimeSpan.FromMilliseconds(song.HitObjects.Max(s => s.StartTime + s.Length));
 
-			string time = String.Format("{0:D2}:{1:D2}", lastObjectTime.Minutes, lastObjectTime.Seconds);
-			DiffLength.Text = time;
+			DiffLength.Text = String.Format("{0:D2}:{1:D2}", lastObjectTime.Minutes, lastObjectTime.Seconds);
 		}
 
 		/// <summary>

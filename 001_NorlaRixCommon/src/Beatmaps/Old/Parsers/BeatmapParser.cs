@@ -82,8 +82,7 @@ public static class BeatmapParser
             {
                 if(prop.PropertyType != typeof(string[]))
                     throw new InvalidCastException("AllowAnyLines beatmap headers only support the property type 'string[]'");
-                var lns = parsed[header.Name].Select(x => x.Item1).ToArray();
-                prop.SetValue(asObject, lns);
+                prop.SetValue(asObject, parsed[header.Name].Select(x => x.Item1).ToArray());
             }
             else
             {

@@ -672,8 +672,7 @@ namespace NorlaRix.Game.UI.Elements.Editor.Compose
 
         public bool OnPressed(KeyBindingPressEvent<PlatformAction> e)
         {
-            var action = e.Action;
-            switch (action)
+            switch (e.Action)
             {
                 case PlatformAction.Delete:
                 {

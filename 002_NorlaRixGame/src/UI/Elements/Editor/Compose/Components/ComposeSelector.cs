@@ -236,9 +236,7 @@ public partial class ComposeSelector : Container
             textBox.Text = Math.Round(current.Value, 2).ToString(CultureInfo.InvariantCulture);
         }, false);
 
-        var container = RightContainer;
-
-        container.Add(new Container
+        RightContainer.Add(new Container
         {
             AutoSizeAxes = Axes.X,
             Height = 80,
@@ -387,9 +385,7 @@ public partial class ComposeSelector : Container
             textBox.Text = Math.Round(current.Value, 2).ToString(CultureInfo.InvariantCulture);
         }, false);
 
-        var container = RightContainer;
-
-        container.Add(new Container
+        RightContainer.Add(new Container
         {
             AutoSizeAxes = Axes.X,
             Height = 80,
@@ -642,9 +638,7 @@ public partial class ComposeSelector : Container
             Child = textBox
         };
 
-        var left = LeftContainer;
-
-        left.Add(new Container
+        LeftContainer.Add(new Container
         {
             AutoSizeAxes = Axes.X,
             Height = 80,
@@ -737,9 +731,7 @@ public partial class ComposeSelector : Container
             Alpha = 0
         };
 
-        var container = LeftContainer;
-
-        container.Add(new Container
+        LeftContainer.Add(new Container
         {
             AutoSizeAxes = Axes.X,
             Height = 80,
@@ -1088,9 +1080,7 @@ public partial class ComposeSelector : Container
             Alpha = 0
         };
 
-        var container = RightContainer;
-
-        container.Add(new Container
+        RightContainer.Add(new Container
         {
             AutoSizeAxes = Axes.X,
             Height = 80,

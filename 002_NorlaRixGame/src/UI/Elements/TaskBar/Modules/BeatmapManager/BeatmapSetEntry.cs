@@ -348,8 +348,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.BeatmapManager
                         await MapManager.DownloadMap(FileName, Source.ID, true);
                         // Re-checked after the download rather than set to Downloaded, so a set
                         // that fails to land or needs an update shows its real state.
-                        var newLabel = await GetMapState();
-                        _state = newLabel;
+                        _state = await GetMapState();
                     });
                     break;
                 case MapState.Downloaded:

@@ -281,7 +281,6 @@ namespace NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose
                 sit.Size = new Vector2(h.Width - 5);
             };
 
-            DesignElementLifetime dif = this;
             this.TimeIndicator = new CircularContainer
             {
                 Child = new Box
@@ -294,7 +293,7 @@ namespace NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose
                 Width = 2,
                 Masking = true
             };
-            dif.Add(this.TimeIndicator);
+            Add(this.TimeIndicator);
 
             // The containing input manager is only reachable once this drawable is part of the
             // loaded hierarchy.

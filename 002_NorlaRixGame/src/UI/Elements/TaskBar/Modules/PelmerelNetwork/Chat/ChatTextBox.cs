@@ -38,9 +38,7 @@ public partial class ChatTextBox : NorlaRixTextBox
         // Keys are only taken over while suggesting. All other keys reach normal editing.
         if (!SmartSelectionMenu.IsSmartSelecting) return base.OnKeyDown(e);
 
-        var key = e.Key;
-
-        switch (key)
+        switch (e.Key)
         {
             case Key.Escape:
                 SmartSelectionMenu.IsSmartSelecting = false;

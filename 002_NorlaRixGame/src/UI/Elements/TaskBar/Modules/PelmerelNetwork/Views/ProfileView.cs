@@ -962,8 +962,7 @@ public partial class ProfileView : Container
 
                         // Known role IDs use localised labels. Unknown IDs fall back to the
                         // server's LabelKey.
-                        var txt = t ?? role.LabelKey;
-                        t ??= txt;
+                        t ??= role.LabelKey;
                         
                         // The colour from the switch is always overwritten by the server-supplied
                         // hex colour.
