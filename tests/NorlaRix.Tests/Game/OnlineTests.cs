@@ -13,6 +13,7 @@ using NorlaRix.Common.Server.Packets.Users;
 using NorlaRix.Common.Server.Users;
 using NorlaRix.Desktop.Platform.SecureStorage;
 using NorlaRix.Game;
+using NorlaRix.Game.Constants.Online;
 using NorlaRix.Game.Enums.Online.Auth;
 using NorlaRix.Game.Managers;
 using NorlaRix.Game.Managers.Auth;
@@ -196,7 +197,7 @@ public class OnlineTests
     }
 
     /// <summary>The game's sign-in callback listens on a fixed port, which other game runs on this machine may hold for a while.</summary>
-    private static void WaitForCallbackPort() => OnlineServer.WaitUntilFree(34588);
+    private static void WaitForCallbackPort() => OnlineServer.WaitUntilFree(OnlineHttpConstants.LocalPort);
 
     private static Probe AddProbe(GameRun run)
     {

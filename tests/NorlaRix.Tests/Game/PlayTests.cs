@@ -3,6 +3,7 @@ using NorlaRix.Common.Beatmaps.Enums.Notes;
 using NorlaRix.Common.Beatmaps.Migrations._1;
 using NorlaRix.Common.Beatmaps.Scores;
 using NorlaRix.Common.Scores;
+using NorlaRix.Game.Constants.Online;
 using NorlaRix.Game.Enums.Online.Auth;
 using NorlaRix.Game.Managers;
 using NorlaRix.Game.Online;
@@ -291,7 +292,7 @@ public class PlayTests
     {
         using var server = new OnlineServer();
         using var browser = new Browser();
-        WaitForSignInCallbackPort();
+        OnlineServer.WaitUntilFree(OnlineHttpConstants.LocalPort);
         using var run = new GameRun(firstRun: false, prepareGameFolder: CreateSet);
         Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
         var probe = AddProbe(run);
@@ -325,23 +326,5 @@ public class PlayTests
         Assert.True(run.WaitForText("text: Local Scores"));
         run.Send("click \"Local Scores\"");
         Assert.True(run.WaitForText("text: #1"));
-    }
-
-    /// <summary>The game's sign-in callback listens on a fixed port, which another game run on this machine may hold for a while.</summary>
-    private static void WaitForSignInCallbackPort()
-    {
-        var stopwatch = System.Diagnostics.Stopwatch.StartNew();
-        while (stopwatch.Elapsed.TotalSeconds < 120)
-        {
-            try
-            {
-                using var client = new System.Net.Sockets.TcpClient("127.0.0.1", 34588);
-            }
-            catch (System.Net.Sockets.SocketException)
-            {
-                return;
-            }
-            Thread.Sleep(500);
-        }
     }
 }

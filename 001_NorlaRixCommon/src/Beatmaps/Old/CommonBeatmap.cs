@@ -1,5 +1,6 @@
 using NorlaRix.Common.Beatmaps.Old.Parsers;
 using NorlaRix.Common.Beatmaps.Old.Events;
+using NorlaRix.Common.Beatmaps.Enums.Notes;
 
 namespace NorlaRix.Common.Beatmaps.Old
 {
@@ -81,9 +82,9 @@ namespace NorlaRix.Common.Beatmaps.Old
 
         public int MaxCombo { get
             {
-                // Notes whose type casts to zero count one combo step and every other type counts
-                // two, e.g. three notes of type 0 and one of another type give 5.
-                return HitObjects.Select(x => (int)x.Type == 0 ? 1 : 2).Sum();
+                // Short notes count one combo step and every other type counts two, e.g. three
+                // short notes and one of another type give 5.
+                return HitObjects.Select(x => x.Type == NoteType.Short ? 1 : 2).Sum();
             }
         }
 

@@ -476,7 +476,7 @@ namespace NorlaRix.Game.UI.Screens
             HandleNoteResult(note, judgement, isLnComputed);
             // Health is kept within 0..1000000. A miss drops it by HealthDrop, and any other
             // judgement raises it by HealthPop.
-            Health = judgement == Judgement.Miss ? Math.Max(0, Health - HealthDrop) : Math.Min(1000000, Health + HealthPop);
+            Health = judgement == Judgement.Miss ? Math.Max(0, Health - HealthDrop) : Math.Min(HEALTH_POOL, Health + HealthPop);
 
             if (Ruleset.IncrementCombo(judgement))
             {
@@ -511,7 +511,7 @@ namespace NorlaRix.Game.UI.Screens
                         UpdateAccuracy();
                         ListAcc.Add(Ruleset.GetAccValue(absDifference) * 100);
                         ShowOpportunities(difference, false, forceMiss);
-                        Health = judgement == Judgement.Miss ? Math.Max(0, Health - HealthDrop) : Math.Min(1000000, Health + HealthPop);
+                        Health = judgement == Judgement.Miss ? Math.Max(0, Health - HealthDrop) : Math.Min(HEALTH_POOL, Health + HealthPop);
                     }
                 }
             }

@@ -148,14 +148,12 @@ public partial class Player
 
         // Clamped so the timer never shows negative time in the lead-in or runs past the song end.
         var time = TimeSpan.FromMilliseconds(Math.Clamp(AudioManager.CurrentTrack.CurrentTime, 0, SongEnd));
-        var operatedTimer = string.Format("{0:D2}:{1:D2}", time.Minutes, time.Seconds);
-
-        Timer.Text = operatedTimer;
+        Timer.Text = string.Format("{0:D2}:{1:D2}", time.Minutes, time.Seconds);
 
         if (!LevelStarted) return;
 
         // Health is stored scaled by 1,000,000, so hp runs from 0 to 1 for a full bar.
-        var hp = (float)Health / 1000000;
+        var hp = (float)Health / HEALTH_POOL;
 
         // Two thresholds give hysteresis: a passing state is lost only below ClearTolerance and
         // regained only above ClearTreshold, so health hovering near one value does not flip
@@ -309,7 +307,7 @@ public partial class Player
             IsBreak = true;
         }
 
-        LifeBar.Width = (float)Health / 1000000 * 600f;
+        LifeBar.Width = (float)Health / HEALTH_POOL * 600f;
 
         if (HandlingKeys[InputSettings.KeyboardUpper1] ||
             HandlingKeys[InputSettings.GamepadUpper1])

@@ -101,7 +101,7 @@ namespace NorlaRix.Game.UI.Screens
                     ScorePts = Ruleset.GetCurrentScore();
                     SliderTickSound?.Play();
                     // Health is capped at 1e+6.
-                    Health = Math.Min(1e+6, Health + HealthPop);
+                    Health = Math.Min(HEALTH_POOL, Health + HealthPop);
                 }
             }
             else if (((ShortNote)note).Offset - AudioManager.AudioTime <

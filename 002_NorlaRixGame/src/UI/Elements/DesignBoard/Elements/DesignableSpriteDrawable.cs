@@ -1,6 +1,7 @@
 using System.IO;
 using NorlaRix.Game.Managers;
 using NorlaRix.Game.Models.Design.Elements;
+using NorlaRix.Game.UI.Elements.Editor.Design;
 using osu.Framework.Allocation;
 using osu.Framework.Graphics;
 using osu.Framework.Graphics.Colour;
@@ -32,7 +33,7 @@ namespace NorlaRix.Game.UI.Elements.DesignBoard.Elements
 
             // Sprite paths are resolved relative to the current map set's design folder, so a set
             // must be loaded before this runs.
-            var path = Path.Combine(MapManager.CurrentSet.SetPath, "design", Element.SpritePath);
+            var path = Path.Combine(MapManager.CurrentSet.SetPath, DesignMenu.DESIGN_FOLDER, Element.SpritePath);
 
             var texture = Textures.Get(path);
 

@@ -32,7 +32,7 @@ public class JintReceiver
         _audioTime = audioTime;
         // Seeding the list with main.js means a script calling requireUsing("main.js") or
         // "/main.js" is skipped rather than run a second time.
-        _requiredFiles = [Path.Combine(folder, "main.js")];
+        _requiredFiles = [Path.Combine(folder, ScriptDesignEditor.MAIN_SCRIPT)];
     }
 
     [UsedIn(Modules.SCRIPT, false)]

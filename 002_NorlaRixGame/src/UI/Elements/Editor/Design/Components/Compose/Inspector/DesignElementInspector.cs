@@ -328,7 +328,7 @@ public partial class DesignElementInspector : Container
 
             // SpritePath is relative to the level's design folder. An empty path combines to the
             // folder itself, which File.Exists reports as missing, so the name shows red.
-            if (!File.Exists(Path.Combine(MapManager.CurrentSet.SetPath, "design", sprite?.SpritePath ?? "")))
+            if (!File.Exists(Path.Combine(MapManager.CurrentSet.SetPath, DesignMenu.DESIGN_FOLDER, sprite?.SpritePath ?? "")))
             {
                 textureName.Colour = Colour4.Red;
             }
@@ -417,7 +417,7 @@ public partial class DesignElementInspector : Container
 
         // The folder is created up front so the dialog can open inside it and later checks have a
         // base directory.
-        var baseFolder = Path.Combine(MapManager.CurrentSet.SetPath, "design");
+        var baseFolder = Path.Combine(MapManager.CurrentSet.SetPath, DesignMenu.DESIGN_FOLDER);
 
         if (!Directory.Exists(baseFolder)) Directory.CreateDirectory(baseFolder);
 
