@@ -219,7 +219,7 @@ namespace NorlaRix.Game
         private void Load(FrameworkConfigManager manager)
         {
             // The English (UK) culture is the default when the framework has no culture stored.
-            if (string.IsNullOrEmpty(manager.Get<string>(FrameworkSetting.CultureInfo))) manager.SetValue(FrameworkSetting.CultureInfo, Language.EN_GB.ToString());
+            if (string.IsNullOrEmpty(manager.Get<string>(FrameworkSetting.Locale))) manager.SetValue(FrameworkSetting.Locale, Language.EN_GB.ToString());
             Title = string.Empty;
 
             Logger.Level = LogLevel.Verbose;

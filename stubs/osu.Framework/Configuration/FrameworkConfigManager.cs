@@ -18,8 +18,6 @@ namespace osu.Framework.Configuration
             SetDefault(FrameworkSetting.VolumeUniversal, 1.0, 0, 1);
             SetDefault(FrameworkSetting.VolumeEffect, 1.0, 0, 1);
             SetDefault(FrameworkSetting.Locale, string.Empty);
-            SetDefault(FrameworkSetting.Language, string.Empty);
-            SetDefault(FrameworkSetting.CultureInfo, string.Empty);
             SetDefault(FrameworkSetting.WindowMode, WindowMode.Windowed);
             SetDefault(FrameworkSetting.Renderer, RendererType.Automatic);
             SetDefault(FrameworkSetting.ConfineMouseMode, ConfineMouseMode.Fullscreen);

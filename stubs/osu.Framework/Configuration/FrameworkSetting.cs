@@ -12,11 +12,6 @@ namespace osu.Framework.Configuration
         /// <summary>The name of the language whose localisation store is used (empty: none, the fallback text).</summary>
         Locale,
 
-        /// <summary>The game reads and writes the same setting under these names too.</summary>
-        Language = Locale,
-
-        CultureInfo = Locale,
-
         WindowMode,
 
         Renderer,

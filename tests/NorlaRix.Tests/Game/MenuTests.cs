@@ -264,7 +264,7 @@ public class MenuTests : IDisposable
         run.Send("click \"English (Great Britain)\"");
         run.Send("click \"Deutsch\"");
         Assert.True(run.WaitForText("text: Language not available"));
-        Assert.Equal("EN_GB", probe.FrameworkConfig.Get<string>(FrameworkSetting.Language));
+        Assert.Equal("EN_GB", probe.FrameworkConfig.Get<string>(FrameworkSetting.Locale));
         string screen = run.Screen();
         Assert.Contains("text: English (Great Britain)", screen);
         Assert.Contains("text: Window mode", screen);

@@ -259,7 +259,7 @@ public partial class GraphicsSettingPage : Container
             }
         }
         
-        var currentLang = manager.Get<string>(FrameworkSetting.Language);
+        var currentLang = manager.Get<string>(FrameworkSetting.Locale);
         // Enum.Parse throws if the stored language string is not a Language member name.
         var currentLangEnum = (Language)Enum.Parse(typeof(Language), currentLang);
         
@@ -284,12 +284,12 @@ public partial class GraphicsSettingPage : Container
             // exists, except UNSPECIFIED and DEBUG, which are let through without one.
             if ((assembly != null && assembly.GetManifestResourceNames().Contains(languageResource + ".resources")) || selectedLanguage == Language.EN_GB || selectedLanguage == Language.DEBUG)
             {
-                manager.SetValue(FrameworkSetting.Language, selectedLanguage.ToString());
+                manager.SetValue(FrameworkSetting.Locale, selectedLanguage.ToString());
             }
             else
             {
                 // Re-reads the stored language because the dropdown already shows the refused one.
-                var currentLang = manager.Get<string>(FrameworkSetting.Language);
+                var currentLang = manager.Get<string>(FrameworkSetting.Locale);
                 var currentLangEnum = (Language)Enum.Parse(typeof(Language), currentLang);
                 overlays.ShowAlert(Strings.Modules.SettingsStrings.LanguageNotAvailable,5000, NotificationType.Warning);
                 // The revert is scheduled so it runs after the current change handling has
