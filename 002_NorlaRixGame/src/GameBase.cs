@@ -385,8 +385,8 @@ namespace NorlaRix.Game
             Directory.CreateDirectory(Path.Combine(PlatformProvider.GamePath, "Plugins"));
 
             // Hide everything except main dlls and libraries
-            string[] OutterFiles = Directory.GetFiles(PlatformProvider.GamePath);
-            foreach (string file in OutterFiles)
+            string[] outerFiles = Directory.GetFiles(PlatformProvider.GamePath);
+            foreach (string file in outerFiles)
             {
                 if (!Path.GetFileName(file).ToLower().StartsWith("norlarix"))
                 {
@@ -412,8 +412,8 @@ namespace NorlaRix.Game
             }
 
             // Hide more folders
-            string[] OutterFolders = Directory.GetDirectories(PlatformProvider.GamePath);
-            foreach (string folder in OutterFolders)
+            string[] outerFolders = Directory.GetDirectories(PlatformProvider.GamePath);
+            foreach (string folder in outerFolders)
             {
                 string Name = Path.GetFileName(folder);
                 // Folder names are compared in lower case against the set of visible folders.
@@ -432,7 +432,7 @@ namespace NorlaRix.Game
 
             // Init Providers
 
-            MessageIntegrationsEngine MIE = new();
+            MessageIntegrationsEngine messageIntegrationsEngine = new();
             // Online
             DependencyContainer.Cache(SignalRClient);
             DependencyContainer.Cache(AuthManager);
@@ -464,7 +464,7 @@ namespace NorlaRix.Game
             DependencyContainer.CacheAs(Updater);
             DependencyContainer.Cache(UserManager);
             DependencyContainer.Cache(Registry);
-            DependencyContainer.Cache(MIE);
+            DependencyContainer.Cache(messageIntegrationsEngine);
             DependencyContainer.CacheAs(BatteryInfo);
 
             // Every object is cached before any injection. An injected object can then resolve any
@@ -484,7 +484,7 @@ namespace NorlaRix.Game
             DependencyContainer.Inject(AudioManager);
             DependencyContainer.Inject(PluginManager);
             DependencyContainer.Inject(PlaylistManager);
-            DependencyContainer.Inject(MIE);
+            DependencyContainer.Inject(messageIntegrationsEngine);
 
             // This runs last, so plugins load with every manager already cached and injected.
             PluginManager.LoadPlugins(Path.Combine(PlatformProvider.GamePath, "Plugins"));

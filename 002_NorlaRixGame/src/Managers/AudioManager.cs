@@ -60,7 +60,7 @@ public partial class AudioManager : IDependencyInjectionCandidate
     /// Start time of the tempo section in effect, so beat phase is measured from where that BPM
     /// began rather than from zero.
     /// </summary>
-    public long CurrentBPMOffset => !IsRunning ? 0 : MapManager.CurrentDiff.GetBPMChanges().FindNearestBefore(s => s.StartTime, (int)Math.Floor(AudioTime)) is not { } thing ? 0 : thing.StartTime;
+    public long CurrentBPMOffset => !IsRunning ? 0 : MapManager.CurrentDiff.GetBPMChanges().FindNearestBefore(s => s.StartTime, (int)Math.Floor(AudioTime)) is not { } bpmChange ? 0 : bpmChange.StartTime;
     public float CurrentSpeed =>
         !IsRunning
             ? 1f
@@ -129,9 +129,9 @@ public partial class AudioManager : IDependencyInjectionCandidate
         else
         {
             // Rotates the last played set to the front, then starts whichever set is now last.
-            var thing = AlreadyPlayed[^1];
-            AlreadyPlayed.Remove(thing);
-            AlreadyPlayed.Insert(0, thing);
+            var lastPlayed = AlreadyPlayed[^1];
+            AlreadyPlayed.Remove(lastPlayed);
+            AlreadyPlayed.Insert(0, lastPlayed);
             StartSong(AlreadyPlayed[^1], true, false);
         }
 
@@ -209,10 +209,10 @@ public partial class AudioManager : IDependencyInjectionCandidate
                 if (AlreadyPlayed.Count == MapManager.BeatmapSets.Count)
                 {
                     // Get first in the list
-                    var thing0 = AlreadyPlayed[0];
-                    AlreadyPlayed.Remove(thing0);
-                    AlreadyPlayed.Add(thing0);
-                    StartSong(thing0, true);
+                    var oldestPlayed = AlreadyPlayed[0];
+                    AlreadyPlayed.Remove(oldestPlayed);
+                    AlreadyPlayed.Add(oldestPlayed);
+                    StartSong(oldestPlayed, true);
                     return;
                 }
 

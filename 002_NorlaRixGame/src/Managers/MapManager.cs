@@ -330,12 +330,12 @@ public class MapManager : DatabaseManager
 
     public BeatmapSet? GetSetByID(long id)
     {
-        return BeatmapSets.FirstOrDefault(map => map.SetID == id);
+        return BeatmapSets.FirstOrDefault(set => set.SetID == id);
     }
 
     public BeatmapSet? GetSetByFolder(string folder)
     {
-        return BeatmapSets.FirstOrDefault(map => map.SetPath == folder);
+        return BeatmapSets.FirstOrDefault(set => set.SetPath == folder);
     }
 
     public void GetMapBundle()

@@ -120,33 +120,33 @@ namespace NorlaRix.Game.Managers.Scores
                 // pressing one key over and over.
                 naturalFlowKeys.RemoveAll(s => s.Item2 < group.First().Item1);
                 var usedKeys = new List<InputSettings>();
-                foreach (var (time, knock, hit) in group)
+                foreach (var (time, isPress, hit) in group)
                 {
                     var position = hit.Position;
-                    if (knock)
+                    if (isPress)
                     {
                         // Prefer a key of the matching lane that is not held, not released earlier
                         // in this same group, and not recently released.
-                        var currSet = (position == NotePosition.Top ? InputConfigManager.AllKeysUpper : InputConfigManager.AllKeysLower)
+                        var pressedKey = (position == NotePosition.Top ? InputConfigManager.AllKeysUpper : InputConfigManager.AllKeysLower)
                             .FirstOrDefault(s => !handlingKeys[s] && !usedKeys.Contains(s) && naturalFlowKeys.All(k => k.Item1 != s));
                         
                         // If every key is recently used, fall back to any key that is free in this
                         // group. If even that fails, None is used as the key.
-                        if (currSet == InputSettings.None) // can not find any correct/free key
-                            currSet = (position == NotePosition.Top ? InputConfigManager.AllKeysUpper : InputConfigManager.AllKeysLower)
+                        if (pressedKey == InputSettings.None) // can not find any correct/free key
+                            pressedKey = (position == NotePosition.Top ? InputConfigManager.AllKeysUpper : InputConfigManager.AllKeysLower)
                             .FirstOrDefault(s => !handlingKeys[s] && !usedKeys.Contains(s));
-                        handlingKeys[currSet] = true;
-                        hitObjectsHandle[hit] = currSet;
+                        handlingKeys[pressedKey] = true;
+                        hitObjectsHandle[hit] = pressedKey;
                         
                     }
                     else
                     {
-                        var ahitObj = hitObjectsHandle[hit];
-                        handlingKeys[ahitObj] = false;
+                        var releasedKey = hitObjectsHandle[hit];
+                        handlingKeys[releasedKey] = false;
                         // A key released in this group cannot be pressed again in the same frame,
                         // or the frame would show it held and the release would be lost.
-                        usedKeys.Add(ahitObj);
-                        naturalFlowKeys.Add((ahitObj, time + shiftTimes));
+                        usedKeys.Add(releasedKey);
+                        naturalFlowKeys.Add((releasedKey, time + shiftTimes));
                     }
                 }
                 // One frame per group records the key state after all of its events, stamped with

@@ -86,7 +86,7 @@ namespace NorlaRix.Game.UI.Elements
         {
             if (_inputManager != null)
             {
-                var movednDelta = Position - _lastPos;
+                var movedDelta = Position - _lastPos;
 
                 if (Position != _lastPos)
                 {
@@ -99,7 +99,7 @@ namespace NorlaRix.Game.UI.Elements
                     // Position is this container's own, so shifting the tooltip back by the
                     // cursor's move keeps it still on screen for a frame; the lerp below then
                     // eases it toward the cursor.
-                    TooltipContainer.Position -= movednDelta;
+                    TooltipContainer.Position -= movedDelta;
 
                     int targetDuration = 100;
 

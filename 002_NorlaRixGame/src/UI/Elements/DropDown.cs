@@ -80,12 +80,12 @@ public partial class DropDown<T> : Container
             // would give duplicate values, and the one listed first wins the title lookup.
             foreach (var name in Enum.GetValues(typeof(T)))
                 Items.Add((LocalisableString)Enum.GetName(typeof(T), name), (T)name);
-            // The setting's change handler uses ChangeWOcall rather than ChangeSelected, so an
-            // outside change updates the display without firing OnChange and writing the value
-            // straight back.
+            // The setting's change handler uses ChangeSelectedSilently rather than
+            // ChangeSelected, so an outside change updates the display without firing OnChange
+            // and writing the value straight back.
             FrameworkConfigManager.GetBindable<T>(_frameworkSetting).ValueChanged += a =>
             {
-                ChangeWOcall(FrameworkConfigManager.Get<T>(_frameworkSetting)!);
+                ChangeSelectedSilently(FrameworkConfigManager.Get<T>(_frameworkSetting)!);
             };
             OnChange += () =>
             {
@@ -293,7 +293,7 @@ public partial class DropDown<T> : Container
     /// </summary>
     public void ChangeSelected(T value)
     {
-        ChangeWOcall(value);
+        ChangeSelectedSilently(value);
         OnChange?.Invoke();
     }
 
@@ -309,7 +309,7 @@ public partial class DropDown<T> : Container
     /// <summary>
     /// Sets the value and refreshes the display without firing OnChange.
     /// </summary>
-    public void ChangeWOcall(T value)
+    public void ChangeSelectedSilently(T value)
     {
         Selected = value;
         // FirstOrDefault leaves a null title when value is not in Items, instead of throwing as

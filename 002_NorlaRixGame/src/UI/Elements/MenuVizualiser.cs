@@ -247,13 +247,13 @@ namespace NorlaRix.Game.UI.Elements
                             var barPos =
                                 new Vector2(0, i * barSize.X + 0.5f + barSize.X / 2);
                             var halfbarSize = new Vector2(0 * barSize.X / 2, barSize.X / 2);
-                            var achnor = new Vector2(1 * barSize.Y, 0);
+                            var anchorOffset = new Vector2(1 * barSize.Y, 0);
 
                             var quadL = new Quad(
                                 Vector2Extensions.Transform(barPos - halfbarSize, DrawInfo.Matrix),
-                                Vector2Extensions.Transform(barPos - halfbarSize + achnor, DrawInfo.Matrix),
+                                Vector2Extensions.Transform(barPos - halfbarSize + anchorOffset, DrawInfo.Matrix),
                                 Vector2Extensions.Transform(barPos + halfbarSize, DrawInfo.Matrix),
-                                Vector2Extensions.Transform(barPos + halfbarSize + achnor, DrawInfo.Matrix)
+                                Vector2Extensions.Transform(barPos + halfbarSize + anchorOffset, DrawInfo.Matrix)
                             );
 
                             renderer.DrawQuad(_texture, quadL, barColour, null,
@@ -276,13 +276,13 @@ namespace NorlaRix.Game.UI.Elements
                             var barPos =
                                 new Vector2(0, i * barSize.X + 0.5f + barSize.X / 2);
                             var halfbarSize = new Vector2(0 * barSize.X / 2, barSize.X / 2);
-                            var achnor = new Vector2(1 * barSize.Y, 0);
+                            var anchorOffset = new Vector2(1 * barSize.Y, 0);
 
                             var quadL = new Quad(
                                 Vector2Extensions.Transform(barPos - halfbarSize, DrawInfo.Matrix),
-                                Vector2Extensions.Transform(barPos - halfbarSize + achnor, DrawInfo.Matrix),
+                                Vector2Extensions.Transform(barPos - halfbarSize + anchorOffset, DrawInfo.Matrix),
                                 Vector2Extensions.Transform(barPos + halfbarSize, DrawInfo.Matrix),
-                                Vector2Extensions.Transform(barPos + halfbarSize + achnor, DrawInfo.Matrix)
+                                Vector2Extensions.Transform(barPos + halfbarSize + anchorOffset, DrawInfo.Matrix)
                             );
 
                             renderer.DrawQuad(_texture, quadL, barColour, null,

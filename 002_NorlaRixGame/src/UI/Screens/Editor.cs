@@ -74,7 +74,7 @@ public class Editor : Screen, IKeyBindingHandler<PlatformAction>
     public static Colour4 HalfBeatColour => GameColors.PrimaryIntense;
     public static Colour4 ThirdColour => new(74, 71, 255, 255);
     public static Colour4 QuarterBeatColour => GameColors.TertiaryIntense;
-    public static Colour4 SixtColour => new(0, 255, 157, 255);
+    public static Colour4 SixthBeatColour => new(0, 255, 157, 255);
     public static Colour4 EighthBeatColour => GameColors.SecondarySubtle;
     public static Colour4 TwelveColour => GameColors.TertiarySubtle;
     public static Colour4 SixteenBeatColour => new(170, 235, 110, 255);

@@ -37,18 +37,18 @@ namespace NorlaRix.Game.UI.Screens
         {
             get
             {
-                int quC = _quadCountX ?? 0;
+                int count = _quadCountX ?? 0;
                 if (_quadCountX is null)
                 {
                     // Columns sit Step (100) apart, half a triangle's width, so neighbours overlap
                     // and tessellate; twice the whole-triangle count plus 3 covers the edges. At
                     // 1920 wide, 1920/200 truncates to 9, giving 21 columns. The value is cached
                     // on first read, so a later resize does not change it.
-                    quC = (int)(ScaledWidth / (VECTOR_SIZE)) * 2 + 3;
-                    _quadCountX = quC;
-                    return quC;
+                    count = (int)(ScaledWidth / (VECTOR_SIZE)) * 2 + 3;
+                    _quadCountX = count;
+                    return count;
                 }
-                return quC;
+                return count;
             }
         }
         private int? _quadCountY;
@@ -57,16 +57,16 @@ namespace NorlaRix.Game.UI.Screens
         {
             get
             {
-                int quC = _quadCountY ?? 0;
+                int count = _quadCountY ?? 0;
                 if (_quadCountY is null)
                 {
                     // Rows do not overlap, so one per 200 pixels plus 2 spare: 1080 high gives 5 +
                     // 2 = 7 rows. It is cached like the column count.
-                    quC = (int)(ScaledHeight / (VECTOR_SIZE)) + 2;
-                    _quadCountY = quC;
-                    return quC;
+                    count = (int)(ScaledHeight / (VECTOR_SIZE)) + 2;
+                    _quadCountY = count;
+                    return count;
                 }
-                return quC;
+                return count;
             }
         }
         public float Step => 100;

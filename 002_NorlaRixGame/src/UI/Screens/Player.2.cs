@@ -949,7 +949,7 @@ namespace NorlaRix.Game.UI.Screens
                         Width=180,
                         Children=new Drawable[]{
                             ScoreInd,
-                            ScoreIndd=new SpriteText
+                            ScoreLabel=new SpriteText
                             {
                                 Text=GlobalStrings.Score,
                                 Font=new FontUsage("TimeBurner",30),

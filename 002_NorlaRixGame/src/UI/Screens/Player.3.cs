@@ -131,7 +131,7 @@ namespace NorlaRix.Game.UI.Screens
 			this.TransformBindableTo(center, new Vector2(-390, 0), time * .75, Easing.In).Then().Schedule(() =>
 			{
 				ScoreInd.FadeIn(time * .25);
-				ScoreIndd.FadeIn(time * .25);
+				ScoreLabel.FadeIn(time * .25);
 				RightContainer.FadeIn(time * .25);
 
 				Bindable<Vector2> ssCenter = new Bindable<Vector2>(new Vector2(-390, 0));
@@ -157,7 +157,7 @@ namespace NorlaRix.Game.UI.Screens
 			Bindable<Vector2> ssCenter = new Bindable<Vector2>(new Vector2(-570, 0));
 
 			ScoreInd.FadeOut(time * .25);
-			ScoreIndd.FadeOut(time * .25);
+			ScoreLabel.FadeOut(time * .25);
 			RightContainer.FadeOut(time * .25);
 
 			ssCenter.ValueChanged += s =>

@@ -122,36 +122,36 @@ namespace NorlaRix.Game.UI.Screens
                 return;
             }
 
-            Double gay = Math.Abs(difference);
+            Double absDifference = Math.Abs(difference);
             // Offset as a fraction of the hit window, which is the value the judgement is taken
             // from.
             double noteDiff = Math.Abs(difference) / Ruleset.TotalHitWindow;
-            string settextxt;
+            string timingText;
             // Combo share of the score: the fraction of max combo reached, spread over all
             // opportunities, scaled to 20% of the maximum score.
             double ScoreComboBonus = ((float)Ruleset.Score.MaxCombo / Ruleset.MaxCombo) * 1f /
                                      Ruleset.TotalOpportunities * (Ruleset.MaxScore * 0.2);
             // Points for this hit: its score value as a share of all opportunities times the max
             // score, plus the combo share, rounded.
-            double finalvalue = Math.Round(Ruleset.GetScoreValue(gay, out var sub) /
+            double finalvalue = Math.Round(Ruleset.GetScoreValue(absDifference, out var sub) /
                                 Ruleset.TotalOpportunities * Ruleset.MaxScore + ScoreComboBonus);
             if (!longNoteTick)
             {
-                settextxt =
-                   $"{difference:0.000}ms : +{finalvalue}pts ({Ruleset.GetScoreValue(gay, out _)})";
+                timingText =
+                   $"{difference:0.000}ms : +{finalvalue}pts ({Ruleset.GetScoreValue(absDifference, out _)})";
             }
             else
             {
-                settextxt = $"LN Tick : +{finalvalue}pts";
+                timingText = $"LN Tick : +{finalvalue}pts";
             }
             // A forced miss overrides the judgement computed from the timing.
             var judgement = (forceMiss) ? Judgement.Miss : Ruleset.GetJudgement(noteDiff);
 
             var color = judgement.GetAssociatedColour(longNoteTick);
 
-            var sptmp = new SpriteText
+            var timingSprite = new SpriteText
             {
-                Text = settextxt,
+                Text = timingText,
                 Colour = color,
                 Shadow = true,
                 Font = new FontUsage("Varela", 20),
@@ -160,13 +160,13 @@ namespace NorlaRix.Game.UI.Screens
                 Origin = Anchor.CentreLeft,
                 Anchor = Anchor.CentreLeft,
             };
-            AddInternal(sptmp);
+            AddInternal(timingSprite);
             // Tick texts drift down and note texts drift up, so the two are kept apart visually.
-            sptmp.MoveToY(longNoteTick ? 150 : -150, 1000, Easing.Out);
-            sptmp.FadeOut(1500, Easing.Out);
-            sptmp.Expire(false);
+            timingSprite.MoveToY(longNoteTick ? 150 : -150, 1000, Easing.Out);
+            timingSprite.FadeOut(1500, Easing.Out);
+            timingSprite.Expire(false);
 
-            var count = new SpriteText
+            var healthText = new SpriteText
             {
                 Text = judgement == Judgement.Miss ? $"-{HealthDrop}" : $"+{HealthPop}HP",
                 Colour = judgement == Judgement.Miss ? Colour4.Red : Colour4.Green,
@@ -177,11 +177,11 @@ namespace NorlaRix.Game.UI.Screens
                 Origin = Anchor.CentreLeft,
                 Anchor = Anchor.CentreLeft,
             };
-            AddInternal(count);
+            AddInternal(healthText);
             // The health text drifts down for misses and up otherwise.
-            count.MoveToY(judgement == Judgement.Miss ? 150 : -150, 1000, Easing.Out);
-            count.FadeOut(1500, Easing.Out);
-            count.Expire(false);
+            healthText.MoveToY(judgement == Judgement.Miss ? 150 : -150, 1000, Easing.Out);
+            healthText.FadeOut(1500, Easing.Out);
+            healthText.Expire(false);
 
             var box = new Box
             {
@@ -326,7 +326,7 @@ namespace NorlaRix.Game.UI.Screens
 
             // Replays and auto plays can be neither replayed nor submitted from the results
             // screen.
-            var sdf = !Auto && !IsReplay;
+            var isOwnPlay = !Auto && !IsReplay;
             // An existing backed score is kept; otherwise the live score becomes the backed score,
             // and the ruleset takes it.
             Ruleset.Score = BackedScore ??= Score;
@@ -342,9 +342,9 @@ namespace NorlaRix.Game.UI.Screens
                 FC = !HasMiss,
                 Username = BackedScore.Username,
                 UserID = BackedScore.UserID,
-                CanReplay = sdf,
+                CanReplay = isOwnPlay,
                 PlayTime = DateTime.Now,
-                CanSubmit = sdf,
+                CanSubmit = isOwnPlay,
             };
             this.Push(r);
         }

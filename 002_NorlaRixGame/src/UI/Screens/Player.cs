@@ -228,7 +228,7 @@ public partial class Player : Screen
     protected Container RightContainer { get; set; }
 
     protected SpriteText AccuracyInd { get; set; }
-    protected SpriteText ScoreIndd { get; set; }
+    protected SpriteText ScoreLabel { get; set; }
 
     protected bool HasMiss { get; set; }
 

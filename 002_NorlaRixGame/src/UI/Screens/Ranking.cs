@@ -519,10 +519,10 @@ public partial class Ranking : Screen
     {
         // Restart only works when this screen was pushed by a Player, because the flag is set on
         // that player's SongSelection. Any other previous screen throws.
-        SongSelection ss = LastScreen is Player p ? p.SongSelection : throw new Exception("Cannot Restart on this ScreenStack");
+        SongSelection songSelection = LastScreen is Player p ? p.SongSelection : throw new Exception("Cannot Restart on this ScreenStack");
         // Setting the flag before exiting lets the song selection start the level again once it is
         // back on top.
-        ss.LevelRestarting = true;
+        songSelection.LevelRestarting = true;
         this.Exit();
     }
 

@@ -1124,8 +1124,8 @@ namespace NorlaRix.Game.UI.Screens {
 			foreach (Beatmap diff in song.Beatmaps) {
 				if (diff.DiffRating==0) {
 					var calculator = new DifficultyCalculator();
-					DifficultyCalculatorResult osuResult = calculator.CalculateDifficulty(diff);
-					diff.DiffRating = osuResult.Difficulty;
+					DifficultyCalculatorResult result = calculator.CalculateDifficulty(diff);
+					diff.DiffRating = result.Difficulty;
 				}
 			}
 			// Buttons are laid out in ascending rating, 90 units apart starting at Y = 20: the
@@ -1300,10 +1300,10 @@ namespace NorlaRix.Game.UI.Screens {
 			});
 			TaskUtils.LongRun(() => {
 				// A missing thumbnail falls back to default.png.
-				var hu = Textures.Get(artDiff.ThumbPath) ?? Textures.Get("default.png");
+				var thumbnail = Textures.Get(artDiff.ThumbPath) ?? Textures.Get("default.png");
 
 				Schedule(() => {
-					Thumbnail.Texture = hu;
+					Thumbnail.Texture = thumbnail;
 					Thumbnail.FadeInFromZero(300);
 				});
 			});
@@ -1510,7 +1510,7 @@ namespace NorlaRix.Game.UI.Screens {
 			}
 
 			var i = 0;
-			var scoreConts = new List<ScoreContainer>();
+			var scoreContainers = new List<ScoreContainer>();
 			foreach (var score in scores) {
 				var id = -1L;
 				_ = scoreIDs.TryGetValue(score, out id);
@@ -1518,7 +1518,7 @@ namespace NorlaRix.Game.UI.Screens {
 					Alpha = 0,
 					ScoreID = id
 				};
-				scoreConts.Add(scoreCont);
+				scoreContainers.Add(scoreCont);
 				i++;
 			}
 			// The list is replaced in one step, and only while the map is still current, so
@@ -1527,8 +1527,8 @@ namespace NorlaRix.Game.UI.Screens {
 				if (map != MapManager.CurrentDiff)
 					return;
 				ScoreSection.Clear();
-				for (var n = 0; n < scoreConts.Count; n++) {
-					var scoreCont = scoreConts[n];
+				for (var n = 0; n < scoreContainers.Count; n++) {
+					var scoreCont = scoreContainers[n];
 					ScoreSection.Add(scoreCont);
 					// Entries fade in one after another, 100 ms apart: the fourth entry starts
 					// 300 ms after the first.

@@ -49,7 +49,7 @@ public partial class TutorialPlayer : Player
             CanHandle = false;
             LowerStruct.FadeOut(500);
             UpperBar.FadeOut(500);
-            ScoreIndd.FadeOut(500);
+            ScoreLabel.FadeOut(500);
             ScoreInd.FadeOut(500);
             AccuracyInd.FadeOut(500);
             Accuracy.FadeOut(500);

@@ -700,21 +700,21 @@ public class WindowsFilePicker : Container, IFilePicker
                 {
                     // Only visible directory rows count, in ID order, which matches the order
                     // Filter lays them out.
-                    var searchs =
+                    var visibleRows =
                         MainDirectorySection.Where(s => s is IDirectoryElement && s.Alpha > 0)
                             .OrderBy(s => ((IDirectoryElement)s).ID)
                             .ToArray();
 
                     // The focused row is found again by ID; this assumes every child of the
                     // section is an IDirectoryElement, which drive rows are not.
-                    var index = searchs.IndexOf(
+                    var index = visibleRows.IndexOf(
                         MainDirectorySection.Where(s => ((IDirectoryElement)s).ID == directoryElement.ID).First());
 
                     if (goBackward)
                     {
-                        if (searchs.Length - 1 > index)
+                        if (visibleRows.Length - 1 > index)
                         {
-                            var newFocus = searchs[index + 1];
+                            var newFocus = visibleRows[index + 1];
                             GetContainingInputManager().ChangeFocus(newFocus);
 
                             // The row is counted as off screen when it lies above the scroll
@@ -730,7 +730,7 @@ public class WindowsFilePicker : Container, IFilePicker
                     {
                         if (index > 0)
                         {
-                            var newFocus = searchs[index - 1];
+                            var newFocus = visibleRows[index - 1];
                             GetContainingInputManager().ChangeFocus(newFocus);
 
                             if (newFocus.Y < Math.Abs(MainDirectorySection.ScrollContent.Y) || newFocus.Y + newFocus.Height > Math.Abs(MainDirectorySection.ScrollContent.Y - 810))
@@ -742,21 +742,21 @@ public class WindowsFilePicker : Container, IFilePicker
                 }
                 else
                 {
-                    var searchs =
+                    var visibleRows =
                         MainDirectorySection.Where(s => s is IDirectoryElement && s.Alpha > 0)
                             .OrderBy(s => ((IDirectoryElement)s).ID)
                             .ToArray();
-                    if (searchs.Length > 0)
+                    if (visibleRows.Length > 0)
                     {
                         // With nothing focused, Up starts at the last row and Down or Tab start at
                         // the first.
                         if (goBackward && e.Key != Key.Tab)
                         {
-                            GetContainingInputManager().ChangeFocus(searchs.Last());
+                            GetContainingInputManager().ChangeFocus(visibleRows.Last());
                         }
                         else
                         {
-                            GetContainingInputManager().ChangeFocus(searchs.First());
+                            GetContainingInputManager().ChangeFocus(visibleRows.First());
                         }
                     }
                 }

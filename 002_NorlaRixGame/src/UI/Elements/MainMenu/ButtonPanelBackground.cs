@@ -34,8 +34,8 @@ public class ButtonPanelBackground : Container
 
         Height = CountX * VectorSize;
 
-        var affect = false;
-        var affect2 = false;
+        var rowStartsFlipped = false;
+        var tileFlipped = false;
 
         Quads = [];
 
@@ -62,7 +62,7 @@ public class ButtonPanelBackground : Container
                     Size = new Vector2(VectorSize),
                     Position = new Vector2(y * Step, x * VectorSize) + new Vector2(0, Step),
                     Origin = Anchor.BottomCentre,
-                    Rotation = affect2 ? 180 : 0,
+                    Rotation = tileFlipped ? 180 : 0,
                     Colour = GameColors.Background.Lighten(GameBase.RNG.NextSingle() * .3f).Opacity(GameBase.RNG.Next(0, 10) == 1 ? .9f : .99f),
                     Alpha = 0,
                     Depth = .5f,
@@ -89,13 +89,13 @@ public class ButtonPanelBackground : Container
                 quads.Add(sp);
                 AddInternal(sp);
 
-                affect2 = !affect2;
+                tileFlipped = !tileFlipped;
             }
 
-            affect = !affect;
+            rowStartsFlipped = !rowStartsFlipped;
             // Each row starts with the opposite orientation to the one before, so vertical
             // neighbours also interlock.
-            affect2 = affect;
+            tileFlipped = rowStartsFlipped;
         }
 
         Line = new Box

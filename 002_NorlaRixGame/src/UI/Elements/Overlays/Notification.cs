@@ -38,7 +38,7 @@ public partial class Notification : Container
     /// Both constructors share the same 500x70 layout starting 100 px right of the top-right
     /// anchor; this one takes its icon from the source.
     /// </summary>
-    public Notification(NotificationSource ssource, LocalisableString text, float duration, Colour4 colour, Action action)
+    public Notification(NotificationSource source, LocalisableString text, float duration, Colour4 colour, Action action)
     {
         Origin = Anchor.TopRight;
         Anchor = Anchor.TopRight;
@@ -57,7 +57,7 @@ public partial class Notification : Container
 
         OnClickEvent = action;
 
-        Source = ssource;
+        Source = source;
         AutoSizeAxes = Axes.Y;
     }
 

@@ -100,9 +100,9 @@ public partial class ScreenSaver : Container
             for (var j = 0; j < QuadCountY; j++)
             {
                 // Both bottom corners are the same point, so the quad draws as a triangle.
-                var qsprite = new Quad(new Vector2(0, 0), new Vector2(1, 0), new Vector2(0.5f, 1), new Vector2(0.5f, 1));
+                var quad = new Quad(new Vector2(0, 0), new Vector2(1, 0), new Vector2(0.5f, 1), new Vector2(0.5f, 1));
 
-                Quads[i].Add(new QuadrilaterSprite(qsprite)
+                Quads[i].Add(new QuadrilaterSprite(quad)
                 {
                     Size = new Vector2(_vectorSize - 5),
                     Position = new Vector2(i * Step, j * _vectorSize),
@@ -141,7 +141,7 @@ public partial class ScreenSaver : Container
 
             // The 1x1 masked box is only an anchor. Nearly all of the visible light comes from the
             // glow edge effect's 500 to 1400 radius.
-            var aboba = new Container
+            var glow = new Container
             {
                 Masking = true,
                 Size = new Vector2(1),
@@ -163,18 +163,18 @@ public partial class ScreenSaver : Container
                 },
             };
 
-            AddInternal(aboba);
+            AddInternal(glow);
 
             // The same duration is used for fading in, holding and fading out. The glow therefore
             // lives 3 * time, anywhere from 3 to 60 seconds, before it expires. This lets several
             // glows overlap.
             var time = GameBase.RNG.Next(1000, 20000);
 
-            aboba.FadeInFromZero(time)
-                 .Then()
-                 .Delay(time)
-                 .FadeOut(time)
-                 .Expire();
+            glow.FadeInFromZero(time)
+                .Then()
+                .Delay(time)
+                .FadeOut(time)
+                .Expire();
         }
     }
 

@@ -126,7 +126,7 @@ public partial class LanguageMenu : Container
                 overlays.ShowAlert(SettingsStrings.LanguageNotAvailable, 5000, NotificationType.Error);
                 // The dropdown is reverted on the next frame through a call that skips OnChange,
                 // so the revert doesn't re-enter this handler and raise the alert again.
-                Schedule(() => languageDropDown.ChangeWOcall(currentLangEnum));
+                Schedule(() => languageDropDown.ChangeSelectedSilently(currentLangEnum));
             }
             manager.Save();
         };

@@ -83,7 +83,7 @@ namespace NorlaRix.Game.UI.Elements.SongSelection
             Add(progress);
 
             //progress bg
-            var pbg = new CircularProgress()
+            var backgroundRing = new CircularProgress()
             {
                 Colour = new Colour4(0.1f, 0.1f, 0.1f, 1f),
                 Depth = 0.1f,
@@ -95,8 +95,8 @@ namespace NorlaRix.Game.UI.Elements.SongSelection
             };
             // Always full, so it serves as the unfilled track. Depth 0.1 draws it behind the
             // coloured ring at depth 0.
-            pbg.Current.Value = 1.0;
-            Add(pbg);
+            backgroundRing.Current.Value = 1.0;
+            Add(backgroundRing);
 
             //Value text
             diff = new SpriteText()

@@ -77,7 +77,7 @@ public class ModButton : Container, IHasTooltip
         _availableCache = Available;
         _activeCache = Active;
 
-        string titleStracted = ModManager.GetCapitals(Mod);
+        string acronym = ModManager.GetCapitals(Mod);
         string normalTitle = ModManager.GetName(Mod);
 
         Width = 400;
@@ -117,7 +117,7 @@ public class ModButton : Container, IHasTooltip
                     // The 100-wide darker strip on the left holds the short code, centred at X =
                     // 50; the name starts after it at X = 120.
                     Shear = new Vector2(-0.45f, 0),
-                    Text = titleStracted,
+                    Text = acronym,
                     Anchor = Anchor.CentreLeft,
                     Origin = Anchor.Centre,
                     X = 50,

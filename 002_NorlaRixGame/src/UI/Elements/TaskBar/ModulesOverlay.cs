@@ -111,7 +111,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar
         {
             // Bar height. The icon sizes, the corner quads and the -60 hidden offset are all
             // derived from it.
-            var taskbaHeigh = 50f;
+            var taskbarHeight = 50f;
             Children = new Drawable[]
             {
                 RegisterForm = new()
@@ -131,7 +131,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar
                     RelativeSizeAxes = Axes.X,
                     Anchor = Anchor.TopCentre,
                     Origin = Anchor.TopCentre,
-                    Size = new Vector2(0.94f, taskbaHeigh),
+                    Size = new Vector2(0.94f, taskbarHeight),
                     Depth = 0,
                     Y = 10,
                     Children = new Drawable[]
@@ -150,14 +150,14 @@ namespace NorlaRix.Game.UI.Elements.TaskBar
                                     Origin = Anchor.BottomRight,
                                     Anchor = Anchor.BottomLeft,
                                     Colour = GameColors.Background,
-                                    Size = new Vector2(taskbaHeigh),
+                                    Size = new Vector2(taskbarHeight),
                                 },
                                 new QuadrilaterSprite(new Quad(new Vector2(0, 0), new Vector2(0, 1), new Vector2(1, 0), new Vector2(1, 0)))
                                 {
                                     Origin = Anchor.BottomLeft,
                                     Anchor = Anchor.BottomRight,
                                     Colour = GameColors.Background,
-                                    Size = new Vector2(taskbaHeigh),
+                                    Size = new Vector2(taskbarHeight),
                                 },
                                 new BlockingBox
                                 {
@@ -167,12 +167,12 @@ namespace NorlaRix.Game.UI.Elements.TaskBar
                                 StatusArea = new Container
                                 {
                                     AutoSizeAxes = Axes.X,
-                                    Height = taskbaHeigh
+                                    Height = taskbarHeight
                                 },
                                 TasksArea = new Container
                                 {
                                     AutoSizeAxes = Axes.X,
-                                    Height = taskbaHeigh,
+                                    Height = taskbarHeight,
                                     Anchor = Anchor.TopRight,
                                     Origin = Anchor.TopRight
                                 }
@@ -197,25 +197,25 @@ namespace NorlaRix.Game.UI.Elements.TaskBar
             ReconnectingIcon = new SpriteIcon
             {
                 Icon = FontAwesome.Solid.Link,
-                Size = new Vector2(taskbaHeigh * 0.5f),
+                Size = new Vector2(taskbarHeight * 0.5f),
                 Colour = GameColors.Secondary,
             };
 
             ProcessingTasksIcon = new Container
             {
-                Size = new Vector2(taskbaHeigh * 0.5f + 10, taskbaHeigh * 0.5f),
+                Size = new Vector2(taskbarHeight * 0.5f + 10, taskbarHeight * 0.5f),
                 Children = new Drawable[]
                 {
                     new SpriteIcon()
                     {
                         Icon = FontAwesome.Solid.Tasks,
-                        Size = new Vector2(taskbaHeigh * 0.5f),
+                        Size = new Vector2(taskbarHeight * 0.5f),
                         Colour = GameColors.Secondary,
                         X = 10
                     },
                     new CircularContainer()
                     {
-                        Height = (taskbaHeigh * 0.5f),
+                        Height = (taskbarHeight * 0.5f),
                         Width = 5,
                         Masking = true,
                         Children = new Drawable[]
@@ -242,18 +242,18 @@ namespace NorlaRix.Game.UI.Elements.TaskBar
             MutedIcon = new SpriteIcon
             {
                 Icon = FontAwesome.Solid.VolumeMute,
-                Size = new Vector2(taskbaHeigh * 0.5f),
+                Size = new Vector2(taskbarHeight * 0.5f),
             };
 
             BatteryIcon = new BatteryIndicator()
             {
-                Size = new Vector2(taskbaHeigh * 0.6f)
+                Size = new Vector2(taskbarHeight * 0.6f)
             };
 
             UpdatePending = new SpriteIcon()
             {
                 Icon = FontAwesome.Solid.Download,
-                Size = new Vector2(taskbaHeigh * 0.5f),
+                Size = new Vector2(taskbarHeight * 0.5f),
                 Colour = Colour4.LimeGreen,
             };
             UpdatePending.OnLoadComplete += _ =>

@@ -223,14 +223,14 @@ public class TimingMenu : EditorMenu
         };
         absoluteScroll.OnChange += () => AbsoluteTiming = absoluteScroll.State;
 
-        ToggleSwitch hearSubtimingSouds = new(GameColors.Secondary)
+        ToggleSwitch hearSubtimingSounds = new(GameColors.Secondary)
         {
             Size = new Vector2(50, 30),
             State = DoSubTimingSound,
             Anchor = Anchor.CentreLeft,
             Origin = Anchor.CentreLeft,
         };
-        hearSubtimingSouds.OnChange += () => DoSubTimingSound = hearSubtimingSouds.State;
+        hearSubtimingSounds.OnChange += () => DoSubTimingSound = hearSubtimingSounds.State;
 
         return new()
         {
@@ -252,7 +252,7 @@ public class TimingMenu : EditorMenu
                     Anchor = Anchor.CentreLeft,
                     Origin = Anchor.CentreLeft,
                 },
-                hearSubtimingSouds,
+                hearSubtimingSounds,
                 new SpriteText()
                 {
                     Text = EditorStrings.HearSubTimingSounds,

@@ -190,7 +190,7 @@ public partial class FileSprite : Container, IDirectoryElement
             X = 10,
         });
 
-        var folderName = new SpriteText
+        var fileName = new SpriteText
         {
             Font = new FontUsage(size: 30, family: "Varela"),
             X = 50,
@@ -198,7 +198,7 @@ public partial class FileSprite : Container, IDirectoryElement
             Origin = Anchor.CentreLeft,
             Text = File.Name.Length > 32 ? File.Name[..30] + "..." : File.Name
         };
-        AddInternal(folderName);
+        AddInternal(fileName);
         AddInternal(new SpriteText
         {
             Font = new FontUsage(size: 20, family: "Varela"),

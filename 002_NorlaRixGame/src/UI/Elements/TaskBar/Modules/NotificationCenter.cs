@@ -169,21 +169,21 @@ public partial class NotificationCenter : Container, ITaskbarModuleCustom
         {
             get
             {
-                string returner;
+                string title;
 
                 if (User != null)
                 {
                     if (!string.IsNullOrEmpty(Channel))
-                        returner = User.Name + $" (#{Channel})";
+                        title = User.Name + $" (#{Channel})";
                     else
-                        returner = User.Name ?? "";
+                        title = User.Name ?? "";
                 }
                 else
                 {
-                    returner = Enum.GetName(typeof(NotificationSource), Source);
+                    title = Enum.GetName(typeof(NotificationSource), Source);
                 }
 
-                return returner;
+                return title;
             }
         }
     }

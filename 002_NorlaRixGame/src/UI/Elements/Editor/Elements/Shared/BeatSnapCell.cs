@@ -262,7 +262,7 @@ public partial class BeatSnapCell : Container
                             Child = new Box
                             {
                                 RelativeSizeAxes = Axes.Both,
-                                Colour = Editor.SixtColour,
+                                Colour = Editor.SixthBeatColour,
                             },
                             Depth = 0f,
                         }

@@ -186,9 +186,9 @@ public partial class GlobalTimeline : Container
         {
             // Minutes only cover 0 to 59 here, so hours are not shown. For example, 3725500 ms
             // reads "02 : 05.500".
-            var milTime = TimeSpan.FromMilliseconds(AudioTime.Value);
+            var time = TimeSpan.FromMilliseconds(AudioTime.Value);
             rawText.Text = ((int)(AudioTime.Value)).ToString();
-            readableText.Text = $"{milTime.Minutes:D2} : {milTime.Seconds:D2}.{milTime.Milliseconds:D3}";
+            readableText.Text = $"{time.Minutes:D2} : {time.Seconds:D2}.{time.Milliseconds:D3}";
         };
 
         timeStampContainer.Add(readableText);
@@ -407,7 +407,7 @@ public partial class GlobalTimeline : Container
                     // Width and X are both fractions of the song length because RelativeSizeAxes
                     // and RelativePositionAxes are X. A phase from 30000 ms to 45000 ms in a
                     // 120000 ms song gives X = 0.25 and Width = 0.125.
-                    var dura = new CircularContainer
+                    var feverBar = new CircularContainer
                     {
                         Height = 5,
                         Width = (float)(change.StartTime / duration - startedTime / duration),
@@ -422,7 +422,7 @@ public partial class GlobalTimeline : Container
                         Child = new Box { Colour = EditorScreen.FeverChangeColour, RelativeSizeAxes = Axes.Both }
                     };
 
-                    TimingBar.Add(dura);
+                    TimingBar.Add(feverBar);
                     // Once the phase has a closing bar, the fade marker from its start is dropped.
                     // A phase that never closes keeps only its fade marker.
                     fever?.Expire();

@@ -163,7 +163,7 @@ public partial class RegistryEntry : Container
                         EnumDropdown = new DropDown<object>(dict, Entry.Value) { Height = 30, RelativeSizeAxes = Axes.X };
                         EnumDropdown.OnChange += () => Entry.Set(EnumDropdown.Selected);
                         if (Entry.Bindable != null)
-                            SetEvent(nameof(EnumBindableCange));
+                            SetEvent(nameof(EnumBindableChange));
                         container.Add(EnumDropdown);
                         break;
                     }
@@ -233,12 +233,12 @@ public partial class RegistryEntry : Container
         UpdateIndicatorEffects();
         ReadOnlyText.Text = e.NewValue.ToString();
     }
-    private void EnumBindableCange<T>(osu.Framework.Bindables.ValueChangedEvent<T> e)
+    private void EnumBindableChange<T>(osu.Framework.Bindables.ValueChangedEvent<T> e)
     {
         UpdateIndicatorEffects();
         // Updates the dropdown without raising OnChange, so a bindable change is not written back
         // through Entry.Set.
-        EnumDropdown.ChangeWOcall(e.NewValue);
+        EnumDropdown.ChangeSelectedSilently(e.NewValue);
     }
     private void BooleanBindableChange<T>(osu.Framework.Bindables.ValueChangedEvent<T> e)
     {

@@ -812,17 +812,17 @@ public partial class BeatmapView : Container
     {
         BadgesArea.Clear();
         BadgesArea.FadeIn(200);
-        SpriteText friendText = null!;
-        Box friendBox = null!;
-        SpriteIcon friendIcon = null!;
-        FlexContainer friendButton = null!;
-        friendButton = new FlexContainer
+        SpriteText downloadText = null!;
+        Box downloadBox = null!;
+        SpriteIcon downloadIcon = null!;
+        FlexContainer downloadButton = null!;
+        downloadButton = new FlexContainer
         {
             Height = 50,
             AutoSizeAxes = Axes.X,
             Children = new Drawable[]
             {
-                friendText = new SpriteText {
+                downloadText = new SpriteText {
                     Margin = new MarginPadding{ Left = 45, Right = 15},
                     Text = Strings.System.GlobalStrings.Error,
                     Font = new FontUsage("Varela", 30, "Bold"),
@@ -830,13 +830,13 @@ public partial class BeatmapView : Container
                     Anchor = Anchor.CentreLeft,
                     Origin = Anchor.CentreLeft
                 },
-                friendBox = new Box {
+                downloadBox = new Box {
                     RelativeSizeAxes = Axes.Both,
                     Depth = 1,
                     Colour = Colour4.White,
                     Alpha = .1f
                 },
-                friendIcon = new SpriteIcon {
+                downloadIcon = new SpriteIcon {
                     Icon = FontAwesome.Solid.Spinner,
                     Anchor = Anchor.CentreLeft,
                     Origin = Anchor.CentreLeft,
@@ -852,10 +852,10 @@ public partial class BeatmapView : Container
             BorderThickness = 4
         };
 
-        friendButton.OnClickEvent += _ =>
+        downloadButton.OnClickEvent += _ =>
         {
             // A click made while the label shows Downloading or Unavailable does nothing.
-            if (!IsInterractible(friendText))
+            if (!IsInterractible(downloadText))
                 return;
 
             Task.Run(async () =>
@@ -900,30 +900,30 @@ public partial class BeatmapView : Container
         // This runs on every frame the button is updated, and each run starts a background
         // GetMapState and schedules the relabel, so the button follows download progress without
         // events.
-        friendButton.OnUpdate += _ =>
+        downloadButton.OnUpdate += _ =>
         {
-            ReloadDownloadSetButton(friendButton, friendText, friendIcon);
+            ReloadDownloadSetButton(downloadButton, downloadText, downloadIcon);
         };
 
-        friendButton.OnHoverEvent += _ =>
+        downloadButton.OnHoverEvent += _ =>
         {
-            if (!IsInterractible(friendText))
+            if (!IsInterractible(downloadText))
                 return;
 
-            friendBox.FadeIn(100);
-            friendText.FadeColour(GameColors.Foreground2, 100);
-            friendIcon.FadeColour(GameColors.Foreground2, 100);
+            downloadBox.FadeIn(100);
+            downloadText.FadeColour(GameColors.Foreground2, 100);
+            downloadIcon.FadeColour(GameColors.Foreground2, 100);
         };
 
-        friendButton.OnHoverLostEvent += _ =>
+        downloadButton.OnHoverLostEvent += _ =>
         {
-            friendBox.FadeTo(.1f, 100);
-            friendText.FadeColour(Colour4.White, 100);
-            friendIcon.FadeColour(Colour4.White, 100);
+            downloadBox.FadeTo(.1f, 100);
+            downloadText.FadeColour(Colour4.White, 100);
+            downloadIcon.FadeColour(Colour4.White, 100);
         };
 
         BadgesArea.Add(
-            friendButton
+            downloadButton
         );
 
         SpriteText userName = new SpriteText

@@ -67,7 +67,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.NotifcationCenter
         /// </summary>
         public void StoreNotification(NotificationCenter.NotifStruct notif)
         {
-            InternalNotif internotif = new(notif.Text, notif.OriginColour, notif.Source, notif.Invoke)
+            InternalNotif internalNotif = new(notif.Text, notif.OriginColour, notif.Source, notif.Invoke)
             {
                 CreationTime = notif.CreationTime
             };
@@ -135,16 +135,16 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.NotifcationCenter
                 DeployableContainer deployableContainer = new(icon, grouping.First().Title);
                 foreach (NotificationCenter.NotifStruct notif in grouping)
                 {
-                    InternalNotif internotif = new(notif.Text, notif.OriginColour, notif.Source, notif.Invoke);
-                    internotif.OnClickEvent += () =>
+                    InternalNotif internalNotif = new(notif.Text, notif.OriginColour, notif.Source, notif.Invoke);
+                    internalNotif.OnClickEvent += () =>
                     {
                         // Clicking an entry removes its struct and rebuilds immediately, so the
                         // entry disappears after its action has run.
                         NotifList.Remove(notif);
                         Reload();
                     };
-                    internotif.CreationTime = notif.CreationTime;
-                    deployableContainer.AddEvent(internotif);
+                    internalNotif.CreationTime = notif.CreationTime;
+                    deployableContainer.AddEvent(internalNotif);
                 }
                 return deployableContainer;
             }))

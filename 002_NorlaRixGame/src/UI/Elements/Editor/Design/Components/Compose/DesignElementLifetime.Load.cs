@@ -84,10 +84,10 @@ namespace NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose
 
 
             Box sliderBG;
-            Container h;
-            Container t;
-            SpriteIcon sih;
-            SpriteIcon sit;
+            Container headWrapper;
+            Container tailWrapper;
+            SpriteIcon headIcon;
+            SpriteIcon tailIcon;
             Add(Slider = new FlexContainer()
             {
                 RelativeSizeAxes = Axes.Both,
@@ -100,7 +100,7 @@ namespace NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose
                         Colour = GameColors.Secondary,
                         Alpha = 0.3f,
                     },
-                    h = new Container()
+                    headWrapper = new Container()
                     {
                         RelativeSizeAxes = Axes.Y,
                         X = 5,
@@ -117,7 +117,7 @@ namespace NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose
                                 {
                                     RelativeSizeAxes = Axes.Both,
                                 },
-                                sih = new SpriteIcon
+                                headIcon = new SpriteIcon
                                 {
                                     Anchor = Anchor.Centre,
                                     Origin = Anchor.Centre,
@@ -128,7 +128,7 @@ namespace NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose
                             ]
                         },
                     },
-                    t = new Container()
+                    tailWrapper = new Container()
                     {
                         RelativeSizeAxes = Axes.Y,
                         Anchor = Anchor.TopRight,
@@ -148,7 +148,7 @@ namespace NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose
                                 {
                                     RelativeSizeAxes = Axes.Both,
                                 },
-                                sit = new SpriteIcon
+                                tailIcon = new SpriteIcon
                                 {
                                     Anchor = Anchor.Centre,
                                     Origin = Anchor.Centre,
@@ -180,8 +180,8 @@ namespace NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose
                 double posX = Content.ToLocalSpace(e.ScreenSpaceMousePosition).X / Content.DrawWidth * AudioManager.CurrentTrack.Length;
                 // The snap distance is 5 px expressed as time. With the same numbers, 5 / 1000 *
                 // 120000 = 600 ms.
-                double sepsi_posX = 5 / Content.DrawWidth * AudioManager.CurrentTrack.Length;
-                if (Math.Abs(AudioManager.AudioTime - posX) < sepsi_posX)
+                double snapDistance = 5 / Content.DrawWidth * AudioManager.CurrentTrack.Length;
+                if (Math.Abs(AudioManager.AudioTime - posX) < snapDistance)
                 {
                     posX = AudioManager.AudioTime;
                 }
@@ -197,8 +197,8 @@ namespace NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose
             SliderTail.OnDragEvent += (e) =>
             {
                 double posX = Content.ToLocalSpace(e.ScreenSpaceMousePosition).X / Content.DrawWidth * AudioManager.CurrentTrack.Length;
-                double sepsi_posX = 5 / Content.DrawWidth * AudioManager.CurrentTrack.Length;
-                if (Math.Abs(AudioManager.AudioTime - posX) < sepsi_posX)
+                double snapDistance = 5 / Content.DrawWidth * AudioManager.CurrentTrack.Length;
+                if (Math.Abs(AudioManager.AudioTime - posX) < snapDistance)
                 {
                     posX = AudioManager.AudioTime;
                 }
@@ -233,16 +233,16 @@ namespace NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose
                 double posX = finalX / Content.DrawWidth * AudioManager.CurrentTrack.Length;
                 double posXEnd = posX + duration;
 
-                double sepsi_posX = 5 / Content.DrawWidth * AudioManager.CurrentTrack.Length;
+                double snapDistance = 5 / Content.DrawWidth * AudioManager.CurrentTrack.Length;
 
                 // Snapping the start takes priority over snapping the end. The track bounds are
                 // only enforced when neither snap applies.
-                if (Math.Abs(AudioManager.AudioTime - posX) < sepsi_posX)
+                if (Math.Abs(AudioManager.AudioTime - posX) < snapDistance)
                 {
                     posX = AudioManager.AudioTime;
                     posXEnd = posX + duration;
                 }
-                else if (Math.Abs(AudioManager.AudioTime - posXEnd) < sepsi_posX)
+                else if (Math.Abs(AudioManager.AudioTime - posXEnd) < snapDistance)
                 {
                     posXEnd = AudioManager.AudioTime;
                     posX = posXEnd - duration;
@@ -271,14 +271,14 @@ namespace NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose
             // 10 and 20.
             SliderHead.OnUpdate += _ =>
             {
-                h.Width = SliderHead.Width + 5;
-                sih.Size = new Vector2(h.Width - 5);
+                headWrapper.Width = SliderHead.Width + 5;
+                headIcon.Size = new Vector2(headWrapper.Width - 5);
             };
 
             SliderTail.OnUpdate += _ =>
             {
-                t.Width = SliderTail.Width + 5;
-                sit.Size = new Vector2(h.Width - 5);
+                tailWrapper.Width = SliderTail.Width + 5;
+                tailIcon.Size = new Vector2(headWrapper.Width - 5);
             };
 
             this.TimeIndicator = new CircularContainer

@@ -339,11 +339,11 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat
                 flow.AddText(badge);
                 flow.AddText(" ");
 
-                string linkc = badge.Text.ToString();
+                string linkText = badge.Text.ToString();
 
                 // Duplicate image links in one message produce a single preview, because
                 // attachments are keyed by their Name, which is set to the link text below.
-                if (type == MessageSegmentType.URL && Attachements.All(s => s.Name != linkc) && linkc.IsImageUrl().Result)
+                if (type == MessageSegmentType.URL && Attachements.All(s => s.Name != linkText) && linkText.IsImageUrl().Result)
                 {
                     Sprite img = new Sprite()
                     {
@@ -376,7 +376,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat
                     cont.OnHoverEvent += (_) => { cont.FadeTo(0.7f, 100); };
 
                     cont.OnHoverLostEvent += (_) => { cont.FadeTo(1, 100); };
-                    cont.Name = linkc;
+                    cont.Name = linkText;
                     Attachements.Add(cont);
 
                     // The texture fetch runs off the update thread; the texture assignment and
@@ -386,7 +386,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat
                         // The link text may hold more than the bare address, so only the first
                         // matching http or https URL is passed to the proxy; if nothing matches,
                         // an empty URL is requested.
-                        string url = System.Text.RegularExpressions.Regex.Match(linkc, @"https?:\/\/(www\.)?[-a-zA-Z0-9@:%._\+~#=]{1,256}\.[a-zA-Z0-9()]{1,6}\b([-a-zA-Z0-9()@:%_\+.~#?&\/\/=]*)").Value;
+                        string url = System.Text.RegularExpressions.Regex.Match(linkText, @"https?:\/\/(www\.)?[-a-zA-Z0-9@:%._\+~#=]{1,256}\.[a-zA-Z0-9()]{1,6}\b([-a-zA-Z0-9()@:%_\+.~#?&\/\/=]*)").Value;
                         var tex = Textures.Get($"https://external.mediaproxy.example/external?url={url}");
 
                         cont.OnClickEvent += (_) => { Modules.PelmerelNetwork.ShowModal(tex, url); };
@@ -401,7 +401,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat
                             }
                             catch
                             {
-                                Logger.Log("Failed to fetch ressource : https://external.mediaproxy.example/external?url=" + linkc, LoggingTarget.Performance, LogLevel.Error);
+                                Logger.Log("Failed to fetch ressource : https://external.mediaproxy.example/external?url=" + linkText, LoggingTarget.Performance, LogLevel.Error);
                             }
                         });
                     });

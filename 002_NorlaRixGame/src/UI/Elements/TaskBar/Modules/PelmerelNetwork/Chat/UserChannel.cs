@@ -52,7 +52,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat
         [BackgroundDependencyLoader]
         private void Load(TextureStore textures)
         {
-            var test = new Sprite
+            var avatar = new Sprite
             {
                 RelativeSizeAxes = Axes.Both,
                 Size = Vector2.One,
@@ -68,12 +68,12 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat
                 Size = new Vector2(0.8f),
                 RelativeSizeAxes = Axes.Both,
 
-                Child = test
+                Child = avatar
             };
 
             // The load finishes off the update thread, so its result is handed back through
             // Schedule before it touches the drawable tree.
-            test.LoadAsyncSprite(textures, ApiUris.UserAvatar(User.ID), AssetsConstants.DefaultAvatar)
+            avatar.LoadAsyncSprite(textures, ApiUris.UserAvatar(User.ID), AssetsConstants.DefaultAvatar)
                 .ContinueWith(s => Schedule(s.Result));
         }
 

@@ -32,7 +32,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat
 
         public Container AvatarCont { get; set; }
 
-        public CircularContainer Jeton { get; set; }
+        public CircularContainer StatusDot { get; set; }
 
         public SpriteText Username { get; set; }
 
@@ -94,7 +94,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat
 
             // The status dot sits just above the vertical centre, to the right of the 50-wide
             // avatar, with the name starting after it.
-            Jeton = new CircularContainer
+            StatusDot = new CircularContainer
             {
                 Masking = true,
                 X = 55,
@@ -110,7 +110,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat
                 }
             };
 
-            AddInternal(Jeton);
+            AddInternal(StatusDot);
 
             AddInternal(Username = new SpriteText
             {
@@ -234,7 +234,7 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Chat
         {
             User.Presence = presence;
             Alpha = User.Presence.Status != 0 ? 1f : 0.5f;
-            Jeton.Colour = GetColourForStatus(User.Presence.Status);
+            StatusDot.Colour = GetColourForStatus(User.Presence.Status);
             Activity.Text = User.Presence.Activity;
             UpdateLabel();
         }

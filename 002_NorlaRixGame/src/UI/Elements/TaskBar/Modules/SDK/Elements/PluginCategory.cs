@@ -101,8 +101,8 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.SDK.Elements
                 ]
             };
 
-            Header.OnHoverEvent += AddedHeaderOnuHoverEvent;
-            Header.OnHoverLostEvent += AddedHeaderOnuHoverLostEvent;
+            Header.OnHoverEvent += HeaderOnHover;
+            Header.OnHoverLostEvent += HeaderOnHoverLost;
             // A click on the header toggles the group; Extend and Collapse ignore calls that would
             // not change the state.
             Header.OnClickEvent += (E) =>
@@ -240,14 +240,14 @@ namespace NorlaRix.Game.UI.Elements.TaskBar.Modules.SDK.Elements
 
         }
 
-        private void AddedHeaderOnuHoverEvent(HoverEvent _)
+        private void HeaderOnHover(HoverEvent _)
         {
 
             // Hover raises the background alpha from its resting 0.1 to 0.2; hover lost restores
             // 0.1.
             HeaderBG.FadeTo(0.2f, 200, Easing.OutQuint);
         }
-        private void AddedHeaderOnuHoverLostEvent(HoverLostEvent _)
+        private void HeaderOnHoverLost(HoverLostEvent _)
         {
 
             HeaderBG.FadeTo(0.1f, 200, Easing.OutQuint);

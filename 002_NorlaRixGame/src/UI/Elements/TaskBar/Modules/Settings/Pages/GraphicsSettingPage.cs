@@ -293,10 +293,11 @@ public partial class GraphicsSettingPage : Container
                 var currentLangEnum = (Language)Enum.Parse(typeof(Language), currentLang);
                 overlays.ShowAlert(Strings.Modules.SettingsStrings.LanguageNotAvailable,5000, NotificationType.Warning);
                 // The revert is scheduled so it runs after the current change handling has
-                // finished, and uses ChangeWOcall so reverting does not fire this handler again.
+                // finished, and uses ChangeSelectedSilently so reverting does not fire this
+                // handler again.
                 Schedule(() =>
                 {
-                    languageDropDown.ChangeWOcall(currentLangEnum);
+                    languageDropDown.ChangeSelectedSilently(currentLangEnum);
                 });
             }
 

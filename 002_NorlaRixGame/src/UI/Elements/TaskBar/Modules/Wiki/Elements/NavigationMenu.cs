@@ -128,8 +128,8 @@ public class NavigationMenu : Container
                 var page = currentNode.UnderlyingPages.Find(s => s.Name.ToLower() == path);
                 if (page != null)
                 {
-                    var waitforme = currentDrawables.Find(s => s is DocumentButton d && d.WikiPage.Name.ToLower() == path);
-                    MainSection.ScrollTo(waitforme!);
+                    var documentButton = currentDrawables.Find(s => s is DocumentButton d && d.WikiPage.Name.ToLower() == path);
+                    MainSection.ScrollTo(documentButton!);
                 }
 
                 break;

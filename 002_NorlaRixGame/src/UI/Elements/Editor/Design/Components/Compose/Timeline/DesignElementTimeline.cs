@@ -530,7 +530,7 @@ public partial class DesignElementTimeline : Container
         var w = RightWidth + 2.5f;
         // This is the pixel width of the seek area, matching the width that seekContainer's update
         // computes. It keeps the indicator aligned with where a click would seek.
-        var wa = DrawWidth - w - 10;
+        var seekWidth = DrawWidth - w - 10;
 
         if (relTimeIndicator is < 0d or > 1d)
         {
@@ -539,7 +539,7 @@ public partial class DesignElementTimeline : Container
         else
         {
             TimeIndicator.Alpha = 1;
-            TimeIndicator.X = w + (Convert.ToSingle(relTimeIndicator * wa));
+            TimeIndicator.X = w + (Convert.ToSingle(relTimeIndicator * seekWidth));
         }
 
         var start = TimeSpan.FromMilliseconds(Math.Round(elementStart));

@@ -245,9 +245,9 @@ public partial class OffsetVisualizer : Container
     {
         // The time is truncated to whole milliseconds. Times before the BPM offset count as zero
         // progress.
-        var retunTime = (int)(time - AudioManager.CurrentBPMOffset);
+        var timeSinceOffset = (int)(time - AudioManager.CurrentBPMOffset);
 
-        if (retunTime < 0)
+        if (timeSinceOffset < 0)
         {
             return 0;
         }
@@ -255,7 +255,7 @@ public partial class OffsetVisualizer : Container
         // This is the beat length in milliseconds, for example 500 at 120 BPM.
         var beatLength = 60000f / AudioManager.CurrentBPM;
 
-        return (retunTime % beatLength) / beatLength;
+        return (timeSinceOffset % beatLength) / beatLength;
     }
 
     public int BeatIndex()
