@@ -20,11 +20,11 @@ internal abstract class DecayStrainSkill : StrainSkill
     {
         // IndexOf finds the first equal item, so each call is a linear scan and notes should be
         // distinct objects.
-        var lastIndex = HitObjects.IndexOf(hitObject);
+        var index = HitObjects.IndexOf(hitObject);
 
-        if (lastIndex > 0)
+        if (index > 0)
         {
-            var lastHitObject = HitObjects[lastIndex - 1];
+            var lastHitObject = HitObjects[index - 1];
             // Strain decays by DecayBase raised to the gap in seconds; at 0.4 a 500 ms gap keeps
             // about 63 percent.
             CurrentStrain *= ApplyDecay(hitObject.StartTime - lastHitObject.StartTime);
@@ -37,13 +37,13 @@ internal abstract class DecayStrainSkill : StrainSkill
 
     public override double CalculateInitialStrain(double time, HitObject hitObject)
     {
-        var lastIndex = HitObjects.IndexOf(hitObject);
+        var index = HitObjects.IndexOf(hitObject);
         // For the first note the gap is measured from the note itself.
         HitObject lastHitObject = hitObject;
 
-        if (lastIndex > 0)
+        if (index > 0)
         {
-            lastHitObject = HitObjects[lastIndex - 1];
+            lastHitObject = HitObjects[index - 1];
         }
 
         return CurrentStrain * ApplyDecay(time - lastHitObject.StartTime);

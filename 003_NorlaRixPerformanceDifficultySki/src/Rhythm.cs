@@ -22,17 +22,17 @@ class Rhythm : TimedChunkedDecayStrainSkill
     {
         // Each value is the time from one note's start to the next note's end, so long note length
         // adds to the gap.
-        var rhythmStrains = chunk.SkipLast(1).Zip(chunk.Skip(1))
+        var gaps = chunk.SkipLast(1).Zip(chunk.Skip(1))
             .Select(x => (double)x.Item2.StartTime + x.Item2.Length - x.Item1.StartTime);
 
         // At least two gaps, which means three notes, are needed for a deviation.
-        if (rhythmStrains.Count() < 2)
+        if (gaps.Count() < 2)
         {
             return 0;
         }
 
         // Coefficient of variation scaled by the gap count, so longer uneven chunks score higher.
-        return rhythmStrains.StandardDeviation() / rhythmStrains.Average() * rhythmStrains.Count();
+        return gaps.StandardDeviation() / gaps.Average() * gaps.Count();
     }
 }
 

@@ -12,8 +12,8 @@ internal class Stamina : DecayStrainSkill
     public List<SingleKey> Keys { get; set; } =
         [new SingleKey(), new SingleKey(), new SingleKey(), new SingleKey()];
 
-    public int LastTopIndex { get; set; } = 0;
-    public int LastBottomIndex { get; set; } = 2;
+    public int NextTopKey { get; set; } = 0;
+    public int NextBottomKey { get; set; } = 2;
 
     public override double DecayBase => 0.4;
     public override double DecayWeight => 0.9;
@@ -29,34 +29,34 @@ internal class Stamina : DecayStrainSkill
     {
         var pos = hitObject.Position;
 
-        int idx = -1;
+        int keyIndex = -1;
 
         if (pos == NotePosition.Top)
         {
-            idx = this.LastTopIndex;
+            keyIndex = this.NextTopKey;
         }
         else if (pos == NotePosition.Bottom)
         {
-            idx = this.LastBottomIndex;
+            keyIndex = this.NextBottomKey;
         }
 
         // Notes in neither lane add no strain and do not move any key.
-        if (idx == -1)
+        if (keyIndex == -1)
         {
             return 0;
         }
 
-        var value = Keys[idx].StrainValue(hitObject);
+        var value = Keys[keyIndex].StrainValue(hitObject);
 
         if (pos == NotePosition.Top)
         {
-            this.LastTopIndex = this.LastTopIndex == 0 ? 1 : 0;
+            this.NextTopKey = this.NextTopKey == 0 ? 1 : 0;
             return value;
         }
 
         if (pos == NotePosition.Bottom)
         {
-            this.LastBottomIndex = this.LastBottomIndex == 3 ? 2 : 3;
+            this.NextBottomKey = this.NextBottomKey == 3 ? 2 : 3;
         }
 
         return value;

@@ -59,16 +59,16 @@ internal abstract class StrainSkill : Skill
 
         IEnumerable<double> peaks = GetCurrentPeaks();
 
-        List<double> sortedPeaks = new List<double>();
+        List<double> positivePeaks = new List<double>();
 
         foreach (var v in peaks)
         {
             // Zero peaks are dropped so they take no weight slot.
             if (v > 0)
-                sortedPeaks.Add(v);
+                positivePeaks.Add(v);
         }
 
-        foreach (double strain in sortedPeaks.OrderByDescending(d => d))
+        foreach (double strain in positivePeaks.OrderByDescending(d => d))
         {
             difficulty += strain * weight;
             // With DecayWeight 0.9 the sorted peaks weigh 1, 0.9, 0.81 and so on.

@@ -33,7 +33,7 @@ internal abstract class TimedChunkedStrainSkill : ChunkedStrainSkill
             new Tuple<List<HitObject>, DefaultList<List<HitObject>>>(rightNotes, rightSplits)
         };
 
-        foreach (var (notes, splitGlobal) in splits)
+        foreach (var (notes, laneSplits) in splits)
         {
             foreach (var hitObject in notes)
             {
@@ -41,7 +41,7 @@ internal abstract class TimedChunkedStrainSkill : ChunkedStrainSkill
                 // no notes still become empty chunks.
                 int splitIndex = hitObject.StartTime / SplitTime;
 
-                splitGlobal[splitIndex].Add(hitObject);
+                laneSplits[splitIndex].Add(hitObject);
             }
         }
 

@@ -13,7 +13,7 @@ public static class ChatEndpoints
     /// <summary>
     /// A history page: the newest messages, oldest first.
     /// </summary>
-    private const int page = 50;
+    private const int page_size = 50;
 
     public static void Map(WebApplication app)
     {
@@ -29,7 +29,7 @@ public static class ChatEndpoints
             {
                 if (store.Channels.All(c => c.ID != id))
                     return Results.NotFound();
-                return Json.Ok(store.PublicMessages.Where(m => m.ChannelID == id).TakeLast(page).ToList());
+                return Json.Ok(store.PublicMessages.Where(m => m.ChannelID == id).TakeLast(page_size).ToList());
             }
         });
 
@@ -37,7 +37,7 @@ public static class ChatEndpoints
         {
             var caller = Json.Caller(context);
             lock (store)
-                return Json.Ok(store.PrivateMessages.Where(m => (m.SenderID == caller && m.User == id) || (m.SenderID == id && m.User == caller)).TakeLast(page).ToList());
+                return Json.Ok(store.PrivateMessages.Where(m => (m.SenderID == caller && m.User == id) || (m.SenderID == id && m.User == caller)).TakeLast(page_size).ToList());
         }).RequireAuthorization();
 
         app.MapPost("/api/chat/direct/{id}/messages", async (string id, HttpContext context, Store store, IHubContext<GameHub> hub) =>

@@ -97,34 +97,34 @@ namespace NorlaRix.Common.Beatmaps.Old
         {
             // The event at exactly the given offset is not yet active, because the comparison is
             // strict.
-            var listHits = Fevers.TakeWhile(x => x.Offset < offset).ToArray();
+            var reached = Fevers.TakeWhile(x => x.Offset < offset).ToArray();
             // With no fever event before the offset, fever is off.
-            return (Fevers.Count > 0 && listHits.Length != 0) && listHits.Last().State;
+            return (Fevers.Count > 0 && reached.Length != 0) && reached.Last().State;
         }
 
         public float GetSpeedMultiplierAt(int offset)
         {
             // Uses the same strict comparison as fever, so a change takes effect only after its
             // own offset.
-            var listHits = SpeedChanges.TakeWhile(x => x.Offset < offset).ToArray();
+            var reached = SpeedChanges.TakeWhile(x => x.Offset < offset).ToArray();
             if (SpeedChanges.Count <= 0)
                 return 1;
             else
             {
-                if (listHits.Length == 0)
+                if (reached.Length == 0)
                     return 1;
                 else
                 {
                     // The multiplier of the latest change before the offset; with none, speed
                     // stays 1.
-                    return listHits.Last().Speed;
+                    return reached.Last().Speed;
                 }
             }
         }
 
         public float GetBPMAt(int offset)
         {
-            var listHits = BPMChanges.TakeWhile(x => x.Offset < offset).ToArray();
+            var reached = BPMChanges.TakeWhile(x => x.Offset < offset).ToArray();
             // A chart without tempo events falls back to 60 BPM.
             if (BPMChanges.Count <= 0)
                 return 60;
@@ -132,11 +132,11 @@ namespace NorlaRix.Common.Beatmaps.Old
             {
                 // Before the first change, the first BPM is used backward, so early notes share
                 // the opening tempo.
-                if (listHits.Length == 0)
+                if (reached.Length == 0)
                     return BPMChanges.First().BPM;
                 else
                 {
-                    return listHits.Last().BPM;
+                    return reached.Last().BPM;
                 }
             }
         }
@@ -145,17 +145,17 @@ namespace NorlaRix.Common.Beatmaps.Old
         {
             // Unlike the other lookups this uses "<=", so a change exactly at the offset counts as
             // already reached.
-            var listHits = BPMChanges.TakeWhile(x => x.Offset <= offset).ToArray();
+            var reached = BPMChanges.TakeWhile(x => x.Offset <= offset).ToArray();
             if (BPMChanges.Count <= 0)
                 return 0;
             else
             {
                 // Before any change, the first change's offset is returned, not zero.
-                if (listHits.Length == 0)
+                if (reached.Length == 0)
                     return BPMChanges.First().Offset;
                 else
                 {
-                    return listHits.Last().Offset;
+                    return reached.Last().Offset;
                 }
             }
         }

@@ -249,13 +249,13 @@ namespace NorlaRix.Common.Beatmaps.Scores
                 // becomes 0.955.
                 float acc = Accuracy / 100;
                 ScoreRankLetter rank;
-                float miss = 0;
+                float sThreshold = 0;
                 if (((int)Mods & 0) == 1)
-                    miss = 1f;
+                    sThreshold = 1f;
                 else if (((int)Mods & 1) == 1)
-                    miss = 1f;
+                    sThreshold = 1f;
                 else if (((int)Mods & 2) == 1)
-                    miss = 1f;
+                    sThreshold = 1f;
                 else
                 {
                     if (((int)Mods & 3) == 1 || ((int)Mods & 4) == 1 || ((int)Mods & 5) == 1 || ((int)Mods & 6) == 1 || ((int)Mods & 7) == 1)
@@ -264,30 +264,30 @@ namespace NorlaRix.Common.Beatmaps.Scores
                         switch (TotalMiss)
                         {
                             case 0:
-                                miss = 0.90f;
+                                sThreshold = 0.90f;
                                 break;
                             case 1:
                             case 2:
-                                miss = 0.95f;
+                                sThreshold = 0.95f;
                                 break;
                             case 3:
                             case 4:
-                                miss = 0.96f;
+                                sThreshold = 0.96f;
                                 break;
                             case 5:
                             case 6:
-                                miss = 0.97f;
+                                sThreshold = 0.97f;
                                 break;
                             case 7:
                             case 8:
-                                miss = 0.98f;
+                                sThreshold = 0.98f;
                                 break;
                             case 9:
                             case 10:
-                                miss = 0.99f;
+                                sThreshold = 0.99f;
                                 break;
                             default:
-                                miss = 1f;
+                                sThreshold = 1f;
                                 break;
                         }
                     }
@@ -297,31 +297,31 @@ namespace NorlaRix.Common.Beatmaps.Scores
                         switch (TotalMiss)
                         {
                             case 0:
-                                miss = 0.90f;
+                                sThreshold = 0.90f;
                                 break;
                             case 1:
-                                miss = 0.95f;
+                                sThreshold = 0.95f;
                                 break;
                             case 2:
-                                miss = 0.96f;
+                                sThreshold = 0.96f;
                                 break;
                             case 3:
-                                miss = 0.97f;
+                                sThreshold = 0.97f;
                                 break;
                             case 4:
-                                miss = 0.98f;
+                                sThreshold = 0.98f;
                                 break;
                             case 5:
-                                miss = 0.99f;
+                                sThreshold = 0.99f;
                                 break;
                             default:
-                                miss = 1f;
+                                sThreshold = 1f;
                                 break;
                         }
                     }
                 }
                 // A play with no misses is graded only by accuracy, and SS needs exactly 100.
-                if (TotalMiss == 0 && miss != 1)
+                if (TotalMiss == 0 && sThreshold != 1)
                 {
                     if (acc == 1)
                     {
@@ -348,7 +348,7 @@ namespace NorlaRix.Common.Beatmaps.Scores
                 {
                     // With misses, S needs accuracy at or above the threshold, e.g. 3 misses in
                     // the per-miss table need 0.97.
-                    if (acc >= miss)
+                    if (acc >= sThreshold)
                     {
                         rank = ScoreRankLetter.S;
                     }
@@ -380,82 +380,82 @@ namespace NorlaRix.Common.Beatmaps.Scores
         /// Same rule as Rank but from a raw accuracy list; an empty list grades as full accuracy,
         /// giving SS.
         /// </summary>
-        public static string ComputeRank(List<float> accList, int Mods)
+        public static string ComputeRank(List<float> accList, int mods)
         {
             float acc = accList.Count > 0 ? accList.Average() / 100 : 1;
             string rank;
-            float miss = 0;
+            float sThreshold = 0;
             // Misses are counted here from the list, not taken from a stored total.
-            int TotalMiss = accList.Count(s => s == 0);
-            if ((Mods & 0) == 1)
-                miss = 1f;
-            else if ((Mods & 1) == 1)
-                miss = 1f;
-            else if ((Mods & 2) == 1)
-                miss = 1f;
+            int totalMiss = accList.Count(s => s == 0);
+            if ((mods & 0) == 1)
+                sThreshold = 1f;
+            else if ((mods & 1) == 1)
+                sThreshold = 1f;
+            else if ((mods & 2) == 1)
+                sThreshold = 1f;
             else
             {
-                if ((Mods & 3) == 1 || (Mods & 4) == 1 || (Mods & 5) == 1 || (Mods & 6) == 1 || (Mods & 7) == 1)
+                if ((mods & 3) == 1 || (mods & 4) == 1 || (mods & 5) == 1 || (mods & 6) == 1 || (mods & 7) == 1)
                 {
-                    switch (TotalMiss)
+                    switch (totalMiss)
                     {
                         case 0:
-                            miss = 0.90f;
+                            sThreshold = 0.90f;
                             break;
                         case 1:
                         case 2:
-                            miss = 0.95f;
+                            sThreshold = 0.95f;
                             break;
                         case 3:
                         case 4:
-                            miss = 0.96f;
+                            sThreshold = 0.96f;
                             break;
                         case 5:
                         case 6:
-                            miss = 0.97f;
+                            sThreshold = 0.97f;
                             break;
                         case 7:
                         case 8:
-                            miss = 0.98f;
+                            sThreshold = 0.98f;
                             break;
                         case 9:
                         case 10:
-                            miss = 0.99f;
+                            sThreshold = 0.99f;
                             break;
                         default:
-                            miss = 1f;
+                            sThreshold = 1f;
                             break;
                     }
                 }
                 else
                 {
-                    switch (TotalMiss)
+                    switch (totalMiss)
                     {
                         case 0:
-                            miss = 0.90f;
+                            sThreshold = 0.90f;
                             break;
                         case 1:
-                            miss = 0.95f;
+                            sThreshold = 0.95f;
                             break;
                         case 2:
-                            miss = 0.96f;
+                            sThreshold = 0.96f;
                             break;
                         case 3:
-                            miss = 0.97f;
+                            sThreshold = 0.97f;
                             break;
                         case 4:
-                            miss = 0.98f;
+                            sThreshold = 0.98f;
                             break;
                         case 5:
-                            miss = 0.99f;
+                            sThreshold = 0.99f;
                             break;
                         default:
-                            miss = 1f;
+                            sThreshold = 1f;
                             break;
                     }
                 }
             }
-            if (TotalMiss == 0 && miss != 1)
+            if (totalMiss == 0 && sThreshold != 1)
             {
                 if (acc == 1)
                 {
@@ -480,7 +480,7 @@ namespace NorlaRix.Common.Beatmaps.Scores
             }
             else
             {
-                if (acc >= miss)
+                if (acc >= sThreshold)
                 {
                     rank = "S";
                 }

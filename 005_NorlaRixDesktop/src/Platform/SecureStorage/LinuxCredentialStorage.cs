@@ -13,10 +13,10 @@ using System.Threading.Tasks;
 internal class LinuxCredentialStorage : ISecureStorage
 {
     /// <summary>
-    /// After construction, exactly one of Secret and _fallbackStorage is set. Every method checks
-    /// the fallback first.
+    /// After construction, exactly one of SecretClient and _fallbackStorage is set. Every method
+    /// checks the fallback first.
     /// </summary>
-    private FreeDesktopSecretsClient Secret { get; set; }
+    private FreeDesktopSecretsClient SecretClient { get; set; }
 
     private readonly ISecureStorage _fallbackStorage;
 
@@ -26,7 +26,7 @@ internal class LinuxCredentialStorage : ISecureStorage
         {
             // Blocks until the async connection finishes. Any failure switches this object to file
             // storage for its whole lifetime.
-            Secret = GetSecretClient().Result;
+            SecretClient = GetSecretClient().Result;
         }
         catch (Exception ex)
         {
@@ -63,7 +63,7 @@ internal class LinuxCredentialStorage : ISecureStorage
 
         // The token and its expiry are stored together as UTF-8 JSON under the given key.
         string json = JsonConvert.SerializeObject(entry);
-        await Secret.CreateItemAsync(key, Encoding.UTF8.GetBytes(json), true);
+        await SecretClient.CreateItemAsync(key, Encoding.UTF8.GetBytes(json), true);
     }
 
     public async Task<(string Token, DateTime ExpiresAt)?> RetrieveToken(string key)
@@ -73,7 +73,7 @@ internal class LinuxCredentialStorage : ISecureStorage
             return await _fallbackStorage.RetrieveToken(key);
         }
 
-        byte[] result = await Secret.GetItemAsync(key);
+        byte[] result = await SecretClient.GetItemAsync(key);
 
         if (result is null || // item doesn't exist
             result.Length == 0) // intentionally stored as zero-length field
@@ -102,7 +102,7 @@ internal class LinuxCredentialStorage : ISecureStorage
             return;
         }
 
-        await Secret.DeleteItemAsync(key);
+        await SecretClient.DeleteItemAsync(key);
     }
 
     protected record TokenEntry

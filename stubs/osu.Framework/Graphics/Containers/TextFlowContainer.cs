@@ -110,9 +110,9 @@ namespace osu.Framework.Graphics.Containers
             if (Children.Count == 0)
                 return;
 
-            var lineHeight = CreateSpriteText();
-            defaultCreationParameters?.Invoke(lineHeight);
-            addLineBreak(lineHeight.Font.Size * paragraph_spacing);
+            var sample = CreateSpriteText();
+            defaultCreationParameters?.Invoke(sample);
+            addLineBreak(sample.Font.Size * paragraph_spacing);
         }
 
         /// <summary>Adds any drawable as one part of the flow (inline with the text).</summary>

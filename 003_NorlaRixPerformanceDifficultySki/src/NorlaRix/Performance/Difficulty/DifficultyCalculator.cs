@@ -70,28 +70,28 @@ public class DifficultyCalculator
         var notesInLongNotes =
             hitObjects.Count(n => longNotes.Any(l => (l.StartTime <= n.StartTime) && (n.StartTime <= l.StartTime + l.Length)));
 
-        var bpm = (hitObjects.Count / songLength) + (notesInLongNotes / songLength);
+        var noteDensity = (hitObjects.Count / songLength) + (notesInLongNotes / songLength);
 
 
-        var dtd = StandardDeviation(hitObjects.Select(n => (double)n.Speed));
-        var dpp = StandardDeviation(hitObjects.Select(n => (double)n.Position));
+        var speedDeviation = StandardDeviation(hitObjects.Select(n => (double)n.Speed));
+        var positionDeviation = StandardDeviation(hitObjects.Select(n => (double)n.Position));
 
-        var dBase = dtd * 2 + dpp;
+        var readingBase = speedDeviation * 2 + positionDeviation;
 
         // Negative results are clamped to zero.
-        var dStrain = Math.Max(0, (STRAIN_COEFF * bpm) + (READING_COEFF * dBase) + BASE_COEFF);
+        var difficulty = Math.Max(0, (STRAIN_COEFF * noteDensity) + (READING_COEFF * readingBase) + BASE_COEFF);
 
         // If every note starts at the same time this is 0, and each segment rate below divides by
         // zero.
-        var SEG_LEN = (end - start) / 60.0;
+        var segmentLength = (end - start) / 60.0;
 
         List<double> strainArray = [];
         List<double> readingArray = [];
 
         for (int b = 0; b < 60; b++)
         {
-            var segStart = start + (b * SEG_LEN);
-            var segEnd = segStart + SEG_LEN;
+            var segStart = start + (b * segmentLength);
+            var segEnd = segStart + segmentLength;
 
             var hitObjectsInSegment =
                 hitObjects.Where(n => n.StartTime >= segStart && n.StartTime < segEnd).ToList();
@@ -102,19 +102,19 @@ public class DifficultyCalculator
                 continue;
             }
 
-            var isLns =
+            var segmentNotesInLongNotes =
                 hitObjectsInSegment.Count(n => longNotes.Any(l => (l.StartTime <= n.StartTime) && (n.StartTime <= l.StartTime + l.Length)));
-            var segBpm = (hitObjectsInSegment.Count / (SEG_LEN / 1000.0));
-            strainArray.Add(segBpm + (isLns / (SEG_LEN / 1000)));
+            var segmentDensity = (hitObjectsInSegment.Count / (segmentLength / 1000.0));
+            strainArray.Add(segmentDensity + (segmentNotesInLongNotes / (segmentLength / 1000)));
 
 
-            var std = StandardDeviation(hitObjectsInSegment.Select(n => (double)n.Speed));
-            var stp = StandardDeviation(hitObjectsInSegment.Select(n => (double)n.Position));
+            var segmentSpeedDeviation = StandardDeviation(hitObjectsInSegment.Select(n => (double)n.Speed));
+            var segmentPositionDeviation = StandardDeviation(hitObjectsInSegment.Select(n => (double)n.Position));
 
-            readingArray.Add((std * 2) + stp);
+            readingArray.Add((segmentSpeedDeviation * 2) + segmentPositionDeviation);
         }
 
-        return new DifficultyCalculatorResult(dStrain, strainArray, readingArray);
+        return new DifficultyCalculatorResult(difficulty, strainArray, readingArray);
     }
 }
 
