@@ -2,8 +2,10 @@ using NorlaRix.Game.Enums.Design;
 using NorlaRix.Game.Models.Design;
 using NorlaRix.Game.Models.Design.Elements;
 using NorlaRix.Game.UI.Elements.DesignBoard.Elements;
+using NorlaRix.Game.UI.Elements.Editor.Design.Components;
 using NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose;
 using NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose.Inspector.States;
+using NorlaRix.Game.UI.Elements.Editor.Design.Components.Compose.Timeline;
 using NorlaRix.Game.UI.Screens;
 using Newtonsoft.Json;
 using osu.Framework.Graphics;
@@ -227,5 +229,95 @@ public class DesignBoardTests
         var shown = Assert.IsType<DesignableBoxDrawable>(Assert.Single(player.ForegroundDesignEngine.DesignChildren));
         Assert.True(run.RunUntil(() => player.AudioTime.Value is > 1000 and < 3000 && shown.Alpha == 1 && shown.X is > 0 and < 500));
         Assert.True(run.RunUntil(() => player.AudioTime.Value > 3000 && shown.Alpha == 0));
+    }
+
+    [Fact]
+    public void AClickOnTheTimelineTrackNearItsEndMovesTheVisibleWindowThere()
+    {
+        string setPath = null!;
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath => setPath = TestMaps.CreateSet(gamePath));
+        var editor = NewDesign(run, setPath);
+        Create(run, editor, "Box");
+        run.Send("click \"Box\"");
+        var timeline = Find<DesignElementTimeline>(editor.DesignMenu).Single(t => t.IsPresent);
+        var row = Find<DesignElementTimelineFrameContainer>(timeline).First();
+        Assert.True(run.RunUntil(() => row.EndTime - row.StartTime == 1000));
+
+        // The track's tail, dragged to the middle, shows the first half of the box's second.
+        var track = (Drawable)typeof(DesignElementTimeline).GetProperty("SliderContainer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(timeline)!;
+        run.Host.Root.MoveMouseTo(track.ToScreenSpace(new Vector2(track.DrawWidth - 5, track.DrawHeight / 2)));
+        run.Host.Root.PressButton(osuTK.Input.MouseButton.Left);
+        run.Host.Root.MoveMouseTo(track.ToScreenSpace(new Vector2(track.DrawWidth / 2, track.DrawHeight / 2)));
+        run.Host.Root.MoveMouseTo(track.ToScreenSpace(new Vector2(track.DrawWidth / 2, track.DrawHeight / 2)));
+        run.Host.Root.ReleaseButton(osuTK.Input.MouseButton.Left);
+        Assert.True(run.RunUntil(() => row.StartTime == 6000 && Math.Abs(row.EndTime - 6500) < 1));
+
+        // A click on the track near its end shows the second half, as wide as before.
+        Click(run, track, new Vector2(track.DrawWidth * 0.97f, track.DrawHeight / 2));
+        Assert.Equal(6500, row.StartTime, 1d);
+        Assert.Equal(7000, row.EndTime, 1d);
+    }
+
+    [Fact]
+    public void ArrowKeysOnARowWithoutKeyframesLeaveTheOpenKeyframeInspectorAsItIs()
+    {
+        string setPath = null!;
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath => setPath = TestMaps.CreateSet(gamePath));
+        var editor = NewDesign(run, setPath);
+        Create(run, editor, "Box");
+        Create(run, editor, "Box");
+        var boxes = editor.DesignMenu.CurrentDesign!.ForegroundLayer;
+        Assert.Equal(2, boxes.Count);
+        var compose = Find<ComposeDesignEditor>(editor.DesignMenu).Single();
+
+        // The first box selected, a double-click on its X row in the timeline gives it an X keyframe and opens it in the keyframe inspector.
+        var firstRow = Find<DesignHierarchyElement>(editor.DesignMenu).Single(e => e.Target?.Element == boxes[0] && e.IsPresent);
+        Click(run, firstRow, new Vector2(firstRow.DrawWidth / 2, 20));
+        var xRow = Find<DesignElementTimelineFrameContainer>(editor.DesignMenu).Single(r => r.IsPresent && Find<osu.Framework.Graphics.Sprites.SpriteText>(r).Any(t => t.Text == "X"));
+        run.Host.Root.MoveMouseTo(xRow.ToScreenSpace(new Vector2(xRow.DrawWidth - 50, 15)));
+        run.Host.Root.PressButton(osuTK.Input.MouseButton.Left);
+        run.Host.Root.ReleaseButton(osuTK.Input.MouseButton.Left);
+        run.Host.Root.PressButton(osuTK.Input.MouseButton.Left);
+        run.Host.Root.ReleaseButton(osuTK.Input.MouseButton.Left);
+        Assert.True(run.RunUntil(() => compose.KeyframeInspector is { IsAlive: true }));
+        var frame = compose.KeyframeInspector.Keyframe;
+        Assert.Contains(frame, boxes[0].Keyframes);
+        Assert.Equal(DesignableTransformationType.X, frame.Transformation);
+
+        // With the second box selected, whose X row has no keyframes, Down and Up leave the inspector on the first box's keyframe.
+        var secondRow = Find<DesignHierarchyElement>(editor.DesignMenu).Single(e => e.Target?.Element == boxes[1] && e.IsPresent);
+        Click(run, secondRow, new Vector2(secondRow.DrawWidth / 2, 20));
+        run.Send("key Down");
+        run.Send("key Up");
+        Assert.Same(frame, compose.KeyframeInspector.Keyframe);
+    }
+
+    [Fact]
+    public void ALegacyDesignPickedInTheViewTabIsStoredUnderItsImportedNameAndANameWithASlashIsRefused()
+    {
+        string setPath = null!;
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath =>
+        {
+            setPath = TestMaps.CreateSet(gamePath);
+            File.WriteAllText(Path.Combine(setPath, "old.ddb"), "[]");
+        });
+        var editor = NewDesign(run, setPath);
+        ClickView(run, editor, "View");
+
+        // A new design named a/b is refused with a message.
+        run.Send("click \"New\"");
+        Assert.True(run.WaitForText("text: Name your design"));
+        run.Send("click \"Name your design\"");
+        run.Send("type a/b");
+        run.Send("click \"Ok\"");
+        Assert.True(run.WaitForText("is not a valid file name"));
+        Assert.False(Directory.Exists(Path.Combine(setPath, "a")));
+
+        // The legacy design, picked from the list of designs, is written as a design file, which the map then names.
+        run.Send("click \"Main.design.json\"");
+        Assert.True(run.WaitForText("text: <Import Legacy>"));
+        run.Send("click \"<Import Legacy>\"");
+        Assert.True(run.RunUntil(() => File.Exists(Path.Combine(setPath, "Imported Legacy.design.json"))));
+        Assert.Equal("Imported Legacy.design.json", editor.WorkingMap.DesignboardFile);
     }
 }

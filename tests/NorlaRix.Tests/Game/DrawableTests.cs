@@ -192,5 +192,18 @@ public class DrawableTests
         Assert.True(run.WaitForText("hello from the hub"));
         Assert.Contains(chat.MainContainer.OfType<MessageSprite>(), m => m.Message.ID == 11 && m.Message.SenderName == "friend");
         Assert.Equal(2, general.Messages.Count);
+
+        // A reader scrolled up to the history stays there when a new message comes in.
+        for (int i = 0; i < 30; i++)
+            handlers.PublicMessage(new PublicMessage { ID = 12 + i, ChannelID = 1, SenderID = $"{2 + i % 2}", SenderName = "friend", DateTime = DateTime.UtcNow, Content = $"line {i}" });
+        Assert.True(run.RunUntil(() => general.Messages.Count == 32 && chat.MainContainer.ScrollableExtent > 100));
+        // The view follows each message 20 ms of game time after it is drawn; then the reader scrolls up.
+        run.RunFor(200);
+        run.Game.Schedule(() => chat.MainContainer.ScrollToStart(false));
+        Assert.True(run.RunUntil(() => chat.MainContainer.Current == 0));
+        handlers.PublicMessage(new PublicMessage { ID = 50, ChannelID = 1, SenderID = "2", SenderName = "friend", DateTime = DateTime.UtcNow, Content = "while reading" });
+        Assert.True(run.RunUntil(() => chat.MainContainer.OfType<MessageSprite>().Any(m => m.Message.ID == 50)));
+        run.RunFor(200);
+        Assert.Equal(0, chat.MainContainer.Current);
     }
 }

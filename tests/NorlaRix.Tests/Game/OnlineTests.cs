@@ -21,6 +21,7 @@ using NorlaRix.Game.Online;
 using NorlaRix.Game.Online.Auth.Pkce;
 using NorlaRix.Game.UI.Elements;
 using NorlaRix.Game.UI.Elements.TaskBar;
+using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.Elements;
 using NorlaRix.Game.UI.Elements.TaskBar.Modules.PelmerelNetwork.enums;
 using NorlaRix.Game.UI.Screens;
 using Newtonsoft.Json;
@@ -286,6 +287,18 @@ public class OnlineTests
         string id = (string)server.Seed("/_seed/user", new { name = "other" })["id"]!;
         var set = server.SeedSet(File.ReadAllBytes(TestMaps.CreateDdz(Path.Combine(Directory.CreateTempSubdirectory("norlarix-").FullName, "set.ddz"), TestMaps.Chart("Easy"), TestMaps.Chart("Hard"))));
         long hard = (long)set["beatmaps"]!.Single(map => (string)map["difficulty_name"]! == "Hard")["id"]!;
+        // A completed play of "player" on each difficulty, as the game submits one.
+        var files = JArray.Parse(server.Http.GetStringAsync($"/api/beatmapsets/{set["id"]}/assets").Result);
+        foreach (var map in set["beatmaps"]!)
+        {
+            using var submit = new HttpRequestMessage(HttpMethod.Post, "/api/scores") { Content = JsonContent.Create(new
+            {
+                beatmap_id = (long)map["id"]!, status = 1, score = 1000,
+                beatmap_md5 = (string)files.Single(f => (string)f["file_path"]! == $"{map["difficulty_name"]}.map.json")["file_md5"]!
+            }) };
+            submit.Headers.Authorization = new("Bearer", server.AccessToken("player"));
+            server.Http.Send(submit).EnsureSuccessStatusCode();
+        }
         using var browser = new Browser();
         WaitForCallbackPort();
         using var run = new GameRun(firstRun: false);
@@ -312,6 +325,12 @@ public class OnlineTests
         Assert.Equal((long)set["id"]!, view.LoadedSet.ID);
         Assert.True(probe.Modules.BeatmapManagerButton.Active);
         Assert.False(run.Exited);
+        // Its leaderboard holds the linked difficulty's score only. Both requests go out at once
+        // when the link opens, so a second row would follow the first within moments.
+        var rows = view.LeaderboardAutoContainer;
+        Assert.True(run.RunUntil(() => rows.Children.Count > 0, 10));
+        Assert.False(run.RunUntil(() => rows.Children.Count > 1, 3));
+        Assert.Equal(hard, rows.Children.OfType<OnlineScoreTab>().Single().Score.BeatmapID);
     }
 
     [Fact]

@@ -90,5 +90,9 @@ public class ReplayTests
         Assert.InRange(replay.AudioTime.Value, 0, 15);
         run.Send("key Left");
         Assert.False(replay.IsCinematic);
+
+        // A click on the middle of the 1500-wide timeline seeks to half the chart's length (6500 ms).
+        run.Send("click 840 1030");
+        Assert.InRange(replay.AudioTime.Value, 3250 - 50, 3250 + 50);
     }
 }
