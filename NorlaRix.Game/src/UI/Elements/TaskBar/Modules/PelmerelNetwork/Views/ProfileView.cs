@@ -616,8 +616,8 @@ public partial class ProfileView : Container
             if (res.Length == 0)
             {
                 // The name comes from LoadedUser rather than the user argument, so it reflects
-                // whichever profile is current when the response lands.
-                BestScoreMessage.Text = PelmerelNetworkStrings.NoScores(LoadedUser.Name);
+                // whichever profile is current when the response lands (none after a failed lookup).
+                BestScoreMessage.Text = PelmerelNetworkStrings.NoScores(LoadedUser?.Name);
                 BestScoreContainer.Height = 70;
                 return;
             }
@@ -649,7 +649,7 @@ public partial class ProfileView : Container
             var res = recentReq.GetJson<ScoreResponse[]>().Result;
             if (res.Length == 0)
             {
-                RecentScoreMessage.Text = PelmerelNetworkStrings.NoScores(LoadedUser.Name);
+                RecentScoreMessage.Text = PelmerelNetworkStrings.NoScores(LoadedUser?.Name);
                 RecentScoreContainer.Height = 70;
                 return;
             }
