@@ -46,7 +46,6 @@ public class LongNoteEditorSprite : Container, IEditorNote
     private Sample _endSound;
     private StorageBackedResourceStore _backedStorage;
     private ISampleStore _setSampleStore;
-    private ISampleStore _defaultSampleStore;
     public NorlaRix.Common.Beatmaps.Migrations._1.HitObject HitObject { get; }
     public FlexContainer Head { get; private set; }
     public FlexContainer Tail { get; private set; }
@@ -514,7 +513,7 @@ public class LongNoteEditorSprite : Container, IEditorNote
                 .Get(localHitsoundPath);
         }
 
-        return (_defaultSampleStore ??= Audio.GetSampleStore())
+        return Audio.GetSampleStore()
             .Get($"{fileName}.wav");
     }
 
