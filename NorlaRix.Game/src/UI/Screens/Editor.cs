@@ -335,37 +335,23 @@ public class Editor : Screen, IKeyBindingHandler<PlatformAction>
         }
 
         // file & map names
+        // Tries "name", then "name (1)" and so on, keeping this map's own file name if it
+        // matches, until no other .map.json with that name exists in the set folder.
+        var extra = 0;
+        while (File.Exists(Path.Combine(WorkingMap.Set.SetPath, (cleanName = name + (extra > 0 ? $" ({extra})" : string.Empty)) + ".map.json"))
+               && WorkingMap.File != cleanName + ".map.json")
+        {
+            extra++;
+        }
+
         if (WorkingMap.File.EndsWith(".dd"))
         {
-            var existingFile = false;
-            var extra = 0;
-
-            // Tries "name", then "name (1)", "name (2)" and so on, until no matching .map.json
-            // exists in the set folder.
-            while (!existingFile)
-            {
-                var extraString = extra > 0 ? $" ({extra})" : string.Empty;
-                existingFile = !File.Exists(Path.Combine(WorkingMap.Set.SetPath, (cleanName = name + extraString) + ".map.json"));
-                extra++;
-            }
-
             if (WorkingMap.File != cleanName + ".map.json")
             {
                 if (WorkingMap.File != cleanName + ".dd" && File.Exists(Path.Combine(WorkingMap.Set.SetPath, cleanName + ".dd")))
                     File.Delete(Path.Combine(WorkingMap.Set.SetPath, cleanName + ".dd"));
 
                 File.Move(Path.Combine(WorkingMap.Set.SetPath, WorkingMap.File), Path.Combine(WorkingMap.Set.SetPath, cleanName + ".dd"));
-            }
-        }
-        else
-        {
-            // Tries "name", then "name (1)" and so on, keeping this map's own file name if it
-            // matches, until no other .map.json with that name exists in the set folder.
-            var extra = 0;
-            while (File.Exists(Path.Combine(WorkingMap.Set.SetPath, (cleanName = name + (extra > 0 ? $" ({extra})" : string.Empty)) + ".map.json"))
-                   && WorkingMap.File != cleanName + ".map.json")
-            {
-                extra++;
             }
         }
 
