@@ -180,6 +180,7 @@ public partial class AudioManager : IDependencyInjectionCandidate
 
     public void StartSong(BeatmapSet set, bool force = false, bool beginAtPreview = false)
     {
+        if (set == null) return;
         if (!force && IsRunning) return;
 
         // The track is unloaded only when switching sets; the same set is just rewound to 0 and
@@ -204,6 +205,9 @@ public partial class AudioManager : IDependencyInjectionCandidate
     {
         Scheduler.Add(() =>
             {
+                // With no set installed there is nothing to play.
+                if (MapManager.BeatmapSets.Count == 0) return;
+
                 // Once every set has been played, the oldest entry is moved to the end and
                 // replayed instead of drawing at random.
                 if (AlreadyPlayed.Count == MapManager.BeatmapSets.Count)

@@ -211,13 +211,18 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
-    public void WithNoMapsPlayOpensTheBeatmapManager()
+    public void WithNoMapsTheMusicKeysPlayNothingAndPlayOpensTheBeatmapManager()
     {
         using var run = new GameRun(firstRun: false);
         Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
         var probe = AddProbe(run);
         run.Send("click 960 540");
         Assert.True(run.WaitForText("text: Play"));
+
+        foreach (string key in new[] { "F3", "F1", "F5" })
+            run.Send($"key {key}");
+        Assert.False(run.Exited);
+        Assert.False(probe.Audio.IsRunning);
 
         run.Send("click \"Play\"");
         Assert.True(run.WaitForText("text: You don't have any beatmaps, please download some"));
