@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO.Compression;
 using NorlaRix.Common.Beatmaps;
 using NorlaRix.Common.Beatmaps.Enums.Notes;
@@ -209,6 +210,34 @@ public class EditorTests
         Assert.Equal(15, saved.HitObjects.Count);
         Assert.DoesNotContain(saved.HitObjects, h => h.StartTime == 2000);
         Assert.Equal(NoteHitSound.Clap, saved.HitObjects.Single(h => h.StartTime == 1500).StartHitSound);
+    }
+
+    [Fact]
+    public void UpStepsASelectedNotesVelocityBoxByOneUnderACommaDecimalCulture()
+    {
+        var chart = TestMaps.Chart();
+        chart.HitObjects[0].Speed = 1.5f;
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath => TestMaps.CreateSet(gamePath, charts: chart));
+        var editor = OpenEditor(run);
+        run.Send("key F3");
+        var note = Find<ShortNoteEditorSprite>(editor.ComposeMenu).Single(n => n.HitObject.StartTime == 1000);
+        Click(run, note.ScreenSpaceDrawQuad.Centre);
+        var velocity = Find<NorlaRixTextBox>(editor.ComposeMenu).Single(b => b.Text == "1.5");
+        Click(run, velocity.ScreenSpaceDrawQuad.Centre);
+
+        // Up steps the focused box by one, under a culture that writes "2,5"; Enter commits it.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            run.Send("key Up");
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        run.Send("key Enter");
+        Assert.Equal(2.5f, note.HitObject.Speed);
     }
 
     [Fact]

@@ -1146,9 +1146,8 @@ public partial class ComposeSelector : Container
                 if (GetContainingInputManager().FocusedDrawable is NorlaRixTextBox down
                     && float.TryParse(down.Text, NumberStyles.Any, CultureInfo.InvariantCulture, out var value))
                 {
-                    // ToString() here uses the current culture, unlike the invariant parsing
-                    // elsewhere.
-                    down.Text = (value + (e.ShiftPressed ? 10 : 1)).ToString();
+                    // Written back invariant, as the boxes parse it.
+                    down.Text = (value + (e.ShiftPressed ? 10 : 1)).ToString(CultureInfo.InvariantCulture);
                     down.OnTextChanged?.Invoke();
                 }
 
@@ -1159,7 +1158,7 @@ public partial class ComposeSelector : Container
                 if (GetContainingInputManager().FocusedDrawable is NorlaRixTextBox up
                     && float.TryParse(up.Text, NumberStyles.Any, CultureInfo.InvariantCulture, out var value2))
                 {
-                    up.Text = (value2 - (e.ShiftPressed ? 10 : 1)).ToString();
+                    up.Text = (value2 - (e.ShiftPressed ? 10 : 1)).ToString(CultureInfo.InvariantCulture);
                     up.OnTextChanged?.Invoke();
                 }
 
