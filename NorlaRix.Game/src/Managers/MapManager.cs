@@ -380,7 +380,18 @@ public class MapManager : DatabaseManager
         if (File.Exists(Path.Combine(MapFolder, name)))
             File.Delete(Path.Combine(MapFolder, name));
 
-        DownloadFileWithProgressAsync(id, MapFolder, name, tsk).Wait(); //We need to wait here
+        try
+        {
+            DownloadFileWithProgressAsync(id, MapFolder, name, tsk).Wait(); //We need to wait here
+        }
+        catch (AggregateException)
+        {
+            // A network error or a refused download ends the task with a message, and no set is added.
+            tsk.Complete();
+            Downloading.Remove(name);
+            Overlays.ShowMessage(Strings.System.MapManagerStrings.CannotBeDownloaded, Color4.Red, source: NotificationSource.System);
+            return Task.FromResult<BeatmapSet>(null!);
+        }
         tsk.Complete();
         Downloading.Remove(name);
         ParseNewDDZ();

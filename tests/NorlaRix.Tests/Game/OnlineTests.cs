@@ -461,6 +461,22 @@ public class OnlineTests
     }
 
     [Fact]
+    public void TutorialDownloadWithNoServerTellsItCannotBeDownloaded()
+    {
+        using var run = new GameRun();
+        Assert.True(run.WaitForText("text: Proceed"));
+        run.Send("click \"Proceed\"");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is SetupScreen));
+        var probe = AddProbe(run);
+
+        run.Send("click \"Next\"");
+        Assert.True(run.WaitForText("text: Download Tutorial"));
+        run.Send("click \"Download Tutorial\"");
+        Assert.True(run.WaitForText("text: This map cannot be downloaded", 20));
+        Assert.Empty(probe.Maps.Downloading);
+    }
+
+    [Fact]
     public void SignOutEndsTheSession()
     {
         using var server = new OnlineServer();
