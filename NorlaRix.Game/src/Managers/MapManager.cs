@@ -550,8 +550,9 @@ public class MapManager : DatabaseManager
 
         set.Beatmaps = maps;
 
+        // A set whose new files hold no V1 chart (only legacy .dd difficulties) is read again from its folder.
         if (set.Beatmaps.Count == 0)
-            return await UpdateSet(set, task);
+            ParseBeatmap(set, PlatformProvider);
 
         task?.Complete();
         UpdatingSets.Remove(set.SetID);
