@@ -717,7 +717,8 @@ public class MapManager : DatabaseManager
 
                 if (set is not null)
                 {
-                    BeatmapSets.Add(set);
+                    // A new list, as the update thread may be reading the current one while a download parses.
+                    BeatmapSets = [.. BeatmapSets, set];
                     StoreBeatmapSetInDB(set);
                 }
 
