@@ -838,6 +838,6 @@ public class MapManager : DatabaseManager
             throw new InvalidOperationException("Please delete only from parent map");
 
         beatmapSet.Beatmaps.Remove(attach);
-        IOUtils.SoftDeleteFile(attach.File);
+        IOUtils.SoftDeleteFile(Path.Combine(beatmapSet.SetPath, attach.File));
     }
 }
