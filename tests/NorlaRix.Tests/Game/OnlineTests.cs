@@ -441,6 +441,22 @@ public class OnlineTests
     }
 
     [Fact]
+    public void CaptchaThatGetsNoAnswerLeadsBackToTheForm()
+    {
+        // No server listens here.
+        using var run = new GameRun(firstRun: false);
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var probe = AddProbe(run);
+
+        FillRegisterForm(run, probe, "Tr0ub4dor&3x");
+        ClickOn(run, probe.Modules.RegisterForm.AcceptTerms);
+        run.Send("click \"Register\"");
+
+        Assert.True(run.WaitForText("text: The server is unreachable", 10));
+        Assert.True(run.RunUntil(() => probe.Modules.RegisterForm.CaptchaContainer.Alpha == 0, 5));
+    }
+
+    [Fact]
     public void SetupDownloadsTheTutorialFromTheServer()
     {
         using var server = new OnlineServer();

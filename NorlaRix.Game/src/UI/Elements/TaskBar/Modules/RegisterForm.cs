@@ -811,17 +811,11 @@ public partial class RegisterForm : Container
         // The callback runs on this drawable's Scheduler, so it can change drawables directly.
         captchaRequest.PerformDelegate(delegate
         {
-            // With no response at all, the captcha panel stays open with no image, and neither
-            // button is re-enabled.
-            if (captchaRequest.Response == null)
+            if (captchaRequest.Response?.StatusCode != HttpStatusCode.OK)
             {
-                return;
-            }
-            if (captchaRequest.Response.StatusCode != HttpStatusCode.OK)
-            {
-                // A 429 gets its own message. Every other non-OK status is reported as the server
-                // being unreachable.
-                if (captchaRequest.Response.StatusCode == HttpStatusCode.TooManyRequests)
+                // A 429 gets its own message. No response at all and every other non-OK status
+                // are reported as the server being unreachable.
+                if (captchaRequest.Response?.StatusCode == HttpStatusCode.TooManyRequests)
                 {
                     MessageResponseContainer.BorderColour = Colour4.Red;
                     MessageResponse.Text = RegisterFormStrings.TooManyCaptchas;
