@@ -434,9 +434,27 @@ public class OnlineTests
         var probe = AddProbe(run);
 
         FillRegisterForm(run, probe, "Tr0ub4dor&3y");
+        ClickOn(run, probe.Modules.RegisterForm.AcceptTerms);
+        ClickOn(run, probe.Modules.RegisterForm.PwConfirmTextBox);
         run.Send("key Enter");
 
         Assert.True(run.WaitForText("text: Passwords do not match", 10));
+        Assert.Null(probe.Modules.RegisterForm.CaptchaToken);
+    }
+
+    [Fact]
+    public void EnterInTheConfirmationBoxAsksForTheTermsFirst()
+    {
+        using var server = new OnlineServer();
+        using var run = new GameRun(firstRun: false);
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var probe = AddProbe(run);
+
+        FillRegisterForm(run, probe, "Tr0ub4dor&3x");
+        run.Send("key Enter");
+
+        // No captcha is shown while the terms are not accepted.
+        Assert.Equal(0, probe.Modules.RegisterForm.CaptchaContainer.Alpha);
         Assert.Null(probe.Modules.RegisterForm.CaptchaToken);
     }
 

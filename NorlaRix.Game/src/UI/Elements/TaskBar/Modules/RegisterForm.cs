@@ -507,7 +507,7 @@ public partial class RegisterForm : Container
 
         PasswordTextBox.OnCommit += (_, _) => GetContainingInputManager()!.ChangeFocus(PwConfirmTextBox);
 
-        PwConfirmTextBox.OnCommit += (_, _) => { GetCaptcha(); };
+        PwConfirmTextBox.OnCommit += (_, _) => { _registerButton.TriggerClick(); };
         AddInternal(CaptchaContainer = new Container
         {
             RelativeSizeAxes = Axes.Both,
