@@ -195,4 +195,24 @@ public class PluginTests
         Assert.Empty(Listed(manage.DisabledCategory));
         Assert.Equal(["Refusing Plugin"], Listed(manage.RejectedCategory));
     }
+
+    [Fact]
+    public void ListLongerThanThePanelScrolls()
+    {
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath =>
+        {
+            Directory.CreateDirectory(Path.Combine(gamePath, "Plugins"));
+            for (int i = 1; i <= 12; i++)
+                WritePlugin(Path.Combine(gamePath, "Plugins", $"Plugin{i}.dll"), $"Plugin {i}");
+        });
+        var probe = OpenPluginWindow(run);
+        var manage = probe.Modules.PluginWindow.ManagePlugins;
+        Assert.True(run.RunUntil(() => manage.DisabledCategory.PluginList.Count == 12));
+
+        float top = manage.DisabledCategory.ScreenSpaceDrawQuad.TopLeft.Y;
+        var centre = manage.LeftPanel.ScreenSpaceDrawQuad.Centre;
+        run.Send(FormattableString.Invariant($"move {centre.X} {centre.Y}"));
+        run.Send("scroll -3");
+        Assert.True(run.RunUntil(() => manage.DisabledCategory.ScreenSpaceDrawQuad.TopLeft.Y < top, 5));
+    }
 }

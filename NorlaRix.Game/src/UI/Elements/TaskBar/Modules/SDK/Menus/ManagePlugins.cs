@@ -123,7 +123,7 @@ public partial class ManagePlugins : Container
 			}
 		};
 
-		AddInternal(categories);
+		LeftPanel.Add(categories);
 
 		// Load, unload, enable and disable events from the manager keep the three groups in sync
 		// after the initial fill.
