@@ -203,6 +203,7 @@ public partial class ManagePlugins : Container
 
 			case PluginState.Rejected:
 				RejectedCategory.AddPlugin(GeneratePluginEntry(plugin));
+				RejectedCategory.Show();
 				break;
 
 			// Any state other than the three groups is refused with an exception instead of being
