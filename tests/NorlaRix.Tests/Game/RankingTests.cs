@@ -62,6 +62,30 @@ public class RankingTests
     }
 
     [Fact]
+    public void ADroppedScoreWithNoHitsShowsItsResults()
+    {
+        string chartFile = null!;
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath =>
+            chartFile = Path.Combine(TestMaps.CreateSet(gamePath, charts: TestMaps.Chart(notes: 2)), "Hard.map.json"));
+        // A play left before its first note: an empty hit map and no replay.
+        var score = new Score(true)
+        {
+            Beatmap = new CommonBeatmap { BeatmapMD5 = CryptographyUtils.GetFileMD5Hash(chartFile), Title = "Song", Artist = "Band", DifficultyName = "Hard" },
+            Username = "someone",
+            UserID = "42",
+            PlayTime = new DateTime(2024, 3, 5, 14, 30, 0, DateTimeKind.Utc),
+            Completed = ScoreStatus.Failed
+        };
+        score.Save(run.Folder);
+
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        run.Send($"drop {score.Filename}");
+        Assert.True(run.RunUntil(() => run.CurrentScreen is Ranking));
+        Assert.True(run.WaitForText("text: Song"));
+        Assert.False(run.Exited);
+    }
+
+    [Fact]
     public void ADroppedBrokenReplayIsUnsupportedAndTheGameGoesOn()
     {
         using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath => TestMaps.CreateSet(gamePath));

@@ -121,8 +121,8 @@ namespace NorlaRix.Game.UI.Elements.Ranking
 
             // The average offset is scaled by the ruleset's total hit window to give milliseconds.
             // The sign picks the ahead or behind text, and an average of exactly zero counts as
-            // behind.
-            var ith = (float)(Score.HitMap.Average(s => s.hit) * ruleset.TotalHitWindow);
+            // behind; a hit map with no hits averages to zero.
+            var ith = (float)(Score.HitMap.DefaultIfEmpty().Average(s => s.hit) * ruleset.TotalHitWindow);
             TooltipDesc = ith > 0
                 ? Strings.Screens.RankingStrings.HitmapAhead($"{Math.Abs(ith):0.00}ms") 
                 : Strings.Screens.RankingStrings.HitmapBehind($"{Math.Abs(ith):0.00}ms");
