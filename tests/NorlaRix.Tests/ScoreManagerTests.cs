@@ -1,8 +1,11 @@
+using NorlaRix.Common.Beatmaps;
+using NorlaRix.Common.Beatmaps.Migrations._1;
 using NorlaRix.Common.Beatmaps.Scores;
 using NorlaRix.Common.Enums;
 using NorlaRix.Common.Scores;
 using NorlaRix.Game.Managers;
 using NorlaRix.Game.Managers.Auth;
+using NorlaRix.Game.Managers.Registry.Enums;
 using NorlaRix.Game.Managers.Rulesets;
 using NorlaRix.Game.Models;
 using NorlaRix.Game.Platform.Providers;
@@ -30,12 +33,12 @@ public class ScoreManagerTests
     /// <summary>
     /// A manager injected as GameBase injects it, over a game folder and the installed maps.
     /// </summary>
-    private static ScoreManager CreateManager(string gamePath, MapManager maps)
+    private static ScoreManager CreateManager(string gamePath, MapManager maps, Registry? registry = null)
     {
         var dependencies = new DependencyContainer();
         dependencies.CacheAs<IPlatformProvider>(new FolderPlatform(gamePath));
         dependencies.Cache(maps);
-        dependencies.Cache(new Registry());
+        dependencies.Cache(registry ?? new Registry());
         dependencies.Cache(new OverlayManager());
         dependencies.Cache(new ScreenStack());
         dependencies.Cache(new AuthManager());
@@ -127,5 +130,24 @@ public class ScoreManagerTests
         Assert.True(ruleset.ComputeJudgement(0, out var onTime));
         Assert.Equal(Judgement.Flawless, onTime);
         Assert.False(ruleset.ComputeJudgement(ruleset.TotalHitWindow * 2, out _));
+    }
+
+    [Fact]
+    public void CustomRulesetScoresItsGreatsWithoutAPerfect()
+    {
+        var registry = new Registry();
+        registry.RulesetRegistery.Ruleset = RulesetType.Custom;
+        var manager = CreateManager(Directory.CreateTempSubdirectory().FullName, new MapManager(), registry);
+        var ruleset = (JudgementBasedRuleset)manager.GetNewRuleset(0, 1);
+
+        // The custom matrix has no Perfect: 40 ms of its 200 ms window lands in Great (up to 0.3).
+        Assert.True(ruleset.ComputeJudgement(40, out var judgement));
+        Assert.Equal(Judgement.Great, judgement);
+        Assert.InRange(ruleset.GetScoreValue(40, out _), ruleset.ScoreMatrix[Judgement.Great], ruleset.ScoreMatrix[Judgement.Flawless]);
+
+        // A score with no opportunity accuracy is scored from its judgements.
+        var score = new Score(true) { Beatmap = new CommonBeatmap { HitObjects = [new HitObject()] }, MaxCombo = 1 };
+        score.Judgements[Judgement.Great] += new SubJudgement(1);
+        Assert.Equal((long)Math.Ceiling((ruleset.ScoreMatrix[Judgement.Great] * 0.9 + 0.1) * 1_000_000), ruleset.GetScoreFor(score));
     }
 }

@@ -155,7 +155,12 @@ namespace NorlaRix.Game.Managers.Rulesets
                 return ScoreMatrix[judgement];
             }
 
-            var scoreDifference = ScoreMatrix[judgement - 1] - ScoreMatrix[judgement];
+            // The next better grade the matrix holds; a custom matrix has no Perfect, so its Great
+            // scales towards Flawless.
+            var betterJudgement = judgement - 1;
+            while (!ScoreMatrix.ContainsKey(betterJudgement))
+                betterJudgement--;
+            var scoreDifference = ScoreMatrix[betterJudgement] - ScoreMatrix[judgement];
 
             var minJudgementValue = ScoreMatrix[judgement];
 
@@ -171,8 +176,9 @@ namespace NorlaRix.Game.Managers.Rulesets
             if (accuracy == 0)
             {
                 // With no recorded opportunity accuracy, the score values of all judgements are
-                // averaged, each weighted by its hit count.
-                accuracy = score.Judgements.SelectMany(s => Enumerable.Repeat(ScoreMatrix[s.Key], s.Value.Count)).Average();
+                // averaged, each weighted by its hit count; judgements never hit are skipped, as a
+                // custom matrix has no Perfect.
+                accuracy = score.Judgements.Where(s => s.Value.Count > 0).SelectMany(s => Enumerable.Repeat(ScoreMatrix[s.Key], s.Value.Count)).Average();
             }
 
             // Long notes count twice, matching a head and a tail combo step.
