@@ -133,6 +133,22 @@ public class ScoreManagerTests
     }
 
     [Fact]
+    public void CustomRulesetTakesItsWindowAndStepFromTheRegistry()
+    {
+        var registry = new Registry();
+        registry.RulesetRegistery.Ruleset = RulesetType.Custom;
+        registry.RulesetRegistery.CRulesetRegistery.BaseHitWindow = 300;
+        registry.RulesetRegistery.CRulesetRegistery.Step = 6;
+        var manager = CreateManager(Directory.CreateTempSubdirectory().FullName, new MapManager(), registry);
+
+        IRuleset ruleset = manager.GetNewRuleset(5, 1);
+
+        // 300 - 5 * 6; the Great window is (300 * 0.3 - 5 * 6) / 270 of it.
+        Assert.Equal(270, ruleset.TotalHitWindow);
+        Assert.Equal(60d / 270, ruleset.JudgementMatrix[Judgement.Great], 6);
+    }
+
+    [Fact]
     public void CustomRulesetScoresItsGreatsWithoutAPerfect()
     {
         var registry = new Registry();

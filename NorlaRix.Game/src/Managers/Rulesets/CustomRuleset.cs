@@ -59,10 +59,10 @@ namespace NorlaRix.Game.Managers.Rulesets
             mapSpeed = 1 / mapSpeed;
             sens = Math.Clamp(sens, 0, 10);
 
-            // With the clamp to 0..10 and STEP 3, the total window ranges from 200 down to 170,
-            // e.g. sens 5 gives 185.
-            TotalHitWindow = (200 - sens * STEP);
-            BaseHitWindow = 200;
+            // With the clamp to 0..10 and the registry's default window 200 and step 3, the total
+            // window ranges from 200 down to 170, e.g. sens 5 gives 185.
+            TotalHitWindow = (CustomRulesetRegistery.BaseHitWindow - sens * CustomRulesetRegistery.Step);
+            BaseHitWindow = CustomRulesetRegistery.BaseHitWindow;
 
             foreach (var (judgement, value) in _judgementMatrix)
             {
@@ -78,7 +78,7 @@ namespace NorlaRix.Game.Managers.Rulesets
                     // The ratio multiplies the window a second time and scales it by Lambda; with
                     // the default "1/x" those two factors cancel, e.g. Great 0.3 at sens 0 gives
                     // 200*0.3/200 = 0.3.
-                    judgementWindow = (BaseHitWindow * value - (sens * STEP)) * value * Lambda(value) / TotalHitWindow;
+                    judgementWindow = (BaseHitWindow * value - (sens * CustomRulesetRegistery.Step)) * value * Lambda(value) / TotalHitWindow;
                     scoreValue = 1 - judgementWindow;
 
                 }
