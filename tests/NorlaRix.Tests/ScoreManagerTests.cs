@@ -1,17 +1,22 @@
 using NorlaRix.Common.Beatmaps;
+using NorlaRix.Common.Beatmaps.Enums.Notes;
 using NorlaRix.Common.Beatmaps.Migrations._1;
 using NorlaRix.Common.Beatmaps.Scores;
 using NorlaRix.Common.Enums;
 using NorlaRix.Common.Scores;
+using NorlaRix.Game.Enums.Settings;
 using NorlaRix.Game.Managers;
 using NorlaRix.Game.Managers.Auth;
 using NorlaRix.Game.Managers.Registry.Enums;
 using NorlaRix.Game.Managers.Rulesets;
+using NorlaRix.Game.Managers.Scores;
 using NorlaRix.Game.Models;
 using NorlaRix.Game.Platform.Providers;
 using NorlaRix.Game.Platform.SecureStorage;
+using NorlaRix.Game.UI.Elements.Gameplay;
 using osu.Framework.Allocation;
 using osu.Framework.Screens;
+using osu.Framework.Timing;
 using GamePlatform = NorlaRix.Game.Enums.Platform;
 using GameSystem = NorlaRix.Game.Enums.OperatingSystem;
 using Registry = NorlaRix.Game.Managers.Registry.Registry;
@@ -165,5 +170,41 @@ public class ScoreManagerTests
         var score = new Score(true) { Beatmap = new CommonBeatmap { HitObjects = [new HitObject()] }, MaxCombo = 1 };
         score.Judgements[Judgement.Great] += new SubJudgement(1);
         Assert.Equal((long)Math.Ceiling((ruleset.ScoreMatrix[Judgement.Great] * 0.9 + 0.1) * 1_000_000), ruleset.GetScoreFor(score));
+    }
+
+    private class Note : INote
+    {
+        public InputSettings Handling { get; set; }
+        public NoteDirection Direction { get; set; }
+        public NotePosition NotePosition { get; set; }
+        public int Offset { get; set; }
+        public int Length { get; set; }
+        public IClock MusicClock { get; set; } = null!;
+        public void Hit() { }
+        public void Miss() { }
+        public void Rollback() => Handling = InputSettings.None;
+        public void SilentSkip() { }
+        public void SetDouble() { }
+        public void SetJump() { }
+    }
+
+    [Fact]
+    public void EmulatingAgainRebuildsTheJudgementsAndTheHitMap()
+    {
+        // One upper note at 1000 ms, pressed 10 ms late with the first upper key.
+        var score = new Score(true) { Beatmap = new CommonBeatmap(), Replay = new Replay() };
+        var pressed = Replay.EmptyInputs();
+        pressed[1] = true;
+        score.Replay.AddFrame(1010, pressed);
+        score.Replay.AddFrame(1080, Replay.EmptyInputs());
+        var emulator = new ScoreEmulator(score, new JudgementBasedRuleset());
+        List<INote> top = [new Note { Offset = 1000, NotePosition = NotePosition.Top }], bottom = [], expired = [];
+
+        for (int i = 0; i < 2; i++)
+        {
+            Assert.True(emulator.EmulateLive(2000, ref top, ref bottom, ref expired));
+            Assert.Equal(1, emulator.Judgements.Sum(j => j.Value.Count));
+            Assert.Single(emulator.HitMap);
+        }
     }
 }

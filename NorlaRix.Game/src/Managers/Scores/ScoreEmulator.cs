@@ -158,8 +158,7 @@ namespace NorlaRix.Game.Managers.Scores
 
         /// <summary>
         /// Rebuilds live state at time by resetting every note and replaying all frames up to time.
-        /// Combo, health and opportunities are reset on each call. Judgements and HitMap are not
-        /// reset, so they keep growing across calls.
+        /// Combo, health, opportunities, Judgements and HitMap are reset on each call.
         /// </summary>
         public bool EmulateLive(double time, ref List<INote> topElements, ref List<INote> bottomElements, ref List<INote> expired)
         {
@@ -167,6 +166,8 @@ namespace NorlaRix.Game.Managers.Scores
             Ruleset.Opportunities = new List<double>();
             LiveCombo = 0;
             LiveHealth = 0;
+            HitMap.Clear();
+            Judgements = Judgements.ToDictionary(j => j.Key, _ => new SubJudgement());
 
             var currSet = InputConfigManager.FromIntDictToInputDict(Replay.EmptyInputs());
             var prevSet = InputConfigManager.FromIntDictToInputDict(Replay.EmptyInputs());
