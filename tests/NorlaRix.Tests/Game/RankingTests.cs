@@ -1,6 +1,9 @@
 using NorlaRix.Common.Beatmaps;
 using NorlaRix.Common.Beatmaps.Scores;
 using NorlaRix.Common.Scores;
+using NorlaRix.Game.Managers.Rulesets;
+using NorlaRix.Game.UI.Elements;
+using NorlaRix.Game.UI.Elements.Ranking;
 using NorlaRix.Game.UI.Screens;
 using NorlaRix.Game.Utils;
 
@@ -83,6 +86,28 @@ public class RankingTests
         Assert.True(run.RunUntil(() => run.CurrentScreen is Ranking));
         Assert.True(run.WaitForText("text: Song"));
         Assert.False(run.Exited);
+    }
+
+    [Fact]
+    public void HitGraphCountsEarlyAndLateHitsAlike()
+    {
+        using var run = new GameRun(firstRun: false, prepareGameFolder: gamePath => TestMaps.CreateSet(gamePath));
+        Assert.True(run.RunUntil(() => run.CurrentScreen is MainMenu));
+        var ruleset = new JudgementBasedRuleset();
+        ruleset.ComputeSensivityTiming(0, 1);
+        // One early and one late hit at a quarter of the window, just past Perfect (0.24) into Great.
+        var score = new Score(true);
+        score.HitMap.Add((1000, -0.25));
+        score.HitMap.Add((1500, 0.25));
+        var graph = new AdvancedHitGraph(score, ruleset) { Width = 400, Height = 500 };
+        run.Game.Add(graph);
+        Assert.True(run.RunUntil(() => graph.IsLoaded));
+
+        // Three bars a grade from the early Miss to the late Miss: the early Great's bars are 9 to 11
+        // (Meh, Good, Perfect), the late Great's 21 to 23 (Perfect, Good, Meh). Both hits are Perfect
+        // Greats, next to the Perfect grade.
+        var bars = graph.Children.OfType<FlexContainer>().OrderBy(b => b.X).ToList();
+        Assert.Equal(new[] { 11, 21 }, Enumerable.Range(0, bars.Count).Where(i => bars[i].Alpha == 1));
     }
 
     [Fact]

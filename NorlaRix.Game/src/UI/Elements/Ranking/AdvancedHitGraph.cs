@@ -71,10 +71,10 @@ public class AdvancedHitGraph : Container
 
                 default:
                     // Early hits take the negative key for their judgement. Values nearest the
-                    // inner edge (s <= 0.33) are stored as Meh.
-                    subJudgements[0 - (int)judgement].Meh = items.Count(s => s <= 0.33d);
+                    // inner edge (s <= 0.33) are stored as Perfect, as in the late pass.
+                    subJudgements[0 - (int)judgement].Perfect = items.Count(s => s <= 0.33d);
                     subJudgements[0 - (int)judgement].Good = items.Count(s => s > 0.33d && s <= 0.66d);
-                    subJudgements[0 - (int)judgement].Perfect = items.Count(s => s > 0.66d);
+                    subJudgements[0 - (int)judgement].Meh = items.Count(s => s > 0.66d);
                     break;
             }
 
