@@ -138,6 +138,23 @@ public class ScoreTests
     }
 
     [Fact]
+    public void SlowMoAndOneSideRankWithTheirOwnThresholds()
+    {
+        // SlowMo caps a flawless play at S, as NoFail does; OneSide raises the threshold only every
+        // two misses, so two misses at 95% still give S.
+        var slowMo = new Score(true) { Accuracy = 100, Mods = Mods.SlowMo };
+        var oneSide = new Score(true) { Accuracy = 95, Mods = Mods.OneSide };
+        oneSide.Judgements[Judgement.Miss] = new SubJudgement(2);
+        var twoMisses = Enumerable.Repeat(100f, 40).Concat([0f, 0f]).ToList();
+
+        Assert.Equal(ScoreRankLetter.S, slowMo.Rank.RankLetterType);
+        Assert.Equal(ScoreRankLetter.S, oneSide.Rank.RankLetterType);
+        Assert.Equal("S", Score.ComputeRank([100f], (int)Mods.SlowMo));
+        Assert.Equal("S", Score.ComputeRank(twoMisses, (int)Mods.OneSide));
+        Assert.Equal("A", Score.ComputeRank(twoMisses, (int)Mods.None));
+    }
+
+    [Fact]
     public void RankCarriesFullCombo()
     {
         var score = new Score(true) { Accuracy = 100 };

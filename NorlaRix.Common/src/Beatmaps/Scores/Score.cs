@@ -254,11 +254,11 @@ namespace NorlaRix.Common.Beatmaps.Scores
                     sThreshold = 1f;
                 else if (((int)Mods & 1) == 1)
                     sThreshold = 1f;
-                else if (((int)Mods & 2) == 1)
+                else if (((int)Mods & 2) != 0)
                     sThreshold = 1f;
                 else
                 {
-                    if (((int)Mods & 3) == 1 || ((int)Mods & 4) == 1 || ((int)Mods & 5) == 1 || ((int)Mods & 6) == 1 || ((int)Mods & 7) == 1)
+                    if (((int)Mods & 3) != 0 || ((int)Mods & 4) != 0 || ((int)Mods & 5) != 0 || ((int)Mods & 6) != 0 || ((int)Mods & 7) != 0)
                     {
                         // Here the threshold rises one step for every two misses.
                         switch (TotalMiss)
@@ -391,11 +391,11 @@ namespace NorlaRix.Common.Beatmaps.Scores
                 sThreshold = 1f;
             else if ((mods & 1) == 1)
                 sThreshold = 1f;
-            else if ((mods & 2) == 1)
+            else if ((mods & 2) != 0)
                 sThreshold = 1f;
             else
             {
-                if ((mods & 3) == 1 || (mods & 4) == 1 || (mods & 5) == 1 || (mods & 6) == 1 || (mods & 7) == 1)
+                if ((mods & 3) != 0 || (mods & 4) != 0 || (mods & 5) != 0 || (mods & 6) != 0 || (mods & 7) != 0)
                 {
                     switch (totalMiss)
                     {
